@@ -1,0 +1,143 @@
+using UnityEngine;
+using System.Collections.Generic;
+using Syrevia.Network;
+using Scripts.UI;
+using Scripts.Network;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+
+namespace Syrevia.SamLoc
+{
+	public class ButtonManager : MonoBehaviour
+	{
+		public void Back_OnClick()
+		{
+			var gameManager = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
+			gameManager.PlayerLeaveRoom();
+		}
+
+		public void Camera_OnClick()
+		{
+			CaptureScreen captureDialog = GameObject.FindGameObjectWithTag("CaptureDialog").GetComponent<CaptureScreen>();
+			captureDialog.filename = string.Format("SamLoc_{0}.png", System.DateTime.Now.ToString("yyyyMMddHHmmss"));
+			captureDialog.Show();
+		}
+
+		public void NapTien_OnClick()
+		{
+			QuickSMS.Show();
+		}
+
+		public void Chat_OnClick()
+		{
+			ChatManager chatManager = GameObject.FindGameObjectWithTag("ChatManager").GetComponent<ChatManager>();
+			chatManager.Show();
+		}
+
+		public void Setting_OnClick()
+		{
+			SettingDialog settingDialog = GameObject.FindGameObjectWithTag("SettingControl").GetComponent<SettingDialog>();
+			settingDialog.Show();
+      GameObject dialog = settingDialog.transform.GetChild(0).gameObject;
+			dialog.SetActive(true);
+		}
+
+		public void Ready_OnClick()
+		{
+			GameManager samLoc = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
+			samLoc._btnReady.gameObject.SetActive(false);
+
+			ISFSObject pars = new SFSObject();
+			pars.PutBool("isReady", !samLoc._players[0].IsReady);
+
+			var sfs = ConnectionManager.Connection;
+			sfs.Send(new ExtensionRequest("PLAYER_READY", pars, sfs.LastJoinedRoom));
+		}
+
+		public void Sam_OnClick()
+		{
+			GameManager samLoc = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
+			samLoc._btnSam.SetActive(false);
+			samLoc._btnKhongSam.SetActive(false);
+
+			ISFSObject pars = new SFSObject();
+
+			var sfs = ConnectionManager.Connection;
+			sfs.Send(new ExtensionRequest("PLAYER_BAO_SAM", pars, sfs.LastJoinedRoom));
+		}
+
+		public void KhongSam_OnClick()
+		{
+			GameManager samLoc = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
+			samLoc._btnSam.SetActive(false);
+			samLoc._btnKhongSam.SetActive(false);
+
+			ISFSObject pars = new SFSObject();
+
+			var sfs = ConnectionManager.Connection;
+			sfs.Send(new ExtensionRequest("PLAYER_KHONG_SAM", pars, sfs.LastJoinedRoom));
+		}
+
+		public void DanhBai_OnClick()
+		{
+			GameManager samLoc = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
+
+			List<int> cardThrow = new List<int>();
+			for (int i = 0; i < samLoc._players[0].CardInHand.Count; i++)
+			{
+				int cardId = samLoc._players[0].CardInHand[i];
+				Card card = samLoc._cards[cardId - 9].GetComponent<Card>();
+				if (card.wasSelected)
+				{
+					cardThrow.Add(cardId);
+				}
+			}
+
+			if (samLoc.CanThrow(cardThrow))
+			{
+				samLoc._btnDanhBai.SetActive(false);
+				samLoc._btnBoLuot.SetActive(false);
+
+				ISFSObject pars = new SFSObject();
+				pars.PutIntArray("cardThrow", cardThrow.ToArray());
+
+				var sfs = ConnectionManager.Connection;
+				sfs.Send(new ExtensionRequest("PLAYER_DANH_BAI", pars, sfs.LastJoinedRoom));
+			}
+			else
+			{
+				samLoc.ShowModal("Lá bài bạn chọn không hợp lệ");
+			}
+		}
+
+		public void BoChon_OnClick()
+		{
+			GameManager samLoc = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
+			for (int i = 0; i < samLoc._players[0].CardInHand.Count; i++)
+			{
+				int cardId = samLoc._players[0].CardInHand[i];
+				Card card = samLoc._cards[cardId - 9].GetComponent<Card>();
+				if (card.wasSelected)
+				{
+					card.wasSelected = false;
+				}
+			}
+
+			samLoc.MoveUserCardToPos(0);
+
+			samLoc._btnBoChon.SetActive(false);
+		}
+
+		public void BoLuot_OnClick()
+		{
+			GameManager samLoc = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
+			samLoc._btnDanhBai.SetActive(false);
+			samLoc._btnBoLuot.SetActive(false);
+
+			ISFSObject pars = new SFSObject();
+
+			var sfs = ConnectionManager.Connection;
+			sfs.Send(new ExtensionRequest("PLAYER_BO_LUOT", pars, sfs.LastJoinedRoom));
+		}
+	}
+}

@@ -1,0 +1,410 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using System;
+using System.IO;
+
+namespace Syrevia
+{
+    public class BasePlayer : MonoBehaviour
+    {
+        public string UserID = string.Empty;
+        public Text txtDisplayName;
+        public Text txtCash;
+        public Image imgCurrency;
+        public Image imgAvatar;
+        public Image imgVip;
+        public GameObject StarHolder;
+        public Image imgSelfMessage;
+        public TextRunner textRunner;
+
+        private string _userName = string.Empty;
+        private double _userCash;
+        private Coroutine _userCashCoroutine;
+        private string _userAvatar = "1";
+        private int _userSex = 1;
+        private int _userVip;
+        private double _userStar;
+        private string _currencyCode;
+        private bool _isReady;
+        private bool _isActive;
+        private Coroutine avatarCoroutine;
+
+
+        public string DisplayName
+        {
+            get { return txtDisplayName.text; }
+            set
+            {
+                if (textRunner == null)
+                {
+                    txtDisplayName.text = value;
+                }
+                else
+                {
+                    textRunner.Text2Display = value;
+                }
+            }
+        }
+
+        public string UserName
+        {
+            get { return _userName; }
+            set { _userName = value; }
+        }
+        public double UserCash
+        {
+            get { return _userCash; }
+            set
+            {
+                if (_userCash == value)
+                {
+                    return;
+                }
+
+                if (_userCashCoroutine != null) { StopCoroutine(_userCashCoroutine); }
+                _userCashCoroutine = StartCoroutine(Commons.CurrencyChange(txtCash, _userCash, value, 1f, true));
+                _userCash = value;
+            }
+        }
+
+        IEnumerator LoadAvatar(Image imgAvatar, string url)
+        {
+            if (string.IsNullOrEmpty(url))
+            {
+                imgAvatar.sprite = null;
+                yield break;
+            }
+            if (url.ToLower().StartsWith("http"))
+            {
+                WWW www = new WWW(url);
+                yield return www;
+                if (url.Equals(_userAvatar))
+                {
+                    imgAvatar.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                }
+            }
+            else if (url.ToLower().Contains("avatar"))
+            {
+                imgAvatar.sprite = Resources.Load<Sprite>("Sprites/Avatar/" + url);
+            }
+            else
+            {
+                imgAvatar.sprite = Resources.Load<Sprite>("Sprites/Avatar/avatar" + url);
+            }
+        }
+        public string UserAvatar
+        {
+            get { return _userAvatar; }
+            set
+            {
+                _userAvatar = value;
+                StartCoroutine(LoadAvatar(imgAvatar.transform.Find("Image").GetComponent<Image>(), _userAvatar));
+            }
+        }
+
+        public int UserSex
+        {
+            get { return _userSex; }
+        }
+        public int UserVip
+        {
+            get { return _userVip; }
+            set
+            {
+                _userVip = value;
+                if (_userVip == 0)
+                {
+                    imgVip.sprite = Resources.Load<Sprite>("Sprites/Background/1pixel");
+                }
+                else if (_userSex == 1 || _userSex == 0)
+                {
+                    imgVip.sprite = Resources.LoadAll<Sprite>(string.Format("Sprites/IconVip/icon_Vip_male", _userVip))[_userVip - 1];
+                }
+                else if (_userSex == 2)
+                {
+                    imgVip.sprite = Resources.LoadAll<Sprite>(string.Format("Sprites/IconVip/icon_Vip_female", _userVip))[_userVip - 1];
+                }
+            }
+        }
+        public double UserStar
+        {
+            get { return _userStar; }
+            set
+            {
+                _userStar = value;
+                if (StarHolder == null) { return; }
+                for (int i = 0; i < 5; i++)
+                {
+                    if (i + 1 <= _userStar)
+                    {
+                        StarHolder.transform.GetChild(i).GetChild(0).GetComponent<Image>().fillAmount = 1;
+                    }
+                    else if (i == Math.Floor(_userStar) && i + 1 == Math.Ceiling(_userStar))
+                    {
+                        StarHolder.transform.GetChild(i).GetChild(0).GetComponent<Image>().fillAmount = (float)(_userStar - Math.Floor(_userStar));
+                    }
+                    else
+                    {
+                        StarHolder.transform.GetChild(i).GetChild(0).GetComponent<Image>().fillAmount = 0;
+                    }
+                }
+            }
+        }
+        public string CurrencyCode
+        {
+            get { return _currencyCode; }
+            set
+            {
+                _currencyCode = value;
+                if (_currencyCode == "KMK")
+                {
+                    imgCurrency.sprite = Resources.Load<Sprite>("Sprites/Coins/Krao");
+                }
+                else if (_currencyCode == "KMS")
+                {
+                    imgCurrency.sprite = Resources.Load<Sprite>("Sprites/Coins/Silling");
+                }
+            }
+        }
+
+
+        public bool IsReady
+        {
+            get { return _isReady; }
+            set
+            {
+                _isReady = value;
+                Color c = imgAvatar.transform.Find("Image").GetComponent<Image>().color;
+                c.a = (value == true ? 1f : 0.5f);
+                imgAvatar.transform.Find("Image").GetComponent<Image>().color = c;
+            }
+        }
+
+        public void UserInfo_OnClick()
+        {
+            GetUserInfoInGame userInfo = GameObject.FindGameObjectWithTag("UserInfoInGame").GetComponent<GetUserInfoInGame>();
+            Sfs2X.SmartFox SmartFox = Scripts.Network.ConnectionManager.Connection;
+            bool isOwner = false;
+            if (SmartFox.MySelf.ContainsVariable("Owner") && SmartFox.MySelf.GetVariable("Owner").GetBoolValue())
+            {
+                isOwner = true;
+            }
+
+
+            userInfo.Show(UserName, isOwner, UserID);
+        }
+        public void Invite_OnClick()
+        {
+            InviteManager invite = GameObject.FindGameObjectWithTag("InviteManager").GetComponent<InviteManager>();
+            invite.Show();
+        }
+        public void SetPlayerInfo(string userID, string userName, string displayName, double userCash, string userAvatar, int userSex, int userVip, double userStar, bool isReady)
+        {
+            UserID = userID;
+            UserName = userName;
+            DisplayName = displayName;
+            UserCash = userCash;
+            UserAvatar = userAvatar;
+            _userSex = userSex;
+            UserVip = userVip;
+            UserStar = userStar;
+            IsReady = isReady;
+        }
+
+        public void SetPlayerInfo(Sfs2X.Entities.User user, bool isReady)
+        {
+            UserID = user.GetVariable("UserID").GetStringValue();
+            UserName = user.Name;
+            DisplayName = user.GetVariable("DisplayName").GetStringValue();
+            
+            if (_currencyCode == "KMK")
+            {
+                UserCash = user.GetVariable("UserCash").GetDoubleValue();
+            }
+            else if (_currencyCode == "KMS")
+            {
+                UserCash = user.GetVariable("UserCash_S").GetDoubleValue();
+            }
+            else
+            {
+                UserCash = 0;
+            }
+
+            UserAvatar = user.GetVariable("UserAvatar").GetStringValue();
+            _userSex = user.GetVariable("Sex").GetIntValue();
+            UserVip = user.GetVariable("UserVipID").GetIntValue();
+            UserStar = user.GetVariable("Star").GetDoubleValue();
+            IsReady = isReady;
+        }
+        public void SetPlayerInfo(BasePlayer other)
+        {
+            UserID = other.UserID;
+            UserName = other.UserName;
+            DisplayName = other.DisplayName;
+            UserCash = other.UserCash;
+            UserAvatar = other.UserAvatar;
+            _userSex = other._userSex;
+            UserVip = other.UserVip;
+            UserStar = other.UserStar;
+            IsReady = other.IsReady;
+        }
+
+        public bool IsActive()
+        {
+            return _isActive;
+        }
+        public void SetActive(bool isActive)
+        {
+            if (isActive && IsActive())
+            {
+                return;
+            }
+            _isActive = isActive;
+            if (avatarCoroutine != null) { StopCoroutine(avatarCoroutine); }
+            avatarCoroutine = StartCoroutine(setActive(isActive));
+        }
+
+        public virtual void Leave()
+        {
+            UserID = string.Empty;
+            UserName = string.Empty;
+            DisplayName = string.Empty;
+            UserCash = 0;
+            UserAvatar = string.Empty;
+            _userSex = 0;
+            UserVip = 0;
+            UserStar = 0;
+            IsReady = false;
+            SetActive(false);
+        }
+
+        private IEnumerator setActive(bool isActive)
+        {
+            var Avatar = transform.GetChild(0).gameObject;
+            var Invite = transform.GetChild(1).gameObject;
+            var timeToLoad = 1f; // time for load
+            if (isActive)
+            {
+                Invite.SetActive(!isActive);
+                Avatar.SetActive(isActive);
+                var c = imgAvatar.transform.GetChild(0).GetComponent<Image>().color;
+                c.a = 0;
+                imgAvatar.transform.GetChild(0).GetComponent<Image>().color = c;
+                float timeSinceStarted = 0f;
+                while (true)
+                {
+                    timeSinceStarted += Time.deltaTime;
+                    float fracJourney = timeSinceStarted / timeToLoad;
+
+                    var alpha = 0.5f;
+                    if (IsReady) { alpha = 1f; }
+                    if (fracJourney > alpha) { fracJourney = alpha; }
+                    c.a = fracJourney;
+                    imgAvatar.transform.GetChild(0).GetComponent<Image>().color = c;
+                    if (fracJourney == alpha) { yield break; }
+                    yield return null;
+                }
+            }
+            var cImage = imgAvatar.transform.GetChild(0).GetComponent<Image>();
+            var cAlpha = cImage.color;
+            cAlpha.a = 1;
+            cImage.color = cAlpha;
+            float timeSinceStarted2 = timeToLoad;
+            while (true)
+            {
+                timeSinceStarted2 -= Time.deltaTime;
+                float fracJourney = timeSinceStarted2 / timeToLoad;
+                if (fracJourney < 0) { fracJourney = 0; }
+                cAlpha.a = fracJourney;
+                cImage.color = cAlpha;
+                if (fracJourney == 0)
+                {
+                    Invite.SetActive(!isActive);
+                    Avatar.SetActive(isActive);
+                    yield break;
+                }
+                yield return null;
+            }
+        }
+
+        public void ShowAffect(string message, PlayerAffectType paType = PlayerAffectType.NOTHING)
+        {           
+            StartCoroutine(_ShowAffect(paType, message));
+        }
+        public void ShowCashAffect(double cashAffect)
+        {
+            StartCoroutine(_ShowCashAffect(cashAffect));
+        }
+
+        IEnumerator _ShowAffect(PlayerAffectType paType, string message)
+        {
+            if (imgSelfMessage == null) { yield break; }
+            imgSelfMessage.gameObject.SetActive(true);
+            Text text = imgSelfMessage.GetComponentInChildren<Text>();
+            if (text == null) { yield break; }
+            text.text = message;
+            Vector3 size = Vector3.one;
+            switch (paType)
+            {
+                case PlayerAffectType.NOTHING:
+                    imgSelfMessage.GetComponent<Image>().enabled = false;
+                    text.font = Resources.Load<Font>("Fonts/SilverFont");
+                    text.fontSize = 50;
+                    text.color = new Color32(141, 211, 240, 255);
+                    break;
+                case PlayerAffectType.WIN:
+                    imgSelfMessage.GetComponent<Image>().enabled = true;
+                    imgSelfMessage.GetComponent<Image>().sprite = Resources.Load<Sprite>(string.Format("Sprites/Effect/phao_hoa"));
+                    text.font = Resources.Load<Font>("Fonts/GoldenFont");
+                    text.fontSize = 50;
+                    text.color = Color.white;
+                    break;
+                case PlayerAffectType.LOSE:
+                    imgSelfMessage.GetComponent<Image>().enabled = true;
+                    imgSelfMessage.GetComponent<Image>().sprite = Resources.Load<Sprite>(string.Format("Sprites/Effect/may_mua"));
+                    text.font = Resources.Load<Font>("Fonts/SilverFont");
+                    text.fontSize = 50;
+                    text.color = new Color32(176, 225, 234, 255);
+                    break;
+                case PlayerAffectType.EARN_CASH:
+                    imgSelfMessage.GetComponent<Image>().enabled = true;
+                    imgSelfMessage.GetComponent<Image>().sprite = Resources.Load<Sprite>(string.Format("Sprites/Effect/nang"));
+                    text.font = Resources.Load<Font>("Fonts/GoldenFont");
+                    text.fontSize = 34;
+                    text.color = Color.white;
+                    size = new Vector3(1.5f, 1.5f, 1.5f);
+                    break;
+            }
+            imgSelfMessage.transform.localScale = Vector3.zero;
+            StartCoroutine(Commons.MoveObjectToPos(imgSelfMessage.gameObject, imgSelfMessage.transform.position, size, 0.3f, true, false, 0f));
+            yield return new WaitForSeconds(4f);
+            imgSelfMessage.gameObject.SetActive(false);
+        }
+        IEnumerator _ShowCashAffect(double cashAffect)
+        {
+
+            if (cashAffect == 0) { yield break; }
+            GameObject g;
+            if (cashAffect > 0)
+            {
+                g = (GameObject)Instantiate(Resources.Load("Prefaps/GameEffect/WonCash"));
+                g.GetComponent<Text>().text = string.Format("+{0:N0}", cashAffect);
+            }
+            else
+            {
+                g = (GameObject)Instantiate(Resources.Load("Prefaps/GameEffect/LoseCash"));
+                g.GetComponent<Text>().text = string.Format("{0:N0}", cashAffect);
+            }
+            g.transform.position = Commons.CenterPosOfRectTransform(GetComponent<RectTransform>());
+            GameObject messageManager = GameObject.FindGameObjectWithTag("MessageManager");
+            g.transform.SetParent(messageManager.transform);
+            g.transform.localPosition = new Vector3(g.transform.localPosition.x, g.transform.localPosition.y + 10);
+            Vector3 newPos = new Vector3(g.transform.localPosition.x, g.transform.localPosition.y + 40);
+            g.transform.localScale = new Vector3(1, 1, 1);
+            StartCoroutine(Commons.MoveObjectToLocalPos(g, newPos, new Vector3(1, 1), 2, true, true, 2f));
+        }
+
+    }
+}

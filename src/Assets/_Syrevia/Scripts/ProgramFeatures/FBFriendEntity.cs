@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+public class FBFriendEntity : MonoBehaviour
+{
+    public Button button;
+    public string id;
+    public Text frname;
+    public Image avatar;
+    public Button check;
+}
