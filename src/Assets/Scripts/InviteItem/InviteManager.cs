@@ -10,7 +10,6 @@ using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
 
 using System.Collections.Generic;
-using Syrevia.Entity;
 using System;
 using Syrevia.Utility;
 

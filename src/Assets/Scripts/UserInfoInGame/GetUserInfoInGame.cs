@@ -12,7 +12,6 @@ using System;
 using Syrevia.Utility;
 using System.Collections.Generic;
 using Scripts.Network;
-using Syrevia.Entity;
 
 namespace Syrevia
 {

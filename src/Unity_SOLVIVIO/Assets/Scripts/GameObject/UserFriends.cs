@@ -71,7 +71,7 @@ public class UserFriends : MonoBehaviour {
 		return list;
 	}
 
-	public static IEnumerator FriendsAction(string userId, string friendId, int action, Action<bool> callBack)
+	public static IEnumerator FriendsAction(string userId, string friendId, int action, Action<bool> callBack = null)
 	{
 		Debug.Log("FriendsAction");
 		string jsonString =

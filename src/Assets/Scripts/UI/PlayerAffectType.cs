@@ -1,0 +1,10 @@
+namespace Syrevia
+{
+    public enum PlayerAffectType
+    {
+        NOTHING,
+        WIN,
+        LOSE,
+        EARN_CASH
+    }
+}

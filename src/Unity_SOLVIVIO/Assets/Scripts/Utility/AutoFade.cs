@@ -1,0 +1,12 @@
+using UnityEngine.SceneManagement;
+
+namespace Syrevia
+{
+	public static class AutoFade
+	{
+		public static void LoadLevel(string sceneName)
+		{
+			SceneManager.LoadScene(sceneName);
+		}
+	}
+}

@@ -1,0 +1,194 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Syrevia
+{
+	public static class Commons
+	{
+		public static IEnumerator MoveObjectToPos(GameObject obj, Vector3 pos, Vector3 scale, float timeDelay = 0.3f, bool scaleOnly = false, bool isDestroy = false, float timeDestroy = 0f)
+		{
+			Transform trans = obj.transform;
+			Vector3 startPos = trans.position;
+			Vector3 startScale = trans.localScale;
+			float time = 0f;
+			while (time < timeDelay)
+			{
+				trans.position = Vector3.Lerp(startPos, pos, time / timeDelay);
+				trans.localScale = Vector3.Lerp(startScale, scale, time / timeDelay);
+				yield return null;
+				if (obj == null)
+				{
+					yield break;
+				}
+				time += Time.deltaTime;
+			}
+			trans.position = pos;
+			trans.localScale = scale;
+			yield return DestroyAfter(obj, isDestroy, timeDestroy);
+		}
+
+		public static IEnumerator MoveObjectToLocalPos(GameObject obj, Vector3 localPos, Vector3 scale, float timeDelay = 0.3f, bool isScale = true, bool isDestroy = false, float timeDestroy = 0f)
+		{
+			Transform trans = obj.transform;
+			Vector3 startPos = trans.localPosition;
+			Vector3 startScale = trans.localScale;
+			float time = 0f;
+			while (time < timeDelay)
+			{
+				trans.localPosition = Vector3.Lerp(startPos, localPos, time / timeDelay);
+				if (isScale)
+				{
+					trans.localScale = Vector3.Lerp(startScale, scale, time / timeDelay);
+				}
+				yield return null;
+				if (obj == null)
+				{
+					yield break;
+				}
+				time += Time.deltaTime;
+			}
+			trans.localPosition = localPos;
+			if (isScale)
+			{
+				trans.localScale = scale;
+			}
+			yield return DestroyAfter(obj, isDestroy, timeDestroy);
+		}
+
+		static IEnumerator DestroyAfter(GameObject obj, bool isDestroy, float timeDestroy)
+		{
+			if (!isDestroy)
+			{
+				yield break;
+			}
+			if (timeDestroy > 0)
+			{
+				yield return new WaitForSeconds(timeDestroy);
+			}
+			if (obj != null)
+			{
+				UnityEngine.Object.Destroy(obj);
+			}
+		}
+
+		public static IEnumerator TextFallDown(string msg, Vector3 pos, Vector3 scale, float timeDelay, bool scaleOnly, bool isDestroy, float timeDestroy = 0f)
+		{
+			GameObject g = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefaps/GameEffect/WonCash"));
+			g.GetComponent<Text>().text = msg;
+			GameObject messageManager = GameObject.FindGameObjectWithTag("MessageManager");
+			if (messageManager != null)
+			{
+				g.transform.SetParent(messageManager.transform);
+			}
+			g.transform.position = pos;
+			g.transform.localScale = scale * 3;
+			yield return MoveObjectToPos(g, pos, scale, timeDelay, scaleOnly, isDestroy, timeDestroy);
+		}
+
+		public static IEnumerator ShowMessage(string msg, Vector3 pos, float time)
+		{
+			GameObject g = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefaps/GameEffect/RunningMessage"));
+			g.GetComponent<Text>().text = msg;
+			GameObject messageManager = GameObject.FindGameObjectWithTag("MessageManager");
+			if (messageManager != null)
+			{
+				g.transform.SetParent(messageManager.transform);
+			}
+			g.transform.position = pos;
+			g.transform.localScale = Vector3.one;
+			yield return new WaitForSeconds(time);
+			if (g != null)
+			{
+				UnityEngine.Object.Destroy(g);
+			}
+		}
+
+		public static IEnumerator ShowChat(string msg, GameObject seat, float time)
+		{
+			GameObject g = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefaps/GameEffect/ChatBubble"));
+			g.GetComponent<Text>().text = msg;
+			GameObject messageManager = GameObject.FindGameObjectWithTag("MessageManager");
+			if (messageManager != null)
+			{
+				g.transform.SetParent(messageManager.transform);
+			}
+			RectTransform rect = seat.GetComponent<RectTransform>();
+			g.transform.position = rect != null ? CenterPosOfRectTransform(rect) : seat.transform.position;
+			g.transform.localScale = Vector3.one;
+			yield return new WaitForSeconds(time);
+			if (g != null)
+			{
+				UnityEngine.Object.Destroy(g);
+			}
+		}
+
+		public static IEnumerator CurrencyChange(Text txt, double from, double to, float time = 1f, bool isFormat = true)
+		{
+			float elapsed = 0f;
+			while (elapsed < time)
+			{
+				txt.text = FormatCash(from + (to - from) * (elapsed / time), isFormat);
+				yield return null;
+				elapsed += Time.deltaTime;
+			}
+			txt.text = FormatCash(to, isFormat);
+		}
+
+		static string FormatCash(double value, bool isFormat)
+		{
+			return isFormat ? string.Format("{0:N0}", value) : Math.Round(value).ToString();
+		}
+
+		public static string GetFriendlyNumber(double number)
+		{
+			double abs = Math.Abs(number);
+			if (abs >= 1000000000)
+			{
+				return (number / 1000000000).ToString("0.##", CultureInfo.InvariantCulture) + "B";
+			}
+			if (abs >= 1000000)
+			{
+				return (number / 1000000).ToString("0.##", CultureInfo.InvariantCulture) + "M";
+			}
+			if (abs >= 1000)
+			{
+				return (number / 1000).ToString("0.##", CultureInfo.InvariantCulture) + "K";
+			}
+			return number.ToString("0.##", CultureInfo.InvariantCulture);
+		}
+
+		public static Vector3 CenterPosOfRectTransform(RectTransform rect)
+		{
+			Vector3[] corners = new Vector3[4];
+			rect.GetWorldCorners(corners);
+			return (corners[0] + corners[2]) / 2f;
+		}
+
+		public static void TimerCountDown(Image img, float total, float remain)
+		{
+			img.fillAmount = total > 0 ? Mathf.Clamp01(remain / total) : 0f;
+		}
+
+		public static void SoundPlay(string clip, AudioSource audioSource)
+		{
+			if (audioSource == null || !SettingDialog.IsSoundOn)
+			{
+				return;
+			}
+			audioSource.PlayOneShot(Resources.Load<AudioClip>("Sounds/" + clip));
+		}
+
+		public static void Vibrate()
+		{
+			Handheld.Vibrate();
+		}
+
+		public static string movePhotoToAlbum(string path)
+		{
+			return path;
+		}
+	}
+}

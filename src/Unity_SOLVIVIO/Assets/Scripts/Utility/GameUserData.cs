@@ -1,0 +1,98 @@
+using UnityEngine;
+
+public static class GameUserData
+{
+	private const string USER_NAME = "UserName";
+	private const string PASSWORD = "Password";
+	private const string LOGIN_TYPE = "LoginType";
+	private const string SOCIAL_ID = "SocialID";
+	private const string SOCIAL_NAME = "SocialName";
+	private const string USER_ID = "UserID";
+	private const string USER_TOKEN = "UserToken";
+	private const string GAME_SERVER_ID = "GameServerId";
+
+	public static string getUserName()
+	{
+		return PlayerPrefs.GetString(USER_NAME, string.Empty);
+	}
+
+	public static void setUserName(string userName)
+	{
+		PlayerPrefs.SetString(USER_NAME, userName);
+	}
+
+	public static string getPassword()
+	{
+		return PlayerPrefs.GetString(PASSWORD, string.Empty);
+	}
+
+	public static void setPassword(string password)
+	{
+		PlayerPrefs.SetString(PASSWORD, password);
+	}
+
+	public static string getLoginType()
+	{
+		return PlayerPrefs.GetString(LOGIN_TYPE, "login");
+	}
+
+	public static void setLoginType(string loginType)
+	{
+		PlayerPrefs.SetString(LOGIN_TYPE, loginType);
+	}
+
+	public static string getSocialID()
+	{
+		return PlayerPrefs.GetString(SOCIAL_ID, string.Empty);
+	}
+
+	public static void setSocialID(string socialID)
+	{
+		PlayerPrefs.SetString(SOCIAL_ID, socialID);
+	}
+
+	public static string getSocialName()
+	{
+		return PlayerPrefs.GetString(SOCIAL_NAME, string.Empty);
+	}
+
+	public static void setSocialName(string socialName)
+	{
+		PlayerPrefs.SetString(SOCIAL_NAME, socialName);
+	}
+
+	public static string getUserID()
+	{
+		return PlayerPrefs.GetString(USER_ID, string.Empty);
+	}
+
+	public static void setUserID(string userID)
+	{
+		PlayerPrefs.SetString(USER_ID, userID);
+	}
+
+	public static string getUserToken()
+	{
+		return PlayerPrefs.GetString(USER_TOKEN, string.Empty);
+	}
+
+	public static void setUserToken(string token)
+	{
+		PlayerPrefs.SetString(USER_TOKEN, token);
+	}
+
+	public static string getGameServerId()
+	{
+		return PlayerPrefs.GetString(GAME_SERVER_ID, string.Empty);
+	}
+
+	public static void setGameServerId(string gameServerId)
+	{
+		PlayerPrefs.SetString(GAME_SERVER_ID, gameServerId);
+	}
+
+	public static int GetInt(string key, int defaultValue)
+	{
+		return PlayerPrefs.GetInt(key, defaultValue);
+	}
+}

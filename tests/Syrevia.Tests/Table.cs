@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using Scripts.Network;
+using Sfs2X;
+using Sfs2X.Entities;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using Sfs2X.StandIn;
+using Syrevia.Host;
+using Syrevia.Utility;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Syrevia.Tests
+{
+    // Shared steps: fresh stand-ins and engine, log a client in, seat users, run frames, play the game server.
+    public static class Table
+    {
+        public static SmartFoxServer Server { get { return World.Server; } }
+
+        public static void Start()
+        {
+            Engine.Reset();
+            ConnectionManager.Connection = null;
+            UserFriends.CleanFriendList();
+            PlayerPrefs.DeleteAll();
+            World.Start();
+            Scenes.Register();
+        }
+
+        public static SmartFox Login(string userName, string zone)
+        {
+            var sfs = new SmartFox();
+            sfs.Connect(Config.SFS_DEFAULT_HOST, Config.SFS_DEFAULT_TCP_PORT);
+            sfs.Send(new LoginRequest(userName, "123456", zone, SFSObject.NewInstance()));
+            sfs.ProcessEvents();
+            return sfs;
+        }
+
+        /// <summary>Logs users into a game zone and seats them at a table; the first one is this client.</summary>
+        public static SmartFox Seat(int roomId, params string[] userNames)
+        {
+            SmartFox me = null;
+            foreach (string name in userNames)
+            {
+                SmartFox sfs = Login(name, Config.SFS_ZONE_TLMN);
+                Server.JoinRoom(Server.GetUser(Config.SFS_ZONE_TLMN, name), Server.GetRoom(Config.SFS_ZONE_TLMN, roomId));
+                sfs.ProcessEvents();
+                if (me == null)
+                {
+                    me = sfs;
+                    GameUserData.setUserID(sfs.MySelf.GetVariable("UserID").GetStringValue());
+                }
+            }
+            ConnectionManager.Connection = me;
+            return me;
+        }
+
+        /// <summary>Runs frames until the condition holds (HTTP replies arrive in the background).</summary>
+        public static void Until(Func<bool> condition, float maxSeconds = 10f)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(clock.Elapsed.TotalSeconds < maxSeconds, "condition not reached in time");
+                Engine.Frame();
+                Thread.Sleep(1);
+            }
+        }
+
+        /// <summary>Answers each extension request with that command by the reply the function builds.</summary>
+        public static void Reply(string cmd, Func<ExtensionCall, ISFSObject> reply)
+        {
+            Action<ExtensionCall> previous = Server.ExtensionHandler;
+            Server.ExtensionHandler = call =>
+            {
+                if (call.Command != cmd) { if (previous != null) previous(call); return; }
+                ISFSObject pars = reply(call);
+                pars.PutBool("status", true);
+                Server.Send(cmd, pars, call.Sender);
+            };
+        }
+
+        public static List<ExtensionCall> Sent(string cmd)
+        {
+            return Server.Requests.FindAll(r => r.Command == cmd);
+        }
+
+        public static User ServerUser(string name) { return Server.GetUser(Config.SFS_ZONE_TLMN, name); }
+
+        public static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+        public static GameObject Child(GameObject parent, string path) { return parent.transform.Find(path).gameObject; }
+
+        /// <summary>The running messages shown under the MessageManager.</summary>
+        public static List<string> Messages()
+        {
+            var texts = new List<string>();
+            foreach (Transform t in GameObject.FindGameObjectWithTag("MessageManager").transform)
+                texts.Add(t.GetComponent<UnityEngine.UI.Text>().text);
+            return texts;
+        }
+    }
+}
