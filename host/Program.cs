@@ -18,9 +18,11 @@ namespace Syrevia.Host
             bool closed = false;
             new Thread(() => { while (Console.In.ReadLine() != null) { } closed = true; }) { IsBackground = true }.Start();
             Stopwatch clock = Stopwatch.StartNew();
+            string scene = null;
             for (long frame = 1; !closed; frame++)
             {
                 Engine.Frame();
+                if (scene != Engine.ActiveScene) Console.WriteLine("Scene: " + (scene = Engine.ActiveScene));
                 int wait = (int)(frame * Engine.FrameTime * 1000 - clock.ElapsedMilliseconds);
                 if (wait > 0) Thread.Sleep(wait);
             }

@@ -2,6 +2,7 @@
 // objects with their components, tags, array sizes and the hierarchy the code walks by index, and wires the buttons
 // as the scene would.
 using System;
+using Syrevia.Game;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.StandIn;
@@ -13,6 +14,30 @@ namespace Syrevia.Host
     {
         public static void Register()
         {
+            Engine.RegisterScene("Login", Login);
+            Engine.RegisterScene("Syrevia Games", Home);
+            Engine.RegisterScene("Syrevia Lobby", Lobby);
+            Engine.RegisterScene("TLMN Game", Tlmn);
+        }
+
+        static void Login()
+        {
+            ModalPanel();
+            King7LoginController login = Engine.Add<King7LoginController>(new GameObject("Login"));
+            Btn(login.gameObject, "btnLogin", login.Login_OnClick);
+        }
+
+        static void Home()
+        {
+            ModalPanel();
+            Engine.Add<King7GamesController>(new GameObject("Home"));
+        }
+
+        static void Lobby()
+        {
+            ModalPanel();
+            King7LobbyController lobby = Engine.Add<King7LobbyController>(new GameObject("Lobby"));
+            Btn(lobby.gameObject, "btnBack", lobby.Back_OnClick);
         }
 
         // ---- helpers ----

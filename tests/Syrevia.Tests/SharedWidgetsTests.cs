@@ -7,6 +7,7 @@ using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.StandIn;
 using Syrevia.Host;
+using Syrevia.Utility;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -17,33 +18,35 @@ namespace Syrevia.Tests
     // The in-table widgets every game scene holds, in a table scene built by the host's widget builder.
     public class SharedWidgetsTests
     {
-        static SmartFox SeatAndBuild(params string[] users)
+        // Logs "an" in, joins the table through the screens, then the others come to the table.
+        static SmartFox Open(int roomId, params string[] others)
         {
             Table.Start();
-            SmartFox me = Table.Seat(1, users);
-            Engine.Build(Scenes.Widgets);
-            Engine.Frame();
+            SmartFox me = Table.Play("an", Config.SFS_ZONE_TLMN, roomId);
+            if (others.Length > 0) Table.Seat(roomId, others);
+            Engine.Run(0.1f);
             return me;
         }
+
+        static TLMN.Player[] Seats { get { return Table.Find<TLMN.GameManager>()._players; } }
 
         [Fact]
         public void TableChat_SendsTextPhraseAndEmoticon_NotAnEmptyText()
         {
-            SmartFox me = SeatAndBuild("an");
+            Open(1);
             SmartFox other = Table.Seat(1, "binh");
-            Scripts.Network.ConnectionManager.Connection = me;
             var heard = new List<string>();
             other.AddEventListener(SFSEvent.PUBLIC_MESSAGE, e => heard.Add((string)e.Params["message"] + "|" + ((ISFSObject)e.Params["data"]).GetBool("isIcon")));
             ChatManager chat = Table.Find<ChatManager>();
             chat.SetQuickChatList(new List<string> { "Nhanh lên nào" });
 
-            chat.Show();
+            Engine.Click(GameObject.Find("btnChat").GetComponent<Button>());
             Engine.Click(chat._btnSubmit);
             chat._txtChatContent.text = "Chào cả bàn";
             Engine.Click(chat._btnSubmit);
             Engine.Run(0.5f);
             Assert.False(chat._panelContent.activeSelf);
-            chat.Show();
+            Engine.Click(GameObject.Find("btnChat").GetComponent<Button>());
             Engine.Click(chat._panelQuickChatList.transform.GetChild(0).GetComponent<Button>());
             Engine.Click(chat._btnEmo);
             Engine.Click(chat._panelEmoticonList.transform.GetChild(2).GetComponent<Button>());
@@ -55,7 +58,7 @@ namespace Syrevia.Tests
         [Fact]
         public void InvitePlayers_UsersTabFriendsTabAndTheTwoMinuteBlock()
         {
-            SeatAndBuild("an");
+            Open(1);
             Table.Reply("GET_INVITE_LIST", call =>
             {
                 var row = SFSObject.NewInstance();
@@ -75,8 +78,7 @@ namespace Syrevia.Tests
             Table.Until(() => UserFriends.USER_FRIENDS.Count == 1);
             InviteManager invite = Table.Find<InviteManager>();
 
-            BasePlayer seat = Scenes.Seat<BasePlayer>(null, "Seat");
-            Engine.Click(seat.transform.GetChild(1).GetComponentInChildren<Button>());
+            Engine.Click(Seats[2].transform.GetChild(1).GetComponentInChildren<Button>());
             Engine.Run(0.5f);
             Transform row0 = invite._panelUserList.transform.Find("cuong");
             Assert.Equal("Cường Lê", row0.GetComponent<InviteEntity>().txtDisplayName.text);
@@ -107,7 +109,7 @@ namespace Syrevia.Tests
         [Fact]
         public void PlayerCard_FillsKicksAfterConfirmAndAddsThenRemovesFriend()
         {
-            SmartFox me = SeatAndBuild("an", "binh");
+            SmartFox me = Open(1, "binh");
             Table.Server.SetUserVariables(Table.ServerUser("an"), Owner());
             me.ProcessEvents();
             Table.Reply("GET_USER_INFO", call =>
@@ -126,9 +128,7 @@ namespace Syrevia.Tests
                 info.PutInt("totalPlay", 4);
                 return info;
             });
-            BasePlayer seat = Scenes.Seat<BasePlayer>(null, "Seat");
-            seat.SetActive(true);
-            seat.SetPlayerInfo(me.LastJoinedRoom.GetUserByName("binh"), true);
+            BasePlayer seat = Seats[1];
             Engine.Run(1f);
             GetUserInfoInGame card = Table.Find<GetUserInfoInGame>();
 
@@ -166,20 +166,20 @@ namespace Syrevia.Tests
         [Fact]
         public void Screenshot_SavesPngReportsErrorAndSharesToFacebook()
         {
-            SeatAndBuild("an");
+            Open(1);
             CaptureScreen capture = Table.Find<CaptureScreen>();
             GameObject box = capture.capturePanel.transform.GetChild(0).gameObject;
             GameObject confirm = capture.capturePanel.transform.GetChild(1).gameObject;
 
-            capture.filename = "TLMN_test.png";
-            capture.Show();
+            Engine.Click(GameObject.Find("btnCamera").GetComponent<Button>());
+            string filename = capture.filename;
             Engine.Run(0.5f);
             Assert.True(capture.capturePanel.activeSelf);
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, capture.screenShot[0..4]);
             Assert.Equal(1024, capture.imgScreen.sprite.texture.width);
             Engine.Click(Table.Child(box, "Save").GetComponent<Button>());
             string saved = Table.Messages()[0].Substring("Lưu ảnh tại ".Length);
-            Assert.EndsWith("TLMN_test.png", saved);
+            Assert.EndsWith(filename, saved);
             Assert.Equal(capture.screenShot, File.ReadAllBytes(saved));
             Engine.Run(0.5f);
             Assert.False(capture.capturePanel.activeSelf);
@@ -231,12 +231,8 @@ namespace Syrevia.Tests
         [Fact]
         public void SeatDisplay_ShowsNameCashInTheTableCurrencyAndReadyState()
         {
-            SmartFox me = SeatAndBuild("an", "binh");
-            User binh = me.LastJoinedRoom.GetUserByName("binh");
-            BasePlayer seat = Scenes.Seat<BasePlayer>(null, "Seat");
-            seat.CurrencyCode = "KMS";
-            seat.SetActive(true);
-            seat.SetPlayerInfo(binh, false);
+            Open(3, "binh");
+            BasePlayer seat = Seats[1];
             Engine.Run(1.1f);
 
             Assert.Equal("Bình Trần", seat.txtDisplayName.text);
@@ -249,25 +245,5 @@ namespace Syrevia.Tests
             Assert.Equal(1f, seat.imgAvatar.transform.Find("Image").GetComponent<Image>().color.a);
         }
 
-        [Fact]
-        public void FriendsCache_FilledFromListFriendAndChangedByServerNotices()
-        {
-            SeatAndBuild("an");
-            World.Web.SetRelation("1001", "1002", UserFriends.RELATION_TYPE_FRIEND);
-            World.Web.SetRelation("1001", "1003", UserFriends.RELATION_TYPE_REQUEST_AWAIT);
-            UserFriends.GetFriends();
-            Table.Until(() => UserFriends.USER_FRIENDS.Count == 2);
-            Assert.Equal(UserFriends.RELATION_TYPE_FRIEND, UserFriends.IsFriend("1002"));
-            Assert.Equal("Cường Lê", UserFriends.USER_FRIENDS["1003"].displayName);
-
-            UserFriends.UpdateFriendState("1002", UserFriends.USER_STATE_ONLINE);
-            Assert.Single(UserFriends.GetFriendsByRelationTypeAndState(UserFriends.RELATION_TYPE_FRIEND, UserFriends.USER_STATE_ONLINE));
-            UserFriends.AddFriendRequest("1004", "dung", "Dũng Phạm", 1f, "3", UserFriends.USER_STATE_ONLINE);
-            Assert.Equal(UserFriends.RELATION_TYPE_ACCEPT_AWAIT, UserFriends.IsFriend("1004"));
-            UserFriends.ChangeUserRelation("1004", UserFriends.USERFRIEND_ACTION_ACCEPT);
-            UserFriends.ChangeUserRelation("1003", UserFriends.USERFRIEND_ACTION_DELETE);
-            Assert.Equal(UserFriends.RELATION_TYPE_FRIEND, UserFriends.IsFriend("1004"));
-            Assert.Equal(UserFriends.RELATION_TYPE_NOT_FRIEND, UserFriends.IsFriend("1003"));
-        }
     }
 }

@@ -8,9 +8,12 @@ using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using Sfs2X.StandIn;
+using Syrevia.Game;
 using Syrevia.Host;
 using Syrevia.Utility;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -33,7 +36,7 @@ namespace Syrevia.Tests
             Scenes.Register();
         }
 
-        public static SmartFox Login(string userName, string zone)
+        public static SmartFox Connect(string userName, string zone)
         {
             var sfs = new SmartFox();
             sfs.Connect(Config.SFS_DEFAULT_HOST, Config.SFS_DEFAULT_TCP_PORT);
@@ -42,23 +45,60 @@ namespace Syrevia.Tests
             return sfs;
         }
 
-        /// <summary>Logs users into a game zone and seats them at a table; the first one is this client.</summary>
+        /// <summary>Logs other users into a game zone and seats them at a table; returns the first one's client.</summary>
         public static SmartFox Seat(int roomId, params string[] userNames)
         {
-            SmartFox me = null;
+            SmartFox first = null;
             foreach (string name in userNames)
             {
-                SmartFox sfs = Login(name, Config.SFS_ZONE_TLMN);
+                SmartFox sfs = Connect(name, Config.SFS_ZONE_TLMN);
                 Server.JoinRoom(Server.GetUser(Config.SFS_ZONE_TLMN, name), Server.GetRoom(Config.SFS_ZONE_TLMN, roomId));
                 sfs.ProcessEvents();
-                if (me == null)
+                if (first == null) first = sfs;
+            }
+            return first;
+        }
+
+        /// <summary>Logs in through the Login screen as a user does; the home screen is then running.</summary>
+        public static SmartFox LogIn(string userName, string password = "123456")
+        {
+            SceneManager.LoadScene("Login");
+            Engine.Frame();
+            King7LoginController login = Find<King7LoginController>();
+            login.txtUserName.text = userName;
+            login.txtPassword.text = password;
+            Engine.Click(Child(login.gameObject, "btnLogin").GetComponent<Button>());
+            Until(() => Engine.ActiveScene == "Syrevia Games");
+            return ConnectionManager.Connection;
+        }
+
+        /// <summary>Chooses the game on the home screen; its table list is then running.</summary>
+        public static void ChooseGame(string zone)
+        {
+            Engine.Click(GameObject.Find(zone).GetComponent<GameEntity>().button);
+            Until(() => Engine.ActiveScene == "Syrevia Lobby");
+        }
+
+        /// <summary>Logs in, chooses the game on the home screen and joins the table from the table list.</summary>
+        public static SmartFox Play(string userName, string zone, int roomId, string password = "")
+        {
+            LogIn(userName);
+            ChooseGame(zone);
+            Find<King7LobbyController>().txtPassword.text = password;
+            foreach (GroupEntity group in UnityEngine.Object.FindObjectsOfType<GroupEntity>())
+            {
+                Engine.Click(group.button);
+                Engine.Frame();
+                RoomEntity row = Array.Find(UnityEngine.Object.FindObjectsOfType<RoomEntity>(), r => r.roomID == roomId);
+                if (row != null)
                 {
-                    me = sfs;
-                    GameUserData.setUserID(sfs.MySelf.GetVariable("UserID").GetStringValue());
+                    Engine.Click(row.button);
+                    break;
                 }
             }
-            ConnectionManager.Connection = me;
-            return me;
+            Until(() => Engine.ActiveScene.EndsWith(" Game"));
+            Engine.Frame();
+            return ConnectionManager.Connection;
         }
 
         /// <summary>Runs frames until the condition holds (HTTP replies arrive in the background).</summary>

@@ -166,6 +166,14 @@ namespace Sfs2X.StandIn
             if (user?.client != null) Drop(user.client, "kick");
         }
 
+        // The connection drops for a moment and comes back (high-resilience reconnection): the session stays.
+        public void Reconnect(User user)
+        {
+            if (user?.client == null) return;
+            user.client.Fire(SFSEvent.CONNECTION_RETRY);
+            user.client.Fire(SFSEvent.CONNECTION_RESUME);
+        }
+
         // ---- transport, called by SmartFox ----
 
         internal static SmartFoxServer Accept(string host, int port, SmartFox client)

@@ -38,6 +38,7 @@ public class UserFriends : MonoBehaviour {
 			{
 				GameObject g = new GameObject();
 				g.name = "UserFriends";
+				DontDestroyOnLoad(g);
 				m_Instance = g.AddComponent<UserFriends>();
 			}
 			return m_Instance;

@@ -368,6 +368,7 @@ namespace Syrevia.TLMN
             _noPlayer = pars.GetInt("noPlayer");
             _totalPlayer = pars.GetInt("totalPlayer");
             _totalWaiter = pars.GetInt("totalWaiter");
+            _totalBoLuot = 0;
             ISFSArray pIG = pars.GetSFSArray("playerInGame");
             for (int i = 0; i < pIG.Count; i++)
             {
@@ -413,8 +414,8 @@ namespace Syrevia.TLMN
                         c.inUser = true;
                         c.wasSelected = false;
                     }
-                    MoveUserCardToPos(0);
                     _players[0].CardInHand.Sort();
+                    MoveUserCardToPos(0);
                     if (_noPlayer == _curNoPlayer)
                     {
                         _btnDanhBai.SetActive(true);
@@ -1504,7 +1505,7 @@ namespace Syrevia.TLMN
             //đây là kiểu ngang
             if (vcList[0] == vcList[1])
             {
-                if (vcList.Count >= 6 && vcList.Count % 2 == 0)
+                if (vcList.Count >= 6 && vcList.Count % 2 == 0 && vcList[vcList.Count - 1] != 15)
                 {
                     for (int i = 0; i < vcList.Count / 2; i++)
                     {
