@@ -112,6 +112,7 @@ namespace UnityEngine.StandIn
             foreach (GameObject g in _roots.ToArray()) DestroyNow(g);
             _coroutines.Clear(); _invokes.Clear(); _destroyQueue.Clear(); _behaviours.Clear();
             _pendingScene = null;
+            _time = _fixedTime = 0f;
             ActiveScene = "";
             _mouseHeld = _mouseDown = _mouseUp = _pressQueued = _releaseQueued = false;
             Time.timeScale = 1f;

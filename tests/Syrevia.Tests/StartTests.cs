@@ -76,7 +76,7 @@ namespace Syrevia.Tests
             Table.ChooseGame(Config.SFS_ZONE_TLMN);
             Table.Find<King7LobbyController>().txtPassword.text = "sai";
             Engine.Click(GameObject.Find("Bàn 2").GetComponent<RoomEntity>().button);
-            Engine.Frame();
+            Engine.Run(0.1f);
             Assert.Equal("Sai mật khẩu", Modal());
 
             SmartFox sfs = Table.Play("an", Config.SFS_ZONE_TLMN, 1);

@@ -5,8 +5,6 @@ public static class GameUserData
 	private const string USER_NAME = "UserName";
 	private const string PASSWORD = "Password";
 	private const string LOGIN_TYPE = "LoginType";
-	private const string SOCIAL_ID = "SocialID";
-	private const string SOCIAL_NAME = "SocialName";
 	private const string USER_ID = "UserID";
 	private const string USER_TOKEN = "UserToken";
 	private const string GAME_SERVER_ID = "GameServerId";
@@ -39,26 +37,6 @@ public static class GameUserData
 	public static void setLoginType(string loginType)
 	{
 		PlayerPrefs.SetString(LOGIN_TYPE, loginType);
-	}
-
-	public static string getSocialID()
-	{
-		return PlayerPrefs.GetString(SOCIAL_ID, string.Empty);
-	}
-
-	public static void setSocialID(string socialID)
-	{
-		PlayerPrefs.SetString(SOCIAL_ID, socialID);
-	}
-
-	public static string getSocialName()
-	{
-		return PlayerPrefs.GetString(SOCIAL_NAME, string.Empty);
-	}
-
-	public static void setSocialName(string socialName)
-	{
-		PlayerPrefs.SetString(SOCIAL_NAME, socialName);
 	}
 
 	public static string getUserID()
