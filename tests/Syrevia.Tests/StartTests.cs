@@ -38,8 +38,7 @@ namespace Syrevia.Tests
             Assert.Equal("Bạn chưa nhập tên đăng nhập", Modal());
             Assert.False(ConnectionManager.IsInitialized);
             TryLogIn("an", "sai");
-            Assert.False(string.IsNullOrEmpty(Modal()));
-            Assert.NotEqual("Bạn chưa nhập tên đăng nhập", Modal());
+            Assert.Equal("Wrong password for user an", Modal());
             Assert.Equal("Login", Engine.ActiveScene);
 
             SmartFox sfs = Table.LogIn("an");

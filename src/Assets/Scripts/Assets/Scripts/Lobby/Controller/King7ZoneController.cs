@@ -14,6 +14,7 @@ namespace Syrevia.Game
     {
         protected SmartFox sfs;
         protected ModalPanel modalPanel;
+        private string zone;
         private string nextScene;
 
         protected virtual void Awake()
@@ -37,6 +38,7 @@ namespace Syrevia.Game
         public void JoinOtherZone(string otherZone, string scene)
         {
             Waiting.Start();
+            zone = otherZone;
             nextScene = scene;
             if (sfs != null)
             {
@@ -65,7 +67,7 @@ namespace Syrevia.Game
                 loginObj.PutUtfString("type", GameUserData.getLoginType());
                 loginObj.PutInt("version", GameConfig.CLIENT_VERSION);
                 loginObj.PutUtfString("pass", Util.CalculateMD5Hash(GameUserData.getPassword()));
-                sfs.Send(new LoginRequest(GameUserData.getUserName(), GameUserData.getPassword(), string.Empty, loginObj));
+                sfs.Send(new LoginRequest(GameUserData.getUserName(), GameUserData.getPassword(), zone, loginObj));
             }
             else
             {
