@@ -20,8 +20,7 @@ namespace UnityEngine.StandIn
         private static readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
         private static List<Component> _building;
         private static string _pendingScene;
-        internal static float _time, _fixedTime, _unscaledTime, _deltaTime;
-        internal static int _frameCount;
+        internal static float _time, _fixedTime, _deltaTime;
         internal static Vector3 _mouse;
         internal static bool _mouseHeld, _mouseDown, _mouseUp;
         private static bool _pressQueued, _releaseQueued;
@@ -38,7 +37,6 @@ namespace UnityEngine.StandIn
             if (_pendingScene != null) LoadPendingScene();
             _deltaTime = FrameTime * Time.timeScale;
             _time += _deltaTime;
-            _unscaledTime += FrameTime;
             _mouseDown = _pressQueued; _mouseUp = _releaseQueued;
             _pressQueued = _releaseQueued = false;
             if (_mouseDown) _mouseHeld = true;
@@ -65,7 +63,6 @@ namespace UnityEngine.StandIn
             ResumeCoroutines(true);
             ProcessDestroyQueue();
             if (_mouseUp) _mouseHeld = false;
-            _frameCount++;
         }
 
         /// <summary>Runs frames for the given seconds of game time.</summary>

@@ -22,11 +22,8 @@ namespace UnityEngine
     {
         public static float time { get { return Engine._time; } }
         public static float deltaTime { get { return Engine._deltaTime; } }
-        public static float unscaledDeltaTime { get { return Engine.FrameTime; } }
-        public static float realtimeSinceStartup { get { return Engine._unscaledTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get { return Engine._frameCount; } }
     }
 
     public enum KeyCode { None = 0, Escape = 27, Return = 13 }
@@ -47,7 +44,6 @@ namespace UnityEngine
         public static bool runInBackground { get; set; }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static string persistentDataPath { get { return System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Syrevia")).FullName; } }
-        public static string loadedLevelName { get { return Engine.ActiveScene; } }
         public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
         /// <summary>What the game asked the system to open (nothing is opened here).</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
