@@ -10,35 +10,23 @@ namespace Syrevia
 	{
 		public static IEnumerator MoveObjectToPos(GameObject obj, Vector3 pos, Vector3 scale, float timeDelay = 0.3f, bool scaleOnly = false, bool isDestroy = false, float timeDestroy = 0f)
 		{
-			Transform trans = obj.transform;
-			Vector3 startPos = trans.position;
-			Vector3 startScale = trans.localScale;
-			float time = 0f;
-			while (time < timeDelay)
-			{
-				trans.position = Vector3.Lerp(startPos, pos, time / timeDelay);
-				trans.localScale = Vector3.Lerp(startScale, scale, time / timeDelay);
-				yield return null;
-				if (obj == null)
-				{
-					yield break;
-				}
-				time += Time.deltaTime;
-			}
-			trans.position = pos;
-			trans.localScale = scale;
-			yield return DestroyAfter(obj, isDestroy, timeDestroy);
+			return Move(obj, pos, false, scale, timeDelay, true, isDestroy, timeDestroy);
 		}
 
 		public static IEnumerator MoveObjectToLocalPos(GameObject obj, Vector3 localPos, Vector3 scale, float timeDelay = 0.3f, bool isScale = true, bool isDestroy = false, float timeDestroy = 0f)
 		{
+			return Move(obj, localPos, true, scale, timeDelay, isScale, isDestroy, timeDestroy);
+		}
+
+		static IEnumerator Move(GameObject obj, Vector3 pos, bool isLocal, Vector3 scale, float timeDelay, bool isScale, bool isDestroy, float timeDestroy)
+		{
 			Transform trans = obj.transform;
-			Vector3 startPos = trans.localPosition;
+			Vector3 startPos = isLocal ? trans.localPosition : trans.position;
 			Vector3 startScale = trans.localScale;
 			float time = 0f;
 			while (time < timeDelay)
 			{
-				trans.localPosition = Vector3.Lerp(startPos, localPos, time / timeDelay);
+				SetPos(trans, Vector3.Lerp(startPos, pos, time / timeDelay), isLocal);
 				if (isScale)
 				{
 					trans.localScale = Vector3.Lerp(startScale, scale, time / timeDelay);
@@ -50,12 +38,24 @@ namespace Syrevia
 				}
 				time += Time.deltaTime;
 			}
-			trans.localPosition = localPos;
+			SetPos(trans, pos, isLocal);
 			if (isScale)
 			{
 				trans.localScale = scale;
 			}
 			yield return DestroyAfter(obj, isDestroy, timeDestroy);
+		}
+
+		static void SetPos(Transform trans, Vector3 pos, bool isLocal)
+		{
+			if (isLocal)
+			{
+				trans.localPosition = pos;
+			}
+			else
+			{
+				trans.position = pos;
+			}
 		}
 
 		static IEnumerator DestroyAfter(GameObject obj, bool isDestroy, float timeDestroy)
