@@ -76,29 +76,24 @@ namespace Syrevia
 
 		public static IEnumerator TextFallDown(string msg, Vector3 pos, Vector3 scale, float timeDelay, bool scaleOnly, bool isDestroy, float timeDestroy = 0f)
 		{
-			GameObject g = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefaps/GameEffect/WonCash"));
-			g.GetComponent<Text>().text = msg;
-			GameObject messageManager = GameObject.FindGameObjectWithTag("MessageManager");
-			if (messageManager != null)
-			{
-				g.transform.SetParent(messageManager.transform);
-			}
-			g.transform.position = pos;
-			g.transform.localScale = scale * 3;
+			GameObject g = SpawnText("Prefaps/GameEffect/WonCash", msg, pos, scale * 3);
 			yield return MoveObjectToPos(g, pos, scale, timeDelay, scaleOnly, isDestroy, timeDestroy);
 		}
 
 		public static IEnumerator ShowMessage(string msg, Vector3 pos, float time)
 		{
-			GameObject g = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefaps/GameEffect/RunningMessage"));
-			g.GetComponent<Text>().text = msg;
-			GameObject messageManager = GameObject.FindGameObjectWithTag("MessageManager");
-			if (messageManager != null)
-			{
-				g.transform.SetParent(messageManager.transform);
-			}
-			g.transform.position = pos;
-			g.transform.localScale = Vector3.one;
+			return ShowText("Prefaps/GameEffect/RunningMessage", msg, pos, time);
+		}
+
+		public static IEnumerator ShowChat(string msg, GameObject seat, float time)
+		{
+			RectTransform rect = seat.GetComponent<RectTransform>();
+			return ShowText("Prefaps/GameEffect/ChatBubble", msg, rect != null ? CenterPosOfRectTransform(rect) : seat.transform.position, time);
+		}
+
+		static IEnumerator ShowText(string prefab, string msg, Vector3 pos, float time)
+		{
+			GameObject g = SpawnText(prefab, msg, pos, Vector3.one);
 			yield return new WaitForSeconds(time);
 			if (g != null)
 			{
@@ -106,23 +101,19 @@ namespace Syrevia
 			}
 		}
 
-		public static IEnumerator ShowChat(string msg, GameObject seat, float time)
+		// A text prefab shown under the MessageManager at a world position.
+		static GameObject SpawnText(string prefab, string msg, Vector3 pos, Vector3 scale)
 		{
-			GameObject g = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefaps/GameEffect/ChatBubble"));
+			GameObject g = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(prefab));
 			g.GetComponent<Text>().text = msg;
 			GameObject messageManager = GameObject.FindGameObjectWithTag("MessageManager");
 			if (messageManager != null)
 			{
 				g.transform.SetParent(messageManager.transform);
 			}
-			RectTransform rect = seat.GetComponent<RectTransform>();
-			g.transform.position = rect != null ? CenterPosOfRectTransform(rect) : seat.transform.position;
-			g.transform.localScale = Vector3.one;
-			yield return new WaitForSeconds(time);
-			if (g != null)
-			{
-				UnityEngine.Object.Destroy(g);
-			}
+			g.transform.position = pos;
+			g.transform.localScale = scale;
+			return g;
 		}
 
 		public static IEnumerator CurrencyChange(Text txt, double from, double to, float time = 1f, bool isFormat = true)
