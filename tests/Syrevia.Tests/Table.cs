@@ -26,8 +26,12 @@ namespace Syrevia.Tests
     {
         public static SmartFoxServer Server { get { return World.Server; } }
 
-        public static void Start()
+        /// <summary>The game zone the test plays in: Seat, ServerUser and Push work in it.</summary>
+        public static string Zone;
+
+        public static void Start(string zone = Config.SFS_ZONE_TLMN)
         {
+            Zone = zone;
             Engine.Reset();
             ConnectionManager.Connection = null;
             UserFriends.CleanFriendList();
@@ -51,8 +55,8 @@ namespace Syrevia.Tests
             SmartFox first = null;
             foreach (string name in userNames)
             {
-                SmartFox sfs = Connect(name, Config.SFS_ZONE_TLMN);
-                Server.JoinRoom(Server.GetUser(Config.SFS_ZONE_TLMN, name), Server.GetRoom(Config.SFS_ZONE_TLMN, roomId));
+                SmartFox sfs = Connect(name, Zone);
+                Server.JoinRoom(Server.GetUser(Zone, name), Server.GetRoom(Zone, roomId));
                 sfs.ProcessEvents();
                 if (first == null) first = sfs;
             }
@@ -126,12 +130,27 @@ namespace Syrevia.Tests
             };
         }
 
+        /// <summary>The game server pushes a command to "an"; the frames run on.</summary>
+        public static void Push(string cmd, ISFSObject pars)
+        {
+            pars.PutBool("status", true);
+            Server.Send(cmd, pars, ServerUser("an"));
+            Engine.Run(0.1f);
+        }
+
+        public static SFSArray Arr(params ISFSObject[] items)
+        {
+            var a = new SFSArray();
+            foreach (ISFSObject o in items) a.AddSFSObject(o);
+            return a;
+        }
+
         public static List<ExtensionCall> Sent(string cmd)
         {
             return Server.Requests.FindAll(r => r.Command == cmd);
         }
 
-        public static User ServerUser(string name) { return Server.GetUser(Config.SFS_ZONE_TLMN, name); }
+        public static User ServerUser(string name) { return Server.GetUser(Zone, name); }
 
         public static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 

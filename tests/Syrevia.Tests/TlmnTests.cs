@@ -11,6 +11,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static Syrevia.Tests.Table;
 
 namespace Syrevia.Tests
 {
@@ -31,14 +32,6 @@ namespace Syrevia.Tests
             return Table.Play("an", Config.SFS_ZONE_TLMN, 1);
         }
 
-        // The game server pushes a command to "an".
-        static void Push(string cmd, ISFSObject pars)
-        {
-            pars.PutBool("status", true);
-            Table.Server.Send(cmd, pars, Table.ServerUser("an"));
-            Engine.Run(0.1f);
-        }
-
         static SFSObject P(string user, int noPlayer, bool isReady = true, bool boLuot = false)
         {
             int k = Array.IndexOf(Names, user);
@@ -56,13 +49,6 @@ namespace Syrevia.Tests
             p.PutBool("isConfirm", false);
             p.PutBool("boLuot", boLuot);
             return p;
-        }
-
-        static SFSArray Arr(params ISFSObject[] items)
-        {
-            var a = new SFSArray();
-            foreach (ISFSObject o in items) a.AddSFSObject(o);
-            return a;
         }
 
         static SFSObject State(GameState state, int noPlayer, int totalPlayer, int totalWaiter, params SFSObject[] players)
