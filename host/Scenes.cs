@@ -18,6 +18,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("Syrevia Games", Home);
             Engine.RegisterScene("Syrevia Lobby", Lobby);
             Engine.RegisterScene("TLMN Game", Tlmn);
+            Engine.RegisterScene("TaiXiu Admin", TaiXiuAdmin);
         }
 
         static void Login()
@@ -31,6 +32,7 @@ namespace Syrevia.Host
         {
             ModalPanel();
             Engine.Add<King7GamesController>(new GameObject("Home"));
+            MiniGames();
         }
 
         static void Lobby()

@@ -7,7 +7,6 @@ using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using Scripts.Network;
-using Scripts.Application;
 using UnityEngine;
 using UnityEngine.UI;
 

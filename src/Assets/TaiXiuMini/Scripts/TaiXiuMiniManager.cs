@@ -362,7 +362,7 @@ namespace Syrevia.TaiXiuMini
             batTaiXiu.transform.GetChild(3).gameObject.SetActive(true);
 
             currencyCode = pars.GetUtfString("currencyCode");
-            PlayerCash = sfs.MySelf.GetVariable("UserCash").GetDoubleValue();
+            PlayerCash = sfs.MySelf.GetVariable(currencyCode == "KMK" ? "UserCash" : "UserCash_S").GetDoubleValue();
 
             _gameBetList = pars.GetDoubleArray("betCashList").ToList();
 

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using Scripts.Network;
-using Scripts.UI;
 using Syrevia.Utility;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
@@ -186,7 +185,6 @@ namespace Syrevia.QuaySo
     public void GetConfig()
     {
       sfs = ConnectionManager.Connection;
-      sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
 
       ISFSObject pars = new SFSObject();
 
@@ -382,6 +380,7 @@ namespace Syrevia.QuaySo
       if (!pars.GetBool("status"))
       {
         ModalPanel.Instance().Show(pars.GetUtfString("message"));
+        ActiveButton(true);
         Hide();
         yield break;
       }

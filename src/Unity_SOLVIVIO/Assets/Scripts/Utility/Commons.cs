@@ -8,7 +8,7 @@ namespace Syrevia
 {
 	public static class Commons
 	{
-		public static IEnumerator MoveObjectToPos(GameObject obj, Vector3 pos, Vector3 scale, float timeDelay = 0.3f, bool scaleOnly = false, bool isDestroy = false, float timeDestroy = 0f)
+		public static IEnumerator MoveObjectToPos(this GameObject obj, Vector3 pos, Vector3 scale, float timeDelay = 0.3f, bool scaleOnly = false, bool isDestroy = false, float timeDestroy = 0f)
 		{
 			return Move(obj, pos, false, scale, timeDelay, true, isDestroy, timeDestroy);
 		}
@@ -80,7 +80,7 @@ namespace Syrevia
 			yield return MoveObjectToPos(g, pos, scale, timeDelay, scaleOnly, isDestroy, timeDestroy);
 		}
 
-		public static IEnumerator ShowMessage(string msg, Vector3 pos, float time)
+		public static IEnumerator ShowMessage(string msg, Vector3 pos = default(Vector3), float time = 3f)
 		{
 			return ShowText("Prefaps/GameEffect/RunningMessage", msg, pos, time);
 		}

@@ -8,6 +8,7 @@ public static class GameUserData
 	private const string USER_ID = "UserID";
 	private const string USER_TOKEN = "UserToken";
 	private const string GAME_SERVER_ID = "GameServerId";
+	private const string IS_AUTO_LOGIN = "IsAutoLogin";
 
 	public static string getUserName()
 	{
@@ -67,6 +68,11 @@ public static class GameUserData
 	public static void setGameServerId(string gameServerId)
 	{
 		PlayerPrefs.SetString(GAME_SERVER_ID, gameServerId);
+	}
+
+	public static void setIsAutoLogin(bool isAutoLogin)
+	{
+		PlayerPrefs.SetInt(IS_AUTO_LOGIN, isAutoLogin ? 1 : 0);
 	}
 
 	public static int GetInt(string key, int defaultValue)
