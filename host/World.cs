@@ -21,7 +21,8 @@ namespace Syrevia.Host
         // The zones Util.LoadTableGame knows that have code (Poker has none).
         public static readonly string[] GameZones =
         {
-            Config.SFS_ZONE_TLMN
+            Config.SFS_ZONE_TLMN,
+            Config.SFS_ZONE_SAM_LOC
         };
 
         public static void Start()
@@ -39,7 +40,7 @@ namespace Syrevia.Host
                     vars.PutUtfString("currencyCode", i == 3 ? "KMS" : "KMK");
                     vars.PutUtfString("password", i == 2 ? "123" : "");
                     vars.PutBool("DemLa", i != 3);
-                    Server.CreateRoom(zone, "Bàn " + i, 4, vars, i == 2 ? "123" : null);
+                    Server.CreateRoom(zone, "Bàn " + i, zone == Config.SFS_ZONE_SAM_LOC ? 5 : 4, vars, i == 2 ? "123" : null);
                 }
             }
             Server.ExtensionHandler = JoinTable;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using Scripts.Network;
 using Sfs2X;
@@ -155,6 +156,81 @@ namespace Syrevia.Tests
         public static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 
         public static GameObject Child(GameObject parent, string path) { return parent.transform.Find(path).gameObject; }
+
+        /// <summary>The text shown under the MessageManager (a chat bubble, a running message).</summary>
+        public static Transform Bubble(string text)
+        {
+            return GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == text);
+        }
+
+        /// <summary>Says a text in the table's chat; returns its bubble.</summary>
+        public static Transform Say(string text)
+        {
+            Engine.Click(GameObject.Find("btnChat").GetComponent<Button>());
+            ChatManager chat = Find<ChatManager>();
+            chat._txtChatContent.text = text;
+            Engine.Click(chat._btnSubmit);
+            Engine.Run(0.1f);
+            return Bubble(text);
+        }
+
+        /// <summary>Sẵn sàng, then its undoing: the button sends PLAYER_READY, the server's echo shows on it and the own avatar.</summary>
+        public static void ToggleReady(GameObject btnReady, BasePlayer self)
+        {
+            Reply("PLAYER_READY", call =>
+            {
+                SFSObject r = SFSObject.NewInstance();
+                r.PutUtfString("userName", call.Sender.Name);
+                r.PutBool("isReady", call.Params.GetBool("isReady"));
+                return r;
+            });
+            Image avatar = self.imgAvatar.transform.Find("Image").GetComponent<Image>();
+            foreach (bool ready in new[] { true, false })
+            {
+                Assert.Equal(ready ? "SẴN SÀNG" : "HỦY SẴN SÀNG", btnReady.GetComponentInChildren<Text>().text);
+                Assert.Equal(ready ? 0.5f : 1f, avatar.color.a);
+                Assert.True(Engine.Click(btnReady.GetComponent<Button>()));
+                Assert.False(btnReady.activeSelf);
+                Assert.Equal(ready, Sent("PLAYER_READY").Last().Params.GetBool("isReady"));
+                Engine.Run(0.1f);
+            }
+            Assert.Equal("SẴN SÀNG", btnReady.GetComponentInChildren<Text>().text);
+            Assert.Equal(0.5f, avatar.color.a);
+        }
+
+        /// <summary>The back button during a game: asks, and "Đúng vậy" registers the leave for the game's end.</summary>
+        public static void RegisterLeave()
+        {
+            ModalPanel modal = Find<ModalPanel>();
+            Engine.Click(GameObject.Find("btnBack").GetComponent<Button>());
+            Assert.Equal("Bạn đăng ký rời bàn khi hết ván?", modal.message.text);
+            Assert.Equal("Đúng vậy", modal.yesButtonText.text);
+            Assert.Equal("Để nghĩ lại", modal.noButtonText.text);
+            Engine.Click(modal.yesButton);
+            Engine.Run(0.1f);
+            Assert.Contains("Đăng ký rời bàn thành công", Messages());
+        }
+
+        /// <summary>The exp earned rises as "+50 exp"; the online gift shows its time and cash.</summary>
+        public static void ExpAndGift(OnlineGift onlineGift)
+        {
+            SFSObject exp = SFSObject.NewInstance();
+            exp.PutDouble("expEarn", 50);
+            exp.PutBool("isLevelUp", false);
+            Push("PLAYER_EARN_EXP", exp);
+            Engine.Run(1f);
+            Assert.Contains("+50 exp", Messages());
+
+            SFSObject gift = SFSObject.NewInstance();
+            SFSObject info = SFSObject.NewInstance();
+            info.PutFloat("timeRemain", 90f);
+            info.PutDouble("giftCash", 500);
+            gift.PutSFSObject("onlineGiftInfo", info);
+            Push("ONLINE_GIFT_START", gift);
+            Assert.True(onlineGift.gameObject.activeSelf);
+            Assert.Equal("01:30", onlineGift.txtTime.text);
+            Assert.Equal("500", onlineGift.txtCash.text);
+        }
 
         /// <summary>The running messages shown under the MessageManager.</summary>
         public static List<string> Messages()

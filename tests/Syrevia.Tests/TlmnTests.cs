@@ -32,7 +32,7 @@ namespace Syrevia.Tests
             return Table.Play("an", Config.SFS_ZONE_TLMN, 1);
         }
 
-        static SFSObject P(string user, int noPlayer, bool isReady = true, bool boLuot = false)
+        internal static SFSObject P(string user, int noPlayer, bool isReady = true, bool boLuot = false)
         {
             int k = Array.IndexOf(Names, user);
             SFSObject p = SFSObject.NewInstance();
@@ -51,7 +51,7 @@ namespace Syrevia.Tests
             return p;
         }
 
-        static SFSObject State(GameState state, int noPlayer, int totalPlayer, int totalWaiter, params SFSObject[] players)
+        internal static SFSObject State(GameState state, int noPlayer, int totalPlayer, int totalWaiter, params SFSObject[] players)
         {
             SFSObject s = SFSObject.NewInstance();
             s.PutDouble("gameCash", 1000);
@@ -68,7 +68,7 @@ namespace Syrevia.Tests
         }
 
         // GAME_START: "an" is noPlayer 1; the players are listed with their numbers.
-        static SFSObject Deal(int[] hand, int curNoPlayer, float timeRemain, params SFSObject[] players)
+        internal static SFSObject Deal(int[] hand, int curNoPlayer, float timeRemain, params SFSObject[] players)
         {
             SFSObject s = SFSObject.NewInstance();
             s.PutInt("noPlayer", 1);
@@ -80,7 +80,7 @@ namespace Syrevia.Tests
             return s;
         }
 
-        static SFSObject Thrown(int noPlayer, int[] cards, int curNoPlayer, float timeRemain = 30f)
+        internal static SFSObject Thrown(int noPlayer, int[] cards, int curNoPlayer, float timeRemain = 30f)
         {
             SFSObject s = SFSObject.NewInstance();
             s.PutInt("noPlayer", noPlayer);
@@ -90,7 +90,7 @@ namespace Syrevia.Tests
             return s;
         }
 
-        static SFSObject Skipped(int noPlayer, int curNoPlayer)
+        internal static SFSObject Skipped(int noPlayer, int curNoPlayer)
         {
             SFSObject s = SFSObject.NewInstance();
             s.PutInt("noPlayer", noPlayer);
@@ -233,31 +233,10 @@ namespace Syrevia.Tests
         public void Ready_SendsPlayerReadyAndShowsTheAnswerOnTheButtonAndTheSeats()
         {
             Open("binh");
-            Table.Reply("PLAYER_READY", call =>
-            {
-                SFSObject r = SFSObject.NewInstance();
-                r.PutUtfString("userName", call.Sender.Name);
-                r.PutBool("isReady", call.Params.GetBool("isReady"));
-                return r;
-            });
             Push("GAME_STATE", State(GameState.CHO_CHOI, 1, 2, 0, P("an", 1, false), P("binh", 2, true)));
             Engine.Run(1.1f);
-            Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
-            Assert.Equal(0.5f, Alpha(Gm._players[0]));
             Assert.Equal(1f, Alpha(Gm._players[1]));
-
-            Assert.True(Engine.Click(Btn(Gm._btnReady)));
-            Assert.True(Table.Sent("PLAYER_READY")[0].Params.GetBool("isReady"));
-            Assert.False(Gm._btnReady.activeSelf);
-            Engine.Run(0.1f);
-            Assert.Equal("HỦY SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
-            Assert.Equal(1f, Alpha(Gm._players[0]));
-
-            Engine.Click(Btn(Gm._btnReady));
-            Engine.Run(0.1f);
-            Assert.False(Table.Sent("PLAYER_READY")[1].Params.GetBool("isReady"));
-            Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
-            Assert.Equal(0.5f, Alpha(Gm._players[0]));
+            Table.ToggleReady(Gm._btnReady, Gm._players[0]);
 
             SFSObject other = SFSObject.NewInstance();
             other.PutUtfString("userName", "binh");
@@ -440,23 +419,7 @@ namespace Syrevia.Tests
             ClickCard(9);
             Engine.Run(1f);
             AssertHand(hand);  // the own cards no longer react
-
-            SFSObject exp = SFSObject.NewInstance();
-            exp.PutDouble("expEarn", 50);
-            exp.PutBool("isLevelUp", false);
-            Push("PLAYER_EARN_EXP", exp);
-            Engine.Run(1f);
-            Assert.Contains("+50 exp", Table.Messages());
-
-            SFSObject gift = SFSObject.NewInstance();
-            SFSObject info = SFSObject.NewInstance();
-            info.PutFloat("timeRemain", 90f);
-            info.PutDouble("giftCash", 500);
-            gift.PutSFSObject("onlineGiftInfo", info);
-            Push("ONLINE_GIFT_START", gift);
-            Assert.True(Gm.onlineGift.gameObject.activeSelf);
-            Assert.Equal("01:30", Gm.onlineGift.txtTime.text);
-            Assert.Equal("500", Gm.onlineGift.txtCash.text);
+            Table.ExpAndGift(Gm.onlineGift);
         }
 
         [Fact]
@@ -469,13 +432,7 @@ namespace Syrevia.Tests
             Player top = Gm._players[2];
             Assert.Equal("binh", top.UserName);
 
-            Engine.Click(Btn("btnChat"));
-            ChatManager chat = Table.Find<ChatManager>();
-            chat._txtChatContent.text = "Chào cả bàn";
-            Engine.Click(chat._btnSubmit);
-            Engine.Run(0.1f);
-            Transform bubble = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Chào cả bàn");
-            Assert.Equal(Gm._players[0].transform.position, bubble.position);
+            Assert.Equal(Gm._players[0].transform.position, Table.Say("Chào cả bàn").position);
 
             SFSObject icon = SFSObject.NewInstance();
             icon.PutBool("isIcon", true);
@@ -494,13 +451,7 @@ namespace Syrevia.Tests
             int[] hand = { 9, 14, 21, 25, 26, 30, 34, 38, 42, 46, 50, 54, 60 };
             DealThree(hand, 2);
 
-            Engine.Click(Btn("btnBack"));
-            Assert.Equal("Bạn đăng ký rời bàn khi hết ván?", Modal.message.text);
-            Assert.Equal("Đúng vậy", Modal.yesButtonText.text);
-            Assert.Equal("Để nghĩ lại", Modal.noButtonText.text);
-            Engine.Click(Modal.yesButton);
-            Engine.Run(0.1f);
-            Assert.Contains("Đăng ký rời bàn thành công", Table.Messages());
+            Table.RegisterLeave();
             Assert.Equal("TLMN Game", Engine.ActiveScene);
 
             SFSObject finish = SFSObject.NewInstance();

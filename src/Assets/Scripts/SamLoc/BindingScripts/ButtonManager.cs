@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Syrevia.Network;
-using Scripts.UI;
+using Syrevia.TLMN;
 using Scripts.Network;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;

@@ -12,6 +12,7 @@ using Sfs2X.Entities.Variables;
 using Sfs2X.Requests;
 using Scripts.Network;
 using Syrevia.Utility;
+using Syrevia.TLMN;
 using UnityEngine.Events;
 
 namespace Syrevia.SamLoc
@@ -130,7 +131,7 @@ namespace Syrevia.SamLoc
 				if (this._timeRemain == 0)
 				{
 					this._timeRemain = -1;
-					if (this._noPlayer == this._curNoPlayer)
+					if (this._noPlayer == this._curNoPlayer || this._gameState == GameState.CHO_BAO_SAM)
 					{
 						if (this._gameState == GameState.DANG_CHOI)
 						{
@@ -145,7 +146,7 @@ namespace Syrevia.SamLoc
 								this.PlayerAutoBoLuot();
 							}
 						}
-						else if (this._gameState == GameState.CHO_BAO_SAM)
+						else if (this._gameState == GameState.CHO_BAO_SAM && this._btnSam.activeSelf)
 						{
 							// Nguoi choi khong bao sam
 							this.PlayerAutoKhongSam();
@@ -292,7 +293,7 @@ namespace Syrevia.SamLoc
 			// Nguoi choi ngoai tru ban than roi khoi ban
 			if (user != this.sfs.MySelf)
 			{
-				for (int i=0; i<4; i++)
+				for (int i=0; i<this._players.Length; i++)
 				{
 					if (this._players[i].UserName == user.Name)
 					{
@@ -478,8 +479,8 @@ namespace Syrevia.SamLoc
 						c.inUser = true;
 						c.wasSelected = false;
 					}
-					this.MoveUserCardToPos(0);
 					this._players[0].CardInHand.Sort();
+					this.MoveUserCardToPos(0);
 					if (this._noPlayer == this._curNoPlayer)
 					{
 						this._btnDanhBai.SetActive(true);

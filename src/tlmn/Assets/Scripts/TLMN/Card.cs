@@ -41,8 +41,8 @@ namespace Syrevia.TLMN
                 return;
             }
             wasSelected = !wasSelected;
-            GameManager _gameManager = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
-            _gameManager.MoveUserCardToPos(0);
+            // Bàn Tiến lên hay bàn Sâm: GameManager của bàn xếp lại bài trên tay
+            GameObject.FindGameObjectWithTag("GameManager").SendMessage("MoveUserCardToPos", 0);
         }
 
         /// <summary>
