@@ -19,6 +19,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("Syrevia Lobby", Lobby);
             Engine.RegisterScene("TLMN Game", Tlmn);
             Engine.RegisterScene("TaiXiu Admin", TaiXiuAdmin);
+            Engine.RegisterScene("SamLoc Game", SamLoc);
         }
 
         static void Login()
