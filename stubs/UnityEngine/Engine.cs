@@ -40,6 +40,7 @@ namespace UnityEngine.StandIn
             _mouseDown = _pressQueued; _mouseUp = _releaseQueued;
             _pressQueued = _releaseQueued = false;
             if (_mouseDown) _mouseHeld = true;
+            if (_mouseUp) _mouseHeld = false;
 
             foreach (MonoBehaviour b in Live())
             {
@@ -62,7 +63,6 @@ namespace UnityEngine.StandIn
             Broadcast("LateUpdate");
             ResumeCoroutines(true);
             ProcessDestroyQueue();
-            if (_mouseUp) _mouseHeld = false;
         }
 
         /// <summary>Runs frames for the given seconds of game time.</summary>
@@ -78,9 +78,21 @@ namespace UnityEngine.StandIn
         /// <summary>Presses the left button at a position at the next frame, releases it at the frame after.</summary>
         public static void Click(Vector2 position)
         {
+            Press(position);
+            Release();
+        }
+
+        /// <summary>Presses the left button at a position at the next frame; it stays held until Release.</summary>
+        public static void Press(Vector2 position)
+        {
             _mouse = position;
             _pressQueued = true;
             Frame();
+        }
+
+        /// <summary>Releases the left button where the mouse is, at the next frame.</summary>
+        public static void Release()
+        {
             _releaseQueued = true;
             Frame();
         }

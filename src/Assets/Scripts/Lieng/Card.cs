@@ -228,7 +228,7 @@ namespace Syrevia.Lieng
 
         void Update()
         {
-            if (this._isFlip) return;
+            if (this._isFlip || cardNumber <= 0) return;
 
             if (Input.GetMouseButtonDown(0))
             {

@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Sfs2X;
 using Syrevia.Utility;
-using Syrevia.Script;
-using Syrevia.Script.Manager;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using UnityEngine.Events;
@@ -150,6 +148,7 @@ namespace Syrevia.Lieng
                     if (_noPlayer == _curNoPlayer)
                     {
                         betPanel.Hide();
+                        DisActiveButton();
                         PlayerAutoUpBai();
                     }
                 }
@@ -400,6 +399,14 @@ namespace Syrevia.Lieng
             {
                 _curNoPlayer = pars.GetInt("curNoPlayer");
                 _timeRemain = pars.GetFloat("timeRemain");
+                _btnLat3La.gameObject.SetActive(_players[0].cardsArray[0].cardNumber > 0 && _players[0].actionType != ActionType.UP_BO);
+                DisActiveFlipCardButton();
+                if (_noPlayer == _curNoPlayer)
+                {
+                    _btnTheo.gameObject.SetActive(true);
+                    _btnTo.gameObject.SetActive(_players[0].actionType == ActionType.CHUA_LAM_GI);
+                    _btnUpBo.gameObject.SetActive(true);
+                }
             } else if (_gameState == GameState.CHO_THEM_NGUOI)
             {
                 GameWaitPlayer();

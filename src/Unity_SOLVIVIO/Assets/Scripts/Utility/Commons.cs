@@ -85,7 +85,7 @@ namespace Syrevia
 			return ShowText("Prefaps/GameEffect/RunningMessage", msg, pos, time);
 		}
 
-		public static IEnumerator ShowChat(string msg, GameObject seat, float time)
+		public static IEnumerator ShowChat(string msg, GameObject seat, float time = 2f)
 		{
 			RectTransform rect = seat.GetComponent<RectTransform>();
 			return ShowText("Prefaps/GameEffect/ChatBubble", msg, rect != null ? CenterPosOfRectTransform(rect) : seat.transform.position, time);
@@ -149,6 +149,13 @@ namespace Syrevia
 				return (number / 1000).ToString("0.##", CultureInfo.InvariantCulture) + "K";
 			}
 			return number.ToString("0.##", CultureInfo.InvariantCulture);
+		}
+
+		// The chips beside a bet: the more times the table's stake, the higher the stack.
+		public static Sprite GetCoinSprite(double betMultiple)
+		{
+			int level = betMultiple < 2 ? 1 : betMultiple < 5 ? 2 : betMultiple < 10 ? 3 : betMultiple < 20 ? 4 : 5;
+			return Resources.Load<Sprite>("Sprites/Coins/chip" + level);
 		}
 
 		public static Vector3 CenterPosOfRectTransform(RectTransform rect)
