@@ -20,6 +20,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("TLMN Game", Tlmn);
             Engine.RegisterScene("TaiXiu Admin", TaiXiuAdmin);
             Engine.RegisterScene("SamLoc Game", SamLoc);
+            Engine.RegisterScene("Lieng Game", Lieng);
         }
 
         static void Login()

@@ -22,7 +22,8 @@ namespace Syrevia.Host
         public static readonly string[] GameZones =
         {
             Config.SFS_ZONE_TLMN,
-            Config.SFS_ZONE_SAM_LOC
+            Config.SFS_ZONE_SAM_LOC,
+            Config.SFS_ZONE_LIENG,
         };
 
         public static void Start()

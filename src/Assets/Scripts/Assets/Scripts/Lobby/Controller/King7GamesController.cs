@@ -12,7 +12,8 @@ namespace Syrevia.Game
         private static readonly string[] gameZones =
         {
             Config.SFS_ZONE_TLMN,
-            Config.SFS_ZONE_SAM_LOC
+            Config.SFS_ZONE_SAM_LOC,
+            Config.SFS_ZONE_LIENG,
         };
 
         protected override void Awake()
