@@ -18,6 +18,8 @@ namespace Syrevia.Host
             Engine.RegisterScene("Syrevia Games", Home);
             Engine.RegisterScene("Syrevia Lobby", Lobby);
             Engine.RegisterScene("TLMN Game", Tlmn);
+            Engine.RegisterScene("Syrevia ThongTin", ThongTin);
+            Engine.RegisterScene("Syrevia DoiThuong", DoiThuong);
         }
 
         static void Login()
@@ -31,6 +33,7 @@ namespace Syrevia.Host
         {
             ModalPanel();
             Engine.Add<King7GamesController>(new GameObject("Home"));
+            ProfileButtons();
         }
 
         static void Lobby()
@@ -144,10 +147,7 @@ namespace Syrevia.Host
             Btn(confirm, "Cancel", capture.ConfirmCancel_OnClick);
             capturePanel.SetActive(false);
 
-            var settingObj = new GameObject("SettingDialog") { tag = "SettingControl" };
-            Obj(settingObj, "Dialog", false);
-            Engine.Add<SettingDialog>(settingObj);
-
+            SettingControl();
             ModalPanel();
         }
 

@@ -66,6 +66,7 @@ namespace Syrevia.Host
             vars.PutDouble("Star", 2.5);
             SFSObject data = SFSObject.NewInstance();
             data.PutUtfString("token", "token-" + userId);
+            data.PutBool("appReviewFinished", true);
             Server.AddAccount(userName, "123456", vars, data);
             Web.AddUser(userId, userName, displayName, UserFriends.USER_STATE_OFFLINE, 500000, 20000);
         }

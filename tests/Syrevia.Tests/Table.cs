@@ -138,6 +138,30 @@ namespace Syrevia.Tests
             Engine.Run(0.1f);
         }
 
+        /// <summary>The game server's friend notices to "an": 1002 (a friend) plays, 1004 asks to be a friend and is accepted.</summary>
+        public static void FriendNotices()
+        {
+            SFSObject state = SFSObject.NewInstance();
+            state.PutUtfString("userId", "1002");
+            state.PutInt("state", UserFriends.USER_STATE_PLAYING);
+            Push("PLAYER_CHANGE_STATE", state);
+            SFSObject request = SFSObject.NewInstance();
+            request.PutUtfString("userId", "1004");
+            request.PutUtfString("username", "dung");
+            request.PutUtfString("displayName", "Dũng Phạm");
+            request.PutFloat("star", 1f);
+            request.PutUtfString("avatar", "3");
+            request.PutInt("state", UserFriends.USER_STATE_ONLINE);
+            Push("FRIEND_REQUEST_NOTIFY", request);
+            Assert.Equal(UserFriends.RELATION_TYPE_ACCEPT_AWAIT, UserFriends.IsFriend("1004"));
+            SFSObject relation = SFSObject.NewInstance();
+            relation.PutUtfString("userId", "1004");
+            relation.PutInt("action", UserFriends.USERFRIEND_ACTION_ACCEPT);
+            Push("USER_RELATIONSHIP_UPDATE", relation);
+            Assert.Equal(UserFriends.USER_STATE_PLAYING, UserFriends.USER_FRIENDS["1002"].state);
+            Assert.Equal(UserFriends.RELATION_TYPE_FRIEND, UserFriends.IsFriend("1004"));
+        }
+
         public static SFSArray Arr(params ISFSObject[] items)
         {
             var a = new SFSArray();

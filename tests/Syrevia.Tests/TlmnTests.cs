@@ -525,24 +525,8 @@ namespace Syrevia.Tests
             Table.Until(() => UserFriends.USER_FRIENDS.Count == 2);
             Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, 1, 1, 0, P("an", 1)));
 
-            SFSObject state = SFSObject.NewInstance();
-            state.PutUtfString("userId", "1002");
-            state.PutInt("state", UserFriends.USER_STATE_PLAYING);
-            Push("PLAYER_CHANGE_STATE", state);
-            SFSObject request = SFSObject.NewInstance();
-            request.PutUtfString("userId", "1004");
-            request.PutUtfString("username", "dung");
-            request.PutUtfString("displayName", "Dũng Phạm");
-            request.PutFloat("star", 1f);
-            request.PutUtfString("avatar", "3");
-            request.PutInt("state", UserFriends.USER_STATE_ONLINE);
-            Push("FRIEND_REQUEST_NOTIFY", request);
-            Assert.Equal(UserFriends.RELATION_TYPE_ACCEPT_AWAIT, UserFriends.IsFriend("1004"));
-            Push("USER_RELATIONSHIP_UPDATE", Relation("1004", UserFriends.USERFRIEND_ACTION_ACCEPT));
+            FriendNotices();
             Push("USER_RELATIONSHIP_UPDATE", Relation("1003", UserFriends.USERFRIEND_ACTION_DELETE));
-
-            Assert.Equal(UserFriends.USER_STATE_PLAYING, UserFriends.USER_FRIENDS["1002"].state);
-            Assert.Equal(UserFriends.RELATION_TYPE_FRIEND, UserFriends.IsFriend("1004"));
             Assert.Equal(UserFriends.RELATION_TYPE_NOT_FRIEND, UserFriends.IsFriend("1003"));
         }
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Networking;
 using Sfs2X;
 using Sfs2X.Core;
 using Sfs2X.Entities;
@@ -153,8 +152,8 @@ namespace Syrevia.Game
                 InvitationJoinRoom();
             }else
             {
-                userMobile = pars.GetUtfString("Mobile");
-                userEmail = pars.GetUtfString("Email");
+                userMobile = pars.GetUtfString("mobile");
+                userEmail = pars.GetUtfString("email");
             }            
         }
 

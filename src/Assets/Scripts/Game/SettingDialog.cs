@@ -17,6 +17,11 @@ namespace Syrevia
             get { return PlayerPrefs.GetInt(SOUND_KEY, 1) == 1; }
         }
 
+        public static SettingDialog Instance()
+        {
+            return FindObjectOfType<SettingDialog>();
+        }
+
         void Start()
         {
             tglSound.isOn = IsSoundOn;

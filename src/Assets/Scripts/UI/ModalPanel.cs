@@ -85,6 +85,11 @@ namespace Syrevia
             noButton.gameObject.SetActive(!string.IsNullOrEmpty(noText));
         }
 
+        public void Show(string msg, string titleText, bool isClickOutsideClose, string yesText, UnityAction yesEvent)
+        {
+            Show(msg, titleText, isClickOutsideClose, yesText, null, yesEvent);
+        }
+
         public void ClosePanel()
         {
             modalPanelObject.SetActive(false);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -149,6 +150,11 @@ namespace Syrevia
 				return (number / 1000).ToString("0.##", CultureInfo.InvariantCulture) + "K";
 			}
 			return number.ToString("0.##", CultureInfo.InvariantCulture);
+		}
+
+		public static bool IsEmail(string email)
+		{
+			return Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 		}
 
 		public static Vector3 CenterPosOfRectTransform(RectTransform rect)

@@ -5,9 +5,13 @@ public static class GameUserData
 	private const string USER_NAME = "UserName";
 	private const string PASSWORD = "Password";
 	private const string LOGIN_TYPE = "LoginType";
+	private const string SOCIAL_NAME = "SocialName";
 	private const string USER_ID = "UserID";
 	private const string USER_TOKEN = "UserToken";
 	private const string GAME_SERVER_ID = "GameServerId";
+	private const string ENTER_GAME = "EnterGame";
+	private const string APP_REVIEW_FINISHED = "AppReviewFinished";
+	private const string BLOCK_INVITE = "BlockInvite";
 
 	public static string getUserName()
 	{
@@ -39,6 +43,11 @@ public static class GameUserData
 		PlayerPrefs.SetString(LOGIN_TYPE, loginType);
 	}
 
+	public static string getSocialName()
+	{
+		return PlayerPrefs.GetString(SOCIAL_NAME, string.Empty);
+	}
+
 	public static string getUserID()
 	{
 		return PlayerPrefs.GetString(USER_ID, string.Empty);
@@ -67,6 +76,26 @@ public static class GameUserData
 	public static void setGameServerId(string gameServerId)
 	{
 		PlayerPrefs.SetString(GAME_SERVER_ID, gameServerId);
+	}
+
+	public static void setEnterGame(string gameName)
+	{
+		PlayerPrefs.SetString(ENTER_GAME, gameName);
+	}
+
+	public static bool IsAppReviewFinished()
+	{
+		return PlayerPrefs.GetInt(APP_REVIEW_FINISHED, 0) == 1;
+	}
+
+	public static void setAppReviewFinished(bool finished)
+	{
+		PlayerPrefs.SetInt(APP_REVIEW_FINISHED, finished ? 1 : 0);
+	}
+
+	public static bool IsBlockInvite()
+	{
+		return PlayerPrefs.GetInt(BLOCK_INVITE, 0) == 1;
 	}
 
 	public static int GetInt(string key, int defaultValue)

@@ -32,6 +32,7 @@ namespace Syrevia.Game
             {
                 GameUserData.setUserToken(data.GetUtfString(Vars.USER_TOKEN));
             }
+            GameUserData.setAppReviewFinished(data != null && data.ContainsKey("appReviewFinished") && data.GetBool("appReviewFinished"));
             UserFriends.GetFriends();
             StartCoroutine(UserFriends.ChangeState(UserFriends.USER_STATE_ONLINE, GameUserData.getGameServerId()));
             base.OnLogin(evt);

@@ -491,6 +491,7 @@ namespace Syrevia.Game
         {
             modalPanel.Show("Tạo mật khẩu giao dịch thành công");
             hasTradePass = true;
+            btnTradePass.GetComponentInChildren<Text>().text = "Đổi MK giao dịch";
             PassHide();
         }
 
