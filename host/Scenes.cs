@@ -21,6 +21,8 @@ namespace Syrevia.Host
             Engine.RegisterScene("TaiXiu Admin", TaiXiuAdmin);
             Engine.RegisterScene("SamLoc Game", SamLoc);
             Engine.RegisterScene("Lieng Game", Lieng);
+            Engine.RegisterScene("Syrevia ThongTin", ThongTin);
+            Engine.RegisterScene("Syrevia DoiThuong", DoiThuong);
         }
 
         static void Login()
@@ -35,6 +37,7 @@ namespace Syrevia.Host
             ModalPanel();
             Engine.Add<King7GamesController>(new GameObject("Home"));
             MiniGames();
+            ProfileButtons();
         }
 
         static void Lobby()
@@ -148,10 +151,7 @@ namespace Syrevia.Host
             Btn(confirm, "Cancel", capture.ConfirmCancel_OnClick);
             capturePanel.SetActive(false);
 
-            var settingObj = new GameObject("SettingDialog") { tag = "SettingControl" };
-            Obj(settingObj, "Dialog", false);
-            Engine.Add<SettingDialog>(settingObj);
-
+            SettingControl();
             ModalPanel();
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -156,6 +157,11 @@ namespace Syrevia
 		{
 			int level = betMultiple < 2 ? 1 : betMultiple < 5 ? 2 : betMultiple < 10 ? 3 : betMultiple < 20 ? 4 : 5;
 			return Resources.Load<Sprite>("Sprites/Coins/chip" + level);
+		}
+
+		public static bool IsEmail(string email)
+		{
+			return Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 		}
 
 		public static Vector3 CenterPosOfRectTransform(RectTransform rect)
