@@ -30,7 +30,7 @@ namespace Syrevia.Host
         static void Home()
         {
             ModalPanel();
-            Engine.Add<King7GamesController>(new GameObject("Home"));
+            Engine.Add<King7GamesController>(new GameObject("Home"), Popups);
         }
 
         static void Lobby()
@@ -38,6 +38,7 @@ namespace Syrevia.Host
             ModalPanel();
             King7LobbyController lobby = Engine.Add<King7LobbyController>(new GameObject("Lobby"));
             Btn(lobby.gameObject, "btnBack", lobby.Back_OnClick);
+            Leaderboard(lobby.gameObject);
         }
 
         // ---- helpers ----

@@ -53,7 +53,7 @@ namespace Syrevia.Host
             AddPlayer("dung", "1004", "Dũng Phạm");
         }
 
-        public static void AddPlayer(string userName, string userId, string displayName)
+        public static void AddPlayer(string userName, string userId, string displayName, ISFSObject loginData = null)
         {
             SFSObject vars = SFSObject.NewInstance();
             vars.PutUtfString("UserID", userId);
@@ -64,7 +64,7 @@ namespace Syrevia.Host
             vars.PutInt("Sex", 1);
             vars.PutInt("UserVipID", 1);
             vars.PutDouble("Star", 2.5);
-            SFSObject data = SFSObject.NewInstance();
+            ISFSObject data = loginData ?? SFSObject.NewInstance();
             data.PutUtfString("token", "token-" + userId);
             Server.AddAccount(userName, "123456", vars, data);
             Web.AddUser(userId, userName, displayName, UserFriends.USER_STATE_OFFLINE, 500000, 20000);

@@ -51,6 +51,16 @@ namespace UnityEngine
         public static void Quit() { }
     }
 
+    public static class JsonUtility
+    {
+        public static T FromJson<T>(string json) { return System.Text.Json.JsonSerializer.Deserialize<T>(json, new System.Text.Json.JsonSerializerOptions { IncludeFields = true }); }
+    }
+
+    public static class GUIUtility
+    {
+        public static string systemCopyBuffer { get; set; }
+    }
+
     public static class Screen
     {
         public static int width { get; set; } = 1280;

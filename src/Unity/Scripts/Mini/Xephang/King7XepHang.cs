@@ -81,9 +81,9 @@ namespace Syrevia.Game
 
         void Awake()
         {
-            if (Syrevia.Scripts.Network.ConnectionManager.IsInitialized)
+            if (Scripts.Network.ConnectionManager.IsInitialized)
             {
-                sfs = Syrevia.Scripts.Network.ConnectionManager.Connection;
+                sfs = Scripts.Network.ConnectionManager.Connection;
             }
             else
             {
@@ -91,6 +91,7 @@ namespace Syrevia.Game
                 return;
             }
             sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, OnResponse);
+            Scripts.Network.ConnectionManager.SendRequest("GET_GAME_TYPES", SFSObject.NewInstance());
         }
 
         void Start()
@@ -135,7 +136,7 @@ namespace Syrevia.Game
                 if (pms.GetBool("status"))
                 {
                     sfs.RemoveAllEventListeners();
-                    Syrevia.Scripts.Network.ConnectionManager.Connection = sfs;
+                    Scripts.Network.ConnectionManager.Connection = sfs;
                     Syrevia.Utility.Util.LoadTableGame(sfs.CurrentZone);
                 }
             }
@@ -570,7 +571,7 @@ namespace Syrevia.Game
                 ISFSObject parameters = Sfs2X.Entities.Data.SFSObject.NewInstance();
                 parameters.PutUtfString("type", type);
                 parameters.PutUtfString("game_type", currentZoneName);
-                Syrevia.Scripts.Network.ConnectionManager.SendRequest("GET_LEADER_BOARD", parameters);
+                Scripts.Network.ConnectionManager.SendRequest("GET_LEADER_BOARD", parameters);
                 Waiting.Start();
             }
         }

@@ -8,6 +8,11 @@ public static class GameUserData
 	private const string USER_ID = "UserID";
 	private const string USER_TOKEN = "UserToken";
 	private const string GAME_SERVER_ID = "GameServerId";
+	private const string BONUS_LOGIN_COUNT = "BonusLoginCount";
+
+	/// <summary>The feature flags (bool) and the Facebook texts (string) the server sends with the login.</summary>
+	public static readonly string[] LOGIN_FLAGS = { "AppReviewFinished", "FBInviteEnable", "FBShareEnable", "FBLikeEnable", "MenuFreeGiftEnable" };
+	public static readonly string[] LOGIN_TEXTS = { "FBShareLink", "FBInviteMessage", "FBIcon", "FBInviteTitle" };
 
 	public static string getUserName()
 	{
@@ -72,5 +77,60 @@ public static class GameUserData
 	public static int GetInt(string key, int defaultValue)
 	{
 		return PlayerPrefs.GetInt(key, defaultValue);
+	}
+
+	public static bool IsAppReviewFinished()
+	{
+		return PlayerPrefs.GetInt("AppReviewFinished", 0) == 1;
+	}
+
+	public static bool IsFBInviteEnable()
+	{
+		return PlayerPrefs.GetInt("FBInviteEnable", 0) == 1;
+	}
+
+	public static bool IsFBShareEnable()
+	{
+		return PlayerPrefs.GetInt("FBShareEnable", 0) == 1;
+	}
+
+	public static bool IsFBLikeEnable()
+	{
+		return PlayerPrefs.GetInt("FBLikeEnable", 0) == 1;
+	}
+
+	public static bool IsMenuFreeGiftEnable()
+	{
+		return PlayerPrefs.GetInt("MenuFreeGiftEnable", 0) == 1;
+	}
+
+	public static string GetFBShareLink()
+	{
+		return PlayerPrefs.GetString("FBShareLink", string.Empty);
+	}
+
+	public static string GetFBInviteMessage()
+	{
+		return PlayerPrefs.GetString("FBInviteMessage", string.Empty);
+	}
+
+	public static string GetFBIcon()
+	{
+		return PlayerPrefs.GetString("FBIcon", string.Empty);
+	}
+
+	public static string GetFBInviteTitle()
+	{
+		return PlayerPrefs.GetString("FBInviteTitle", string.Empty);
+	}
+
+	public static int GetBonusLoginCount()
+	{
+		return PlayerPrefs.GetInt(BONUS_LOGIN_COUNT, 0);
+	}
+
+	public static void SetLoginDailyCount(int count)
+	{
+		PlayerPrefs.SetInt(BONUS_LOGIN_COUNT, count);
 	}
 }

@@ -1,5 +1,9 @@
+using System;
 using UnityEngine;
+using Sfs2X.Core;
+using Sfs2X.Entities.Data;
 using Syrevia.Utility;
+using Scripts.Network;
 
 namespace Syrevia.Game
 {
@@ -7,6 +11,8 @@ namespace Syrevia.Game
     public class King7GamesController : King7ZoneController
     {
         public GameObject gameList;
+        public King7HopThu hopThu;
+        private int countEmailUnread;
 
         // The zones Util.LoadTableGame knows that have code.
         private static readonly string[] gameZones =
@@ -32,6 +38,32 @@ namespace Syrevia.Game
                 g.transform.SetParent(gameList.transform);
                 g.transform.localScale = Vector3.one;
             }
+            sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
+            hopThu.updateEmailCount = GetEmailCount;
+            GetEmailCount();
+        }
+
+        // The mailbox opens on the inbox while a mail is unread (status 0); it asks for a new count after each change.
+        private void GetEmailCount()
+        {
+            ISFSObject pm = SFSObject.NewInstance();
+            pm.PutUtfString("emailAction", "list");
+            pm.PutInt("emailListType", 1);
+            ConnectionManager.SendRequest("GET_EMAIL_LIST", pm);
+        }
+
+        private void ResponseReceived(BaseEvent evt)
+        {
+            ISFSObject pars = (SFSObject)evt.Params["params"];
+            if ((string)evt.Params["cmd"] == "GET_EMAIL_LIST" && pars.GetBool("status"))
+            {
+                countEmailUnread = Array.FindAll(pars.GetIntArray("arrEmailStatus"), status => status == 0).Length;
+            }
+        }
+
+        public void HopThu_OnClick()
+        {
+            hopThu.Show(countEmailUnread);
         }
     }
 }

@@ -1,3 +1,4 @@
+using UnityEngine;
 using UnityEngine.UI;
 using Sfs2X.Core;
 using Sfs2X.Entities.Data;
@@ -31,6 +32,12 @@ namespace Syrevia.Game
             if (data != null && data.ContainsKey(Vars.USER_TOKEN))
             {
                 GameUserData.setUserToken(data.GetUtfString(Vars.USER_TOKEN));
+            }
+            if (data != null)
+            {
+                foreach (string flag in GameUserData.LOGIN_FLAGS) PlayerPrefs.SetInt(flag, data.GetBool(flag) ? 1 : 0);
+                foreach (string text in GameUserData.LOGIN_TEXTS) PlayerPrefs.SetString(text, data.GetUtfString(text));
+                GameUserData.SetLoginDailyCount(data.GetInt("BonusLoginCount"));
             }
             UserFriends.GetFriends();
             StartCoroutine(UserFriends.ChangeState(UserFriends.USER_STATE_ONLINE, GameUserData.getGameServerId()));
