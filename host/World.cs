@@ -21,7 +21,8 @@ namespace Syrevia.Host
         // The zones Util.LoadTableGame knows that have code (Poker has none).
         public static readonly string[] GameZones =
         {
-            Config.SFS_ZONE_TLMN
+            Config.SFS_ZONE_TLMN,
+            Config.SFS_ZONE_CO_UP
         };
 
         public static void Start()
@@ -39,6 +40,7 @@ namespace Syrevia.Host
                     vars.PutUtfString("currencyCode", i == 3 ? "KMS" : "KMK");
                     vars.PutUtfString("password", i == 2 ? "123" : "");
                     vars.PutBool("DemLa", i != 3);
+                    vars.PutBool("Nhanh", i != 3);
                     Server.CreateRoom(zone, "Bàn " + i, 4, vars, i == 2 ? "123" : null);
                 }
             }

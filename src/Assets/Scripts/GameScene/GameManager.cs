@@ -8,7 +8,6 @@ using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using Sfs2X.Util;
 using Sfs2X.Entities;
-using Assets.Scripts.Common;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System.Linq;
@@ -314,13 +313,13 @@ namespace Syrevia.CoUp
 					OnlineGiftStart(pars);
 					break;
 				case "PLAYER_CHANGE_STATE":
-                    Syrevia.Scripts.GamePlay.UserFriends.UpdateFriendState(pars.GetUtfString("userId"), pars.GetInt("state"));
+                    UserFriends.UpdateFriendState(pars.GetUtfString("userId"), pars.GetInt("state"));
 					break;
 				case "FRIEND_REQUEST_NOTIFY":
-                    Syrevia.Scripts.GamePlay.UserFriends.AddFriendRequest(pars.GetUtfString("userId"), pars.GetUtfString("username"), pars.GetUtfString("displayName"), pars.GetFloat("star"), pars.GetUtfString("avatar"), pars.GetInt("state"));
+                    UserFriends.AddFriendRequest(pars.GetUtfString("userId"), pars.GetUtfString("username"), pars.GetUtfString("displayName"), pars.GetFloat("star"), pars.GetUtfString("avatar"), pars.GetInt("state"));
 					break;
 				case "USER_RELATIONSHIP_UPDATE":
-                    Syrevia.Scripts.GamePlay.UserFriends.ChangeUserRelation(pars.GetUtfString("userId"), pars.GetInt("action"));
+                    UserFriends.ChangeUserRelation(pars.GetUtfString("userId"), pars.GetInt("action"));
 					break;
 			}
 			yield return null;
@@ -348,7 +347,7 @@ namespace Syrevia.CoUp
 			_timeWaiting = pars.GetFloat("timeWaiting");
 			_gameState = (GameState)pars.GetInt("gameState");
 
-            Syrevia.Scripts.GamePlay.ChatManager chatManager = GameObject.FindGameObjectWithTag("ChatManager").GetComponent<Syrevia.Scripts.GamePlay.ChatManager>();
+            ChatManager chatManager = GameObject.FindGameObjectWithTag("ChatManager").GetComponent<ChatManager>();
             chatManager.SetQuickChatList(pars.GetUtfStringArray("quickChatList").ToList());
 
 			QuickSMS.number = pars.GetUtfString("smsNumber");
@@ -909,7 +908,7 @@ namespace Syrevia.CoUp
 			{
 				if (BanCo.playPhe == ePhe.KHONG_CO) //xem trận đấu
 				{
-					StartCoroutine(Commons.TextFallDown((phe == ePhe.DO ? "ĐỎ" : "ĐEN") + "THẮNG", Commons.CenterPosOfRectTransform(_board.GetComponent<RectTransform>()), new Vector3(3f, 3f), 1f));
+					StartCoroutine(Commons.TextFallDown((phe == ePhe.DO ? "ĐỎ" : "ĐEN") + " THẮNG", Commons.CenterPosOfRectTransform(_board.GetComponent<RectTransform>()), new Vector3(3f, 3f), 1f));
 				}
 				else
 				{

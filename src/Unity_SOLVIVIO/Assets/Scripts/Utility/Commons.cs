@@ -74,9 +74,15 @@ namespace Syrevia
 			}
 		}
 
-		public static IEnumerator TextFallDown(string msg, Vector3 pos, Vector3 scale, float timeDelay, bool scaleOnly, bool isDestroy, float timeDestroy = 0f)
+		public static IEnumerator TextFallDown(string msg, Vector3 pos, Vector3 scale, float timeDelay, bool scaleOnly = true, bool isDestroy = true, float timeDestroy = 0f)
 		{
 			GameObject g = SpawnText("Prefaps/GameEffect/WonCash", msg, pos, scale * 3);
+			yield return MoveObjectToPos(g, pos, scale, timeDelay, scaleOnly, isDestroy, timeDestroy);
+		}
+
+		public static IEnumerator TextPopUp(string msg, Vector3 pos, Vector3 scale, float timeDelay, bool scaleOnly = true, bool isDestroy = true, float timeDestroy = 1f)
+		{
+			GameObject g = SpawnText("Prefaps/GameEffect/WonCash", msg, pos, Vector3.zero);
 			yield return MoveObjectToPos(g, pos, scale, timeDelay, scaleOnly, isDestroy, timeDestroy);
 		}
 

@@ -1,0 +1,485 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Sfs2X;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using Syrevia.CoUp;
+using Syrevia.Utility;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using static Syrevia.Tests.Table;
+
+namespace Syrevia.Tests
+{
+    // Cờ úp: the "CoUp Game" table, reached from the start as a user does; the test plays the game server.
+    // The builders of the replies serve the Cờ tướng tests too (the same keys).
+    public class CoUpTests
+    {
+        static GameManager Gm { get { return Find<GameManager>(); } }
+
+        // "binh" sits at table 1 first (unless alone), then "an" logs in and joins it through the screens.
+        internal static SmartFox Open(string zone, bool alone = false)
+        {
+            Table.Start(zone);
+            if (!alone) Table.Seat(1, "binh");
+            return Table.Play("an", zone, 1);
+        }
+
+        internal static SFSObject P(string user, ePhe phe, bool isReady = false)
+        {
+            SFSObject p = SFSObject.NewInstance();
+            p.PutInt("phe", (int)phe);
+            p.PutUtfString("userID", user == "an" ? "1001" : "1002");
+            p.PutUtfString("userName", user);
+            p.PutUtfString("displayName", user == "an" ? "An Nguyễn" : "Bình Trần");
+            p.PutDouble("userCash", 500000);
+            p.PutUtfString("userAvatar", "1");
+            p.PutInt("sex", 1);
+            p.PutInt("vipID", 1);
+            p.PutDouble("star", 2.5);
+            p.PutBool("isReady", isReady);
+            return p;
+        }
+
+        // A table of "an" (phe) and "binh" (the other side); while playing, the pieces and the captured ones are listed.
+        internal static SFSObject State(GameState state, ePhe phe, ePhe curPhe, SFSObject[] banCo = null, params SFSObject[] quanBiAn)
+        {
+            SFSObject s = SFSObject.NewInstance();
+            s.PutDouble("gameCash", 1000);
+            s.PutFloat("timeWaiting", 20f);
+            s.PutInt("gameState", (int)state);
+            s.PutUtfStringArray("quickChatList", new[] { "Đi nhanh lên" });
+            s.PutUtfString("smsNumber", "8785");
+            s.PutUtfString("smsContent", "NAP an");
+            s.PutInt("phe", (int)phe);
+            s.PutInt("curPhe", (int)curPhe);
+            s.PutSFSArray("playerInGame", Arr(P("an", phe == ePhe.DEN ? ePhe.DEN : ePhe.DO), P("binh", phe == ePhe.DEN ? ePhe.DO : ePhe.DEN)));
+            Timers(s, 30f);
+            s.PutSFSArray("banCo", Arr(banCo ?? new SFSObject[0]));
+            s.PutSFSArray("quanBiAnList", Arr(quanBiAn));
+            return s;
+        }
+
+        static void Timers(SFSObject s, float timeRemain)
+        {
+            s.PutFloat("timeRemainDo", 600f);
+            s.PutFloat("timeRemainDen", 540f);
+            s.PutFloat("timeRemain", timeRemain);
+        }
+
+        // A piece in the server's coordinates (red at rows 0..4).
+        internal static SFSObject Q(ePhe phe, eQuanCo quanCo, int thuTu, int cot, int hang, bool isUp = false)
+        {
+            SFSObject q = SFSObject.NewInstance();
+            q.PutInt("phe", (int)phe);
+            q.PutInt("quanCo", (int)quanCo);
+            q.PutInt("thuTu", thuTu);
+            q.PutInt("cot", cot);
+            q.PutInt("hang", hang);
+            q.PutBool("isUp", isUp);
+            return q;
+        }
+
+        static readonly (eQuanCo ten, int cot, int hang)[] Starts =
+        {
+            (eQuanCo.SY, 3, 0), (eQuanCo.SY, 5, 0), (eQuanCo.TINH, 2, 0), (eQuanCo.TINH, 6, 0), (eQuanCo.XE, 0, 0), (eQuanCo.XE, 8, 0),
+            (eQuanCo.PHAO, 1, 2), (eQuanCo.PHAO, 7, 2), (eQuanCo.MA, 1, 0), (eQuanCo.MA, 7, 0),
+            (eQuanCo.TOT, 0, 3), (eQuanCo.TOT, 2, 3), (eQuanCo.TOT, 4, 3), (eQuanCo.TOT, 6, 3), (eQuanCo.TOT, 8, 3)
+        };
+
+        // The starting position; thuTu counts within each kind (Cờ tướng) or over the 15 pieces (Cờ úp).
+        internal static SFSObject[] Layout(bool perKind)
+        {
+            var list = new List<SFSObject>();
+            foreach (ePhe phe in new[] { ePhe.DO, ePhe.DEN })
+            {
+                list.Add(Q(phe, eQuanCo.TUONG, 0, 4, phe == ePhe.DO ? 0 : 9));
+                for (int i = 0; i < Starts.Length; i++)
+                {
+                    int thuTu = perKind ? i - Array.FindIndex(Starts, s => s.ten == Starts[i].ten) : i;
+                    list.Add(Q(phe, Starts[i].ten, thuTu, Starts[i].cot, phe == ePhe.DO ? Starts[i].hang : 9 - Starts[i].hang));
+                }
+            }
+            return list.ToArray();
+        }
+
+        internal static SFSObject Begin(ePhe phe, ePhe curPhe, float timeRemain, bool perKind)
+        {
+            SFSObject s = SFSObject.NewInstance();
+            s.PutInt("phe", (int)phe);
+            s.PutInt("curPhe", (int)curPhe);
+            Timers(s, timeRemain);
+            s.PutSFSArray("banCo", Arr(Layout(perKind)));
+            return s;
+        }
+
+        internal static SFSObject Move(ePhe phe, eQuanCo quanCo, int thuTu, int toCot, int toHang)
+        {
+            SFSObject m = SFSObject.NewInstance();
+            m.PutInt("phe", (int)phe);
+            m.PutInt("quanCo", (int)quanCo);
+            m.PutInt("thuTu", thuTu);
+            m.PutInt("toCot", toCot);
+            m.PutInt("toHang", toHang);
+            Timers(m, 30f);
+            return m;
+        }
+
+        internal static SFSObject Finish(ePhe phe, params (ePhe phe, double affect)[] users)
+        {
+            SFSObject f = SFSObject.NewInstance();
+            f.PutInt("phe", (int)phe);
+            f.PutSFSArray("userAffect", Arr(users.Select(u =>
+            {
+                SFSObject a = SFSObject.NewInstance();
+                a.PutInt("phe", (int)u.phe);
+                a.PutDouble("userCash", 500000 + u.affect);
+                a.PutDouble("userCashAffect", u.affect);
+                return a;
+            }).ToArray()));
+            return f;
+        }
+
+        internal static string Sprite(QuanCo q) { return q.imgQuanCo.sprite.name; }
+        internal static List<string> Captured(Player p) { Engine.Frame(); return p.quanAnHolder.Cast<Transform>().Select(t => t.GetComponent<Image>().sprite.name).ToList(); }
+        internal static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
+        internal static string Text(GameObject g) { return g.GetComponentInChildren<Text>().text; }
+        internal static ModalPanel Modal { get { return Find<ModalPanel>(); } }
+
+        // Clicks a piece; the squares shown as its moves.
+        internal static List<string> Hints(QuanCo q, GameObject boardCanMove)
+        {
+            Engine.Click(q.GetComponent<Button>());
+            return boardCanMove.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).OrderBy(n => n).ToList();
+        }
+
+        [Fact]
+        public void OpenTable_LoadsFaceDownAndTurnedPiecesAndTheCapturedOnes_AlsoAfterAReconnect()
+        {
+            Open(Config.SFS_ZONE_CO_UP);
+            Assert.Equal("CoUp Game", Engine.ActiveScene);
+            Assert.Equal(1, Sent("PLAYER_ENTER_ROOM").Single().Room.Id);
+
+            // "an" plays black, so the board is turned: the server's (c, h) is (8 - c, 9 - h) here. Red to move.
+            SFSObject state = State(GameState.DANG_CHOI, ePhe.DEN, ePhe.DO,
+                new[] { Q(ePhe.DO, eQuanCo.TUONG, 0, 4, 0), Q(ePhe.DEN, eQuanCo.TUONG, 0, 4, 9), Q(ePhe.DEN, eQuanCo.XE, 4, 0, 9, true), Q(ePhe.DO, eQuanCo.PHAO, 8, 4, 4) },
+                Q(ePhe.DO, eQuanCo.MA, 0, 0, 0, true), Q(ePhe.DEN, eQuanCo.XE, 0, 0, 0, true), Q(ePhe.DEN, eQuanCo.TOT, 0, 0, 0));
+            Push("GAME_STATE", state);
+            Engine.Run(1f);
+
+            Player[] seats = Gm._players;
+            Assert.Equal(string.Format("Cờ úp - B1 - Nhanh - cược {0:N0}", 1000), Gm._txtTableName.text);
+            Assert.Equal(new[] { "An Nguyễn", "Bình Trần" }, seats.Select(p => p.DisplayName));
+            Assert.Equal(BanCo.PheDen.qTuong, BanCo.ViTri[4, 0].QuanCo);
+            Assert.Equal(new Vector3(0f, -270f), BanCo.PheDen.qTuong.transform.localPosition);
+            Assert.Equal("co_up", Sprite(BanCo.ViTri[8, 0].QuanCo));
+            QuanCo turned = BanCo.ViTri[4, 5].QuanCo;  // the red piece that started as a horse has turned into a cannon
+            Assert.True(turned is Phao && turned == BanCo.PheDo.qCo[8] && !turned.IsUp);
+            Assert.Equal("do_phao", Sprite(turned));
+            Assert.Equal(new[] { "do_ma" }, Captured(seats[0]));  // mine face down: I see what it was
+            Assert.Equal(new[] { "co_up", "den_tot" }, Captured(seats[1]));
+            Assert.True(seats[1].turnActive.activeSelf && !seats[0].turnActive.activeSelf);
+            Assert.Equal("09:59", seats[1].txtTimePlay.text);  // red's clock runs
+            Assert.Equal("09:00", seats[0].txtTimePlay.text);
+            Assert.True(Gm._btnXinHoa.gameObject.activeSelf && Gm._btnXinThua.gameObject.activeSelf);
+
+            Table.Server.Reconnect(ServerUser("an"));
+            Engine.Run(0.1f);
+            Assert.Single(Sent("GAME_STATE"));
+            Push("GAME_STATE", state);
+            Assert.Equal(new[] { "do_ma" }, Captured(seats[0]));
+            Assert.Equal(new[] { "co_up", "den_tot" }, Captured(seats[1]));
+            Assert.Equal(turned, BanCo.ViTri[4, 5].QuanCo);
+            Assert.Equal(4, BanCo.ViTri.Cast<OCo>().Count(o => o.QuanCo != null));
+        }
+
+        [Fact]
+        public void OthersJoinAndLeave_WhileTheTableWaitsForPlayers()
+        {
+            SmartFox me = Open(Config.SFS_ZONE_CO_UP, true);
+            Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, ePhe.DO, ePhe.DO));
+            Engine.Run(0.5f);
+            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
+            Assert.False(Gm._btnReady.activeSelf);
+
+            Table.Seat(1, "binh");
+            Scripts.Network.ConnectionManager.Connection = me;
+            Engine.Run(1.1f);
+            Player binh = Gm._players[1];
+            Assert.Equal("Bình Trần", binh.DisplayName);
+            Assert.True(binh.transform.GetChild(0).gameObject.activeSelf);
+
+            SFSObject waiting = SFSObject.NewInstance();
+            waiting.PutInt("phe", (int)ePhe.DEN);
+            waiting.PutSFSArray("playerList", Arr(P("binh", ePhe.DO), P("an", ePhe.DEN)));
+            Push("GAME_WAITING", waiting);
+            Assert.Equal("", Gm._txtWaitPlayer.text);
+            Assert.Equal("SẴN SÀNG", Text(Gm._btnReady));
+            Assert.Equal(ePhe.DEN, Gm._players[0].Phe);
+
+            Table.Server.LeaveRoom(ServerUser("binh"), Table.Server.GetRoom(Config.SFS_ZONE_CO_UP, 1));
+            Engine.Run(1.1f);
+            Assert.Equal("", binh.UserName);
+            Assert.Equal(ePhe.KHONG_CO, binh.Phe);
+            Assert.True(binh.transform.GetChild(1).gameObject.activeSelf);
+
+            Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
+            Engine.Run(0.5f);
+            Assert.False(Gm._btnReady.activeSelf);
+            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
+        }
+
+        [Fact]
+        public void Ready_SendsPlayerReadyAndShowsTheAnswerOnTheButtonAndTheSeat()
+        {
+            Open(Config.SFS_ZONE_CO_UP);
+            Table.Reply("PLAYER_READY", call =>
+            {
+                SFSObject r = SFSObject.NewInstance();
+                r.PutUtfString("userName", call.Sender.Name);
+                r.PutBool("isReady", call.Params.GetBool("isReady"));
+                return r;
+            });
+            Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DO, ePhe.DO));
+            Engine.Run(1.1f);
+            Assert.Equal("SẴN SÀNG", Text(Gm._btnReady));
+            Image avatar = Gm._players[0].imgAvatar.transform.Find("Image").GetComponent<Image>();
+            Assert.Equal(0.5f, avatar.color.a);
+
+            Assert.True(Engine.Click(Gm._btnReady.GetComponent<Button>()));
+            Assert.True(Sent("PLAYER_READY")[0].Params.GetBool("isReady"));
+            Assert.False(Gm._btnReady.activeSelf);
+            Engine.Run(0.1f);
+            Assert.Equal("HỦY SẴN SÀNG", Text(Gm._btnReady));
+            Assert.Equal(1f, avatar.color.a);
+
+            Engine.Click(Gm._btnReady.GetComponent<Button>());
+            Engine.Run(0.1f);
+            Assert.False(Sent("PLAYER_READY")[1].Params.GetBool("isReady"));
+            Assert.Equal("SẴN SÀNG", Text(Gm._btnReady));
+        }
+
+        [Fact]
+        public void Start_LaysEveryPieceButTheGeneralsFaceDownOnAClearedBoard()
+        {
+            Open(Config.SFS_ZONE_CO_UP);
+            // A game was under way: a piece had turned and one was taken.
+            Push("GAME_STATE", State(GameState.DANG_CHOI, ePhe.DO, ePhe.DO,
+                new[] { Q(ePhe.DO, eQuanCo.TUONG, 0, 4, 0), Q(ePhe.DEN, eQuanCo.TUONG, 0, 4, 9), Q(ePhe.DO, eQuanCo.SY, 4, 4, 4) }, Q(ePhe.DEN, eQuanCo.MA, 0, 0, 0)));
+            Push("GAME_START", Begin(ePhe.DO, ePhe.DO, 30f, false));
+
+            Assert.Equal(32, BanCo.ViTri.Cast<OCo>().Count(o => o.QuanCo != null));
+            Assert.Equal(new[] { "do_tuong", "den_tuong" }, new[] { Sprite(BanCo.PheDo.qTuong), Sprite(BanCo.PheDen.qTuong) });
+            Assert.All(BanCo.PheDo.qCo.Concat(BanCo.PheDen.qCo), q => Assert.Equal("co_up", Sprite(q)));
+            Assert.True(BanCo.PheDo.qCo[4] is Xe && BanCo.ViTri[0, 0].QuanCo == BanCo.PheDo.qCo[4]);  // back to what its square holds
+            Assert.Empty(Captured(Gm._players[1]));
+            Assert.True(Gm._players[0].turnActive.activeSelf);
+            Assert.Equal("30", Gm._players[0].txtTimeTurn.text);
+            Assert.Equal("", Gm._players[1].txtTimeTurn.text);
+            Assert.False(Gm._btnReady.activeSelf);
+            Assert.True(Gm._btnXinHoa.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void SelectAndMove_ShowsTheSquaresAFaceDownPieceReachesAndSendsTheMoveInTheServersCoordinates()
+        {
+            Open(Config.SFS_ZONE_CO_UP);
+            Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DEN, ePhe.DO));
+            Push("GAME_START", Begin(ePhe.DEN, ePhe.DEN, 30f, false));
+            QuanCo xe = BanCo.PheDen.qCo[4];  // server (0, 9): here (8, 0), face down, moves as a chariot
+
+            Assert.Empty(Hints(BanCo.PheDo.qCo[4], Gm._boardCanMove));  // not my piece
+            Assert.Equal(new[] { "8_1", "8_2" }, Hints(xe, Gm._boardCanMove));
+            Assert.True(xe.transform.Find("Chon").gameObject.activeSelf);
+            Assert.False(Engine.Click(Child(Gm._boardCanMove, "8_3").GetComponent<Button>()));  // my own soldier stands there
+            Assert.Empty(Sent("PLAYER_MOVE"));
+
+            Assert.True(Engine.Click(Child(Gm._boardCanMove, "8_2").GetComponent<Button>()));
+            ISFSObject move = Sent("PLAYER_MOVE").Single().Params;
+            Assert.Equal(new[] { (int)eQuanCo.XE, 4, 0, 7 }, new[] { move.GetInt("quanCo"), move.GetInt("thuTu"), move.GetInt("toCot"), move.GetInt("toHang") });
+            Assert.False(Child(Gm._boardCanMove, "8_1").activeSelf);
+        }
+
+        [Fact]
+        public void MoveRules_EachKindKeepsItsPathPalaceRiverAndTheGeneralsApart()
+        {
+            Open(Config.SFS_ZONE_CO_UP);
+            Push("GAME_STATE", State(GameState.DANG_CHOI, ePhe.DO, ePhe.DO, new[]
+            {
+                Q(ePhe.DO, eQuanCo.TUONG, 0, 3, 0), Q(ePhe.DEN, eQuanCo.TUONG, 0, 4, 9), Q(ePhe.DO, eQuanCo.SY, 0, 5, 2),
+                Q(ePhe.DO, eQuanCo.TINH, 2, 2, 4), Q(ePhe.DEN, eQuanCo.TOT, 10, 3, 3), Q(ePhe.DO, eQuanCo.PHAO, 6, 1, 2),
+                Q(ePhe.DEN, eQuanCo.TOT, 11, 1, 6), Q(ePhe.DEN, eQuanCo.XE, 4, 1, 8), Q(ePhe.DO, eQuanCo.MA, 8, 7, 0),
+                Q(ePhe.DO, eQuanCo.TOT, 11, 7, 1), Q(ePhe.DO, eQuanCo.TOT, 10, 0, 5)
+            }));
+            GameObject hints = Gm._boardCanMove;
+            Assert.Equal(new[] { "3_1" }, Hints(BanCo.PheDo.qTuong, hints));  // 4_0 would face the black general
+            Assert.Equal(new[] { "4_1" }, Hints(BanCo.PheDo.qCo[0], hints));  // the palace only
+            Assert.Equal(new[] { "0_2" }, Hints(BanCo.PheDo.qCo[2], hints));  // 4_2's eye is blocked, no river crossing
+            Assert.Equal(new[] { "0_2", "1_0", "1_1", "1_3", "1_4", "1_5", "1_8", "2_2", "3_2", "4_2" }, Hints(BanCo.PheDo.qCo[6], hints));
+            Assert.Equal(new[] { "5_1" }, Hints(BanCo.PheDo.qCo[8], hints));  // its leg at 7_1 blocks 6_2 and 8_2
+            Assert.Equal(new[] { "7_2" }, Hints(BanCo.PheDo.qCo[11], hints));
+            Assert.Equal(new[] { "0_6", "1_5" }, Hints(BanCo.PheDo.qCo[10], hints));  // across the river: sideways too
+        }
+
+        // The server's own coordinates mean what the player sees when the player plays red.
+        static void StartAsRed(float timeRemain = 30f)
+        {
+            Open(Config.SFS_ZONE_CO_UP);
+            Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DO, ePhe.DO));
+            Push("GAME_START", Begin(ePhe.DO, ePhe.DO, timeRemain, false));
+        }
+
+        [Fact]
+        public void ServerMoves_TurnTheMovedPieceShowWhatWasTakenToWhomAndTheCheck()
+        {
+            StartAsRed();
+            Player[] seats = Gm._players;
+            SFSObject mine = Move(ePhe.DO, eQuanCo.XE, 6, 1, 9);  // my face-down cannon jumps onto black's face-down horse
+            mine.PutInt("quanCoBiAn", (int)eQuanCo.TOT);
+            mine.PutBool("isUp", true);
+            Push("PLAYER_MOVE", mine);
+
+            QuanCo turned = BanCo.PheDo.qCo[6];
+            Assert.True(turned is Xe && !turned.IsUp && BanCo.ViTri[1, 9].QuanCo == turned);
+            Assert.Equal("do_xe", Sprite(turned));
+            Assert.False(BanCo.PheDen.qCo[8].gameObject.activeSelf);
+            Assert.True(BanCo.ViTri[1, 2].QuanCo == null);
+            Assert.Equal(BanCo.ToaDo(1, 2), Child(Gm._board, "LastFrom").transform.localPosition);
+            Assert.Equal(BanCo.ToaDo(1, 9), Child(Gm._board, "LastTo").transform.localPosition);
+            Assert.Equal(new[] { "den_tot" }, Captured(seats[0]));  // I took it: I see what it was
+            Assert.True(seats[1].turnActive.activeSelf && !seats[0].turnActive.activeSelf);
+
+            SFSObject theirs = Move(ePhe.DEN, eQuanCo.TINH, 7, 7, 0);
+            theirs.PutInt("quanCoBiAn", (int)eQuanCo.SY);
+            theirs.PutBool("isUp", true);
+            theirs.PutBool("chieuTuong", true);
+            Push("PLAYER_MOVE", theirs);
+            Assert.Equal("den_tinh", Sprite(BanCo.ViTri[7, 0].QuanCo));
+            Assert.Equal(new[] { "co_up" }, Captured(seats[1]));  // they took mine face down: unknown to me
+            Assert.Contains("CHIẾU TƯỚNG", Messages());
+            Assert.Equal(Color.red, BanCo.PheDo.qTuong.imgQuanCo.color);
+            Assert.True(seats[0].turnActive.activeSelf);
+            Assert.Equal(ePhe.DO, BanCo.curPhe);
+        }
+
+        [Fact]
+        public void TurnTimer_ResignsForMeWhenItRunsOut()
+        {
+            StartAsRed(2f);
+            Engine.Run(1.5f);
+            Assert.Empty(Sent("PLAYER_XIN_THUA"));
+            Engine.Run(0.7f);
+            Assert.Single(Sent("PLAYER_XIN_THUA"));
+            Engine.Run(1f);
+            Assert.Single(Sent("PLAYER_XIN_THUA"));
+        }
+
+        [Fact]
+        public void DrawAndResign_SendTheOffersAndAnswerTheOpponentsOffer()
+        {
+            StartAsRed();
+            Assert.True(Engine.Click(Btn("btnXinHoa")));
+            Assert.Single(Sent("PLAYER_XIN_HOA"));
+            Assert.True(Engine.Click(Btn("btnXinThua")));
+            Assert.Single(Sent("PLAYER_XIN_THUA"));
+
+            Push("PLAYER_XIN_HOA", SFSObject.NewInstance());
+            Assert.Equal("Đối thủ xin hòa!", Modal.message.text);
+            Assert.Equal(new[] { "Đồng ý", "Không cho" }, new[] { Modal.yesButtonText.text, Modal.noButtonText.text });
+            Engine.Click(Modal.yesButton);
+            Assert.Single(Sent("PLAYER_DONG_Y_HOA"));
+            Push("PLAYER_XIN_HOA", SFSObject.NewInstance());
+            Engine.Click(Modal.noButton);
+            Assert.Single(Sent("PLAYER_TU_CHOI_HOA"));
+
+            Push("PLAYER_TU_CHOI_HOA", SFSObject.NewInstance());
+            Assert.Equal("Đối thủ từ chối hòa!", Modal.message.text);
+        }
+
+        [Fact]
+        public void Result_ShowsTheWinToThePlayerAndTheWinningSideToAWatcherWithTheCashChange()
+        {
+            StartAsRed();
+            Push("GAME_FINISH", Finish(ePhe.DO, (ePhe.DO, 1000), (ePhe.DEN, -1000)));
+            Assert.Contains("THẮNG", Messages());
+            Assert.Contains(string.Format("+{0:N0}", 1000), Messages());
+            Assert.Contains(string.Format("{0:N0}", -1000), Messages());
+            Assert.False(Gm._btnXinHoa.gameObject.activeSelf || Gm._btnXinThua.gameObject.activeSelf);
+            Assert.Equal(GameState.KET_THUC, Gm._gameState);
+            Engine.Run(1f);
+            Assert.Equal(string.Format("{0:N0}", 501000), Gm._players[0].txtCash.text);
+
+            Push("GAME_STATE", State(GameState.DANG_CHOI, ePhe.KHONG_CO, ePhe.DO));  // watching
+            Push("GAME_FINISH", Finish(ePhe.DEN));
+            Assert.Contains("ĐEN THẮNG", Messages());
+        }
+
+        [Fact]
+        public void Notices_ShowCashAndEloChangesAndTheChatOnTheSendersSeat()
+        {
+            Table.Start(Config.SFS_ZONE_CO_UP);
+            SmartFox binh = Table.Seat(1, "binh");
+            Table.Play("an", Config.SFS_ZONE_CO_UP, 1);
+            Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DO, ePhe.DO));
+            Player[] seats = Gm._players;
+
+            SFSObject cash = SFSObject.NewInstance();
+            cash.PutInt("phe", (int)ePhe.DEN);
+            cash.PutDouble("userCashAffect", 2000);
+            cash.PutUtfString("userMessageAffect", "Bình nhận quà");
+            cash.PutDouble("userCash", 502000);
+            Push("PLAYER_CHANGE_CASH", cash);
+            Assert.Contains("Bình nhận quà", Messages());
+            Assert.Contains(string.Format("+{0:N0}", 2000), Messages());
+
+            SFSObject exp = SFSObject.NewInstance();
+            exp.PutDouble("expEarn", 12);
+            exp.PutBool("isLevelUp", true);
+            exp.PutDouble("userCashAffect", 5000);
+            exp.PutDouble("userCash", 505000);
+            Push("PLAYER_EARN_EXP", exp);
+            Engine.Run(1f);
+            Assert.Contains("+12 Elo", Messages());
+            Engine.Run(1f);
+            Assert.Contains("LEVEL UP", Messages());
+            Engine.Run(2.5f);
+            Assert.Equal(string.Format("{0:N0}", 505000), seats[0].txtCash.text);
+            Assert.Equal(string.Format("{0:N0}", 502000), seats[1].txtCash.text);
+
+            binh.Send(new PublicMessageRequest("Chào An", SFSObject.NewInstance()));
+            Engine.Run(0.1f);
+            Transform bubble = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Chào An");
+            Assert.Equal(seats[1].transform.position, bubble.position);
+            SFSObject icon = SFSObject.NewInstance();
+            icon.PutBool("isIcon", true);
+            binh.Send(new PublicMessageRequest("Emo_05", icon));
+            Engine.Run(0.1f);
+            Assert.Equal(new[] { "Emo_05" }, Gm._playerChatAnim.transform.GetChild(1).GetComponent<Animator>().Triggers);
+        }
+
+        [Fact]
+        public void Leave_WhilePlayingAsksAndLeavesWhenTheNextGameWaits()
+        {
+            StartAsRed();
+            Engine.Click(Btn("btnBack"));
+            Assert.Equal("Bạn đăng ký rời bàn khi hết ván?", Modal.message.text);
+            Engine.Click(Modal.yesButton);
+            Engine.Run(0.1f);
+            Assert.Contains("Đăng ký rời bàn thành công", Messages());
+            Assert.Equal("CoUp Game", Engine.ActiveScene);
+
+            Push("GAME_FINISH", Finish(ePhe.DEN));
+            Assert.Contains("THUA", Messages());
+            SFSObject waiting = SFSObject.NewInstance();
+            waiting.PutInt("phe", (int)ePhe.DO);
+            waiting.PutSFSArray("playerList", Arr(P("an", ePhe.DO), P("binh", ePhe.DEN)));
+            Push("GAME_WAITING", waiting);
+            Engine.Run(0.1f);
+            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
+            Assert.DoesNotContain(ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_CO_UP, 1).UserList);
+        }
+    }
+}
