@@ -19,6 +19,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("Syrevia Lobby", Lobby);
             Engine.RegisterScene("TLMN Game", Tlmn);
             Engine.RegisterScene("CoUp Game", CoUp);
+            Engine.RegisterScene("CoTuong Game", CoTuong);
         }
 
         static void Login()

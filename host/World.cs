@@ -22,7 +22,8 @@ namespace Syrevia.Host
         public static readonly string[] GameZones =
         {
             Config.SFS_ZONE_TLMN,
-            Config.SFS_ZONE_CO_UP
+            Config.SFS_ZONE_CO_UP,
+            Config.SFS_ZONE_CO_TUONG
         };
 
         public static void Start()

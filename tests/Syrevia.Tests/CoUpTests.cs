@@ -156,6 +156,176 @@ namespace Syrevia.Tests
             return boardCanMove.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).OrderBy(n => n).ToList();
         }
 
+        // ---- jobs both chess tables do alike, reached through the objects of the table's scene ----
+
+        internal static GameObject Part(string path) { return Child(GameObject.Find("Canvas"), path); }
+        internal static Player Seat(int i) { return Part("Players/Player" + i).GetComponent<Player>(); }
+
+        internal static void StartAs(string zone, ePhe phe, ePhe curPhe, float timeRemain = 30f)
+        {
+            Open(zone);
+            Push("GAME_STATE", State(GameState.CHO_CHOI, phe, ePhe.DO));
+            Push("GAME_START", Begin(phe, curPhe, timeRemain, zone == Config.SFS_ZONE_CO_TUONG));
+        }
+
+        internal static void OthersJoinAndLeave(string zone)
+        {
+            SmartFox me = Open(zone, true);
+            Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, ePhe.DO, ePhe.DO));
+            Engine.Run(0.5f);
+            Text wait = Part("txtWaitPlayer").GetComponent<Text>();
+            Assert.StartsWith("Chờ thêm người để chơi", wait.text);
+            Assert.False(Part("btnReady").activeSelf);
+
+            Table.Seat(1, "binh");
+            Scripts.Network.ConnectionManager.Connection = me;
+            Engine.Run(1.1f);
+            Player binh = Seat(1);
+            Assert.Equal("Bình Trần", binh.DisplayName);
+            Assert.True(binh.transform.GetChild(0).gameObject.activeSelf);
+
+            SFSObject waiting = SFSObject.NewInstance();
+            waiting.PutInt("phe", (int)ePhe.DEN);
+            waiting.PutSFSArray("playerList", Arr(P("binh", ePhe.DO), P("an", ePhe.DEN)));
+            Push("GAME_WAITING", waiting);
+            Assert.Equal("", wait.text);
+            Assert.Equal("SẴN SÀNG", Text(Part("btnReady")));
+            Assert.Equal(ePhe.DEN, Seat(0).Phe);
+
+            Table.Server.LeaveRoom(ServerUser("binh"), Table.Server.GetRoom(zone, 1));
+            Engine.Run(1.1f);
+            Assert.Equal("", binh.UserName);
+            Assert.Equal(ePhe.KHONG_CO, binh.Phe);
+            Assert.True(binh.transform.GetChild(1).gameObject.activeSelf);
+
+            Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
+            Engine.Run(0.5f);
+            Assert.False(Part("btnReady").activeSelf);
+            Assert.StartsWith("Chờ thêm người để chơi", wait.text);
+        }
+
+        internal static void Ready(string zone)
+        {
+            Open(zone);
+            Table.Reply("PLAYER_READY", call =>
+            {
+                SFSObject r = SFSObject.NewInstance();
+                r.PutUtfString("userName", call.Sender.Name);
+                r.PutBool("isReady", call.Params.GetBool("isReady"));
+                return r;
+            });
+            Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DO, ePhe.DO));
+            Engine.Run(1.1f);
+            GameObject ready = Part("btnReady");
+            Assert.Equal("SẴN SÀNG", Text(ready));
+            Image avatar = Seat(0).imgAvatar.transform.Find("Image").GetComponent<Image>();
+            Assert.Equal(0.5f, avatar.color.a);
+
+            Assert.True(Engine.Click(ready.GetComponent<Button>()));
+            Assert.True(Sent("PLAYER_READY")[0].Params.GetBool("isReady"));
+            Assert.False(ready.activeSelf);
+            Engine.Run(0.1f);
+            Assert.Equal("HỦY SẴN SÀNG", Text(ready));
+            Assert.Equal(1f, avatar.color.a);
+
+            Engine.Click(ready.GetComponent<Button>());
+            Engine.Run(0.1f);
+            Assert.False(Sent("PLAYER_READY")[1].Params.GetBool("isReady"));
+            Assert.Equal("SẴN SÀNG", Text(ready));
+        }
+
+        internal static void TurnTimer(string zone)
+        {
+            StartAs(zone, ePhe.DEN, ePhe.DEN, 2f);
+            Engine.Run(1.5f);
+            Assert.Empty(Sent("PLAYER_XIN_THUA"));
+            Engine.Run(0.7f);
+            Assert.Single(Sent("PLAYER_XIN_THUA"));
+            Engine.Run(1f);
+            Assert.Single(Sent("PLAYER_XIN_THUA"));
+        }
+
+        // Resigning, then the opponent's draw offers: one accepted, one refused; and the opponent refusing mine.
+        internal static void ResignAndAnswerTheOpponentsOffer()
+        {
+            Assert.True(Engine.Click(Btn("btnXinThua")));
+            Assert.Single(Sent("PLAYER_XIN_THUA"));
+            Push("PLAYER_XIN_HOA", SFSObject.NewInstance());
+            Assert.Equal("Đối thủ xin hòa!", Modal.message.text);
+            Assert.Equal(new[] { "Đồng ý", "Không cho" }, new[] { Modal.yesButtonText.text, Modal.noButtonText.text });
+            Engine.Click(Modal.yesButton);
+            Assert.Single(Sent("PLAYER_DONG_Y_HOA"));
+            Push("PLAYER_XIN_HOA", SFSObject.NewInstance());
+            Engine.Click(Modal.noButton);
+            Assert.Single(Sent("PLAYER_TU_CHOI_HOA"));
+
+            Push("PLAYER_TU_CHOI_HOA", SFSObject.NewInstance());
+            Assert.Equal("Đối thủ từ chối hòa!", Modal.message.text);
+        }
+
+        internal static void Result(string zone)
+        {
+            StartAs(zone, ePhe.DO, ePhe.DO);
+            Push("GAME_FINISH", Finish(ePhe.DO, (ePhe.DO, 1000), (ePhe.DEN, -1000)));
+            Assert.Contains("THẮNG", Messages());
+            Assert.Contains(string.Format("+{0:N0}", 1000), Messages());
+            Assert.Contains(string.Format("{0:N0}", -1000), Messages());
+            Assert.False(Part("btnXinHoa").activeSelf || Part("btnXinThua").activeSelf);
+            Engine.Run(1f);
+            Assert.Equal(string.Format("{0:N0}", 501000), Seat(0).txtCash.text);
+            Push("GAME_FINISH", Finish(ePhe.DEN));
+            Assert.Contains("THUA", Messages());
+            Push("GAME_FINISH", Finish(ePhe.KHONG_CO));
+            Assert.Contains("HÒA", Messages());
+
+            Push("GAME_STATE", State(GameState.DANG_CHOI, ePhe.KHONG_CO, ePhe.DO));  // watching
+            Push("GAME_FINISH", Finish(ePhe.DEN));
+            Assert.Contains("ĐEN THẮNG", Messages());
+        }
+
+        internal static void Notices(string zone)
+        {
+            Table.Start(zone);
+            SmartFox binh = Table.Seat(1, "binh");
+            Table.Play("an", zone, 1);
+            Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DO, ePhe.DO));
+
+            SFSObject cash = SFSObject.NewInstance();
+            cash.PutInt("phe", (int)ePhe.DEN);
+            cash.PutDouble("userCashAffect", 2000);
+            cash.PutUtfString("userMessageAffect", "Bình nhận quà");
+            cash.PutDouble("userCash", 502000);
+            Push("PLAYER_CHANGE_CASH", cash);
+            Assert.Contains("Bình nhận quà", Messages());
+            Assert.Contains(string.Format("+{0:N0}", 2000), Messages());
+
+            SFSObject exp = SFSObject.NewInstance();
+            exp.PutDouble("expEarn", 12);
+            exp.PutBool("isLevelUp", true);
+            exp.PutDouble("userCashAffect", 5000);
+            exp.PutDouble("userCash", 505000);
+            Push("PLAYER_EARN_EXP", exp);
+            Engine.Run(1f);
+            Assert.Contains("+12 Elo", Messages());
+            Engine.Run(1f);
+            Assert.Contains("LEVEL UP", Messages());
+            Engine.Run(2.5f);
+            Assert.Equal(string.Format("{0:N0}", 505000), Seat(0).txtCash.text);
+            Assert.Equal(string.Format("{0:N0}", 502000), Seat(1).txtCash.text);
+
+            binh.Send(new PublicMessageRequest("Chào An", SFSObject.NewInstance()));
+            Engine.Run(0.1f);
+            Transform bubble = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Chào An");
+            Assert.Equal(Seat(1).transform.position, bubble.position);
+            SFSObject icon = SFSObject.NewInstance();
+            icon.PutBool("isIcon", true);
+            binh.Send(new PublicMessageRequest("Emo_05", icon));
+            Engine.Run(0.1f);
+            Assert.Equal(new[] { "Emo_05" }, Part("PlayerChatAnim").transform.GetChild(1).GetComponent<Animator>().Triggers);
+        }
+
+        // ---- Cờ úp's own ----
+
         [Fact]
         public void OpenTable_LoadsFaceDownAndTurnedPiecesAndTheCapturedOnes_AlsoAfterAReconnect()
         {
@@ -194,72 +364,6 @@ namespace Syrevia.Tests
             Assert.Equal(new[] { "co_up", "den_tot" }, Captured(seats[1]));
             Assert.Equal(turned, BanCo.ViTri[4, 5].QuanCo);
             Assert.Equal(4, BanCo.ViTri.Cast<OCo>().Count(o => o.QuanCo != null));
-        }
-
-        [Fact]
-        public void OthersJoinAndLeave_WhileTheTableWaitsForPlayers()
-        {
-            SmartFox me = Open(Config.SFS_ZONE_CO_UP, true);
-            Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, ePhe.DO, ePhe.DO));
-            Engine.Run(0.5f);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
-            Assert.False(Gm._btnReady.activeSelf);
-
-            Table.Seat(1, "binh");
-            Scripts.Network.ConnectionManager.Connection = me;
-            Engine.Run(1.1f);
-            Player binh = Gm._players[1];
-            Assert.Equal("Bình Trần", binh.DisplayName);
-            Assert.True(binh.transform.GetChild(0).gameObject.activeSelf);
-
-            SFSObject waiting = SFSObject.NewInstance();
-            waiting.PutInt("phe", (int)ePhe.DEN);
-            waiting.PutSFSArray("playerList", Arr(P("binh", ePhe.DO), P("an", ePhe.DEN)));
-            Push("GAME_WAITING", waiting);
-            Assert.Equal("", Gm._txtWaitPlayer.text);
-            Assert.Equal("SẴN SÀNG", Text(Gm._btnReady));
-            Assert.Equal(ePhe.DEN, Gm._players[0].Phe);
-
-            Table.Server.LeaveRoom(ServerUser("binh"), Table.Server.GetRoom(Config.SFS_ZONE_CO_UP, 1));
-            Engine.Run(1.1f);
-            Assert.Equal("", binh.UserName);
-            Assert.Equal(ePhe.KHONG_CO, binh.Phe);
-            Assert.True(binh.transform.GetChild(1).gameObject.activeSelf);
-
-            Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
-            Engine.Run(0.5f);
-            Assert.False(Gm._btnReady.activeSelf);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
-        }
-
-        [Fact]
-        public void Ready_SendsPlayerReadyAndShowsTheAnswerOnTheButtonAndTheSeat()
-        {
-            Open(Config.SFS_ZONE_CO_UP);
-            Table.Reply("PLAYER_READY", call =>
-            {
-                SFSObject r = SFSObject.NewInstance();
-                r.PutUtfString("userName", call.Sender.Name);
-                r.PutBool("isReady", call.Params.GetBool("isReady"));
-                return r;
-            });
-            Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DO, ePhe.DO));
-            Engine.Run(1.1f);
-            Assert.Equal("SẴN SÀNG", Text(Gm._btnReady));
-            Image avatar = Gm._players[0].imgAvatar.transform.Find("Image").GetComponent<Image>();
-            Assert.Equal(0.5f, avatar.color.a);
-
-            Assert.True(Engine.Click(Gm._btnReady.GetComponent<Button>()));
-            Assert.True(Sent("PLAYER_READY")[0].Params.GetBool("isReady"));
-            Assert.False(Gm._btnReady.activeSelf);
-            Engine.Run(0.1f);
-            Assert.Equal("HỦY SẴN SÀNG", Text(Gm._btnReady));
-            Assert.Equal(1f, avatar.color.a);
-
-            Engine.Click(Gm._btnReady.GetComponent<Button>());
-            Engine.Run(0.1f);
-            Assert.False(Sent("PLAYER_READY")[1].Params.GetBool("isReady"));
-            Assert.Equal("SẴN SÀNG", Text(Gm._btnReady));
         }
 
         [Fact]
@@ -324,18 +428,10 @@ namespace Syrevia.Tests
             Assert.Equal(new[] { "0_6", "1_5" }, Hints(BanCo.PheDo.qCo[10], hints));  // across the river: sideways too
         }
 
-        // The server's own coordinates mean what the player sees when the player plays red.
-        static void StartAsRed(float timeRemain = 30f)
-        {
-            Open(Config.SFS_ZONE_CO_UP);
-            Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DO, ePhe.DO));
-            Push("GAME_START", Begin(ePhe.DO, ePhe.DO, timeRemain, false));
-        }
-
         [Fact]
         public void ServerMoves_TurnTheMovedPieceShowWhatWasTakenToWhomAndTheCheck()
         {
-            StartAsRed();
+            StartAs(Config.SFS_ZONE_CO_UP, ePhe.DO, ePhe.DO);
             Player[] seats = Gm._players;
             SFSObject mine = Move(ePhe.DO, eQuanCo.XE, 6, 1, 9);  // my face-down cannon jumps onto black's face-down horse
             mine.PutInt("quanCoBiAn", (int)eQuanCo.TOT);
@@ -366,104 +462,34 @@ namespace Syrevia.Tests
         }
 
         [Fact]
-        public void TurnTimer_ResignsForMeWhenItRunsOut()
-        {
-            StartAsRed(2f);
-            Engine.Run(1.5f);
-            Assert.Empty(Sent("PLAYER_XIN_THUA"));
-            Engine.Run(0.7f);
-            Assert.Single(Sent("PLAYER_XIN_THUA"));
-            Engine.Run(1f);
-            Assert.Single(Sent("PLAYER_XIN_THUA"));
-        }
+        public void OthersJoinAndLeave_WhileTheTableWaitsForPlayers() { OthersJoinAndLeave(Config.SFS_ZONE_CO_UP); }
 
         [Fact]
-        public void DrawAndResign_SendTheOffersAndAnswerTheOpponentsOffer()
+        public void Ready_SendsPlayerReadyAndShowsTheAnswerOnTheButtonAndTheSeat() { Ready(Config.SFS_ZONE_CO_UP); }
+
+        [Fact]
+        public void TurnTimer_ResignsForMeWhenItRunsOut() { TurnTimer(Config.SFS_ZONE_CO_UP); }
+
+        [Fact]
+        public void DrawAndResign_SendTheOfferAndTheResignationAndAnswerTheOpponentsOffer()
         {
-            StartAsRed();
+            StartAs(Config.SFS_ZONE_CO_UP, ePhe.DO, ePhe.DO);
             Assert.True(Engine.Click(Btn("btnXinHoa")));
-            Assert.Single(Sent("PLAYER_XIN_HOA"));
-            Assert.True(Engine.Click(Btn("btnXinThua")));
-            Assert.Single(Sent("PLAYER_XIN_THUA"));
-
-            Push("PLAYER_XIN_HOA", SFSObject.NewInstance());
-            Assert.Equal("Đối thủ xin hòa!", Modal.message.text);
-            Assert.Equal(new[] { "Đồng ý", "Không cho" }, new[] { Modal.yesButtonText.text, Modal.noButtonText.text });
-            Engine.Click(Modal.yesButton);
-            Assert.Single(Sent("PLAYER_DONG_Y_HOA"));
-            Push("PLAYER_XIN_HOA", SFSObject.NewInstance());
-            Engine.Click(Modal.noButton);
-            Assert.Single(Sent("PLAYER_TU_CHOI_HOA"));
-
-            Push("PLAYER_TU_CHOI_HOA", SFSObject.NewInstance());
-            Assert.Equal("Đối thủ từ chối hòa!", Modal.message.text);
+            Assert.True(Engine.Click(Btn("btnXinHoa")));
+            Assert.Equal(2, Sent("PLAYER_XIN_HOA").Count);  // no waiting between offers here
+            ResignAndAnswerTheOpponentsOffer();
         }
 
         [Fact]
-        public void Result_ShowsTheWinToThePlayerAndTheWinningSideToAWatcherWithTheCashChange()
-        {
-            StartAsRed();
-            Push("GAME_FINISH", Finish(ePhe.DO, (ePhe.DO, 1000), (ePhe.DEN, -1000)));
-            Assert.Contains("THẮNG", Messages());
-            Assert.Contains(string.Format("+{0:N0}", 1000), Messages());
-            Assert.Contains(string.Format("{0:N0}", -1000), Messages());
-            Assert.False(Gm._btnXinHoa.gameObject.activeSelf || Gm._btnXinThua.gameObject.activeSelf);
-            Assert.Equal(GameState.KET_THUC, Gm._gameState);
-            Engine.Run(1f);
-            Assert.Equal(string.Format("{0:N0}", 501000), Gm._players[0].txtCash.text);
-
-            Push("GAME_STATE", State(GameState.DANG_CHOI, ePhe.KHONG_CO, ePhe.DO));  // watching
-            Push("GAME_FINISH", Finish(ePhe.DEN));
-            Assert.Contains("ĐEN THẮNG", Messages());
-        }
+        public void Result_ShowsWinLoseOrDrawWithTheCashChangeAndTheWinningSideToAWatcher() { Result(Config.SFS_ZONE_CO_UP); }
 
         [Fact]
-        public void Notices_ShowCashAndEloChangesAndTheChatOnTheSendersSeat()
-        {
-            Table.Start(Config.SFS_ZONE_CO_UP);
-            SmartFox binh = Table.Seat(1, "binh");
-            Table.Play("an", Config.SFS_ZONE_CO_UP, 1);
-            Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DO, ePhe.DO));
-            Player[] seats = Gm._players;
-
-            SFSObject cash = SFSObject.NewInstance();
-            cash.PutInt("phe", (int)ePhe.DEN);
-            cash.PutDouble("userCashAffect", 2000);
-            cash.PutUtfString("userMessageAffect", "Bình nhận quà");
-            cash.PutDouble("userCash", 502000);
-            Push("PLAYER_CHANGE_CASH", cash);
-            Assert.Contains("Bình nhận quà", Messages());
-            Assert.Contains(string.Format("+{0:N0}", 2000), Messages());
-
-            SFSObject exp = SFSObject.NewInstance();
-            exp.PutDouble("expEarn", 12);
-            exp.PutBool("isLevelUp", true);
-            exp.PutDouble("userCashAffect", 5000);
-            exp.PutDouble("userCash", 505000);
-            Push("PLAYER_EARN_EXP", exp);
-            Engine.Run(1f);
-            Assert.Contains("+12 Elo", Messages());
-            Engine.Run(1f);
-            Assert.Contains("LEVEL UP", Messages());
-            Engine.Run(2.5f);
-            Assert.Equal(string.Format("{0:N0}", 505000), seats[0].txtCash.text);
-            Assert.Equal(string.Format("{0:N0}", 502000), seats[1].txtCash.text);
-
-            binh.Send(new PublicMessageRequest("Chào An", SFSObject.NewInstance()));
-            Engine.Run(0.1f);
-            Transform bubble = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Chào An");
-            Assert.Equal(seats[1].transform.position, bubble.position);
-            SFSObject icon = SFSObject.NewInstance();
-            icon.PutBool("isIcon", true);
-            binh.Send(new PublicMessageRequest("Emo_05", icon));
-            Engine.Run(0.1f);
-            Assert.Equal(new[] { "Emo_05" }, Gm._playerChatAnim.transform.GetChild(1).GetComponent<Animator>().Triggers);
-        }
+        public void Notices_ShowCashAndEloChangesAndTheChatOnTheSendersSeat() { Notices(Config.SFS_ZONE_CO_UP); }
 
         [Fact]
         public void Leave_WhilePlayingAsksAndLeavesWhenTheNextGameWaits()
         {
-            StartAsRed();
+            StartAs(Config.SFS_ZONE_CO_UP, ePhe.DO, ePhe.DO);
             Engine.Click(Btn("btnBack"));
             Assert.Equal("Bạn đăng ký rời bàn khi hết ván?", Modal.message.text);
             Engine.Click(Modal.yesButton);
@@ -472,7 +498,6 @@ namespace Syrevia.Tests
             Assert.Equal("CoUp Game", Engine.ActiveScene);
 
             Push("GAME_FINISH", Finish(ePhe.DEN));
-            Assert.Contains("THUA", Messages());
             SFSObject waiting = SFSObject.NewInstance();
             waiting.PutInt("phe", (int)ePhe.DO);
             waiting.PutSFSArray("playerList", Arr(P("an", ePhe.DO), P("binh", ePhe.DEN)));

@@ -12,6 +12,7 @@ using System.Linq;
 using Syrevia.Utility;
 using UnityEngine.SceneManagement;
 using Scripts.Network;
+using Syrevia.CoUp;
 
 namespace Syrevia.CoTuong
 {
@@ -100,6 +101,7 @@ namespace Syrevia.CoTuong
             userInfoInGame.GameName = Syrevia.Utility.Config.SFS_ZONE_CO_TUONG;
 
 
+            StartCoroutine(ScaleBoard());
             BanCo.Init(_board.transform, _boardCanMove.transform);
             PlayerEnterRoom();
             Waiting.Start();
@@ -753,7 +755,7 @@ namespace Syrevia.CoTuong
             {
                 if (BanCo.playPhe == ePhe.KHONG_CO)
                 {
-                    StartCoroutine(Commons.TextFallDown(((phe == ePhe.DO) ? "ĐỎ" : "ĐEN") + "THẮNG", Commons.CenterPosOfRectTransform(_board.GetComponent<RectTransform>()), new Vector3(3, 3), 1f, true, true, 1));
+                    StartCoroutine(Commons.TextFallDown(((phe == ePhe.DO) ? "ĐỎ" : "ĐEN") + " THẮNG", Commons.CenterPosOfRectTransform(_board.GetComponent<RectTransform>()), new Vector3(3, 3), 1f, true, true, 1));
                 }
                 else
                 {

@@ -12,7 +12,8 @@ namespace Syrevia.Game
         private static readonly string[] gameZones =
         {
             Config.SFS_ZONE_TLMN,
-            Config.SFS_ZONE_CO_UP
+            Config.SFS_ZONE_CO_UP,
+            Config.SFS_ZONE_CO_TUONG
         };
 
         protected override void Awake()
