@@ -23,6 +23,8 @@ namespace Syrevia.Host
             Engine.RegisterScene("Lieng Game", Lieng);
             Engine.RegisterScene("Syrevia ThongTin", ThongTin);
             Engine.RegisterScene("Syrevia DoiThuong", DoiThuong);
+            Engine.RegisterScene("CoUp Game", CoUp);
+            Engine.RegisterScene("CoTuong Game", CoTuong);
         }
 
         static void Login()

@@ -20,6 +20,8 @@ namespace Syrevia.Game
             Config.SFS_ZONE_TLMN,
             Config.SFS_ZONE_SAM_LOC,
             Config.SFS_ZONE_LIENG,
+            Config.SFS_ZONE_CO_UP,
+            Config.SFS_ZONE_CO_TUONG,
         };
 
         protected override void Awake()
