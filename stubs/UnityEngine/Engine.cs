@@ -85,6 +85,24 @@ namespace UnityEngine.StandIn
             Frame();
         }
 
+        /// <summary>Presses the left button at one position, moves it to another 0.1 unit a frame, holds it there for
+        /// the given seconds and releases it.</summary>
+        public static void Drag(Vector2 from, Vector2 to, float seconds = 0.5f)
+        {
+            _mouse = from;
+            _pressQueued = true;
+            Frame();
+            int steps = Mathf.CeilToInt(((Vector3)(to - from)).magnitude / 0.1f);
+            for (int i = 1; i <= steps; i++)
+            {
+                _mouse = from + (to - from) * ((float)i / steps);
+                Frame();
+            }
+            Run(seconds);
+            _releaseQueued = true;
+            Frame();
+        }
+
         /// <summary>Clicks a UI button as a user would: only an active, interactable button reacts.</summary>
         public static bool Click(UI.Button button)
         {

@@ -33,7 +33,7 @@ namespace UnityEngine
         public static Vector3 mousePosition { get { return Engine._mouse; } }
         public static bool GetMouseButtonDown(int button) { return button == 0 && Engine._mouseDown; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && Engine._mouseUp; }
-        public static bool GetMouseButton(int button) { return button == 0 && Engine._mouseHeld; }
+        public static bool GetMouseButton(int button) { return button == 0 && Engine._mouseHeld && !Engine._mouseUp; }
         public static bool GetKeyDown(KeyCode key) { return false; }
     }
 

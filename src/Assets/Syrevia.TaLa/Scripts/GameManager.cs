@@ -974,6 +974,7 @@ namespace Syrevia.TaLa
                     _cards[cn - 1].SetActive (true);
                 }
                 _players[playerIndex].CardInHand.Remove (cn);
+                _cards [cn - 1].GetComponent<Card> ()._inUser = false;
 				
 				int sendIndex = GetPlayerIndex (sendList[i].SendToNoPlayer);
 				_players [sendIndex].CardFlip [sendList [i].IndexOfPhom].Add (cn);
@@ -1065,6 +1066,7 @@ namespace Syrevia.TaLa
 					_cards[cn - 1].SetActive (true);
 				}
 				_players[playerIndex].CardInHand.Remove (cn);
+				_cards [cn - 1].GetComponent<Card> ()._inUser = false;
 				
 				int sendIndex = GetPlayerIndex (sendList[i].SendToNoPlayer);
 				_players [sendIndex].CardFlip [sendList [i].IndexOfPhom].Add (cn);
@@ -1379,7 +1381,7 @@ namespace Syrevia.TaLa
 			_totalWaiter = 0;
 		}
 
-		public void MoveUserCardToPos (int playerIndex)
+		public void MoveUserCardToPos (int playerIndex = 0)
 		{
 			switch (playerIndex)
 			{

@@ -537,7 +537,7 @@ namespace Syrevia.TaLa
         /// <param name="newPos">Vị trí mới</param>
         /// <param name="newScale">Kích thước mới</param>
         /// <param name="isDestroy">Hủy Card khi đến nơi</param>
-        public void MoveCard(Vector3 newPos, Vector3 newScale, bool isDestroy)
+        public void MoveCard(Vector3 newPos, Vector3 newScale, bool isDestroy = false)
         {
             if (_coroutine != null) StopCoroutine(_coroutine);
 

@@ -1,5 +1,3 @@
-using Syrevia.Np.Extensions;
-using Syrevia.Np.Scene.TLMN;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,7 +8,6 @@ using Sfs2X.Entities.Data;
 using Sfs2X.Entities;
 using Sfs2X.Util;
 using System.Linq;
-using DG.Tweening;
 using Sfs2X.Entities.Variables;
 using UnityEngine.SceneManagement;
 

@@ -1,4 +1,3 @@
-using Syrevia.Chan;
 using UnityEngine;
 
 
@@ -64,10 +63,10 @@ public class MouseClickCard : MonoBehaviour
 
         if (raycastHits.Length > 0)
         {
-            Card card;
+            Transform card;
             for (int i = 0; i < raycastHits.Length; i++)
             {
-                card = raycastHits[i].collider.gameObject.GetComponent<Card>();
+                card = raycastHits[i].collider.transform;
                 frontMostCardHolderIndexes[i] = card.transform.parent.GetInstanceID();
                 frontMostCardIndexes[i] = card.transform.GetSiblingIndex();
             }
