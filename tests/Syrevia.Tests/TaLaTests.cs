@@ -18,10 +18,6 @@ namespace Syrevia.Tests
     // Cards 1..52: rank ceil(n/4) (1 = A .. 13 = K), suit n % 4 (1 cơ, 2 rô, 3 tép, 0 bích).
     public class TaLaTests
     {
-        static readonly string[] Names = { "an", "binh", "cuong", "dung" };
-        static readonly string[] Displays = { "An Nguyễn", "Bình Trần", "Cường Lê", "Dũng Phạm" };
-
-
         static GameManager Gm { get { return Table.Find<GameManager>(); } }
 
         // Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.
@@ -34,17 +30,7 @@ namespace Syrevia.Tests
 
         static SFSObject P(string user, int noPlayer, int[] thrown = null, int[] eaten = null, params int[][] flips)
         {
-            int k = Array.IndexOf(Names, user);
-            SFSObject p = SFSObject.NewInstance();
-            p.PutInt("noPlayer", noPlayer);
-            p.PutUtfString("userID", (1001 + k).ToString());
-            p.PutUtfString("userName", user);
-            p.PutUtfString("displayName", Displays[k]);
-            p.PutDouble("userCash", 500000);
-            p.PutUtfString("userAvatar", "1");
-            p.PutInt("sex", 1);
-            p.PutInt("vipID", 1);
-            p.PutDouble("star", 2.5);
+            SFSObject p = Table.PlayerObject(user, noPlayer);
             p.PutIntArray("cardThrow", thrown ?? new int[0]);
             p.PutIntArray("cardEat", eaten ?? new int[0]);
             p.PutSFSArray("cardFlip", Flips(flips));
@@ -58,18 +44,7 @@ namespace Syrevia.Tests
 
         static SFSObject State(GameState state, int noPlayer, int totalPlayer, int totalWaiter, params SFSObject[] players)
         {
-            SFSObject s = SFSObject.NewInstance();
-            s.PutDouble("gameCash", 1000);
-            s.PutInt("timeWaiting", 20);
-            s.PutInt("gameState", (int)state);
-            s.PutUtfStringArray("quickChatList", new[] { "Nhanh lên nào" });
-            s.PutUtfString("smsNumber", "8785");
-            s.PutUtfString("smsContent", "NAP an");
-            s.PutInt("noPlayer", noPlayer);
-            s.PutInt("totalPlayer", totalPlayer);
-            s.PutInt("totalWaiter", totalWaiter);
-            s.PutSFSArray("playerInGame", Arr(players));
-            return s;
+            return Table.StateObject((int)state, noPlayer, totalPlayer, totalWaiter, players);
         }
 
         // A game under way at a table of three ("an" 1, "binh" 2, "cuong" 3), loaded as after a reconnect.
@@ -111,6 +86,23 @@ namespace Syrevia.Tests
             return s;
         }
 
+        // userAffect: each seat's cash change, with its cards when the game is over.
+        static SFSArray Affect(params (int no, double cash, string msg, int[] cards)[] rows)
+        {
+            var affect = new SFSArray();
+            foreach (var (no, cash, msg, cards) in rows)
+            {
+                SFSObject a = SFSObject.NewInstance();
+                a.PutInt("noPlayer", no);
+                a.PutDouble("userCash", 500000 + cash);
+                a.PutDouble("userCashAffect", cash);
+                a.PutUtfString("userMessageAffect", msg);
+                if (cards != null) a.PutIntArray("cardInHand", cards);
+                affect.AddSFSObject(a);
+            }
+            return affect;
+        }
+
         static GameObject CardObj(int n) { return Gm._cards[n - 1]; }
         static Card CardOf(int n) { return CardObj(n).GetComponent<Card>(); }
         static Vector3 Pos(int n) { return CardObj(n).transform.position; }
@@ -143,7 +135,7 @@ namespace Syrevia.Tests
             Assert.Equal(52, Gm._deck.transform.childCount);
             Assert.All(Gm._cards, c => Assert.False(c.activeSelf));
 
-            // My turn to draw or eat: cuong (before me) threw 5♥ 4♠ 6♥; binh ate 13 and laid 2♥ 2♦ 2♣; I hold 7♥ 8♥.
+            // My turn to draw or eat: cuong (before me) threw 5♥ 4♠ 6♥; binh ate 4♥ and laid 2♥ 2♦ 2♣; I hold 7♥ 8♥.
             int[] hand = { 25, 29, 40, 44, 52 };
             SFSObject state = Playing(PlayerState.THEM_BAI, 1, hand, P("an", 1, new[] { 9 }), P("binh", 2, new[] { 10 }, new[] { 13 }, new[] { 5, 6, 7 }), P("cuong", 3, new[] { 17, 16, 21 }));
             Push("GAME_STATE", state);
@@ -155,7 +147,7 @@ namespace Syrevia.Tests
             Assert.Equal("12", Gm._txtCardRemain.text);
             Assert.True(Gm._stilt.activeSelf && Gm._btnXepBai.activeSelf);
             AssertHand(hand);
-            Assert.True(Gm._btnAnBai.activeSelf && Gm._btnBocBai.activeSelf);  // 21 makes 5♥ 6♥... with 25 29
+            Assert.True(Gm._btnAnBai.activeSelf && Gm._btnBocBai.activeSelf);  // 6♥ makes a phỏm with my 7♥ 8♥
             Assert.False(Gm._btnDanhBai.activeSelf);
             Assert.Equal(new Vector3(-3f, 2.4f), Pos(21));  // cuong's row at the top, the last throw on the right
             Assert.Equal(new Vector3(-4.6f, 2.4f), Pos(17));
@@ -322,12 +314,15 @@ namespace Syrevia.Tests
             Engine.Click(Table.Find<ChatManager>()._panelContent.GetComponent<Button>());
             Engine.Run(0.5f);
 
-            Engine.Drag(Pos(51), Pos(1));
+            Engine.Drag(Pos(1), Pos(51));  // over the other cards to the end of the hand
             Engine.Run(1f);
-            AssertHand(new[] { 51, 1, 7, 16, 20, 24, 30, 41, 49, 50 });
+            AssertHand(new[] { 7, 16, 20, 24, 30, 41, 49, 50, 51, 1 });
+            Engine.Drag(Pos(50), Pos(16));
+            Engine.Run(1f);
+            AssertHand(new[] { 7, 50, 16, 20, 24, 30, 41, 49, 51, 1 });
             Engine.Drag(Pos(30), Pos(30) + new Vector3(0.3f, 0.2f));  // a short move is a click
             Engine.Run(1f);
-            AssertHand(new[] { 51, 1, 7, 16, 20, 24, 30, 41, 49, 50 }, 30);
+            AssertHand(new[] { 7, 50, 16, 20, 24, 30, 41, 49, 51, 1 }, 30);
         }
 
         [Fact]
@@ -378,17 +373,7 @@ namespace Syrevia.Tests
             Assert.Equal(28, Last("PLAYER_EAT_CARD").GetInt("cardInAction"));
             Assert.False(Gm._btnAnBai.activeSelf || Gm._btnBocBai.activeSelf);
             SFSObject eat = Move(1, 28, 1, PlayerState.DANH_BAI);
-            var affect = new SFSArray();
-            foreach (var (no, cash) in new[] { (1, 1000.0), (3, -1000.0) })
-            {
-                SFSObject a = SFSObject.NewInstance();
-                a.PutInt("noPlayer", no);
-                a.PutDouble("userCash", 500000 + cash);
-                a.PutDouble("userCashAffect", cash);
-                a.PutUtfString("userMessageAffect", cash > 0 ? "Ăn cây" : "");
-                affect.AddSFSObject(a);
-            }
-            eat.PutSFSArray("userAffect", affect);
+            eat.PutSFSArray("userAffect", Affect((1, 1000, "Ăn cây", null), (3, -1000, "", null)));
             Push("PLAYER_EAT_CARD", eat);
             Engine.Run(1f);
             Assert.Contains("an_bai", Gm.GetComponent<AudioSource>().Played);
@@ -544,19 +529,8 @@ namespace Syrevia.Tests
             Assert.Contains(string.Format("+{0:N0}", 4000), Table.Messages());
             Assert.Equal(504000, seats[1].UserCash);
 
-            var affect = new SFSArray();
-            foreach (var (no, money, msg, cards) in new[] { (1, 2000.0, "Nhất", (int[])null), (2, -1000.0, "Móm", new[] { 11, 15, 19 }), (3, -1000.0, "Về ba", new[] { 12, 40 }) })
-            {
-                SFSObject a = SFSObject.NewInstance();
-                a.PutInt("noPlayer", no);
-                a.PutDouble("userCash", 500000 + money);
-                a.PutDouble("userCashAffect", money);
-                a.PutUtfString("userMessageAffect", msg);
-                if (cards != null) a.PutIntArray("cardInHand", cards);
-                affect.AddSFSObject(a);
-            }
             SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", affect);
+            finish.PutSFSArray("userAffect", Affect((1, 2000, "Nhất", null), (2, -1000, "Móm", new[] { 11, 15, 19 }), (3, -1000, "Về ba", new[] { 12, 40 })));
             Push("GAME_FINISH", finish);
             Engine.Run(1f);
 
@@ -595,20 +569,16 @@ namespace Syrevia.Tests
             Table.Play("an", Config.SFS_ZONE_TA_LA, 1);
             Push("GAME_STATE", State(GameState.CHO_CHOI, 2, 3, 0, P("binh", 1), P("an", 2), P("cuong", 3)));
             Player top = Gm._players[2];
-            Assert.Equal("binh", top.UserName);
-
-            Engine.Click(Btn("btnChat"));
-            ChatManager chat = Table.Find<ChatManager>();
-            chat._txtChatContent.text = "Chào cả bàn";
-            Engine.Click(chat._btnSubmit);
+            foreach (string msg in new[] { "Chào cả bàn", "Emo_03" })
+            {
+                SFSObject data = SFSObject.NewInstance();
+                data.PutBool("isIcon", msg.StartsWith("Emo"));
+                binh.Send(new PublicMessageRequest(msg, data));
+            }
             Engine.Run(0.1f);
+
             Transform bubble = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Chào cả bàn");
-            Assert.Equal(Gm._players[0].transform.position, bubble.position);
-
-            SFSObject icon = SFSObject.NewInstance();
-            icon.PutBool("isIcon", true);
-            binh.Send(new PublicMessageRequest("Emo_03", icon));
-            Engine.Run(0.1f);
+            Assert.Equal(top.transform.position, bubble.position);
             Transform anim = Gm._playerChatAnim.transform.GetChild(2);
             Assert.Equal(top.transform.position, anim.position);
             Assert.Equal(new[] { "Emo_03" }, anim.GetComponent<Animator>().Triggers);

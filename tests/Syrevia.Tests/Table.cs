@@ -138,6 +138,40 @@ namespace Syrevia.Tests
             Engine.Run(0.1f);
         }
 
+        /// <summary>A seated player as the game server lists it (userID .. star), one of the host's accounts.</summary>
+        public static SFSObject PlayerObject(string user, int noPlayer)
+        {
+            int k = Array.IndexOf(new[] { "an", "binh", "cuong", "dung" }, user);
+            SFSObject p = SFSObject.NewInstance();
+            p.PutInt("noPlayer", noPlayer);
+            p.PutUtfString("userID", (1001 + k).ToString());
+            p.PutUtfString("userName", user);
+            p.PutUtfString("displayName", new[] { "An Nguyễn", "Bình Trần", "Cường Lê", "Dũng Phạm" }[k]);
+            p.PutDouble("userCash", 500000);
+            p.PutUtfString("userAvatar", "1");
+            p.PutInt("sex", 1);
+            p.PutInt("vipID", 1);
+            p.PutDouble("star", 2.5);
+            return p;
+        }
+
+        /// <summary>The GAME_STATE keys every table reads: stake, turn time, state, quick chats, SMS top-up, seats.</summary>
+        public static SFSObject StateObject(int gameState, int noPlayer, int totalPlayer, int totalWaiter, params SFSObject[] players)
+        {
+            SFSObject s = SFSObject.NewInstance();
+            s.PutDouble("gameCash", 1000);
+            s.PutInt("timeWaiting", 20);
+            s.PutInt("gameState", gameState);
+            s.PutUtfStringArray("quickChatList", new[] { "Nhanh lên nào" });
+            s.PutUtfString("smsNumber", "8785");
+            s.PutUtfString("smsContent", "NAP an");
+            s.PutInt("noPlayer", noPlayer);
+            s.PutInt("totalPlayer", totalPlayer);
+            s.PutInt("totalWaiter", totalWaiter);
+            s.PutSFSArray("playerInGame", Arr(players));
+            return s;
+        }
+
         public static SFSArray Arr(params ISFSObject[] items)
         {
             var a = new SFSArray();

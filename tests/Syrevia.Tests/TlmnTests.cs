@@ -18,9 +18,6 @@ namespace Syrevia.Tests
     // Tiến lên miền Nam: the "TLMN Game" table, reached from the start as a user does; the test plays the game server.
     public class TlmnTests
     {
-        static readonly string[] Names = { "an", "binh", "cuong", "dung" };
-        static readonly string[] Displays = { "An Nguyễn", "Bình Trần", "Cường Lê", "Dũng Phạm" };
-
         static GameManager Gm { get { return Table.Find<GameManager>(); } }
 
 
@@ -34,17 +31,7 @@ namespace Syrevia.Tests
 
         static SFSObject P(string user, int noPlayer, bool isReady = true, bool boLuot = false)
         {
-            int k = Array.IndexOf(Names, user);
-            SFSObject p = SFSObject.NewInstance();
-            p.PutInt("noPlayer", noPlayer);
-            p.PutUtfString("userID", (1001 + k).ToString());
-            p.PutUtfString("userName", user);
-            p.PutUtfString("displayName", Displays[k]);
-            p.PutDouble("userCash", 500000);
-            p.PutUtfString("userAvatar", "1");
-            p.PutInt("sex", 1);
-            p.PutInt("vipID", 1);
-            p.PutDouble("star", 2.5);
+            SFSObject p = Table.PlayerObject(user, noPlayer);
             p.PutBool("isReady", isReady);
             p.PutBool("isConfirm", false);
             p.PutBool("boLuot", boLuot);
@@ -53,18 +40,7 @@ namespace Syrevia.Tests
 
         static SFSObject State(GameState state, int noPlayer, int totalPlayer, int totalWaiter, params SFSObject[] players)
         {
-            SFSObject s = SFSObject.NewInstance();
-            s.PutDouble("gameCash", 1000);
-            s.PutInt("timeWaiting", 20);
-            s.PutInt("gameState", (int)state);
-            s.PutUtfStringArray("quickChatList", new[] { "Nhanh lên nào" });
-            s.PutUtfString("smsNumber", "8785");
-            s.PutUtfString("smsContent", "NAP an");
-            s.PutInt("noPlayer", noPlayer);
-            s.PutInt("totalPlayer", totalPlayer);
-            s.PutInt("totalWaiter", totalWaiter);
-            s.PutSFSArray("playerInGame", Arr(players));
-            return s;
+            return Table.StateObject((int)state, noPlayer, totalPlayer, totalWaiter, players);
         }
 
         // GAME_START: "an" is noPlayer 1; the players are listed with their numbers.

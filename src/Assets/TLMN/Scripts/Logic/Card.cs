@@ -179,6 +179,7 @@ namespace Syrevia.TaLa
             }
 
             if (!_inUser || !CanSelect) return;
+            transform.SetAsLastSibling(); // lá đang kéo nằm trên cùng: MouseClickCard trao tiếp cho nó
             oldPosition = transform.position;
             screenPoint = Camera.main.WorldToScreenPoint(gameObject.transform.position);
             offset = gameObject.transform.position - Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, screenPoint.z));
