@@ -25,6 +25,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("Syrevia DoiThuong", DoiThuong);
             Engine.RegisterScene("CoUp Game", CoUp);
             Engine.RegisterScene("CoTuong Game", CoTuong);
+            Engine.RegisterScene("TaLa Game", TaLa);
         }
 
         static void Login()

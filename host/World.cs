@@ -26,6 +26,7 @@ namespace Syrevia.Host
             Config.SFS_ZONE_LIENG,
             Config.SFS_ZONE_CO_UP,
             Config.SFS_ZONE_CO_TUONG,
+            Config.SFS_ZONE_TA_LA,
         };
 
         public static void Start()

@@ -179,6 +179,7 @@ namespace Syrevia.TaLa
             }
 
             if (!_inUser || !CanSelect) return;
+            transform.SetAsLastSibling(); // lá đang kéo nằm trên cùng: MouseClickCard trao tiếp cho nó
             oldPosition = transform.position;
             screenPoint = Camera.main.WorldToScreenPoint(gameObject.transform.position);
             offset = gameObject.transform.position - Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, screenPoint.z));
@@ -537,7 +538,7 @@ namespace Syrevia.TaLa
         /// <param name="newPos">Vị trí mới</param>
         /// <param name="newScale">Kích thước mới</param>
         /// <param name="isDestroy">Hủy Card khi đến nơi</param>
-        public void MoveCard(Vector3 newPos, Vector3 newScale, bool isDestroy)
+        public void MoveCard(Vector3 newPos, Vector3 newScale, bool isDestroy = false)
         {
             if (_coroutine != null) StopCoroutine(_coroutine);
 

@@ -22,6 +22,7 @@ namespace Syrevia.Game
             Config.SFS_ZONE_LIENG,
             Config.SFS_ZONE_CO_UP,
             Config.SFS_ZONE_CO_TUONG,
+            Config.SFS_ZONE_TA_LA,
         };
 
         protected override void Awake()
