@@ -101,7 +101,7 @@ namespace UnityEngine
                 foreach (object item in list) l.Add(Copy(item, map, false));
                 return l;
             }
-            if (value is Events.UnityEventBase ev) return ev.Copy();
+            if (value is Events.UnityEventBase ev) return ev.Copy(t => t is Object to && map.TryGetValue(to, out Object m) ? m : t);
             if (!type.IsSerializable && !Attribute.IsDefined(type, typeof(SerializableAttribute))) return value;
             object copy = Activator.CreateInstance(type, true);
             foreach (FieldInfo f in Fields(type)) if (!f.IsStatic && !f.IsInitOnly) f.SetValue(copy, Copy(f.GetValue(value), map, false));

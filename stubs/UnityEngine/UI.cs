@@ -10,7 +10,14 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        internal abstract UnityEventBase Copy();
+        internal abstract UnityEventBase Copy(Func<object, object> target);
+
+        // A call on an object of the copied hierarchy goes to its copy, as a prefab's wired calls do.
+        internal static T Remap<T>(T call, Func<object, object> target) where T : Delegate
+        {
+            object to = call.Target == null ? null : target(call.Target);
+            return to == call.Target ? call : (T)Delegate.CreateDelegate(typeof(T), to, call.Method);
+        }
     }
 
     [Serializable]
@@ -21,10 +28,10 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction call) { _calls.Remove(call); }
         public void RemoveAllListeners() { _calls.Clear(); }
         public void Invoke() { foreach (UnityAction a in _calls.ToArray()) a(); }
-        internal override UnityEventBase Copy()
+        internal override UnityEventBase Copy(Func<object, object> target)
         {
             var e = (UnityEvent)MemberwiseClone();
-            e._calls = new List<UnityAction>(_calls);
+            e._calls = _calls.ConvertAll(a => Remap(a, target));
             return e;
         }
     }
@@ -37,10 +44,10 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0> call) { _calls.Remove(call); }
         public void RemoveAllListeners() { _calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in _calls.ToArray()) a(arg0); }
-        internal override UnityEventBase Copy()
+        internal override UnityEventBase Copy(Func<object, object> target)
         {
             var e = (UnityEvent<T0>)MemberwiseClone();
-            e._calls = new List<UnityAction<T0>>(_calls);
+            e._calls = _calls.ConvertAll(a => Remap(a, target));
             return e;
         }
     }

@@ -1353,7 +1353,7 @@ namespace Syrevia.BaCay
 
 		private void PublicMessage(string msg) {
 			Vector3 localPos = new Vector3 (0, 4);
-			StartCoroutine(Syrevia.Utility.Commons.ShowMessage(msg, localPos, 3));
+			StartCoroutine(Commons.ShowMessage(msg, localPos, 3));
 		}
 
 		private void RegLeaveOk_OnClick()

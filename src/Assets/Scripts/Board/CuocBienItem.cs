@@ -5,7 +5,6 @@ using Sfs2X.Requests;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Variables;
 using Sfs2X.Entities.Data;
-using Scripts.Linkcode;
 using Scripts.Network;
 namespace Syrevia.BaCay
 {

@@ -151,6 +151,13 @@ namespace Syrevia
 			return number.ToString("0.##", CultureInfo.InvariantCulture);
 		}
 
+		// The bet chip grows with the bet's multiple of the table's stake: chip 1 to 5.
+		public static Sprite GetCoinSprite(double betMultiple)
+		{
+			int chip = Mathf.Clamp((int)Math.Ceiling(betMultiple), 1, 5);
+			return Resources.Load<Sprite>("Sprites/Coins/chip" + chip);
+		}
+
 		public static Vector3 CenterPosOfRectTransform(RectTransform rect)
 		{
 			Vector3[] corners = new Vector3[4];
