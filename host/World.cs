@@ -27,6 +27,7 @@ namespace Syrevia.Host
             Config.SFS_ZONE_CO_UP,
             Config.SFS_ZONE_CO_TUONG,
             Config.SFS_ZONE_TA_LA,
+            Config.SFS_ZONE_BA_CAY,
         };
 
         public static void Start()

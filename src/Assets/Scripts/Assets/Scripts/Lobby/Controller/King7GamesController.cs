@@ -23,6 +23,7 @@ namespace Syrevia.Game
             Config.SFS_ZONE_CO_UP,
             Config.SFS_ZONE_CO_TUONG,
             Config.SFS_ZONE_TA_LA,
+            Config.SFS_ZONE_BA_CAY,
         };
 
         protected override void Awake()
