@@ -24,6 +24,7 @@ namespace Syrevia.Host
             Config.SFS_ZONE_TLMN,
             Config.SFS_ZONE_SAM_LOC,
             Config.SFS_ZONE_LIENG,
+            Config.SFS_ZONE_XI_TO,
         };
 
         public static void Start()
@@ -41,6 +42,7 @@ namespace Syrevia.Host
                     vars.PutUtfString("currencyCode", i == 3 ? "KMS" : "KMK");
                     vars.PutUtfString("password", i == 2 ? "123" : "");
                     vars.PutBool("DemLa", i != 3);
+                    vars.PutBool("TruyenThong", i != 3);
                     Server.CreateRoom(zone, "Bàn " + i, zone == Config.SFS_ZONE_SAM_LOC ? 5 : 4, vars, i == 2 ? "123" : null);
                 }
             }

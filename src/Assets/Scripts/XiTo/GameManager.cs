@@ -172,6 +172,7 @@ namespace Syrevia.XiTo
                     if (_noPlayer == _curNoPlayer)
                     {
                         betPanel.Hide();
+                        DisActiveButton();
                         PlayerAutoUpBai();
                     }
                 }
@@ -468,6 +469,7 @@ namespace Syrevia.XiTo
                 {
                     float timeSelect = pars.GetFloat("timeSeLect");
                     _timeRemain = pars.GetFloat("timeRemain");
+                    _cardInHand = new List<int> { _players[0].cardsArray[0].cardNumber, _players[0].cardsArray[1].cardNumber };
                     _selectCardCoroutine = StartCoroutine(ShowSelectCard(timeSelect));
                 }
             }
@@ -475,6 +477,13 @@ namespace Syrevia.XiTo
             {
                 _curNoPlayer = pars.GetInt("curNoPlayer");
                 _timeRemain = pars.GetFloat("timeRemain");
+                if (_noPlayer == _curNoPlayer)
+                {
+                    _btnNhuongTo.gameObject.SetActive(FollowCash == 0);
+                    _btnTheo.gameObject.SetActive(FollowCash > 0);
+                    _btnTo.gameObject.SetActive(FollowCash == 0 || _players[0].actionType == ActionType.CHUA_LAM_GI);
+                    _btnUpBo.gameObject.SetActive(true);
+                }
             }
             else if (_gameState == GameState.CHO_THEM_NGUOI)
             {
