@@ -27,6 +27,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("CoUp Game", CoUp);
             Engine.RegisterScene("CoTuong Game", CoTuong);
             Engine.RegisterScene("TaLa Game", TaLa);
+            Engine.RegisterScene("XiTo Game", XiTo);
         }
 
         static void Login()

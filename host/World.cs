@@ -28,6 +28,7 @@ namespace Syrevia.Host
             Config.SFS_ZONE_CO_TUONG,
             Config.SFS_ZONE_TA_LA,
             Config.SFS_ZONE_BA_CAY,
+            Config.SFS_ZONE_XI_TO,
         };
 
         public static void Start()
@@ -46,6 +47,7 @@ namespace Syrevia.Host
                     vars.PutUtfString("password", i == 2 ? "123" : "");
                     vars.PutBool("DemLa", i != 3);
                     vars.PutBool("Nhanh", i != 3);
+                    vars.PutBool("TruyenThong", i != 3);
                     Server.CreateRoom(zone, "Bàn " + i, zone == Config.SFS_ZONE_SAM_LOC ? 5 : 4, vars, i == 2 ? "123" : null);
                 }
             }

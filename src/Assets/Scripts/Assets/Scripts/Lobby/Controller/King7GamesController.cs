@@ -24,6 +24,7 @@ namespace Syrevia.Game
             Config.SFS_ZONE_CO_TUONG,
             Config.SFS_ZONE_TA_LA,
             Config.SFS_ZONE_BA_CAY,
+            Config.SFS_ZONE_XI_TO,
         };
 
         protected override void Awake()
