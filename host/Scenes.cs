@@ -18,6 +18,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("Syrevia Games", Home);
             Engine.RegisterScene("Syrevia Lobby", Lobby);
             Engine.RegisterScene("TLMN Game", Tlmn);
+            Engine.RegisterScene("MauBinh Game", MauBinh);
         }
 
         static void Login()

@@ -21,7 +21,8 @@ namespace Syrevia.Host
         // The zones Util.LoadTableGame knows that have code (Poker has none).
         public static readonly string[] GameZones =
         {
-            Config.SFS_ZONE_TLMN
+            Config.SFS_ZONE_TLMN,
+            Config.SFS_ZONE_MAU_BINH
         };
 
         public static void Start()

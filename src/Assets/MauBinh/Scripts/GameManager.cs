@@ -354,6 +354,7 @@ namespace Syrevia.MauBinh
                         _card.inUser = true;
                     }
                     MoveUserCardToPos();
+                    HienTen3Chi();
 
                     if (_players[0].IsConfirm) {
                         _btnXepLai.SetActive(true);

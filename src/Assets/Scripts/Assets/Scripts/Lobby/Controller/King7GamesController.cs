@@ -11,7 +11,8 @@ namespace Syrevia.Game
         // The zones Util.LoadTableGame knows that have code.
         private static readonly string[] gameZones =
         {
-            Config.SFS_ZONE_TLMN
+            Config.SFS_ZONE_TLMN,
+            Config.SFS_ZONE_MAU_BINH
         };
 
         protected override void Awake()
