@@ -221,6 +221,12 @@ namespace Syrevia.Tests
             Engine.Run(0.5f);
             Assert.False(Gm._btnReady.activeSelf);
             Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
+
+            Table.Server.LeaveRoom(Table.ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_MAU_BINH, 1));  // put out myself
+            Engine.Run(1f);
+            Assert.Equal("MauBinh Game", Engine.ActiveScene);
+            Engine.Run(2.5f);
+            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
         }
 
         [Fact]
