@@ -28,6 +28,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("CoTuong Game", CoTuong);
             Engine.RegisterScene("TaLa Game", TaLa);
             Engine.RegisterScene("XiTo Game", XiTo);
+            Engine.RegisterScene("MauBinh Game", MauBinh);
         }
 
         static void Login()

@@ -29,6 +29,7 @@ namespace Syrevia.Host
             Config.SFS_ZONE_TA_LA,
             Config.SFS_ZONE_BA_CAY,
             Config.SFS_ZONE_XI_TO,
+            Config.SFS_ZONE_MAU_BINH,
         };
 
         public static void Start()

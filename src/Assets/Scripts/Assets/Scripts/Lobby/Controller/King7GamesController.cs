@@ -25,6 +25,7 @@ namespace Syrevia.Game
             Config.SFS_ZONE_TA_LA,
             Config.SFS_ZONE_BA_CAY,
             Config.SFS_ZONE_XI_TO,
+            Config.SFS_ZONE_MAU_BINH,
         };
 
         protected override void Awake()
