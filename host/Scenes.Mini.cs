@@ -1,11 +1,13 @@
 // The start's part of Unity: the mini games. On the home screen: the Tài xỉu mini popup, the jackpot "Hũ vàng" and
 // the lucky wheel "Quay số", each with the button that opens it, and the way into the Tài xỉu admin console, the
 // scene "TaiXiu Admin" whose root is King7TaiXiuController. The mini popup's builder is also for a table scene.
+using System;
 using Syrevia.Game;
 using Syrevia.QuaySo;
 using Syrevia.TaiXiuMini;
 using AwardItem = Syrevia.QuaySo.AwardItem;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 
@@ -44,8 +46,8 @@ namespace Syrevia.Host
                 m.txtStop = Obj<Text>(panel, "txtStop", false);
                 m.btnHuyCuoc = Btn(panel, "btnHuyCuoc", m.HuyCuoc_OnClick, false);
                 m.betPanel = BetPanel(root);
-                m.rankPanel = MiniRank(root);
-                m.historyDetailManager = MiniHistoryDetail(root);
+                m.rankPanel = Rank<TaiXiuMiniRank>(root);
+                m.historyDetailManager = HistoryDetail<HistoryDetailManager>(root, (d, p) => (d.goContentPanel, d.goXiuContent, d.goTaiContent, d.goXiuSummary, d.goTaiSummary) = p, d => d.Close_OnClick);
             });
             Btn(panel, "btnTai", () => mini.ActiveBetButton("TAI"));
             Btn(panel, "btnXiu", () => mini.ActiveBetButton("XIU"));
@@ -63,11 +65,12 @@ namespace Syrevia.Host
             return scroll;
         }
 
-        static TaiXiuMiniRank MiniRank(GameObject parent)
+        // The top winners (the room's TaiXiuRank or the mini's).
+        static T Rank<T>(GameObject parent) where T : Syrevia.TaiXiu.TaiXiuRank
         {
             GameObject box;
             GameObject panel = Panel(Obj(parent, "RankPanel"), "Content", out box);
-            TaiXiuMiniRank rank = Engine.Add<TaiXiuMiniRank>(panel.transform.parent.gameObject, r =>
+            T rank = Engine.Add<T>(panel.transform.parent.gameObject, r =>
             {
                 r.goRankPanel = panel;
                 r.goRankContent = Scroll(box, "RankContent");
@@ -77,25 +80,20 @@ namespace Syrevia.Host
             return rank;
         }
 
-        // A round's bets: per side the list (ScrollRect) and the summary (child 1 refunds, child 2 bets).
-        static HistoryDetailManager MiniHistoryDetail(GameObject parent)
+        // A round's bets: per side the list (ScrollRect) and the summary (child 1 refunds, child 2 bets); `set` hands the
+        // panel, the lists and the summaries to the room's or the mini's HistoryDetailManager, `close` is its outside click.
+        static T HistoryDetail<T>(GameObject parent, Action<T, (GameObject, GameObject, GameObject, GameObject, GameObject)> set, Func<T, UnityAction> close) where T : Component
         {
             GameObject box;
             GameObject panel = Panel(Obj(parent, "HistoryDetail"), "Content", out box);
-            HistoryDetailManager detail = Engine.Add<HistoryDetailManager>(panel.transform.parent.gameObject, d =>
+            GameObject xiuSummary = Obj(box, "XiuSummary"), taiSummary = Obj(box, "TaiSummary");
+            for (int i = 0; i < 3; i++)
             {
-                d.goContentPanel = panel;
-                d.goXiuContent = Scroll(box, "XiuContent");
-                d.goTaiContent = Scroll(box, "TaiContent");
-                d.goXiuSummary = Obj(box, "XiuSummary");
-                d.goTaiSummary = Obj(box, "TaiSummary");
-                for (int i = 0; i < 3; i++)
-                {
-                    Obj<Text>(d.goXiuSummary, "Text" + i);
-                    Obj<Text>(d.goTaiSummary, "Text" + i);
-                }
-            });
-            panel.AddComponent<Button>().onClick.AddListener(detail.Close_OnClick);
+                Obj<Text>(xiuSummary, "Text" + i);
+                Obj<Text>(taiSummary, "Text" + i);
+            }
+            T detail = Engine.Add<T>(panel.transform.parent.gameObject, d => set(d, (panel, Scroll(box, "XiuContent"), Scroll(box, "TaiContent"), xiuSummary, taiSummary)));
+            panel.AddComponent<Button>().onClick.AddListener(close(detail));
             panel.SetActive(false);
             return detail;
         }

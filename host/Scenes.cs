@@ -21,6 +21,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("TaiXiu Admin", TaiXiuAdmin);
             Engine.RegisterScene("SamLoc Game", SamLoc);
             Engine.RegisterScene("Lieng Game", Lieng);
+            Engine.RegisterScene("TaiXiu Game", TaiXiu);
         }
 
         static void Login()

@@ -26,8 +26,8 @@ namespace Syrevia.Tests
         static bool ModalShown { get { return Find<ModalPanel>().modalPanelObject.activeSelf; } }
         static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
         static Button Btn(GameObject parent, string path) { return parent.transform.Find(path).GetComponent<Button>(); }
-        static string N(double v) { return string.Format("{0:N0}", v); }
-        static string Text(Transform t, int child) { return t.GetChild(child).GetComponent<Text>().text; }
+        internal static string N(double v) { return string.Format("{0:N0}", v); }
+        internal static string Text(Transform t, int child) { return t.GetChild(child).GetComponent<Text>().text; }
 
         static SmartFox Home()
         {
@@ -52,7 +52,7 @@ namespace Syrevia.Tests
             Engine.Run(0.5f);
         }
 
-        static SFSObject Obj(params object[] pairs)
+        internal static SFSObject Obj(params object[] pairs)
         {
             SFSObject o = SFSObject.NewInstance();
             for (int i = 0; i < pairs.Length; i += 2)
@@ -72,9 +72,9 @@ namespace Syrevia.Tests
 
         // ---- Tài xỉu mini ----
 
-        static SFSObject Phien(int id, string result) { return Obj("phienID", id, "thoiGian", "10/12 20:0" + id, "result", result); }
+        internal static SFSObject Phien(int id, string result) { return Obj("phienID", id, "thoiGian", "10/12 20:0" + id, "result", result); }
 
-        static SFSObject State(GameState state, string currency, params SFSObject[] history)
+        internal static SFSObject State(GameState state, string currency, params SFSObject[] history)
         {
             return Obj("currencyCode", currency, "betCashList", new double[] { 1000, 5000, 10000, 50000 }, "goldBag", 250000.0,
                 "xiuTotalCash", 30000.0, "taiTotalCash", 40000.0, "xiuTotalUser", 3, "taiTotalUser", 4, "gameStop", (int)eGameStop.RUNNING,
@@ -220,6 +220,17 @@ namespace Syrevia.Tests
             Assert.Equal(new[] { "0", "0" }, new[] { Mini.txtTaiUserBetCash.text, Mini.txtXiuUserBetCash.text });
         }
 
+        // A result in the room's or the mini's bowl group: the dice shown, the bowl put away, the score on the timer.
+        internal static void DiceShown(GameObject batTaiXiu, Text txtTimer, string result, string score, Color32 color)
+        {
+            Transform bat = batTaiXiu.transform;
+            Assert.Equal(result.Select(c => "dice" + c), Enumerable.Range(0, 3).Select(i => bat.GetChild(i).GetComponent<Image>().sprite.name));
+            Assert.True(bat.GetChild(0).gameObject.activeSelf);
+            Assert.False(bat.GetChild(3).gameObject.activeSelf);
+            Assert.Equal(score, txtTimer.text);
+            Assert.Equal((Color)color, txtTimer.color);
+        }
+
         [Fact]
         public void TaiXiuMini_ResultOpensTheBowlAddsTheRoundAndTheCashFollowsTheUserVariable()
         {
@@ -229,11 +240,7 @@ namespace Syrevia.Tests
             Assert.False(Mini.btnHuyCuoc.gameObject.activeSelf);
             Engine.Run(4.5f);
 
-            Assert.Equal(new[] { "dice6", "dice5", "dice1" }, Enumerable.Range(0, 3).Select(i => Bat(i).GetComponent<Image>().sprite.name));
-            Assert.True(Bat(0).gameObject.activeSelf);
-            Assert.False(Bat(3).gameObject.activeSelf);
-            Assert.Equal("12", Mini.txtTimer.text);
-            Assert.Equal((Color)new Color32(225, 21, 13, 255), Mini.txtTimer.color);
+            DiceShown(Mini.batTaiXiu, Mini.txtTimer, "651", "12", new Color32(225, 21, 13, 255));
             Transform history = Mini.panelHistoryDetail.transform;
             Assert.Equal(16, history.childCount);  // the oldest made room
             Assert.Equal(2, history.GetChild(0).GetComponent<TaiXiuMiniHistory>().phienID);
@@ -245,16 +252,14 @@ namespace Syrevia.Tests
             Assert.Equal(N(509500), Mini.txtPlayerCash.text);
         }
 
-        [Fact]
-        public void TaiXiuMini_RankingListsTheTopWinnersWithMedalsAndCloses()
+        internal static SFSArray Winners()
         {
-            OpenMini();
-            Table.Reply("TAIXIU_TOP_WINNER", call => Obj("userAffect", Arr(Enumerable.Range(1, 4).Select(i =>
-                Obj("userAvatar", "" + i, "displayName", "Người " + i, "userCashAffect", 100000.0 / i)).ToArray())));
-            Engine.Click(Btn("btnRank"));
-            Engine.Run(0.5f);
+            return Arr(Enumerable.Range(1, 4).Select(i => Obj("userAvatar", "" + i, "displayName", "Người " + i, "userCashAffect", 100000.0 / i)).ToArray());
+        }
 
-            TaiXiuMiniRank rank = Mini.rankPanel;
+        // The Winners() in the room's or the mini's ranking: medals for the first three; a click outside closes it.
+        internal static void WinnersShownAndClosed(Syrevia.TaiXiu.TaiXiuRank rank)
+        {
             Assert.True(rank.goRankPanel.activeSelf);
             Transform rows = rank.goRankContent.transform.GetChild(0);
             Assert.Equal(4, rows.childCount);
@@ -270,41 +275,64 @@ namespace Syrevia.Tests
         }
 
         [Fact]
+        public void TaiXiuMini_RankingListsTheTopWinnersWithMedalsAndCloses()
+        {
+            OpenMini();
+            Table.Reply("TAIXIU_TOP_WINNER", call => Obj("userAffect", Winners()));
+            Engine.Click(Btn("btnRank"));
+            Engine.Run(0.5f);
+            WinnersShownAndClosed(Mini.rankPanel);
+        }
+
+        // The bets of round 2 ("456"): two on Xỉu, one on Tài.
+        internal static SFSObject RoundDetail()
+        {
+            SFSObject Cuoc(CuocType side, string name, double cash, double refund) { return Obj("kieuCuoc", (int)side, "thoiGian", "20:02:1" + name.Length, "displayName", name, "betCash", cash, "refundCash", refund); }
+            return Obj("phienID", 2, "xiuBetList", Arr(Cuoc(CuocType.XIU, "Bình", 10000, 2000), Cuoc(CuocType.XIU, "Cường", 5000, 0)),
+                "taiBetList", Arr(Cuoc(CuocType.TAI, "An", 8000, 0)));
+        }
+
+        // RoundDetail() in the room's or the mini's detail panel (head: round, date, score; sides: Xỉu list and summary,
+        // Tài list and summary); a click outside closes it and the round's button shows it again from what it loaded.
+        internal static void RoundDetailShownClosedAndReopened(GameObject panel, Text[] head, Image[] dice, GameObject[] sides, UnityEngine.Events.UnityAction viewAgain)
+        {
+            Assert.True(panel.activeSelf);
+            Assert.Equal(new[] { "Phiên #2", "Ngày 10/12 20:02", "15 điểm - TÀI" }, head.Select(t => t.text));
+            Assert.Equal(new[] { "dice4", "dice5", "dice6" }, dice.Select(i => i.sprite.name));
+            Transform xiu = sides[0].transform.GetChild(0);
+            Assert.Equal(6, xiu.childCount);
+            Assert.Equal(new[] { "20:02:14", "Bình", "2K", "10K" }, Enumerable.Range(0, 4).Select(i => Text(xiu.GetChild(0), i)));
+            Assert.Equal("", Text(xiu.GetChild(2), 1));
+            Assert.Equal(new[] { "2K", "15K" }, new[] { Text(sides[1].transform, 1), Text(sides[1].transform, 2) });
+            Assert.Equal("An", Text(sides[2].transform.GetChild(0).GetChild(0), 1));
+            Assert.Equal("8K", Text(sides[3].transform, 2));
+
+            Engine.MoveMouse(new Vector2(500, 500));
+            Engine.Click(panel.GetComponent<Button>());
+            Engine.Run(0.5f);
+            Assert.False(panel.activeSelf);
+            viewAgain();  // loaded: shown again without asking
+            Engine.Run(0.5f);
+            Assert.True(panel.activeSelf);
+            Assert.Equal(6, sides[0].transform.GetChild(0).childCount);
+        }
+
+        [Fact]
         public void TaiXiuMini_HistoryDetailLoadsARoundOnceAndListsItsBets()
         {
             OpenMini("KMK", Phien(1, "123"), Phien(2, "456"));
             TaiXiuMiniHistory round = Mini.panelHistoryDetail.transform.GetChild(1).GetComponent<TaiXiuMiniHistory>();
             round.ViewDetail_OnClick();
             Assert.Equal(2, Sent("TAIXIU_HISTORY_DETAIL").Single().Params.GetInt("phienID"));
-            SFSObject Cuoc(CuocType side, string name, double cash, double refund) { return Obj("kieuCuoc", (int)side, "thoiGian", "20:02:1" + name.Length, "displayName", name, "betCash", cash, "refundCash", refund); }
-            SFSObject detail = Obj("phienID", 2, "xiuBetList", Arr(Cuoc(CuocType.XIU, "Bình", 10000, 2000), Cuoc(CuocType.XIU, "Cường", 5000, 0)),
-                "taiBetList", Arr(Cuoc(CuocType.TAI, "An", 8000, 0)));
             Push("TAIXIU_HISTORY_DETAIL", Obj("phienID", 9, "xiuBetList", Arr(), "taiBetList", Arr()));  // another round's: not this one
-            Assert.False(Mini.historyDetailManager.goContentPanel.activeSelf);
-            Push("TAIXIU_HISTORY_DETAIL", detail);
-            Engine.Run(0.5f);
-
             HistoryDetailManager d = Mini.historyDetailManager;
-            Assert.True(d.goContentPanel.activeSelf);
-            Assert.Equal(new[] { "Phiên #2", "Ngày 10/12 20:02", "15 điểm - TÀI" }, new[] { d.txtPhien.text, d.txtThoiGian.text, d.txtScore.text });
-            Assert.Equal(new[] { "dice4", "dice5", "dice6" }, new[] { d.imgDice1.sprite.name, d.imgDice2.sprite.name, d.imgDice3.sprite.name });
-            Transform xiu = d.goXiuContent.transform.GetChild(0);
-            Assert.Equal(6, xiu.childCount);
-            Assert.Equal(new[] { "20:02:14", "Bình", "2K", "10K" }, Enumerable.Range(0, 4).Select(i => Text(xiu.GetChild(0), i)));
-            Assert.Equal("", Text(xiu.GetChild(2), 1));
-            Assert.Equal(new[] { "2K", "15K" }, new[] { Text(d.goXiuSummary.transform, 1), Text(d.goXiuSummary.transform, 2) });
-            Assert.Equal("An", Text(d.goTaiContent.transform.GetChild(0).GetChild(0), 1));
-            Assert.Equal("8K", Text(d.goTaiSummary.transform, 2));
-
-            Engine.MoveMouse(new Vector2(500, 500));
-            Engine.Click(d.goContentPanel.GetComponent<Button>());
-            Engine.Run(0.5f);
             Assert.False(d.goContentPanel.activeSelf);
-            round.ViewDetail_OnClick();  // loaded: shown again without asking
+            Push("TAIXIU_HISTORY_DETAIL", RoundDetail());
             Engine.Run(0.5f);
-            Assert.True(d.goContentPanel.activeSelf);
+
+            RoundDetailShownClosedAndReopened(d.goContentPanel, new[] { d.txtPhien, d.txtThoiGian, d.txtScore }, new[] { d.imgDice1, d.imgDice2, d.imgDice3 },
+                new[] { d.goXiuContent, d.goXiuSummary, d.goTaiContent, d.goTaiSummary }, round.ViewDetail_OnClick);
             Assert.Single(Sent("TAIXIU_HISTORY_DETAIL"));
-            Assert.Equal(6, d.goXiuContent.transform.GetChild(0).childCount);
         }
 
         // ---- Jackpot ----

@@ -11,6 +11,7 @@ using Sfs2X.Requests;
 using UnityEngine.SceneManagement;
 using Syrevia.Utility;
 using Scripts.Network;
+using Syrevia.TaiXiuMini;
 
 namespace Syrevia.TaiXiu
 {
@@ -419,6 +420,8 @@ namespace Syrevia.TaiXiu
             int temp = pars.GetInt("gameStop");
             eGameStop gaStop = (eGameStop)temp;
             ISFSArray historyList = pars.GetSFSArray("historyList");
+            for (int i = panelHistoryDetail.transform.childCount - 1; i >= 0; i--)
+                Destroy(panelHistoryDetail.transform.GetChild(i).gameObject);
             for(int i = historyList.Count>16?historyList.Count-16:0; i < historyList.Count; ++i)
             {
                 ISFSObject history = historyList.GetSFSObject(i);
@@ -517,6 +520,7 @@ namespace Syrevia.TaiXiu
                 else
                     break;
             }
+            if (betCash.Count == 0) return;
 
             if (cmd == "TAI")
             {

@@ -7,6 +7,7 @@ using Sfs2X.Entities;
 using Sfs2X.Entities.Variables;
 using Sfs2X.Entities.Data;
 using Sfs2X.Core;
+using Syrevia.TaiXiuMini;
 
 namespace Syrevia.TaiXiu
 {

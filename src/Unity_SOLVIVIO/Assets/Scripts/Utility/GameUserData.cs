@@ -5,6 +5,8 @@ public static class GameUserData
 	private const string USER_NAME = "UserName";
 	private const string PASSWORD = "Password";
 	private const string LOGIN_TYPE = "LoginType";
+	private const string SOCIAL_ID = "SocialID";
+	private const string SOCIAL_NAME = "SocialName";
 	private const string USER_ID = "UserID";
 	private const string USER_TOKEN = "UserToken";
 	private const string GAME_SERVER_ID = "GameServerId";
@@ -38,6 +40,16 @@ public static class GameUserData
 	public static void setLoginType(string loginType)
 	{
 		PlayerPrefs.SetString(LOGIN_TYPE, loginType);
+	}
+
+	public static string getSocialID()
+	{
+		return PlayerPrefs.GetString(SOCIAL_ID, string.Empty);
+	}
+
+	public static string getSocialName()
+	{
+		return PlayerPrefs.GetString(SOCIAL_NAME, string.Empty);
 	}
 
 	public static string getUserID()

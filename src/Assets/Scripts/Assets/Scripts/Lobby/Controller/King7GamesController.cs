@@ -14,6 +14,7 @@ namespace Syrevia.Game
             Config.SFS_ZONE_TLMN,
             Config.SFS_ZONE_SAM_LOC,
             Config.SFS_ZONE_LIENG,
+            Config.SFS_ZONE_TAI_XIU,
         };
 
         protected override void Awake()
