@@ -29,6 +29,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("TaLa Game", TaLa);
             Engine.RegisterScene("XiTo Game", XiTo);
             Engine.RegisterScene("MauBinh Game", MauBinh);
+            Engine.RegisterScene("TaiXiu Game", TaiXiu);
         }
 
         static void Login()

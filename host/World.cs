@@ -30,6 +30,7 @@ namespace Syrevia.Host
             Config.SFS_ZONE_BA_CAY,
             Config.SFS_ZONE_XI_TO,
             Config.SFS_ZONE_MAU_BINH,
+            Config.SFS_ZONE_TAI_XIU,
         };
 
         public static void Start()

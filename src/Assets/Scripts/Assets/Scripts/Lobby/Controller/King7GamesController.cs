@@ -26,6 +26,7 @@ namespace Syrevia.Game
             Config.SFS_ZONE_BA_CAY,
             Config.SFS_ZONE_XI_TO,
             Config.SFS_ZONE_MAU_BINH,
+            Config.SFS_ZONE_TAI_XIU,
         };
 
         protected override void Awake()
