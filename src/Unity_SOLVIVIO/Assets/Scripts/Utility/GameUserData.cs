@@ -5,10 +5,7 @@ public static class GameUserData
 	private const string USER_NAME = "UserName";
 	private const string PASSWORD = "Password";
 	private const string LOGIN_TYPE = "LoginType";
-<<<<<<< HEAD
-=======
 	private const string SOCIAL_ID = "SocialID";
->>>>>>> issue-19
 	private const string SOCIAL_NAME = "SocialName";
 	private const string USER_ID = "UserID";
 	private const string USER_TOKEN = "UserToken";
@@ -53,14 +50,11 @@ public static class GameUserData
 		PlayerPrefs.SetString(LOGIN_TYPE, loginType);
 	}
 
-<<<<<<< HEAD
-=======
 	public static string getSocialID()
 	{
 		return PlayerPrefs.GetString(SOCIAL_ID, string.Empty);
 	}
 
->>>>>>> issue-19
 	public static string getSocialName()
 	{
 		return PlayerPrefs.GetString(SOCIAL_NAME, string.Empty);
