@@ -139,6 +139,7 @@ namespace UnityEngine.StandIn
             _time = _fixedTime = 0f;
             ActiveScene = "";
             _mouseHeld = _mouseDown = _mouseUp = _pressQueued = _releaseQueued = false;
+            _mouse = Vector3.zero;
             Time.timeScale = 1f;
         }
 

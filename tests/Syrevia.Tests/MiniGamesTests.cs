@@ -438,7 +438,7 @@ namespace Syrevia.Tests
             Table.Reply("QUAY_SO_CONFIG", call => Obj("quaySoConfigList", Arr(WheelConfig("KMK", 1000, 9000), WheelConfig("KMS", 100, 900)),
                 "quaySoRecentAwardList", Arr(Obj("quaySoRecentName", "Bình", "quaySoRecentText", "Quà k1"), Obj("quaySoRecentName", "Cường", "quaySoRecentText", "Quà k2"))));
             Engine.Click(Btn("btnQuaySo"));
-            Until(() => Slot(15).ID == "k15");
+            Until(() => Enumerable.Range(0, 16).All(i => Slot(i).ID == "k" + i));
             Engine.Run(1f);
         }
 
