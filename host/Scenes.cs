@@ -21,6 +21,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("TaiXiu Admin", TaiXiuAdmin);
             Engine.RegisterScene("SamLoc Game", SamLoc);
             Engine.RegisterScene("Lieng Game", Lieng);
+            Engine.RegisterScene("XocDia Game", XocDia);
             Engine.RegisterScene("Syrevia ThongTin", ThongTin);
             Engine.RegisterScene("Syrevia DoiThuong", DoiThuong);
         }

@@ -24,6 +24,7 @@ namespace Syrevia.Host
             Config.SFS_ZONE_TLMN,
             Config.SFS_ZONE_SAM_LOC,
             Config.SFS_ZONE_LIENG,
+            Config.SFS_ZONE_XOC_DIA,
         };
 
         public static void Start()

@@ -71,6 +71,8 @@ namespace Syrevia.XocDia
                 if (i == 0) gm._btnMucCuoc[i].GetComponent<UnityEngine.UI.Image>().enabled = true;
                 else gm._btnMucCuoc[i].GetComponent<UnityEngine.UI.Image>().enabled = false;
             }
+            gm._btnMucCuoc[4].transform.Find("Actived").gameObject.SetActive(false);
+            gm._btnMucCuoc[4].transform.localScale = Vector3.one;
 
             gm._userBetType = 0;
         }
@@ -87,6 +89,8 @@ namespace Syrevia.XocDia
                 if (i == 1) gm._btnMucCuoc[i].GetComponent<UnityEngine.UI.Image>().enabled = true;
                 else gm._btnMucCuoc[i].GetComponent<UnityEngine.UI.Image>().enabled = false;
             }
+            gm._btnMucCuoc[4].transform.Find("Actived").gameObject.SetActive(false);
+            gm._btnMucCuoc[4].transform.localScale = Vector3.one;
 
             gm._userBetType = 1;
         }
@@ -103,6 +107,8 @@ namespace Syrevia.XocDia
                 if (i == 2) gm._btnMucCuoc[i].GetComponent<UnityEngine.UI.Image>().enabled = true;
                 else gm._btnMucCuoc[i].GetComponent<UnityEngine.UI.Image>().enabled = false;
             }
+            gm._btnMucCuoc[4].transform.Find("Actived").gameObject.SetActive(false);
+            gm._btnMucCuoc[4].transform.localScale = Vector3.one;
 
             gm._userBetType = 2;
         }
@@ -119,6 +125,8 @@ namespace Syrevia.XocDia
                 if (i == 3) gm._btnMucCuoc[i].GetComponent<UnityEngine.UI.Image>().enabled = true;
                 else gm._btnMucCuoc[i].GetComponent<UnityEngine.UI.Image>().enabled = false;
             }
+            gm._btnMucCuoc[4].transform.Find("Actived").gameObject.SetActive(false);
+            gm._btnMucCuoc[4].transform.localScale = Vector3.one;
 
             gm._userBetType = 3;
         }
@@ -141,6 +149,7 @@ namespace Syrevia.XocDia
                 {
                     gm._btnMucCuoc[i].transform.Find("Actived").gameObject.SetActive(false);
                     gm._btnMucCuoc[i].transform.localScale = Vector3.one;
+                    gm._btnMucCuoc[i].GetComponent<UnityEngine.UI.Image>().enabled = false;
                 }
             }
 

@@ -20,6 +20,7 @@ namespace Syrevia.Game
             Config.SFS_ZONE_TLMN,
             Config.SFS_ZONE_SAM_LOC,
             Config.SFS_ZONE_LIENG,
+            Config.SFS_ZONE_XOC_DIA,
         };
 
         protected override void Awake()
