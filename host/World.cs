@@ -31,6 +31,7 @@ namespace Syrevia.Host
             Config.SFS_ZONE_XI_TO,
             Config.SFS_ZONE_MAU_BINH,
             Config.SFS_ZONE_TAI_XIU,
+            Config.SFS_ZONE_XOC_DIA,
         };
 
         public static void Start()
