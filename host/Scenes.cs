@@ -30,6 +30,7 @@ namespace Syrevia.Host
             Engine.RegisterScene("XiTo Game", XiTo);
             Engine.RegisterScene("MauBinh Game", MauBinh);
             Engine.RegisterScene("TaiXiu Game", TaiXiu);
+            Engine.RegisterScene("Chan Game", Chan);
         }
 
         static void Login()

@@ -31,6 +31,7 @@ namespace Syrevia.Host
             Config.SFS_ZONE_XI_TO,
             Config.SFS_ZONE_MAU_BINH,
             Config.SFS_ZONE_TAI_XIU,
+            Config.SFS_ZONE_CHAN,
         };
 
         public static void Start()
@@ -50,6 +51,7 @@ namespace Syrevia.Host
                     vars.PutBool("DemLa", i != 3);
                     vars.PutBool("Nhanh", i != 3);
                     vars.PutBool("TruyenThong", i != 3);
+                    if (zone == Config.SFS_ZONE_CHAN) vars.PutDouble("GopGaNuoi", 500 * i);
                     Server.CreateRoom(zone, "Bàn " + i, zone == Config.SFS_ZONE_SAM_LOC ? 5 : 4, vars, i == 2 ? "123" : null);
                 }
             }

@@ -18,7 +18,7 @@ namespace UnityEngine
         }
     }
 
-    public class AudioClip : Object { }
+    public class AudioClip : Object { public float length { get; internal set; } }
     public class Font : Object { }
     public class Material : Object { }
     public class TextAsset : Object { public string text { get; internal set; } = ""; }

@@ -9,6 +9,7 @@ namespace Syrevia
         private const string SOUND_KEY = "SoundOn";
 
         public Toggle tglSound;
+        public Image background;
 
         public static List<AudioSource> audioSourceList { get; set; }
 
@@ -20,6 +21,15 @@ namespace Syrevia
         public static SettingDialog Instance()
         {
             return FindObjectOfType<SettingDialog>();
+        }
+
+        public ModelStyle Style
+        {
+            set
+            {
+                float a = background.color.a;
+                background.color = value == ModelStyle.MAU_XAM ? new Color(0.5f, 0.5f, 0.5f, a) : new Color(0f, 0f, 0f, a);
+            }
         }
 
         void Start()

@@ -40,6 +40,10 @@ namespace Syrevia
             _listOrder = listOrder;
 
             cuocDaChon = new List<CuocXuongItem>();
+            foreach (Transform oldItem in _panelListItem.transform)
+            {
+                Destroy(oldItem.gameObject); // tải lại bàn: bỏ danh sách cũ
+            }
 
             List<CuocXuongItem> items = new List<CuocXuongItem>();
 

@@ -191,6 +191,26 @@ namespace Syrevia
 			audioSource.PlayOneShot(Resources.Load<AudioClip>("Sounds/" + clip));
 		}
 
+		public static void SoundPlay(MonoBehaviour owner, string clip, AudioSource audioSource)
+		{
+			SoundPlay(owner, new[] { clip }, audioSource);
+		}
+
+		// The clips one after another, on the coroutines of the script that asks.
+		public static void SoundPlay(MonoBehaviour owner, string[] clips, AudioSource audioSource)
+		{
+			owner.StartCoroutine(SoundPlayInTurn(clips, audioSource));
+		}
+
+		static IEnumerator SoundPlayInTurn(string[] clips, AudioSource audioSource)
+		{
+			foreach (string clip in clips)
+			{
+				SoundPlay(clip, audioSource);
+				yield return new WaitForSeconds(Resources.Load<AudioClip>("Sounds/" + clip).length);
+			}
+		}
+
 		public static void Vibrate()
 		{
 			Handheld.Vibrate();

@@ -27,6 +27,7 @@ namespace Syrevia.Game
             Config.SFS_ZONE_XI_TO,
             Config.SFS_ZONE_MAU_BINH,
             Config.SFS_ZONE_TAI_XIU,
+            Config.SFS_ZONE_CHAN,
         };
 
         protected override void Awake()
