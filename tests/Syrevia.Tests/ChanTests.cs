@@ -1,5 +1,6 @@
 using System.Linq;
 using Sfs2X;
+using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Syrevia.Chan;
 using Syrevia.Utility;
@@ -16,7 +17,7 @@ namespace Syrevia.Tests
     public class ChanTests
     {
         static GameManager Gm { get { return Find<GameManager>(); } }
-        static readonly int[] Hand = { 4, 9, 17, 18, 30 };
+        static readonly int[] Hand = { 4, 9, 16, 17, 18, 30 };
 
         // Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.
         static SmartFox Open(params string[] others)
@@ -94,6 +95,177 @@ namespace Syrevia.Tests
                 Engine.Run(0.1f);
             }
             Assert.Equal(2, Sent("PLAYER_ENTER_ROOM").Count);
+        }
+
+        [Fact]
+        public void OthersJoinAndLeave_SitFacingThenAroundAndArePackedAgain()
+        {
+            Open();
+            Push("GAME_STATE", State(GameState.WAITING, P("an", 0, false)));
+            Engine.Run(1.5f);
+            Assert.False(Gm._btnReady.activeSelf);
+            Seat(1, "binh");
+            Engine.Run(0.5f);
+            Assert.Equal("Bình Trần", Gm.ListPlayers[2].DisplayName);
+            Assert.True(Gm._btnReady.activeSelf);
+            Seat(1, "cuong");
+            Engine.Run(0.5f);
+            Assert.Equal(new[] { "An Nguyễn", "Bình Trần", "", "Cường Lê" }, Gm.ListPlayers.Select(p => p.DisplayName));
+            Room table = Server.GetRoom(Config.SFS_ZONE_CHAN, 1);
+            Server.LeaveRoom(ServerUser("binh"), table);
+            Engine.Run(0.5f);
+            Assert.Equal(new[] { "An Nguyễn", "", "Cường Lê", "" }, Gm.ListPlayers.Select(p => p.DisplayName));
+            Assert.Equal(1, Gm.ListPlayers[2].Index);
+            Server.LeaveRoom(ServerUser("cuong"), table);
+            Engine.Run(0.5f);
+            Assert.False(Gm._btnReady.activeSelf);
+        }
+
+        [Fact]
+        public void Ready_AsksForTheGopGaFirstThenCancelsAtOnce()
+        {
+            Open("binh");
+            Push("GAME_STATE", State(GameState.WAITING, P("an", 0, false), P("binh", 1, false)));
+            Engine.Run(1.5f);
+            Reply("PLAYER_READY", call => O("userName", call.Sender.Name, "isReady", call.Params.GetBool("isReady"), "noPlayer", 0));
+            GopGaDialog gopGa = Find<GopGaDialog>();
+            Button back = GameObject.Find("btnBack").GetComponent<Button>();
+            Engine.Click(Gm._btnReady.GetComponent<Button>());
+            Assert.True(gopGa._panelContent.activeSelf);
+            Assert.Equal("Tham gia bàn này phải góp gà: $500", gopGa._txtContent.text);
+            Assert.False(back.interactable);
+            Assert.Empty(Sent("PLAYER_READY"));
+            Engine.Click(Child(gopGa._panelContent, "Box/btnAccept").GetComponent<Button>());
+            Engine.Run(1.6f);
+            Assert.False(gopGa._panelContent.activeSelf);
+            Assert.True(Sent("PLAYER_READY").Single().Params.GetBool("isReady"));
+            Assert.Equal("HUỶ SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
+            Assert.True(Gm.ListPlayers[0].IsReady && back.interactable);
+            Engine.Click(Gm._btnReady.GetComponent<Button>());
+            Engine.Run(0.5f);
+            Assert.False(gopGa._panelContent.activeSelf);
+            Assert.False(Sent("PLAYER_READY").Last().Params.GetBool("isReady"));
+            Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
+        }
+
+        // Opens the table of three with a game under way.
+        static void Load(PLAYER_STATE ps, int current, params object[] more)
+        {
+            Open("binh", "cuong");
+            Push("GAME_STATE", Playing(ps, current, more));
+            Engine.Run(1.5f);
+        }
+
+        static void Click(GameObject button) { Assert.True(Engine.Click(button.GetComponent<Button>())); }
+        static ISFSObject Last(string cmd) { return Sent(cmd).Last().Params; }
+        static bool Played(string clip) { return Gm.GetComponent<AudioSource>().Played.Contains(clip); }
+        static SFSObject Turn(PLAYER_STATE ps, int current) { return O("timeRemain", 20f, "playerState", (int)ps, "currentPlayer", current); }
+
+        [Fact]
+        public void Deal_FlyTheCardsToEachSeatThenFanMyHand()
+        {
+            Open("binh", "cuong");
+            Push("GAME_STATE", State(GameState.WAITING, P("an", 0), P("binh", 1), P("cuong", 2)));
+            Engine.Run(1.5f);
+            SFSArray players = Arr(Put(P("an", 0), "cashAffect", 500.0), Put(P("binh", 1), "cashAffect", 500.0), Put(P("cuong", 2), "cashAffect", 500.0));
+            Push("GAME_START", Put(State(GameState.START), "playerInGame", players, "gopGa", 3000.0, "playerState", (int)PLAYER_STATE.TURN,
+                "currentPlayer", 0, "lastWinner", 0, "turningCard", 30, "cardsRemain", 23, "cardInHand", Hand, "timeRemain", 20f));
+            Engine.Run(1f);
+            Assert.Contains("+500", Messages());  // each stake flies to the gà
+            Engine.Run(1.5f);
+            Assert.True(Gm.PanelChiaBai.transform.childCount > 20);
+            Assert.False(Gm._btnReady.activeSelf);
+            Engine.Run(8f);
+            Assert.Equal(0, Gm.PanelChiaBai.transform.childCount);
+            Assert.All(Hand, c => Assert.True(Gm.ListCards[c].activeSelf && CardOf(c).CanSelect));
+            Assert.Equal(Gm.ListPlayers[0].transform.position, Pos(30));
+            Assert.True(Shown(Gm.Dock, Gm._btnDanhBai, Gm._txtCardRemain.gameObject));
+            Assert.Equal("$3K", Gm._txtGa.text);
+            Assert.True(Played("chia_bai"));
+        }
+
+        [Fact]
+        public void TurnFlow_ShowsTheButtonsOfMyStateAndHintsTheMatchingCard()
+        {
+            Load(PLAYER_STATE.GET, 1);
+            Assert.False(Gm._btnAnBai.activeSelf || Gm._btnBocBai.activeSelf);
+            Push("NEXT_PLAYER", Turn(PLAYER_STATE.GET, 0));
+            Assert.True(Shown(Gm._btnAnBai, Gm._btnBocBai));
+            Assert.Equal(new[] { 9 }, Hand.Where(c => CardOf(c).WasSelected));  // nhị vạn to eat binh's nhị vạn
+            Push("GAME_CONTINUE", O("lastCmd", "OPEN_CARD", "currentPlayer", 0));
+            Assert.True(Shown(Gm._btnAnBai, Gm._btnDuoi) && !Gm._btnBocBai.activeSelf);
+            Push("NEXT_PLAYER", Turn(PLAYER_STATE.TURN, 0));
+            Assert.True(Gm._btnDanhBai.activeSelf);
+            Push("NEXT_PLAYER", Turn(PLAYER_STATE.GET, 2));
+            Assert.False(Gm._btnDanhBai.activeSelf || Gm._btnAnBai.activeSelf || Gm._btnDuoi.activeSelf);
+        }
+
+        [Fact]
+        public void Draw_OpensTheNextCardInMyRow()
+        {
+            Load(PLAYER_STATE.GET, 0);
+            Click(Gm._btnBocBai);
+            Assert.Single(Sent("OPEN_CARD"));
+            Assert.False(Gm._btnBocBai.activeSelf || Gm._btnAnBai.activeSelf);
+            Push("OPEN_CARD", Put(Turn(PLAYER_STATE.OPEN, 0), "cardsRemain", 22, "turningCard", 50, "cardRight", new[] { 50 }));
+            Push("GAME_CONTINUE", O("lastCmd", "OPEN_CARD", "currentPlayer", 0));
+            Engine.Run(0.5f);
+            Assert.Equal("22", Gm._txtCardRemain.text);
+            Assert.Equal(Gm.ListPlayers[0].CardHolderBackground[1].transform.position + new Vector3(0, -0.5f), Pos(50));
+            Assert.True(Played("boc_bai") && Played("ngu_sach"));
+            Assert.True(Shown(Gm._btnAnBai, Gm._btnDuoi));
+        }
+
+        [Fact]
+        public void ThrowAndDuoi_TheThrownCardJoinsMyRowAndDuoiPasses()
+        {
+            Load(PLAYER_STATE.TURN, 0);
+            Click(Gm._btnDanhBai);
+            Assert.Empty(Sent("PLAYER_THROW_CARD"));  // no card chosen yet
+            CardOf(30).WasSelected = true;
+            Click(Gm._btnDanhBai);
+            Assert.Equal(30, Last("PLAYER_THROW_CARD").GetInt("turningCard"));
+            Assert.False(Gm._btnDanhBai.activeSelf);
+            Push("PLAYER_THROW_CARD", O("currentPlayer", 0, "turningCard", 30, "cardRight", new[] { 30 }));
+            Push("XEP_BAI", O("cardInHand", new[] { 4, 9, 16, 17, 18 }));
+            Engine.Run(0.5f);
+            Assert.Equal(Gm.ListPlayers[0].CardHolderBackground[1].transform.position + new Vector3(0, -0.5f), Pos(30));
+            Assert.True(Played("danh_bai") && Played("tu_vawn"));
+
+            Push("NEXT_PLAYER", Turn(PLAYER_STATE.OPEN, 0));
+            Click(Gm._btnDuoi);
+            Assert.Single(Sent("NEXT_PLAYER"));
+            Assert.False(Gm._btnAnBai.activeSelf || Gm._btnDuoi.activeSelf);
+            Push("NEXT_PLAYER", Turn(PLAYER_STATE.GET, 1));
+            Assert.True(Played("duoi"));
+        }
+
+        [Fact]
+        public void EatAndChiu_LayThePairsUnderMeAndLeaveMeToThrow()
+        {
+            Load(PLAYER_STATE.GET, 1);
+            Push("NEXT_PLAYER", Turn(PLAYER_STATE.GET, 0));
+            Click(Gm._btnAnBai);
+            Assert.Equal(new[] { 9 }, Last("PLAYER_EAT_CARD").GetIntArray("cardInHand"));
+            SFSObject eat = Put(Turn(PLAYER_STATE.TURN, 0), "cardInHand", new[] { 4, 16, 17, 18, 30 }, "cardLeft", new[] { 8, 9 }, "cardLeftChiu", new int[0],
+                "cardRight", new int[0], "turningCard", 8, "prePlayer", 1);
+            Push("PLAYER_EAT_CARD", eat);
+            Engine.Run(0.5f);
+            Vector3 row = Gm.ListPlayers[0].CardHolderBackground[0].transform.position;
+            Assert.Equal(new Vector3(row.x, row.y - 0.68f), Pos(9));
+            Assert.Empty(Gm.ListPlayers[1].CardRight);
+            Assert.True(Gm._btnDanhBai.activeSelf);
+
+            Push("PLAYER_CHO_CHIU", O("playerState", (int)PLAYER_STATE.CHIU, "turningCard", 19, "currentPlayer", 0));
+            Assert.Equal(new[] { 16, 17, 18 }, Gm.ListPlayers[0].CardInHand.Where(c => CardOf(c).WasSelected));  // the three tam văn, locked
+            Assert.True(Shown(Gm._btnChiu, Gm._btnBoChiu) && !Gm._btnDanhBai.activeSelf);
+            Click(Gm._btnChiu);
+            Assert.Single(Sent("PLAYER_CHIU"));
+            Push("PLAYER_CHIU", Put(eat, "cardInHand", new[] { 4, 30 }, "cardLeft", new[] { 8, 9, 16, 17, 18, 19 }, "cardLeftChiu", new[] { 19 }, "turningCard", 19, "prePlayer", 2));
+            Engine.Run(0.5f);
+            Assert.Equal(new[] { 0f, 0.68f, 1.36f, 2.04f }, new[] { 16, 17, 18, 19 }.Select(c => (float)System.Math.Round(Pos(16).y - Pos(c).y, 2)));
+            Assert.Equal(Pos(16).x, Pos(19).x);  // the chíu stands in one column, raised above the row
+            Assert.True(Pos(16).y > row.y && Gm._btnDanhBai.activeSelf && !Gm._btnChiu.activeSelf);
         }
     }
 }
