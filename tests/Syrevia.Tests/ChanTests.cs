@@ -267,5 +267,116 @@ namespace Syrevia.Tests
             Assert.Equal(Pos(16).x, Pos(19).x);  // the chíu stands in one column, raised above the row
             Assert.True(Pos(16).y > row.y && Gm._btnDanhBai.activeSelf && !Gm._btnChiu.activeSelf);
         }
+
+        static readonly object[] Won = { "listChan", new[] { 16, 17 }, "listCa", new[] { 4, 9 }, "listU", new[] { 30, 31 } };
+
+        [Fact]
+        public void U_ShowsTheWinningHandInRowsAndOpensTheCuocList()
+        {
+            Load(PLAYER_STATE.GET, 1);
+            Push("PLAYER_CHO_U", Put(O("playerState", (int)PLAYER_STATE.CHO_U, "turningCard", 31, "currentPlayer", 1), "playerInGame", new[] { 0 }));
+            Assert.True(Shown(Gm._btnU, Gm._btnBoU));
+            Assert.True(CardOf(30).WasSelected);  // the tứ văn that takes binh's
+            Click(Gm._btnU);
+            Assert.Single(Sent("PLAYER_U"));
+            Push("PLAYER_FULL_WIN", Put(O("currentPlayer", 0, "listNoc", new[] { 60, 61 }, "timeRemain", 20f, "message", "An Nguyễn ù"), Won));
+            Assert.Contains("An Nguyễn ù", Messages());
+            Engine.Run(4f);
+            Assert.Equal(new[] { -0.7f, -0.7f, -1.9f, -1.9f, -3.1f, -3.1f }, new[] { 16, 17, 4, 9, 30, 31 }.Select(c => (float)System.Math.Round(Pos(c).y, 2)));
+            Assert.False(Gm.ListCards[18].activeSelf);
+            Assert.False(Gm.ChooseResultDialog.activeSelf);
+            Engine.Run(2f);
+            Assert.True(Gm.ChooseResultDialog.activeSelf);
+            Assert.Equal("Xuông ", Find<XuongU_Manager>()._txtCuocXuong.text);
+        }
+
+        [Fact]
+        public void Declare_SendsTheCuocChosenOrLeavesItToTheServer()
+        {
+            Load(PLAYER_STATE.WAIT_RESULT, 0, Won);
+            Engine.Run(3f);
+            Assert.True(Gm.ChooseResultDialog.activeSelf);
+            XuongU_Manager xuong = Find<XuongU_Manager>();
+            Button Add(int id) { return Child(xuong._panelListItem, "Cuoc_" + id + "/btnAdd").GetComponent<Button>(); }
+            Engine.Click(Add(1));
+            Engine.Click(Add(1));
+            Engine.Click(Add(2));
+            Assert.Equal("2 ChìThiên ù", xuong._txtCuocXuong.text);
+            Assert.Equal("Chì x2", Child(xuong._panelListItem, "Cuoc_1").GetComponentInChildren<Text>().text);
+            Click(Child(Gm.ChooseResultDialog, "btnXuong"));
+            Assert.False(Gm.ChooseResultDialog.activeSelf);
+            Assert.Equal(new[] { 1, 2 }, Last("GAME_RESULT").GetIntArray("listCuocId"));
+            Assert.Equal(new[] { 2, 1 }, Last("GAME_RESULT").GetIntArray("listCuocCount"));
+            Gm.ChooseResultDialog.SetActive(true);
+            Click(Gm._btnXuongTuDong);
+            Assert.False(Last("GAME_RESULT").ContainsKey("listCuocId"));  // gợi ý: the server declares
+        }
+
+        static SFSObject Cash(string user, double affect) { return O("userName", user, "cashAffect", affect, "userCash", 500000 + affect); }
+
+        // GAME_RESULT: an wins 2000 and the gà of 1500 from binh and cuong.
+        static void Result()
+        {
+            Engine.Run(2f);  // the cước list is open
+            Push("GAME_RESULT", O("gameFinishType", 1, "message", "An Nguyễn ù chì", "anGa", true, "tienGa", 1500.0,
+                "playerInGame", Arr(Cash("an", 2000), Cash("binh", -1000), Cash("cuong", -1000))));
+        }
+
+        [Fact]
+        public void Result_ShowsTheDialogThenWinsAndLossesThenTheRoundEnds()
+        {
+            Load(PLAYER_STATE.WAIT_RESULT, 0, Won);
+            Result();
+            ResultDialog dialog = Find<ResultDialog>();
+            Assert.True(dialog._panelContent.activeSelf);
+            Assert.Equal("An Nguyễn ù chì", dialog._txtContent.text);
+            Engine.Run(7.5f);
+            Assert.False(dialog._panelContent.activeSelf || Gm.ChooseResultDialog.activeSelf);
+            Assert.Equal("Thắng", Gm.ListPlayers[0].imgSelfMessage.GetComponentInChildren<Text>().text);
+            Assert.Equal("Thua", Gm.ListPlayers[1].imgSelfMessage.GetComponentInChildren<Text>().text);
+            Assert.Equal("$0", Gm._txtGa.text);
+            Engine.Run(3.5f);
+            Assert.Equal("502,000", Gm.ListPlayers[0].txtCash.text);
+            Assert.True(Gm._btnXemNoc.activeSelf);
+            Push("GAME_FINISH", O("playerInGame", Arr(P("an", 0, false), P("binh", 1, false), P("cuong", 2, false))));
+            Engine.Run(0.5f);
+            Assert.True(Gm._btnReady.activeSelf);
+            Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
+        }
+
+        [Fact]
+        public void GaPot_GrowsWithEachGopAndFallsWhenShared()
+        {
+            Load(PLAYER_STATE.GET, 1);
+            Push("GOP_GA", O("message", "Bình Trần góp gà", "playerInGame", Arr(Cash("binh", 500))));
+            Assert.Contains("Bình Trần góp gà", Messages());
+            Engine.Run(4.5f);
+            Assert.Equal("$2K", Gm._txtGa.text);
+            Push("CHIA_GA", O("message", "Chia gà", "cashAffect", 2000.0, "tienGa", 0.0));
+            Engine.Run(1.5f);
+            Assert.Equal("$0", Gm._txtGa.text);
+            Push("GOP_GA", O("message", "Cường Lê góp gà", "playerInGame", Arr(Cash("cuong", 500))));
+            Engine.Run(4.5f);
+            Assert.Equal("$500", Gm._txtGa.text);
+        }
+
+        [Fact]
+        public void XemNoc_ShowsTheRestOfTheDeckForAWhile()
+        {
+            Load(PLAYER_STATE.WAIT_RESULT, 0, Won);
+            Result();
+            Engine.Run(11f);
+            Click(Gm._btnXemNoc);
+            Assert.Single(Sent("XEM_NOC"));
+            Assert.False(Gm._btnXemNoc.GetComponent<Button>().interactable);
+            Push("XEM_NOC", O("listNoc", new[] { 60, 61, 62 }));
+            Engine.Run(0.5f);
+            Vector3 at = Gm._btnXemNoc.transform.position;
+            Assert.Equal(new Vector3(at.x + 0.4f + 2 * 0.72f, at.y + 0.2f), Pos(62));
+            Assert.True(Gm.ListCards[60].activeSelf);
+            Engine.Run(3.5f);
+            Assert.False(Gm.ListCards[60].activeSelf);
+            Assert.True(Gm._btnXemNoc.GetComponent<Button>().interactable);
+        }
     }
 }

@@ -225,6 +225,7 @@ namespace Syrevia.Chan
             {
                 if (value == 0)
                 {
+                    tienGa = 0;
                     _txtGa.text = "$0";
                 }
                 else
@@ -2505,7 +2506,7 @@ namespace Syrevia.Chan
 				}
 			}
 			ListPlayers[0].IsReady = false;
-			_btnReady.GetComponentInChildren<Text>().text = "SẴN SÀNG";
+			_btnReady.GetComponentInChildren<Text>(true).text = "SẴN SÀNG";
 
 			if (ChooseResultDialog.activeSelf)
 			{
@@ -2561,7 +2562,7 @@ namespace Syrevia.Chan
 			XepDanhSachPlayer(pars.GetSFSArray(Constants.PARS_LIST_PLAYER));
 			if (NumberOfActivePlayer > 1)
 			{
-				_btnReady.GetComponentInChildren<Text>().text = "SẴN SÀNG";
+				_btnReady.GetComponentInChildren<Text>(true).text = "SẴN SÀNG";
 				_btnReady.SetActive(true);
 			}
 			ListPlayers[_currentPlayerClient].progressTimer.fillAmount = 0;
