@@ -2,6 +2,7 @@ using System.Linq;
 using Sfs2X;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
 using Syrevia.Chan;
 using Syrevia.Utility;
 using UnityEngine;
@@ -222,7 +223,7 @@ namespace Syrevia.Tests
             Load(PLAYER_STATE.TURN, 0);
             Click(Gm._btnDanhBai);
             Assert.Empty(Sent("PLAYER_THROW_CARD"));  // no card chosen yet
-            CardOf(30).WasSelected = true;
+            Engine.Click(Pos(30));
             Click(Gm._btnDanhBai);
             Assert.Equal(30, Last("PLAYER_THROW_CARD").GetInt("turningCard"));
             Assert.False(Gm._btnDanhBai.activeSelf);
@@ -377,6 +378,81 @@ namespace Syrevia.Tests
             Engine.Run(3.5f);
             Assert.False(Gm.ListCards[60].activeSelf);
             Assert.True(Gm._btnXemNoc.GetComponent<Button>().interactable);
+        }
+
+        [Fact]
+        public void RuleError_IsToldAndTakesAwayMyButtons()
+        {
+            Load(PLAYER_STATE.GET, 1);
+            Server.Send("PLAYER_ERROR", O("status", false, "errorPlayer", 0, "message", "Lỗi: dưới chắn"), ServerUser("an"));
+            Engine.Run(0.1f);
+            Assert.Contains("Lỗi: dưới chắn", Messages());
+            Assert.Equal("Lỗi: dưới chắn", Gm.ListPlayers[0].txtMessage.text);
+            Assert.True(Gm.ListPlayers[0].txtMessage.gameObject.activeSelf && Played("lose"));
+            Push("NEXT_PLAYER", Turn(PLAYER_STATE.GET, 0));
+            Assert.False(Gm._btnAnBai.activeSelf || Gm._btnBocBai.activeSelf);
+        }
+
+        [Fact]
+        public void CashExpAndLevel_AreShown()
+        {
+            Load(PLAYER_STATE.GET, 1);
+            Push("PLAYER_CHANGE_CASH", Put(Cash("binh", 2000), "noPlayer", 1, "message", "Thưởng"));
+            Engine.Run(1f);
+            Assert.Equal("Thưởng", Gm.ListPlayers[1].imgSelfMessage.GetComponentInChildren<Text>().text);
+            Assert.Equal("502,000", Gm.ListPlayers[1].txtCash.text);
+            ExpAndGift(Gm.onlineGift);
+            Push("PLAYER_EARN_EXP", O("expEarn", 10.0, "isLevelUp", true, "level", 5));
+            Engine.Run(2.5f);
+            Assert.Equal("Chúc mừng bạn đã lên level 5", Find<ModalPanel>().message.text);
+        }
+
+        [Fact]
+        public void Chat_ShowsBubblesAndEmoticonsOverTheSender()
+        {
+            Start(Config.SFS_ZONE_CHAN);
+            SmartFox binh = Seat(1, "binh");
+            Play("an", Config.SFS_ZONE_CHAN, 1);
+            Push("GAME_STATE", State(GameState.WAITING, P("an", 0, false), P("binh", 1, false)));
+            Engine.Run(1.5f);
+            Assert.Equal(Gm.ListPlayers[0].transform.position, Say("Nhanh lên nào").position);
+            binh.Send(new PublicMessageRequest("Emo_03", O("isIcon", true)));
+            Engine.Run(0.1f);
+            Assert.Equal(new[] { "Emo_03" }, Gm._animator.Triggers);
+            Assert.Equal(Gm.ListPlayers[2].transform.position, Gm._animator.transform.position);
+        }
+
+        [Fact]
+        public void Leave_MidGameIsRegisteredAndDoneWhenTheRoundEnds()
+        {
+            Load(PLAYER_STATE.GET, 1);
+            Reply("PLAYER_LEAVE", call => O("isLeave", call.Params.GetBool("isLeave")));
+            ModalPanel modal = Find<ModalPanel>();
+            Click(GameObject.Find("btnBack"));
+            Assert.Equal("Bạn muốn rời khỏi bàn khi hết ván?", modal.message.text);
+            Engine.Click(modal.yesButton);
+            Engine.Run(0.2f);
+            Assert.True(Last("PLAYER_LEAVE").GetBool("isLeave"));
+            Assert.True(GameObject.Find("btnBack").GetComponent<Button>().interactable);
+            Push("GAME_FINISH", O("playerInGame", Arr(P("an", 0, false), P("binh", 1, false), P("cuong", 2, false))));
+            Until(() => Engine.ActiveScene == "Syrevia Lobby");
+            Assert.Equal(2, Sent("PLAYER_LEAVE").Count);
+        }
+
+        [Fact]
+        public void Mouse_PicksTheFrontCardOfMyHandOneAtATime()
+        {
+            Load(PLAYER_STATE.GET, 1);
+            Push("NEXT_PLAYER", Turn(PLAYER_STATE.GET, 0));  // the hint picks 9
+            Engine.Click(Pos(30));
+            Assert.Equal(new[] { 30 }, Hand.Where(c => CardOf(c).WasSelected));  // the fan's front card, alone
+            Engine.Click(Pos(30));
+            Assert.DoesNotContain(Hand, c => CardOf(c).WasSelected);
+            Engine.Click(Pos(41));  // binh's eaten card is not to be picked
+            Assert.False(CardOf(41).WasSelected);
+            Engine.Click(Pos(30));
+            Click(Gm._btnAnBai);
+            Assert.Equal(new[] { 30 }, Last("PLAYER_EAT_CARD").GetIntArray("cardInHand"));
         }
     }
 }
