@@ -298,16 +298,21 @@ namespace Syrevia.Tests
             Engine.Run(3f);
             Assert.True(Gm.ChooseResultDialog.activeSelf);
             XuongU_Manager xuong = Find<XuongU_Manager>();
-            Button Add(int id) { return Child(xuong._panelListItem, "Cuoc_" + id + "/btnAdd").GetComponent<Button>(); }
-            Engine.Click(Add(1));
-            Engine.Click(Add(1));
-            Engine.Click(Add(2));
-            Assert.Equal("2 ChìThiên ù", xuong._txtCuocXuong.text);
-            Assert.Equal("Chì x2", Child(xuong._panelListItem, "Cuoc_1").GetComponentInChildren<Text>().text);
+            Button Cuoc(int id, string button) { return Child(xuong._panelListItem, "Cuoc_" + id + "/" + button).GetComponent<Button>(); }
+            Text chi = Child(xuong._panelListItem, "Cuoc_1").GetComponentInChildren<Text>();
+            Engine.Click(Cuoc(1, "btnAdd"));
+            Engine.Click(Cuoc(1, "btnAdd"));
+            Assert.Equal("2 Chì", xuong._txtCuocXuong.text);
+            Assert.Equal("Chì x2", chi.text);
+            Engine.Click(Cuoc(1, "btnRemove"));
+            Assert.Equal("Chì", xuong._txtCuocXuong.text);
+            Assert.Equal("Chì", chi.text);  // still chosen, once
+            Assert.Equal(41f / 255f, chi.color.g);
+            Engine.Click(Cuoc(2, "btnAdd"));
             Click(Child(Gm.ChooseResultDialog, "btnXuong"));
             Assert.False(Gm.ChooseResultDialog.activeSelf);
             Assert.Equal(new[] { 1, 2 }, Last("GAME_RESULT").GetIntArray("listCuocId"));
-            Assert.Equal(new[] { 2, 1 }, Last("GAME_RESULT").GetIntArray("listCuocCount"));
+            Assert.Equal(new[] { 1, 1 }, Last("GAME_RESULT").GetIntArray("listCuocCount"));
             Gm.ChooseResultDialog.SetActive(true);
             Click(Gm._btnXuongTuDong);
             Assert.False(Last("GAME_RESULT").ContainsKey("listCuocId"));  // gợi ý: the server declares

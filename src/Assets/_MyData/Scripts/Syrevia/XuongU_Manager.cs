@@ -204,6 +204,8 @@ namespace Syrevia
                 if (cuocDaChon[i].id == item.id)
                 {
                     cuocDaChon[i].count--;
+                    itemText.text = cuocDaChon[i].count > 1 ? string.Format("{0} x{1}", item.title, cuocDaChon[i].count) : item.title;
+                    if (cuocDaChon[i].count > 0) itemText.color = new Color(165f / 255f, 41f / 255f, 244f / 255f); // vẫn còn chọn
                     if (cuocDaChon[i].count <= 0)
                     {
                         index = i;
