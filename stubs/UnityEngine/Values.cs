@@ -56,8 +56,8 @@ namespace UnityEngine
         public Vector3 eulerAngles { get { return new Vector3(Mathf.Repeat(_euler.x, 360), Mathf.Repeat(_euler.y, 360), Mathf.Repeat(_euler.z, 360)); } set { _euler = value; } }
         public static Quaternion operator *(Quaternion a, Quaternion b) { return Euler(a._euler + b._euler); }
         // The components from the angles, turned in Unity's order: z, then x, then y.
-        private float C(float e) { return Mathf.Cos(e * (float)Math.PI / 360); }
-        private float S(float e) { return Mathf.Sin(e * (float)Math.PI / 360); }
+        private static float C(float e) { return Mathf.Cos(e * (float)Math.PI / 360); }
+        private static float S(float e) { return Mathf.Sin(e * (float)Math.PI / 360); }
         public float x { get { return C(_euler.z) * C(_euler.y) * S(_euler.x) + C(_euler.x) * S(_euler.y) * S(_euler.z); } }
         public float y { get { return C(_euler.z) * C(_euler.x) * S(_euler.y) - C(_euler.y) * S(_euler.x) * S(_euler.z); } }
         public float z { get { return C(_euler.y) * C(_euler.x) * S(_euler.z) - C(_euler.z) * S(_euler.y) * S(_euler.x); } }
