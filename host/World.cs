@@ -32,6 +32,7 @@ namespace Syrevia.Host
             Config.SFS_ZONE_MAU_BINH,
             Config.SFS_ZONE_TAI_XIU,
             Config.SFS_ZONE_XOC_DIA,
+            Config.SFS_ZONE_CHAN,
         };
 
         public static void Start()
@@ -51,6 +52,7 @@ namespace Syrevia.Host
                     vars.PutBool("DemLa", i != 3);
                     vars.PutBool("Nhanh", i != 3);
                     vars.PutBool("TruyenThong", i != 3);
+                    if (zone == Config.SFS_ZONE_CHAN) vars.PutDouble("GopGaNuoi", 500 * i);
                     Server.CreateRoom(zone, "Bàn " + i, zone == Config.SFS_ZONE_SAM_LOC ? 5 : 4, vars, i == 2 ? "123" : null);
                 }
             }
