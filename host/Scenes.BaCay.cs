@@ -11,39 +11,26 @@ namespace Syrevia.Host
 {
     public static partial class Scenes
     {
-        // Seat centres in world units: bottom (self), right, top, left.
-        static readonly Vector3[] BaCaySeats = { new Vector3(0f, -4.5f), new Vector3(7.5f, 0f), new Vector3(0f, 4.5f), new Vector3(-7.5f, 0f) };
-
         public static void BaCay()
         {
-            Widgets();
-            var root = new GameObject("GameManager") { tag = "GameManager" };
-            root.AddComponent<AudioSource>();
-            ButtonManager buttons = root.AddComponent<ButtonManager>();
+            ButtonManager buttons = TableRoot().AddComponent<ButtonManager>();
             GameObject canvas = Obj(null, "Canvas");
-            GameObject seats = Obj(canvas, "Players");
-            GameObject chatAnim = Obj(canvas, "PlayerChatAnim");
-            var players = new Player[4];
-            for (int i = 0; i < 4; i++)
+            GameObject chatAnim;
+            Player[] players = Seats<Player>(canvas, TlmnSeats, out chatAnim, (p, i) =>  // the seats stand as at the TLMN table
             {
-                players[i] = Seat<Player>(seats, "Player" + i, p =>
+                p.TotalBet = Obj(p.gameObject, "TotalBet", false);
+                Obj<Text>(p.TotalBet, "Text");
+                Obj<Image>(p.TotalBet, "Chip");
+                p.btnCuocBien = Btn(p.gameObject, "btnCuocBien", null, false);
+                p.btnKeCua = Btn(p.gameObject, "btnKeCua", null, false);
+                p.lamChuong = Obj<Image>(p.gameObject, "lamChuong", false);
+                p.Ga = Obj<Image>(p.gameObject, "Ga", false);
+                p.cardsArray = new Card[3];
+                for (int c = 0; c < 3; c++)
                 {
-                    p.TotalBet = Obj(p.gameObject, "TotalBet", false);
-                    Obj<Text>(p.TotalBet, "Text");
-                    Obj<Image>(p.TotalBet, "Chip");
-                    p.btnCuocBien = Btn(p.gameObject, "btnCuocBien", null, false);
-                    p.btnKeCua = Btn(p.gameObject, "btnKeCua", null, false);
-                    p.lamChuong = Obj<Image>(p.gameObject, "lamChuong", false);
-                    p.Ga = Obj<Image>(p.gameObject, "Ga", false);
-                    p.cardsArray = new Card[3];
-                    for (int c = 0; c < 3; c++)
-                    {
-                        p.cardsArray[c] = Engine.Add<Card>(Obj(p.gameObject, "Card" + c, false));
-                    }
-                });
-                players[i].transform.position = BaCaySeats[i];
-                Obj<Animator>(chatAnim, "ChatAnim" + i);
-            }
+                    p.cardsArray[c] = Engine.Add<Card>(Obj(p.gameObject, "Card" + c, false));
+                }
+            });
 
             // The stilt: the cut card at child 0, the picker's mark at child 1.
             Button stilt = Obj<Button>(canvas, "Stilt", false);
@@ -64,7 +51,7 @@ namespace Syrevia.Host
             GameObject vaoGa = Obj(canvas, "VaoGa", false);
             OnlineGift gift = Engine.Add<OnlineGift>(Obj(canvas, "OnlineGift", false));
 
-            GameManager gm = Engine.Add<GameManager>(root, g =>
+            GameManager gm = Engine.Add<GameManager>(buttons.gameObject, g =>
             {
                 g._players = players;
                 g._playerChatAnim = chatAnim;

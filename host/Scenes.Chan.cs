@@ -17,10 +17,8 @@ namespace Syrevia.Host
 
         public static void Chan()
         {
-            Widgets();
+            GameObject root = TableRoot();
             Resources.Load<BoxCollider2D>("Prefaps/Chan/ChanCard");  // the card prefab carries its collider
-            var root = new GameObject("GameManager") { tag = "GameManager" };
-            root.AddComponent<AudioSource>();
             root.AddComponent<MouseClickCard>();
             ButtonManager buttons = root.AddComponent<ButtonManager>();
             GameObject canvas = Obj(null, "Canvas");

@@ -15,7 +15,7 @@ namespace Syrevia.Host
         public class ChessTable
         {
             public GameObject Root, Canvas, Board, BoardCanMove, ChatAnim, Ready;
-            public Player[] Players = new Player[2];
+            public Player[] Players;
             public OnlineGift Gift;
             public Text TableName, WaitPlayer;
             public Button XinHoa, XinThua;
@@ -46,14 +46,7 @@ namespace Syrevia.Host
             t.Root.tag = "GameManager";
             t.Root.AddComponent<AudioSource>();
             t.Canvas = Obj(null, "Canvas");
-            GameObject seats = Obj(t.Canvas, "Players");
-            t.ChatAnim = Obj(t.Canvas, "PlayerChatAnim");
-            for (int i = 0; i < 2; i++)
-            {
-                t.Players[i] = Seat<Player>(seats, "Player" + i, p => p.turnActive = Obj(p.gameObject, "turnActive", false));
-                t.Players[i].transform.position = new Vector3(0f, i == 0 ? -400f : 400f);
-                Obj<Animator>(t.ChatAnim, "ChatAnim" + i);
-            }
+            t.Players = Seats<Player>(t.Canvas, new[] { new Vector3(0f, -400f), new Vector3(0f, 400f) }, out t.ChatAnim, (p, i) => p.turnActive = Obj(p.gameObject, "turnActive", false));
             t.Gift = Engine.Add<OnlineGift>(Obj(t.Canvas, "OnlineGift", false));
 
             // The board, 9 x 10 squares of 60, fitted to its 648 x 720 frame.

@@ -14,37 +14,27 @@ namespace Syrevia.Host
     {
         public static void Lieng()
         {
-            Widgets();
-            var root = new GameObject("GameManager") { tag = "GameManager" };
-            root.AddComponent<AudioSource>();
-            ButtonManager buttons = root.AddComponent<ButtonManager>();
+            ButtonManager buttons = TableRoot().AddComponent<ButtonManager>();
             GameObject canvas = Obj(null, "Canvas");
-            GameObject seats = Obj(canvas, "Players");
-            GameObject chatAnim = Obj(canvas, "PlayerChatAnim");
-            Obj(canvas, "Stilt").tag = "Stilt";
-            var players = new Player[4];
-            for (int i = 0; i < 4; i++)
+            GameObject chatAnim;
+            Player[] players = Seats<Player>(canvas, TlmnSeats, out chatAnim, (p, i) =>  // the seats stand as at the TLMN table
             {
-                players[i] = Seat<Player>(seats, "Player" + i, p =>
+                p.cardsArray = new Card[3];
+                for (int k = 0; k < 3; k++)
                 {
-                    p.cardsArray = new Card[3];
-                    for (int k = 0; k < 3; k++)
-                    {
-                        // own cards lie 1.2 apart above the own seat; the others' 0.6 apart below theirs
-                        p.cardsArray[k] = LiengCard(p.gameObject, "Card" + k);
-                        p.cardsArray[k].transform.localPosition = i == 0 ? new Vector3((k - 1) * 1.2f, 1.7f) : new Vector3((k - 1) * 0.6f, -1.2f);
-                    }
-                    p.TotalBet = Obj(p.gameObject, "TotalBet", false);
-                    Obj<Text>(p.TotalBet, "Text");
-                    Obj<Image>(p.TotalBet, "Image");
-                    p.imgAction = Obj<Image>(p.gameObject, "imgAction", false);
-                    Obj<Text>(p.imgAction.gameObject, "Text");
-                    p.txtScore = Obj<Text>(p.gameObject, "txtScore", false);
-                    p.progressTimer = Obj<Image>(p.gameObject, "progressTimer");
-                });
-                players[i].transform.position = TlmnSeats[i];  // the seats stand as at the TLMN table
-                Obj<Animator>(chatAnim, "ChatAnim" + i);
-            }
+                    // own cards lie 1.2 apart above the own seat; the others' 0.6 apart below theirs
+                    p.cardsArray[k] = LiengCard(p.gameObject, "Card" + k);
+                    p.cardsArray[k].transform.localPosition = i == 0 ? new Vector3((k - 1) * 1.2f, 1.7f) : new Vector3((k - 1) * 0.6f, -1.2f);
+                }
+                p.TotalBet = Obj(p.gameObject, "TotalBet", false);
+                Obj<Text>(p.TotalBet, "Text");
+                Obj<Image>(p.TotalBet, "Image");
+                p.imgAction = Obj<Image>(p.gameObject, "imgAction", false);
+                Obj<Text>(p.imgAction.gameObject, "Text");
+                p.txtScore = Obj<Text>(p.gameObject, "txtScore", false);
+                p.progressTimer = Obj<Image>(p.gameObject, "progressTimer");
+            });
+            Obj(canvas, "Stilt").tag = "Stilt";
             UnityAction[] latLa = { buttons.LatLa1_OnClick, buttons.LatLa2_OnClick, buttons.LatLa3_OnClick };
             for (int k = 0; k < 3; k++)
             {
@@ -53,7 +43,7 @@ namespace Syrevia.Host
             OnlineGift gift = Engine.Add<OnlineGift>(Obj(canvas, "OnlineGift", false));
             GameObject info = Obj(canvas, "GameInfoTable", false);
 
-            Engine.Add<GameManager>(root, gm =>
+            Engine.Add<GameManager>(buttons.gameObject, gm =>
             {
                 gm._players = players;
                 gm._playerChatAnim = chatAnim;
@@ -70,11 +60,7 @@ namespace Syrevia.Host
                 gm._btnTheo = Btn(canvas, "btnTheo", buttons.Theo_OnClick, false);
                 gm._btnUpBo = Btn(canvas, "btnUpBo", buttons.UpBo_OnClick, false);
             });
-            Btn(canvas, "btnBack", buttons.Back_OnClick);
-            Btn(canvas, "btnChat", buttons.Chat_OnClick);
-            Btn(canvas, "btnCamera", buttons.Camera_OnClick);
-            Btn(canvas, "btnSetting", buttons.Setting_OnClick);
-            Btn(canvas, "btnNapTien", buttons.NapTien_OnClick);
+            TableButtons(canvas, buttons.Back_OnClick, buttons.Chat_OnClick, buttons.Camera_OnClick, buttons.Setting_OnClick, buttons.NapTien_OnClick);
         }
 
         // A card 1 x 1.4 world units: the face (number, small suit, big suit, face picture) under the back.

@@ -16,20 +16,10 @@ namespace Syrevia.Host
 
         public static void MauBinh()
         {
-            Widgets();
-            var root = new GameObject("GameManager") { tag = "GameManager" };
-            root.AddComponent<AudioSource>();
-            ButtonManager buttons = root.AddComponent<ButtonManager>();
+            ButtonManager buttons = TableRoot().AddComponent<ButtonManager>();
             GameObject canvas = Obj(null, "Canvas");
-            GameObject seats = Obj(canvas, "Players");
-            GameObject chatAnim = Obj(canvas, "PlayerChatAnim");
-            var players = new Player[4];
-            for (int i = 0; i < 4; i++)
-            {
-                players[i] = Seat<Player>(seats, "Player" + i, p => p.cardBack = Obj(p.gameObject, "CardBack", false));
-                players[i].transform.position = MauBinhSeats[i];
-                Obj<Animator>(chatAnim, "ChatAnim" + i);
-            }
+            GameObject chatAnim;
+            Player[] players = Seats<Player>(canvas, MauBinhSeats, out chatAnim, (p, i) => p.cardBack = Obj(p.gameObject, "CardBack", false));
             // The frame: row 1 (3 cards) on top, rows 2 and 3 (5 cards) below, 1.15 apart.
             GameObject frame = Obj(null, "KhungLaBai", false);
             for (int i = 0; i < 13; i++)
@@ -49,7 +39,7 @@ namespace Syrevia.Host
             }
             OnlineGift gift = Engine.Add<OnlineGift>(Obj(canvas, "OnlineGift", false));
 
-            Engine.Add<GameManager>(root, gm =>
+            Engine.Add<GameManager>(buttons.gameObject, gm =>
             {
                 gm._players = players;
                 gm._deck = Obj(null, "Deck");
@@ -69,11 +59,7 @@ namespace Syrevia.Host
                 gm._btnDoiChi = Btn(canvas, "btnDoiChi", () => gm.DoiChi(), false).gameObject;
                 gm._btnXepBai = Btn(canvas, "btnXepBai", () => gm.XepBai(), false).gameObject;
             });
-            Btn(canvas, "btnBack", buttons.Back_OnClick);
-            Btn(canvas, "btnChat", buttons.Chat_OnClick);
-            Btn(canvas, "btnCamera", buttons.Camera_OnClick);
-            Btn(canvas, "btnSetting", buttons.Setting_OnClick);
-            Btn(canvas, "btnNapTien", buttons.NapTien_OnClick);
+            TableButtons(canvas, buttons.Back_OnClick, buttons.Chat_OnClick, buttons.Camera_OnClick, buttons.Setting_OnClick, buttons.NapTien_OnClick);
         }
 
         static GameObject Texts(GameObject parent, string name, int count)

@@ -15,29 +15,17 @@ namespace Syrevia.Host
 
         public static void SamLoc()
         {
-            Widgets();
-            var root = new GameObject("GameManager") { tag = "GameManager" };
-            root.AddComponent<AudioSource>();
-            ButtonManager buttons = root.AddComponent<ButtonManager>();
+            ButtonManager buttons = TableRoot().AddComponent<ButtonManager>();
             GameObject canvas = Obj(null, "Canvas");
-            GameObject seats = Obj(canvas, "Players");
-            GameObject chatAnim = Obj(canvas, "PlayerChatAnim");
-            var players = new Player[5];
-            for (int i = 0; i < 5; i++)
+            GameObject chatAnim;
+            Player[] players = Seats<Player>(canvas, SamLocSeats, out chatAnim, (p, i) =>
             {
-                players[i] = Seat<Player>(seats, "Player" + i, p =>
-                {
-                    p.cardBack = Obj(p.gameObject, "CardBack", false);
-                    p.imgBoLuot = Obj<Image>(p.gameObject, "imgBoLuot", false);
-                    p.progressTimer = Obj<Image>(p.gameObject, "progressTimer");
-                    p.imgBao1 = Obj(p.transform.GetChild(0).gameObject, "imgBao1", false);
-                });
-                players[i].transform.position = SamLocSeats[i];
-                Obj<Animator>(chatAnim, "ChatAnim" + i);
-            }
+                TlmnSeat(p);
+                p.imgBao1 = Obj(p.transform.GetChild(0).gameObject, "imgBao1", false);
+            });
             OnlineGift gift = Engine.Add<OnlineGift>(Obj(canvas, "OnlineGift", false));
 
-            Engine.Add<GameManager>(root, gm =>
+            Engine.Add<GameManager>(buttons.gameObject, gm =>
             {
                 gm._players = players;
                 gm._deck = Obj(null, "Deck");
@@ -52,11 +40,7 @@ namespace Syrevia.Host
                 gm._btnBoChon = Btn(canvas, "btnBoChon", buttons.BoChon_OnClick, false).gameObject;
                 gm._btnBoLuot = Btn(canvas, "btnBoLuot", buttons.BoLuot_OnClick, false).gameObject;
             });
-            Btn(canvas, "btnBack", buttons.Back_OnClick);
-            Btn(canvas, "btnChat", buttons.Chat_OnClick);
-            Btn(canvas, "btnCamera", buttons.Camera_OnClick);
-            Btn(canvas, "btnSetting", buttons.Setting_OnClick);
-            Btn(canvas, "btnNapTien", buttons.NapTien_OnClick);
+            TableButtons(canvas, buttons.Back_OnClick, buttons.Chat_OnClick, buttons.Camera_OnClick, buttons.Setting_OnClick, buttons.NapTien_OnClick);
         }
     }
 }

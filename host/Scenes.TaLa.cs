@@ -11,36 +11,24 @@ namespace Syrevia.Host
 {
     public static partial class Scenes
     {
-        // Seat centres in world units: bottom (self), right, top, left.
-        static readonly Vector3[] TaLaSeats = { new Vector3(0f, -4.5f), new Vector3(7.5f, 0f), new Vector3(0f, 4.5f), new Vector3(-7.5f, 0f) };
-
         public static void TaLa()
         {
-            Widgets();
+            GameObject root = TableRoot();
             Resources.Load<BoxCollider2D>("Prefaps/TaLa/Card");  // the card prefab carries its collider
-            var root = new GameObject("GameManager") { tag = "GameManager" };
-            root.AddComponent<AudioSource>();
             root.AddComponent<MouseClickCard>();
             ButtonManager buttons = root.AddComponent<ButtonManager>();
             GameObject canvas = Obj(null, "Canvas");
-            GameObject seats = Obj(canvas, "Players");
-            GameObject chatAnim = Obj(canvas, "PlayerChatAnim");
-            var players = new Player[4];
-            for (int i = 0; i < 4; i++)
+            GameObject chatAnim;
+            Player[] players = Seats<Player>(canvas, TlmnSeats, out chatAnim, (p, i) =>  // the seats stand as at the TLMN table
             {
-                players[i] = Seat<Player>(seats, "Player" + i, p =>
+                p.progressTimer = Obj<Image>(p.gameObject, "progressTimer");
+                p.EatCardBackground = new GameObject[3];
+                for (int j = 0; j < 3; j++)
                 {
-                    p.progressTimer = Obj<Image>(p.gameObject, "progressTimer");
-                    p.EatCardBackground = new GameObject[3];
-                    for (int j = 0; j < 3; j++)
-                    {
-                        p.EatCardBackground[j] = Obj(p.gameObject, "EatCard" + j);
-                        p.EatCardBackground[j].transform.localPosition = new Vector3(j * 0.6f - 0.6f, -1.2f);
-                    }
-                });
-                players[i].transform.position = TaLaSeats[i];
-                Obj<Animator>(chatAnim, "ChatAnim" + i);
-            }
+                    p.EatCardBackground[j] = Obj(p.gameObject, "EatCard" + j);
+                    p.EatCardBackground[j].transform.localPosition = new Vector3(j * 0.6f - 0.6f, -1.2f);
+                }
+            });
             OnlineGift gift = Engine.Add<OnlineGift>(Obj(canvas, "OnlineGift", false));
             var desk = new GameObject("Desk") { tag = "Desk" };
             GameObject stilt = Obj(desk, "Stilt", false);  // the pile's back; child 0 its count, dropped from the flying copy
@@ -64,11 +52,7 @@ namespace Syrevia.Host
                 gm._btnHaBai = Btn(canvas, "btnHaBai", buttons.HaBai_OnClick, false).gameObject;
                 gm._btnGuiBai = Btn(canvas, "btnGuiBai", buttons.GuiBai_OnClick, false).gameObject;
             });
-            Btn(canvas, "btnBack", buttons.Back_OnClick);
-            Btn(canvas, "btnChat", buttons.Chat_OnClick);
-            Btn(canvas, "btnCamera", buttons.Camera_OnClick);
-            Btn(canvas, "btnSetting", buttons.Setting_OnClick);
-            Btn(canvas, "btnNapTien", buttons.NapTien_OnClick);
+            TableButtons(canvas, buttons.Back_OnClick, buttons.Chat_OnClick, buttons.Camera_OnClick, buttons.Setting_OnClick, buttons.NapTien_OnClick);
         }
     }
 }

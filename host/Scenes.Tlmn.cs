@@ -15,28 +15,13 @@ namespace Syrevia.Host
 
         public static void Tlmn()
         {
-            Widgets();
-            var root = new GameObject("GameManager") { tag = "GameManager" };
-            root.AddComponent<AudioSource>();
-            ButtonManager buttons = root.AddComponent<ButtonManager>();
+            ButtonManager buttons = TableRoot().AddComponent<ButtonManager>();
             GameObject canvas = Obj(null, "Canvas");
-            GameObject seats = Obj(canvas, "Players");
-            GameObject chatAnim = Obj(canvas, "PlayerChatAnim");
-            var players = new Player[4];
-            for (int i = 0; i < 4; i++)
-            {
-                players[i] = Seat<Player>(seats, "Player" + i, p =>
-                {
-                    p.cardBack = Obj(p.gameObject, "CardBack", false);
-                    p.imgBoLuot = Obj<Image>(p.gameObject, "imgBoLuot", false);
-                    p.progressTimer = Obj<Image>(p.gameObject, "progressTimer");
-                });
-                players[i].transform.position = TlmnSeats[i];
-                Obj<Animator>(chatAnim, "ChatAnim" + i);
-            }
+            GameObject chatAnim;
+            Player[] players = Seats<Player>(canvas, TlmnSeats, out chatAnim, (p, i) => TlmnSeat(p));
             OnlineGift gift = Engine.Add<OnlineGift>(Obj(canvas, "OnlineGift", false));
 
-            Engine.Add<GameManager>(root, gm =>
+            Engine.Add<GameManager>(buttons.gameObject, gm =>
             {
                 gm._players = players;
                 gm._deck = Obj(null, "Deck");
@@ -49,11 +34,15 @@ namespace Syrevia.Host
                 gm._btnBoChon = Btn(canvas, "btnBoChon", buttons.BoChon_OnClick, false).gameObject;
                 gm._btnBoLuot = Btn(canvas, "btnBoLuot", buttons.BoLuot_OnClick, false).gameObject;
             });
-            Btn(canvas, "btnBack", buttons.Back_OnClick);
-            Btn(canvas, "btnChat", buttons.Chat_OnClick);
-            Btn(canvas, "btnCamera", buttons.Camera_OnClick);
-            Btn(canvas, "btnSetting", buttons.Setting_OnClick);
-            Btn(canvas, "btnNapTien", buttons.NapTien_OnClick);
+            TableButtons(canvas, buttons.Back_OnClick, buttons.Chat_OnClick, buttons.Camera_OnClick, buttons.Setting_OnClick, buttons.NapTien_OnClick);
+        }
+
+        // A TLMN seat's own parts; the Sâm lốc seat is a TLMN seat too.
+        static void TlmnSeat(Player p)
+        {
+            p.cardBack = Obj(p.gameObject, "CardBack", false);
+            p.imgBoLuot = Obj<Image>(p.gameObject, "imgBoLuot", false);
+            p.progressTimer = Obj<Image>(p.gameObject, "progressTimer");
         }
     }
 }

@@ -13,36 +13,26 @@ namespace Syrevia.Host
     {
         public static void XiTo()
         {
-            Widgets();
-            var root = new GameObject("GameManager") { tag = "GameManager" };
-            root.AddComponent<AudioSource>();
-            ButtonManager buttons = root.AddComponent<ButtonManager>();
+            ButtonManager buttons = TableRoot().AddComponent<ButtonManager>();
             GameObject canvas = Obj(null, "Canvas");
-            GameObject seats = Obj(canvas, "Players");
-            GameObject chatAnim = Obj(canvas, "PlayerChatAnim");
-            Obj(canvas, "Stilt").tag = "Stilt";
-            var players = new Player[4];
-            for (int i = 0; i < 4; i++)
+            GameObject chatAnim;
+            Player[] players = Seats<Player>(canvas, TlmnSeats, out chatAnim, (p, i) =>  // the seats stand as at the TLMN table
             {
-                players[i] = Seat<Player>(seats, "Player" + i, p =>
+                p.cardsArray = new Card[5];
+                for (int k = 0; k < 5; k++)
                 {
-                    p.cardsArray = new Card[5];
-                    for (int k = 0; k < 5; k++)
-                    {
-                        // own cards lie 1.2 apart above the own seat; the others' 0.6 apart below theirs
-                        p.cardsArray[k] = Obj<Card>(p.gameObject, "Card" + k, false);
-                        p.cardsArray[k].transform.localPosition = i == 0 ? new Vector3((k - 2) * 1.2f, 1.7f) : new Vector3((k - 2) * 0.6f, -1.2f);
-                    }
-                    p.TotalBet = Obj(p.gameObject, "TotalBet", false);
-                    Obj<Text>(p.TotalBet, "Text");
-                    Obj<Image>(p.TotalBet, "Image");
-                    p.imgAction = Obj<Image>(p.gameObject, "imgAction", false);
-                    Obj<Text>(p.imgAction.gameObject, "Text").gameObject.AddComponent<Outline>();
-                    p.progressTimer = Obj<Image>(p.gameObject, "progressTimer");
-                });
-                players[i].transform.position = TlmnSeats[i];  // the seats stand as at the TLMN table
-                Obj<Animator>(chatAnim, "ChatAnim" + i);
-            }
+                    // own cards lie 1.2 apart above the own seat; the others' 0.6 apart below theirs
+                    p.cardsArray[k] = Obj<Card>(p.gameObject, "Card" + k, false);
+                    p.cardsArray[k].transform.localPosition = i == 0 ? new Vector3((k - 2) * 1.2f, 1.7f) : new Vector3((k - 2) * 0.6f, -1.2f);
+                }
+                p.TotalBet = Obj(p.gameObject, "TotalBet", false);
+                Obj<Text>(p.TotalBet, "Text");
+                Obj<Image>(p.TotalBet, "Image");
+                p.imgAction = Obj<Image>(p.gameObject, "imgAction", false);
+                Obj<Text>(p.imgAction.gameObject, "Text").gameObject.AddComponent<Outline>();
+                p.progressTimer = Obj<Image>(p.gameObject, "progressTimer");
+            });
+            Obj(canvas, "Stilt").tag = "Stilt";
             // The open card is chosen by a click on it: child 0 holds the timer, then the two cards
             GameObject selectCard = Obj(canvas, "SelectCardPanel", false);
             GameObject box = Obj(selectCard, "Box");
@@ -53,7 +43,7 @@ namespace Syrevia.Host
             OnlineGift gift = Engine.Add<OnlineGift>(Obj(canvas, "OnlineGift", false));
             GameObject info = Obj(canvas, "GameInfoTable");
 
-            GameManager gameManager = Engine.Add<GameManager>(root, gm =>
+            GameManager gameManager = Engine.Add<GameManager>(buttons.gameObject, gm =>
             {
                 gm._players = players;
                 gm._playerChatAnim = chatAnim;
@@ -77,11 +67,7 @@ namespace Syrevia.Host
                 Card card = Obj<Card>(Obj(box, "Card" + (k + 1)), "Card");
                 card.gameObject.AddComponent<Button>().onClick.AddListener(() => gameManager.SelectCard(index));
             }
-            Btn(canvas, "btnBack", buttons.Back_OnClick);
-            Btn(canvas, "btnChat", buttons.Chat_OnClick);
-            Btn(canvas, "btnCamera", buttons.Camera_OnClick);
-            Btn(canvas, "btnSetting", buttons.Setting_OnClick);
-            Btn(canvas, "btnNapTien", buttons.NapTien_OnClick);
+            TableButtons(canvas, buttons.Back_OnClick, buttons.Chat_OnClick, buttons.Camera_OnClick, buttons.Setting_OnClick, buttons.NapTien_OnClick);
         }
     }
 }

@@ -14,20 +14,10 @@ namespace Syrevia.Host
     {
         public static void XocDia()
         {
-            Widgets();
-            var root = new GameObject("GameManager") { tag = "GameManager" };
-            root.AddComponent<AudioSource>();
-            ButtonManager buttons = root.AddComponent<ButtonManager>();
+            ButtonManager buttons = TableRoot().AddComponent<ButtonManager>();
             GameObject canvas = Obj(null, "Canvas");
-            GameObject seats = Obj(canvas, "Players");
-            GameObject chatAnim = Obj(canvas, "PlayerChatAnim");
-            var players = new Player[4];
-            for (int i = 0; i < 4; i++)
-            {
-                players[i] = Seat<Player>(seats, "Player" + i, p => p.imgLamCai = Obj<Image>(p.gameObject, "imgLamCai", false));
-                players[i].transform.position = TlmnSeats[i];  // the seats stand as at the TLMN table
-                Obj<Animator>(chatAnim, "ChatAnim" + i);
-            }
+            GameObject chatAnim;
+            Player[] players = Seats<Player>(canvas, TlmnSeats, out chatAnim, (p, i) => p.imgLamCai = Obj<Image>(p.gameObject, "imgLamCai", false));  // the seats stand as at the TLMN table
             UnityAction[] mucCuoc = { buttons.Cuoc1_OnClick, buttons.Cuoc2_OnClick, buttons.Cuoc3_OnClick, buttons.Cuoc4_OnClick, buttons.CuocMax_OnClick };
             var btnMucCuoc = new GameObject[5];
             for (int k = 0; k < 5; k++)
@@ -43,7 +33,7 @@ namespace Syrevia.Host
                 coins[k] = Obj<Image>(dia, "DongXu" + k, false);
             }
 
-            Engine.Add<GameManager>(root, gm =>
+            Engine.Add<GameManager>(buttons.gameObject, gm =>
             {
                 gm._players = players;
                 gm._btnMucCuoc = btnMucCuoc;
@@ -61,11 +51,7 @@ namespace Syrevia.Host
             Btn(canvas, "btnDatGapDoi", buttons.DatGapDoi_OnClick);
             Btn(canvas, "btnLamCai", buttons.LamCai_OnClick);
             Btn(canvas, "btnHuyLamCai", buttons.HuyLamCai_OnClick);
-            Btn(canvas, "btnBack", buttons.Back_OnClick);
-            Btn(canvas, "btnChat", buttons.Chat_OnClick);
-            Btn(canvas, "btnCamera", buttons.Camera_OnClick);
-            Btn(canvas, "btnSetting", buttons.Setting_OnClick);
-            Btn(canvas, "btnNapTien", buttons.NapTien_OnClick);
+            TableButtons(canvas, buttons.Back_OnClick, buttons.Chat_OnClick, buttons.Camera_OnClick, buttons.Setting_OnClick, buttons.NapTien_OnClick);
         }
     }
 }

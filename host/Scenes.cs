@@ -212,6 +212,42 @@ namespace Syrevia.Host
             return player;
         }
 
+        // A table's root after the in-table widgets: the object tagged "GameManager" with its AudioSource; the game adds
+        // its ButtonManager and GameManager.
+        static GameObject TableRoot()
+        {
+            Widgets();
+            var root = new GameObject("GameManager") { tag = "GameManager" };
+            root.AddComponent<AudioSource>();
+            return root;
+        }
+
+        // The canvas's "Players" with a seat at each centre (seat 0 is the local user; `setup` gets the seat and its
+        // index) and its "PlayerChatAnim" with one chat animator per seat.
+        static T[] Seats<T>(GameObject canvas, Vector3[] at, out GameObject chatAnim, Action<T, int> setup) where T : BasePlayer
+        {
+            GameObject seats = Obj(canvas, "Players");
+            chatAnim = Obj(canvas, "PlayerChatAnim");
+            var players = new T[at.Length];
+            for (int i = 0; i < at.Length; i++)
+            {
+                players[i] = Seat<T>(seats, "Player" + i, p => setup(p, i));
+                players[i].transform.position = at[i];
+                Obj<Animator>(chatAnim, "ChatAnim" + i);
+            }
+            return players;
+        }
+
+        // The table's row of standard buttons, wired to the game's ButtonManager.
+        static void TableButtons(GameObject canvas, UnityAction back, UnityAction chat, UnityAction camera, UnityAction setting, UnityAction napTien)
+        {
+            Btn(canvas, "btnBack", back);
+            Btn(canvas, "btnChat", chat);
+            Btn(canvas, "btnCamera", camera);
+            Btn(canvas, "btnSetting", setting);
+            Btn(canvas, "btnNapTien", napTien);
+        }
+
         // The bet picker a game scene holds in its betPanel.
         public static BetManager BetPanel(GameObject parent)
         {
