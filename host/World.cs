@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.StandIn;
+using Syrevia.Game;
 using Syrevia.Utility;
 using WebStandIn;
 
@@ -18,28 +19,11 @@ namespace Syrevia.Host
         public static SmartFoxServer Server;
         public static WebServer Web;
 
-        // The zones Util.LoadTableGame knows that have code (Poker has none).
-        public static readonly string[] GameZones =
-        {
-            Config.SFS_ZONE_TLMN,
-            Config.SFS_ZONE_SAM_LOC,
-            Config.SFS_ZONE_LIENG,
-            Config.SFS_ZONE_CO_UP,
-            Config.SFS_ZONE_CO_TUONG,
-            Config.SFS_ZONE_TA_LA,
-            Config.SFS_ZONE_BA_CAY,
-            Config.SFS_ZONE_XI_TO,
-            Config.SFS_ZONE_MAU_BINH,
-            Config.SFS_ZONE_TAI_XIU,
-            Config.SFS_ZONE_XOC_DIA,
-            Config.SFS_ZONE_CHAN,
-        };
-
         public static void Start()
         {
             Server = SmartFoxServer.Start(Config.SFS_DEFAULT_HOST, Config.SFS_DEFAULT_TCP_PORT);
             Server.AddZone(Config.SFS_DEFAULT_ZONE);
-            foreach (string zone in GameZones)
+            foreach (string zone in King7GamesController.GameZones)  // the home screen's games
             {
                 Server.AddZone(zone);
                 for (int i = 1; i <= 3; i++)

@@ -15,7 +15,7 @@ namespace Syrevia.Game
         private int countEmailUnread;
 
         // The zones Util.LoadTableGame knows that have code.
-        private static readonly string[] gameZones =
+        public static readonly string[] GameZones =
         {
             Config.SFS_ZONE_TLMN,
             Config.SFS_ZONE_SAM_LOC,
@@ -39,7 +39,7 @@ namespace Syrevia.Game
                 AutoFade.LoadLevel("Login");
                 return;
             }
-            foreach (string zone in gameZones)
+            foreach (string zone in GameZones)
             {
                 GameObject g = (GameObject)Instantiate(Resources.Load("Prefaps/Lobby/GameEntity"));
                 g.name = zone;
