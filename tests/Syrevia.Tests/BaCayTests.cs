@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Sfs2X;
 using Sfs2X.Entities.Data;
@@ -17,70 +16,18 @@ namespace Syrevia.Tests
     // Ba cây: the "BaCay Game" table, reached from the start as a user does; the test plays the game server.
     public class BaCayTests
     {
-        static readonly string[] Names = { "an", "binh", "cuong", "dung" };
-        static readonly string[] Displays = { "An Nguyễn", "Bình Trần", "Cường Lê", "Dũng Phạm" };
-
         static GameManager Gm { get { return Table.Find<GameManager>(); } }
         static Player[] Seats { get { return Gm._players; } }
-        static ModalPanel Modal { get { return Table.Find<ModalPanel>(); } }
-
-        // Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.
-        static SmartFox Open(params string[] others)
-        {
-            Table.Start(Config.SFS_ZONE_BA_CAY);
-            if (others.Length > 0) Table.Seat(1, others);
-            return Table.Play("an", Config.SFS_ZONE_BA_CAY, 1);
-        }
+        static SmartFox Open(params string[] others) { return Table.Open(Config.SFS_ZONE_BA_CAY, others); }
 
         static SFSObject P(string user, int noPlayer, bool isChuong = false, double totalBet = -1, double userCash = 500000, params int[] cards)
         {
-            int k = Array.IndexOf(Names, user);
-            SFSObject p = SFSObject.NewInstance();
-            p.PutInt("noPlayer", noPlayer);
-            p.PutUtfString("userID", (1001 + k).ToString());
-            p.PutUtfString("userName", user);
-            p.PutUtfString("displayName", Displays[k]);
-            p.PutDouble("userCash", userCash);
-            p.PutUtfString("userAvatar", "1");
-            p.PutInt("sex", 1);
-            p.PutInt("vipID", 1);
-            p.PutDouble("star", 2.5);
-            p.PutBool("isReady", true);
-            p.PutBool("isChuong", isChuong);
-            p.PutDouble("totalBet", totalBet);
-            p.PutIntArray("cardInHand", cards);
-            return p;
+            return Put(PlayerObject(user, noPlayer), "userCash", userCash, "isReady", true, "isChuong", isChuong, "totalBet", totalBet, "cardInHand", cards);
         }
 
         static SFSObject State(GameState state, int noPlayer, int totalPlayer, int noPlayerChuong, params SFSObject[] players)
         {
-            SFSObject s = Obj("gameCash", 1000.0, "timeWaiting", 20, "gameState", (int)state, "smsNumber", "8785", "smsContent", "NAP an",
-                "noPlayer", noPlayer, "totalPlayer", totalPlayer, "totalWaiter", 0, "noPlayerChuong", noPlayerChuong);
-            s.PutUtfStringArray("quickChatList", new[] { "Nhanh lên nào" });
-            s.PutSFSArray("playerInGame", Arr(players));
-            return s;
-        }
-
-        // An SFSObject from key, value pairs (int, double, float, bool, string, int[], ISFSObject, ISFSArray).
-        static SFSObject Obj(params object[] kv)
-        {
-            SFSObject s = SFSObject.NewInstance();
-            for (int i = 0; i < kv.Length; i += 2)
-            {
-                string key = (string)kv[i];
-                switch (kv[i + 1])
-                {
-                    case int v: s.PutInt(key, v); break;
-                    case double v: s.PutDouble(key, v); break;
-                    case float v: s.PutFloat(key, v); break;
-                    case bool v: s.PutBool(key, v); break;
-                    case string v: s.PutUtfString(key, v); break;
-                    case int[] v: s.PutIntArray(key, v); break;
-                    case ISFSObject v: s.PutSFSObject(key, v); break;
-                    case ISFSArray v: s.PutSFSArray(key, v); break;
-                }
-            }
-            return s;
+            return Put(StateObject((int)state, noPlayer, totalPlayer, 0, players), "noPlayerChuong", noPlayerChuong);
         }
 
         // A round of three: "an" 1, "binh" 2 the banker, "cuong" 3; each player's first bet is the stake.
@@ -101,7 +48,6 @@ namespace Syrevia.Tests
             Engine.Run(3f);
         }
 
-        static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
         static string Label(Button b) { return b.GetComponentInChildren<Text>().text; }
         static string Cash(double v) { return string.Format("{0:N0}", v); }
         static Text Cell(int row, int cell) { return Gm.BetInfoManager.rows[row].transform.GetChild(cell).GetComponent<Text>(); }
@@ -150,9 +96,7 @@ namespace Syrevia.Tests
             Assert.Single(Table.Sent("TAIXIU_ACTIVED"));
 
             // The connection comes back: the table asks again; now binh picks the cut card, then I do.
-            Table.Server.Reconnect(Table.ServerUser("an"));
-            Engine.Run(0.1f);
-            Assert.Single(Table.Sent("GAME_STATE"));
+            Reconnect();
             state = State(GameState.BOC_CAI, 2, 3, 1, P("binh", 1, true), P("an", 2, false, 2000), P("cuong", 3, false, 1000));
             state.PutInt("noPlayerBocCai", 1);
             Push("GAME_STATE", state);
@@ -167,8 +111,7 @@ namespace Syrevia.Tests
             SmartFox me = Open();
             Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, 1, 0, 0, P("an", 1)));
             Engine.Run(0.5f);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
-            Assert.False(Shown(Gm._btnReady));
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady.gameObject);
 
             Table.Seat(1, "binh");
             Scripts.Network.ConnectionManager.Connection = me;
@@ -185,41 +128,25 @@ namespace Syrevia.Tests
             Assert.True(Shown(Seats[0].lamChuong));
             Assert.False(Shown(binh.lamChuong));
 
-            Table.Server.LeaveRoom(Table.ServerUser("binh"), Table.Server.GetRoom(Config.SFS_ZONE_BA_CAY, 1));
+            Leave("binh");
             Engine.Run(1.1f);
             Assert.Equal("", binh.UserName);
             Assert.False(binh.transform.GetChild(0).gameObject.activeSelf);
 
             Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
             Engine.Run(0.5f);
-            Assert.False(Shown(Gm._btnReady));
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady.gameObject);
         }
 
         [Fact]
         public void Ready_SendsPlayerReadyAndShowsTheAnswerOnTheButtonAndTheSeats()
         {
             Open("binh");
-            Table.Reply("PLAYER_READY", call => Obj("userName", call.Sender.Name, "isReady", call.Params.GetBool("isReady")));
             SFSObject me = P("an", 1);
             me.PutBool("isReady", false);
             Push("GAME_STATE", State(GameState.CHO_CHOI, 1, 2, 2, me, P("binh", 2, true)));
             Engine.Run(1.1f);
-            Image avatar = Seats[0].imgAvatar.transform.Find("Image").GetComponent<Image>();
-            Assert.Equal("SẴN SÀNG", Label(Gm._btnReady));
-            Assert.Equal(0.5f, avatar.color.a);
-
-            Assert.True(Engine.Click(Gm._btnReady));
-            Assert.True(Table.Sent("PLAYER_READY")[0].Params.GetBool("isReady"));
-            Assert.False(Shown(Gm._btnReady));
-            Engine.Run(0.1f);
-            Assert.Equal("HỦY SẴN SÀNG", Label(Gm._btnReady));
-            Assert.Equal(1f, avatar.color.a);
-
-            Engine.Click(Gm._btnReady);
-            Engine.Run(0.1f);
-            Assert.False(Table.Sent("PLAYER_READY")[1].Params.GetBool("isReady"));
-            Assert.Equal("SẴN SÀNG", Label(Gm._btnReady));
+            ToggleReady(Gm._btnReady.gameObject, Seats[0]);
 
             Push("PLAYER_READY", Obj("userName", "binh", "isReady", false));
             Assert.Equal(0.5f, Seats[1].imgAvatar.transform.Find("Image").GetComponent<Image>().color.a);
@@ -252,7 +179,7 @@ namespace Syrevia.Tests
             Assert.Equal(Cash(502000), Seats[1].txtCash.text);
 
             // cuong leaves during the round: he stays on his seat until it ends.
-            Table.Server.LeaveRoom(Table.ServerUser("cuong"), Table.Server.GetRoom(Config.SFS_ZONE_BA_CAY, 1));
+            Leave("cuong");
             Engine.Run(1.1f);
             Assert.Equal("cuong", Seats[2].UserName);
         }
@@ -434,18 +361,9 @@ namespace Syrevia.Tests
             Assert.Contains(Cash(-2000), Table.Messages());
             Assert.Equal(new[] { "winer" }, Gm.GetComponent<AudioSource>().Played);
 
-            Push("PLAYER_EARN_EXP", Obj("expEarn", 50.0, "isLevelUp", true, "userCashAffect", 1000.0, "userCash", 506000.0));
-            Engine.Run(1f);
-            Assert.Contains("+50 exp", Table.Messages());
-            Engine.Run(1f);
-            Assert.Contains("LEVEL UP", Table.Messages());
-            Engine.Run(2.5f);
+            LevelUp("+50 exp", 50, 1000, 506000);
             Assert.Equal(Cash(506000), Seats[0].txtCash.text);
-
-            SFSObject info = Obj("timeRemain", 90f, "giftCash", 500.0);
-            Push("ONLINE_GIFT_START", Obj("onlineGiftInfo", info));
-            Assert.True(Gm.onlineGift.gameObject.activeSelf);
-            Assert.Equal("500", Gm.onlineGift.txtCash.text);
+            Gift(Gm.onlineGift);
         }
 
         [Fact]
@@ -458,24 +376,16 @@ namespace Syrevia.Tests
             Push("GAME_STATE", State(GameState.CHO_CHOI, 2, 2, 1, P("binh", 1, true), P("an", 2)));
             Assert.Equal("binh", Seats[1].UserName);
 
-            Engine.Click(Btn("btnChat"));
-            ChatManager chat = Table.Find<ChatManager>();
-            chat._txtChatContent.text = "Chào cả bàn";
-            Engine.Click(chat._btnSubmit);
-            Engine.Run(0.1f);
-            Transform bubble = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Chào cả bàn");
-            Assert.Equal(Seats[0].transform.position, bubble.position);
+            Assert.Equal(Seats[0].transform.position, Say("Chào cả bàn").position);
 
-            binh.Send(new PublicMessageRequest("Emo_03", Obj("isIcon", true)));
-            Engine.Run(0.1f);
+            Emote(binh, "Emo_03");
             Transform anim = Gm._playerChatAnim.transform.GetChild(1);
             Assert.Equal(Seats[1].transform.position, anim.position);
             Assert.Equal(new[] { "Emo_03" }, anim.GetComponent<Animator>().Triggers);
 
             cuong.Send(new PublicMessageRequest("Cho xem với", Obj("isIcon", false)));
             Engine.Run(0.1f);
-            Transform running = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Cho xem với");
-            Assert.Equal(new Vector3(0, 4), running.position);
+            Assert.Equal(new Vector3(0, 4), Bubble("Cho xem với").position);
         }
 
         [Fact]
@@ -483,19 +393,12 @@ namespace Syrevia.Tests
         {
             Open("binh", "cuong");
             StartRound();
-            Engine.Click(Btn("btnBack"));
-            Assert.Equal("Bạn đăng ký rời bàn khi hết ván?", Modal.message.text);
-            Assert.Equal(new[] { "Đúng vậy", "Để nghĩ lại" }, new[] { Modal.yesButtonText.text, Modal.noButtonText.text });
-            Engine.Click(Modal.yesButton);
-            Engine.Run(0.1f);
-            Assert.Contains("Đăng ký rời bàn thành công", Table.Messages());
+            RegisterLeave();
             Assert.Equal("BaCay Game", Engine.ActiveScene);
 
             Push("GAME_FINISH", Obj("chuongAffect", new SFSArray(), "bienAffect", new SFSArray(), "userAffect", new SFSArray()));
             Push("GAME_WAITING", Obj("noPlayer", 1, "noPlayerChuong", 2, "noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3))));
-            Engine.Run(0.1f);
-            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
-            Assert.DoesNotContain(Table.ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_BA_CAY, 1).UserList);
+            Left();
         }
     }
 }

@@ -1,8 +1,6 @@
 using System.Linq;
 using Sfs2X;
-using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
-using Sfs2X.Requests;
 using Syrevia.Chan;
 using Syrevia.Utility;
 using UnityEngine;
@@ -20,34 +18,7 @@ namespace Syrevia.Tests
         static GameManager Gm { get { return Find<GameManager>(); } }
         static readonly int[] Hand = { 4, 9, 16, 17, 18, 30 };
 
-        // Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.
-        static SmartFox Open(params string[] others)
-        {
-            Start(Config.SFS_ZONE_CHAN);
-            if (others.Length > 0) Seat(1, others);
-            return Play("an", Config.SFS_ZONE_CHAN, 1);
-        }
-
-        static SFSObject Put(SFSObject o, params object[] kv)
-        {
-            for (int i = 0; i < kv.Length; i += 2)
-            {
-                string key = (string)kv[i];
-                switch (kv[i + 1])
-                {
-                    case int v: o.PutInt(key, v); break;
-                    case double v: o.PutDouble(key, v); break;
-                    case float v: o.PutFloat(key, v); break;
-                    case bool v: o.PutBool(key, v); break;
-                    case string v: o.PutUtfString(key, v); break;
-                    case int[] v: o.PutIntArray(key, v); break;
-                    case ISFSArray v: o.PutSFSArray(key, v); break;
-                }
-            }
-            return o;
-        }
-
-        static SFSObject O(params object[] kv) { return Put(SFSObject.NewInstance(), kv); }
+        static SmartFox Open(params string[] others) { return Table.Open(Config.SFS_ZONE_CHAN, others); }
 
         static SFSObject P(string user, int no, bool ready = true, int[] left = null, int[] right = null)
         {
@@ -112,12 +83,11 @@ namespace Syrevia.Tests
             Seat(1, "cuong");
             Engine.Run(0.5f);
             Assert.Equal(new[] { "An Nguyễn", "Bình Trần", "", "Cường Lê" }, Gm.ListPlayers.Select(p => p.DisplayName));
-            Room table = Server.GetRoom(Config.SFS_ZONE_CHAN, 1);
-            Server.LeaveRoom(ServerUser("binh"), table);
+            Leave("binh");
             Engine.Run(0.5f);
             Assert.Equal(new[] { "An Nguyễn", "", "Cường Lê", "" }, Gm.ListPlayers.Select(p => p.DisplayName));
             Assert.Equal(1, Gm.ListPlayers[2].Index);
-            Server.LeaveRoom(ServerUser("cuong"), table);
+            Leave("cuong");
             Engine.Run(0.5f);
             Assert.False(Gm._btnReady.activeSelf);
         }
@@ -128,9 +98,9 @@ namespace Syrevia.Tests
             Open("binh");
             Push("GAME_STATE", State(GameState.WAITING, P("an", 0, false), P("binh", 1, false)));
             Engine.Run(1.5f);
-            Reply("PLAYER_READY", call => O("userName", call.Sender.Name, "isReady", call.Params.GetBool("isReady"), "noPlayer", 0));
+            Reply("PLAYER_READY", call => Obj("userName", call.Sender.Name, "isReady", call.Params.GetBool("isReady"), "noPlayer", 0));
             GopGaDialog gopGa = Find<GopGaDialog>();
-            Button back = GameObject.Find("btnBack").GetComponent<Button>();
+            Button back = Btn("btnBack");
             Engine.Click(Gm._btnReady.GetComponent<Button>());
             Assert.True(gopGa._panelContent.activeSelf);
             Assert.Equal("Tham gia bàn này phải góp gà: $500", gopGa._txtContent.text);
@@ -160,7 +130,7 @@ namespace Syrevia.Tests
         static void Click(GameObject button) { Assert.True(Engine.Click(button.GetComponent<Button>())); }
         static ISFSObject Last(string cmd) { return Sent(cmd).Last().Params; }
         static bool Played(string clip) { return Gm.GetComponent<AudioSource>().Played.Contains(clip); }
-        static SFSObject Turn(PLAYER_STATE ps, int current) { return O("timeRemain", 20f, "playerState", (int)ps, "currentPlayer", current); }
+        static SFSObject Turn(PLAYER_STATE ps, int current) { return Obj("timeRemain", 20f, "playerState", (int)ps, "currentPlayer", current); }
 
         [Fact]
         public void Deal_FlyTheCardsToEachSeatThenFanMyHand()
@@ -193,7 +163,7 @@ namespace Syrevia.Tests
             Push("NEXT_PLAYER", Turn(PLAYER_STATE.GET, 0));
             Assert.True(Shown(Gm._btnAnBai, Gm._btnBocBai));
             Assert.Equal(new[] { 9 }, Hand.Where(c => CardOf(c).WasSelected));  // nhị vạn to eat binh's nhị vạn
-            Push("GAME_CONTINUE", O("lastCmd", "OPEN_CARD", "currentPlayer", 0));
+            Push("GAME_CONTINUE", Obj("lastCmd", "OPEN_CARD", "currentPlayer", 0));
             Assert.True(Shown(Gm._btnAnBai, Gm._btnDuoi) && !Gm._btnBocBai.activeSelf);
             Push("NEXT_PLAYER", Turn(PLAYER_STATE.TURN, 0));
             Assert.True(Gm._btnDanhBai.activeSelf);
@@ -209,7 +179,7 @@ namespace Syrevia.Tests
             Assert.Single(Sent("OPEN_CARD"));
             Assert.False(Gm._btnBocBai.activeSelf || Gm._btnAnBai.activeSelf);
             Push("OPEN_CARD", Put(Turn(PLAYER_STATE.OPEN, 0), "cardsRemain", 22, "turningCard", 50, "cardRight", new[] { 50 }));
-            Push("GAME_CONTINUE", O("lastCmd", "OPEN_CARD", "currentPlayer", 0));
+            Push("GAME_CONTINUE", Obj("lastCmd", "OPEN_CARD", "currentPlayer", 0));
             Engine.Run(0.5f);
             Assert.Equal("22", Gm._txtCardRemain.text);
             Assert.Equal(Gm.ListPlayers[0].CardHolderBackground[1].transform.position + new Vector3(0, -0.5f), Pos(50));
@@ -227,8 +197,8 @@ namespace Syrevia.Tests
             Click(Gm._btnDanhBai);
             Assert.Equal(30, Last("PLAYER_THROW_CARD").GetInt("turningCard"));
             Assert.False(Gm._btnDanhBai.activeSelf);
-            Push("PLAYER_THROW_CARD", O("currentPlayer", 0, "turningCard", 30, "cardRight", new[] { 30 }));
-            Push("XEP_BAI", O("cardInHand", new[] { 4, 9, 16, 17, 18 }));
+            Push("PLAYER_THROW_CARD", Obj("currentPlayer", 0, "turningCard", 30, "cardRight", new[] { 30 }));
+            Push("XEP_BAI", Obj("cardInHand", new[] { 4, 9, 16, 17, 18 }));
             Engine.Run(0.5f);
             Assert.Equal(Gm.ListPlayers[0].CardHolderBackground[1].transform.position + new Vector3(0, -0.5f), Pos(30));
             Assert.True(Played("danh_bai") && Played("tu_vawn"));
@@ -257,7 +227,7 @@ namespace Syrevia.Tests
             Assert.Empty(Gm.ListPlayers[1].CardRight);
             Assert.True(Gm._btnDanhBai.activeSelf);
 
-            Push("PLAYER_CHO_CHIU", O("playerState", (int)PLAYER_STATE.CHIU, "turningCard", 19, "currentPlayer", 0));
+            Push("PLAYER_CHO_CHIU", Obj("playerState", (int)PLAYER_STATE.CHIU, "turningCard", 19, "currentPlayer", 0));
             Assert.Equal(new[] { 16, 17, 18 }, Gm.ListPlayers[0].CardInHand.Where(c => CardOf(c).WasSelected));  // the three tam văn, locked
             Assert.True(Shown(Gm._btnChiu, Gm._btnBoChiu) && !Gm._btnDanhBai.activeSelf);
             Click(Gm._btnChiu);
@@ -275,12 +245,12 @@ namespace Syrevia.Tests
         public void U_ShowsTheWinningHandInRowsAndOpensTheCuocList()
         {
             Load(PLAYER_STATE.GET, 1);
-            Push("PLAYER_CHO_U", Put(O("playerState", (int)PLAYER_STATE.CHO_U, "turningCard", 31, "currentPlayer", 1), "playerInGame", new[] { 0 }));
+            Push("PLAYER_CHO_U", Put(Obj("playerState", (int)PLAYER_STATE.CHO_U, "turningCard", 31, "currentPlayer", 1), "playerInGame", new[] { 0 }));
             Assert.True(Shown(Gm._btnU, Gm._btnBoU));
             Assert.True(CardOf(30).WasSelected);  // the tứ văn that takes binh's
             Click(Gm._btnU);
             Assert.Single(Sent("PLAYER_U"));
-            Push("PLAYER_FULL_WIN", Put(O("currentPlayer", 0, "listNoc", new[] { 60, 61 }, "timeRemain", 20f, "message", "An Nguyễn ù"), Won));
+            Push("PLAYER_FULL_WIN", Put(Obj("currentPlayer", 0, "listNoc", new[] { 60, 61 }, "timeRemain", 20f, "message", "An Nguyễn ù"), Won));
             Assert.Contains("An Nguyễn ù", Messages());
             Engine.Run(4f);
             Assert.Equal(new[] { -0.7f, -0.7f, -1.9f, -1.9f, -3.1f, -3.1f }, new[] { 16, 17, 4, 9, 30, 31 }.Select(c => (float)System.Math.Round(Pos(c).y, 2)));
@@ -318,13 +288,13 @@ namespace Syrevia.Tests
             Assert.False(Last("GAME_RESULT").ContainsKey("listCuocId"));  // gợi ý: the server declares
         }
 
-        static SFSObject Cash(string user, double affect) { return O("userName", user, "cashAffect", affect, "userCash", 500000 + affect); }
+        static SFSObject Cash(string user, double affect) { return Obj("userName", user, "cashAffect", affect, "userCash", 500000 + affect); }
 
         // GAME_RESULT: an wins 2000 and the gà of 1500 from binh and cuong.
         static void Result()
         {
             Engine.Run(2f);  // the cước list is open
-            Push("GAME_RESULT", O("gameFinishType", 1, "message", "An Nguyễn ù chì", "anGa", true, "tienGa", 1500.0,
+            Push("GAME_RESULT", Obj("gameFinishType", 1, "message", "An Nguyễn ù chì", "anGa", true, "tienGa", 1500.0,
                 "playerInGame", Arr(Cash("an", 2000), Cash("binh", -1000), Cash("cuong", -1000))));
         }
 
@@ -344,7 +314,7 @@ namespace Syrevia.Tests
             Engine.Run(3.5f);
             Assert.Equal("502,000", Gm.ListPlayers[0].txtCash.text);
             Assert.True(Gm._btnXemNoc.activeSelf);
-            Push("GAME_FINISH", O("playerInGame", Arr(P("an", 0, false), P("binh", 1, false), P("cuong", 2, false))));
+            Push("GAME_FINISH", Obj("playerInGame", Arr(P("an", 0, false), P("binh", 1, false), P("cuong", 2, false))));
             Engine.Run(0.5f);
             Assert.True(Gm._btnReady.activeSelf);
             Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
@@ -354,14 +324,14 @@ namespace Syrevia.Tests
         public void GaPot_GrowsWithEachGopAndFallsWhenShared()
         {
             Load(PLAYER_STATE.GET, 1);
-            Push("GOP_GA", O("message", "Bình Trần góp gà", "playerInGame", Arr(Cash("binh", 500))));
+            Push("GOP_GA", Obj("message", "Bình Trần góp gà", "playerInGame", Arr(Cash("binh", 500))));
             Assert.Contains("Bình Trần góp gà", Messages());
             Engine.Run(4.5f);
             Assert.Equal("$2K", Gm._txtGa.text);
-            Push("CHIA_GA", O("message", "Chia gà", "cashAffect", 2000.0, "tienGa", 0.0));
+            Push("CHIA_GA", Obj("message", "Chia gà", "cashAffect", 2000.0, "tienGa", 0.0));
             Engine.Run(1.5f);
             Assert.Equal("$0", Gm._txtGa.text);
-            Push("GOP_GA", O("message", "Cường Lê góp gà", "playerInGame", Arr(Cash("cuong", 500))));
+            Push("GOP_GA", Obj("message", "Cường Lê góp gà", "playerInGame", Arr(Cash("cuong", 500))));
             Engine.Run(4.5f);
             Assert.Equal("$500", Gm._txtGa.text);
         }
@@ -375,7 +345,7 @@ namespace Syrevia.Tests
             Click(Gm._btnXemNoc);
             Assert.Single(Sent("XEM_NOC"));
             Assert.False(Gm._btnXemNoc.GetComponent<Button>().interactable);
-            Push("XEM_NOC", O("listNoc", new[] { 60, 61, 62 }));
+            Push("XEM_NOC", Obj("listNoc", new[] { 60, 61, 62 }));
             Engine.Run(0.5f);
             Vector3 at = Gm._btnXemNoc.transform.position;
             Assert.Equal(new Vector3(at.x + 0.4f + 2 * 0.72f, at.y + 0.2f), Pos(62));
@@ -389,7 +359,7 @@ namespace Syrevia.Tests
         public void RuleError_IsToldAndTakesAwayMyButtons()
         {
             Load(PLAYER_STATE.GET, 1);
-            Server.Send("PLAYER_ERROR", O("status", false, "errorPlayer", 0, "message", "Lỗi: dưới chắn"), ServerUser("an"));
+            Server.Send("PLAYER_ERROR", Obj("status", false, "errorPlayer", 0, "message", "Lỗi: dưới chắn"), ServerUser("an"));
             Engine.Run(0.1f);
             Assert.Contains("Lỗi: dưới chắn", Messages());
             Assert.Equal("Lỗi: dưới chắn", Gm.ListPlayers[0].txtMessage.text);
@@ -407,9 +377,9 @@ namespace Syrevia.Tests
             Assert.Equal("Thưởng", Gm.ListPlayers[1].imgSelfMessage.GetComponentInChildren<Text>().text);
             Assert.Equal("502,000", Gm.ListPlayers[1].txtCash.text);
             ExpAndGift(Gm.onlineGift);
-            Push("PLAYER_EARN_EXP", O("expEarn", 10.0, "isLevelUp", true, "level", 5));
+            Push("PLAYER_EARN_EXP", Obj("expEarn", 10.0, "isLevelUp", true, "level", 5));
             Engine.Run(2.5f);
-            Assert.Equal("Chúc mừng bạn đã lên level 5", Find<ModalPanel>().message.text);
+            Assert.Equal("Chúc mừng bạn đã lên level 5", Modal.message.text);
         }
 
         [Fact]
@@ -421,8 +391,7 @@ namespace Syrevia.Tests
             Push("GAME_STATE", State(GameState.WAITING, P("an", 0, false), P("binh", 1, false)));
             Engine.Run(1.5f);
             Assert.Equal(Gm.ListPlayers[0].transform.position, Say("Nhanh lên nào").position);
-            binh.Send(new PublicMessageRequest("Emo_03", O("isIcon", true)));
-            Engine.Run(0.1f);
+            Emote(binh, "Emo_03");
             Assert.Equal(new[] { "Emo_03" }, Gm._animator.Triggers);
             Assert.Equal(Gm.ListPlayers[2].transform.position, Gm._animator.transform.position);
         }
@@ -431,15 +400,15 @@ namespace Syrevia.Tests
         public void Leave_MidGameIsRegisteredAndDoneWhenTheRoundEnds()
         {
             Load(PLAYER_STATE.GET, 1);
-            Reply("PLAYER_LEAVE", call => O("isLeave", call.Params.GetBool("isLeave")));
+            Reply("PLAYER_LEAVE", call => Obj("isLeave", call.Params.GetBool("isLeave")));
             ModalPanel modal = Find<ModalPanel>();
             Click(GameObject.Find("btnBack"));
             Assert.Equal("Bạn muốn rời khỏi bàn khi hết ván?", modal.message.text);
             Engine.Click(modal.yesButton);
             Engine.Run(0.2f);
             Assert.True(Last("PLAYER_LEAVE").GetBool("isLeave"));
-            Assert.True(GameObject.Find("btnBack").GetComponent<Button>().interactable);
-            Push("GAME_FINISH", O("playerInGame", Arr(P("an", 0, false), P("binh", 1, false), P("cuong", 2, false))));
+            Assert.True(Btn("btnBack").interactable);
+            Push("GAME_FINISH", Obj("playerInGame", Arr(P("an", 0, false), P("binh", 1, false), P("cuong", 2, false))));
             Until(() => Engine.ActiveScene == "Syrevia Lobby");
             Assert.Equal(2, Sent("PLAYER_LEAVE").Count);
         }

@@ -48,9 +48,7 @@ namespace Syrevia.Tests
             Assert.True(seats[0].turnActive.activeSelf && !seats[1].turnActive.activeSelf);
             Assert.True(Gm._xinHoaButtonHolder.activeSelf && Gm._xinThuaButtonHolder.activeSelf);
 
-            Table.Server.Reconnect(ServerUser("an"));
-            Engine.Run(0.1f);
-            Assert.Single(Sent("GAME_STATE"));
+            Reconnect();
             Push("GAME_STATE", state);
             Assert.Equal(new[] { "do_phao" }, Captured(seats[0]));
             Assert.Equal(4, BanCo.ViTri.Cast<Syrevia.CoTuong.OCo>().Count(o => o.TenQuanCo != eQuanCo.KHONG_CO));
@@ -141,12 +139,10 @@ namespace Syrevia.Tests
         [Fact]
         public void Leave_BeforeTheGameLeavesAtOnce()
         {
-            Open(Config.SFS_ZONE_CO_TUONG);
+            Open(Config.SFS_ZONE_CO_TUONG, "binh");
             Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DO, ePhe.DO));
             Engine.Click(Btn("btnBack"));
-            Engine.Run(0.1f);
-            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
-            Assert.DoesNotContain(ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_CO_TUONG, 1).UserList);
+            Left();
         }
     }
 }

@@ -20,44 +20,17 @@ namespace Syrevia.Tests
     {
         static GameManager Gm { get { return Find<GameManager>(); } }
 
-        // "binh" sits at table 1 first (unless alone), then "an" logs in and joins it through the screens.
-        internal static SmartFox Open(string zone, bool alone = false)
-        {
-            Table.Start(zone);
-            if (!alone) Table.Seat(1, "binh");
-            return Table.Play("an", zone, 1);
-        }
-
         internal static SFSObject P(string user, ePhe phe, bool isReady = false)
         {
-            SFSObject p = SFSObject.NewInstance();
-            p.PutInt("phe", (int)phe);
-            p.PutUtfString("userID", user == "an" ? "1001" : "1002");
-            p.PutUtfString("userName", user);
-            p.PutUtfString("displayName", user == "an" ? "An Nguyễn" : "Bình Trần");
-            p.PutDouble("userCash", 500000);
-            p.PutUtfString("userAvatar", "1");
-            p.PutInt("sex", 1);
-            p.PutInt("vipID", 1);
-            p.PutDouble("star", 2.5);
-            p.PutBool("isReady", isReady);
-            return p;
+            return Put(PlayerObject(user, 0), "phe", (int)phe, "isReady", isReady);
         }
 
         // A table of "an" (phe) and "binh" (the other side); while playing, the pieces and the captured ones are listed.
         internal static SFSObject State(GameState state, ePhe phe, ePhe curPhe, SFSObject[] banCo = null, params SFSObject[] quanBiAn)
         {
-            SFSObject s = SFSObject.NewInstance();
-            s.PutDouble("gameCash", 1000);
-            s.PutFloat("timeWaiting", 20f);
-            s.PutInt("gameState", (int)state);
+            SFSObject s = StateObject((int)state, 0, 0, 0, P("an", phe == ePhe.DEN ? ePhe.DEN : ePhe.DO), P("binh", phe == ePhe.DEN ? ePhe.DO : ePhe.DEN));
             s.PutUtfStringArray("quickChatList", new[] { "Đi nhanh lên" });
-            s.PutUtfString("smsNumber", "8785");
-            s.PutUtfString("smsContent", "NAP an");
-            s.PutInt("phe", (int)phe);
-            s.PutInt("curPhe", (int)curPhe);
-            s.PutSFSArray("playerInGame", Arr(P("an", phe == ePhe.DEN ? ePhe.DEN : ePhe.DO), P("binh", phe == ePhe.DEN ? ePhe.DO : ePhe.DEN)));
-            Timers(s, 30f);
+            Timers(Put(s, "timeWaiting", 20f, "phe", (int)phe, "curPhe", (int)curPhe), 30f);
             s.PutSFSArray("banCo", Arr(banCo ?? new SFSObject[0]));
             s.PutSFSArray("quanBiAnList", Arr(quanBiAn));
             return s;
@@ -145,9 +118,7 @@ namespace Syrevia.Tests
 
         internal static string Sprite(QuanCo q) { return q.imgQuanCo.sprite.name; }
         internal static List<string> Captured(Player p) { Engine.Frame(); return p.quanAnHolder.Cast<Transform>().Select(t => t.GetComponent<Image>().sprite.name).ToList(); }
-        internal static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
         internal static string Text(GameObject g) { return g.GetComponentInChildren<Text>().text; }
-        internal static ModalPanel Modal { get { return Find<ModalPanel>(); } }
 
         // Clicks a piece; the squares shown as its moves.
         internal static List<string> Hints(QuanCo q, GameObject boardCanMove)
@@ -163,19 +134,18 @@ namespace Syrevia.Tests
 
         internal static void StartAs(string zone, ePhe phe, ePhe curPhe, float timeRemain = 30f)
         {
-            Open(zone);
+            Open(zone, "binh");
             Push("GAME_STATE", State(GameState.CHO_CHOI, phe, ePhe.DO));
             Push("GAME_START", Begin(phe, curPhe, timeRemain, zone == Config.SFS_ZONE_CO_TUONG));
         }
 
         internal static void OthersJoinAndLeave(string zone)
         {
-            SmartFox me = Open(zone, true);
+            SmartFox me = Open(zone);
             Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, ePhe.DO, ePhe.DO));
             Engine.Run(0.5f);
             Text wait = Part("txtWaitPlayer").GetComponent<Text>();
-            Assert.StartsWith("Chờ thêm người để chơi", wait.text);
-            Assert.False(Part("btnReady").activeSelf);
+            Waiting(wait, Part("btnReady"));
 
             Table.Seat(1, "binh");
             Scripts.Network.ConnectionManager.Connection = me;
@@ -192,7 +162,7 @@ namespace Syrevia.Tests
             Assert.Equal("SẴN SÀNG", Text(Part("btnReady")));
             Assert.Equal(ePhe.DEN, Seat(0).Phe);
 
-            Table.Server.LeaveRoom(ServerUser("binh"), Table.Server.GetRoom(zone, 1));
+            Leave("binh");
             Engine.Run(1.1f);
             Assert.Equal("", binh.UserName);
             Assert.Equal(ePhe.KHONG_CO, binh.Phe);
@@ -200,38 +170,15 @@ namespace Syrevia.Tests
 
             Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
             Engine.Run(0.5f);
-            Assert.False(Part("btnReady").activeSelf);
-            Assert.StartsWith("Chờ thêm người để chơi", wait.text);
+            Waiting(wait, Part("btnReady"));
         }
 
         internal static void Ready(string zone)
         {
-            Open(zone);
-            Table.Reply("PLAYER_READY", call =>
-            {
-                SFSObject r = SFSObject.NewInstance();
-                r.PutUtfString("userName", call.Sender.Name);
-                r.PutBool("isReady", call.Params.GetBool("isReady"));
-                return r;
-            });
+            Open(zone, "binh");
             Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DO, ePhe.DO));
             Engine.Run(1.1f);
-            GameObject ready = Part("btnReady");
-            Assert.Equal("SẴN SÀNG", Text(ready));
-            Image avatar = Seat(0).imgAvatar.transform.Find("Image").GetComponent<Image>();
-            Assert.Equal(0.5f, avatar.color.a);
-
-            Assert.True(Engine.Click(ready.GetComponent<Button>()));
-            Assert.True(Sent("PLAYER_READY")[0].Params.GetBool("isReady"));
-            Assert.False(ready.activeSelf);
-            Engine.Run(0.1f);
-            Assert.Equal("HỦY SẴN SÀNG", Text(ready));
-            Assert.Equal(1f, avatar.color.a);
-
-            Engine.Click(ready.GetComponent<Button>());
-            Engine.Run(0.1f);
-            Assert.False(Sent("PLAYER_READY")[1].Params.GetBool("isReady"));
-            Assert.Equal("SẴN SÀNG", Text(ready));
+            ToggleReady(Part("btnReady"), Seat(0));
         }
 
         internal static void TurnTimer(string zone)
@@ -299,28 +246,14 @@ namespace Syrevia.Tests
             Assert.Contains("Bình nhận quà", Messages());
             Assert.Contains(string.Format("+{0:N0}", 2000), Messages());
 
-            SFSObject exp = SFSObject.NewInstance();
-            exp.PutDouble("expEarn", 12);
-            exp.PutBool("isLevelUp", true);
-            exp.PutDouble("userCashAffect", 5000);
-            exp.PutDouble("userCash", 505000);
-            Push("PLAYER_EARN_EXP", exp);
-            Engine.Run(1f);
-            Assert.Contains("+12 Elo", Messages());
-            Engine.Run(1f);
-            Assert.Contains("LEVEL UP", Messages());
-            Engine.Run(2.5f);
+            LevelUp("+12 Elo", 12, 5000, 505000);
             Assert.Equal(string.Format("{0:N0}", 505000), Seat(0).txtCash.text);
             Assert.Equal(string.Format("{0:N0}", 502000), Seat(1).txtCash.text);
 
             binh.Send(new PublicMessageRequest("Chào An", SFSObject.NewInstance()));
             Engine.Run(0.1f);
-            Transform bubble = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Chào An");
-            Assert.Equal(Seat(1).transform.position, bubble.position);
-            SFSObject icon = SFSObject.NewInstance();
-            icon.PutBool("isIcon", true);
-            binh.Send(new PublicMessageRequest("Emo_05", icon));
-            Engine.Run(0.1f);
+            Assert.Equal(Seat(1).transform.position, Bubble("Chào An").position);
+            Emote(binh, "Emo_05");
             Assert.Equal(new[] { "Emo_05" }, Part("PlayerChatAnim").transform.GetChild(1).GetComponent<Animator>().Triggers);
         }
 
@@ -329,7 +262,7 @@ namespace Syrevia.Tests
         [Fact]
         public void OpenTable_LoadsFaceDownAndTurnedPiecesAndTheCapturedOnes_AlsoAfterAReconnect()
         {
-            Open(Config.SFS_ZONE_CO_UP);
+            Open(Config.SFS_ZONE_CO_UP, "binh");
             Assert.Equal("CoUp Game", Engine.ActiveScene);
             Assert.Equal(1, Sent("PLAYER_ENTER_ROOM").Single().Room.Id);
 
@@ -356,9 +289,7 @@ namespace Syrevia.Tests
             Assert.Equal("09:00", seats[0].txtTimePlay.text);
             Assert.True(Gm._btnXinHoa.gameObject.activeSelf && Gm._btnXinThua.gameObject.activeSelf);
 
-            Table.Server.Reconnect(ServerUser("an"));
-            Engine.Run(0.1f);
-            Assert.Single(Sent("GAME_STATE"));
+            Reconnect();
             Push("GAME_STATE", state);
             Assert.Equal(new[] { "do_ma" }, Captured(seats[0]));
             Assert.Equal(new[] { "co_up", "den_tot" }, Captured(seats[1]));
@@ -369,7 +300,7 @@ namespace Syrevia.Tests
         [Fact]
         public void Start_LaysEveryPieceButTheGeneralsFaceDownOnAClearedBoard()
         {
-            Open(Config.SFS_ZONE_CO_UP);
+            Open(Config.SFS_ZONE_CO_UP, "binh");
             // A game was under way: a piece had turned and one was taken.
             Push("GAME_STATE", State(GameState.DANG_CHOI, ePhe.DO, ePhe.DO,
                 new[] { Q(ePhe.DO, eQuanCo.TUONG, 0, 4, 0), Q(ePhe.DEN, eQuanCo.TUONG, 0, 4, 9), Q(ePhe.DO, eQuanCo.SY, 4, 4, 4) }, Q(ePhe.DEN, eQuanCo.MA, 0, 0, 0)));
@@ -390,7 +321,7 @@ namespace Syrevia.Tests
         [Fact]
         public void SelectAndMove_ShowsTheSquaresAFaceDownPieceReachesAndSendsTheMoveInTheServersCoordinates()
         {
-            Open(Config.SFS_ZONE_CO_UP);
+            Open(Config.SFS_ZONE_CO_UP, "binh");
             Push("GAME_STATE", State(GameState.CHO_CHOI, ePhe.DEN, ePhe.DO));
             Push("GAME_START", Begin(ePhe.DEN, ePhe.DEN, 30f, false));
             QuanCo xe = BanCo.PheDen.qCo[4];  // server (0, 9): here (8, 0), face down, moves as a chariot
@@ -410,7 +341,7 @@ namespace Syrevia.Tests
         [Fact]
         public void MoveRules_EachKindKeepsItsPathPalaceRiverAndTheGeneralsApart()
         {
-            Open(Config.SFS_ZONE_CO_UP);
+            Open(Config.SFS_ZONE_CO_UP, "binh");
             Push("GAME_STATE", State(GameState.DANG_CHOI, ePhe.DO, ePhe.DO, new[]
             {
                 Q(ePhe.DO, eQuanCo.TUONG, 0, 3, 0), Q(ePhe.DEN, eQuanCo.TUONG, 0, 4, 9), Q(ePhe.DO, eQuanCo.SY, 0, 5, 2),
@@ -490,11 +421,7 @@ namespace Syrevia.Tests
         public void Leave_WhilePlayingAsksAndLeavesWhenTheNextGameWaits()
         {
             StartAs(Config.SFS_ZONE_CO_UP, ePhe.DO, ePhe.DO);
-            Engine.Click(Btn("btnBack"));
-            Assert.Equal("Bạn đăng ký rời bàn khi hết ván?", Modal.message.text);
-            Engine.Click(Modal.yesButton);
-            Engine.Run(0.1f);
-            Assert.Contains("Đăng ký rời bàn thành công", Messages());
+            RegisterLeave();
             Assert.Equal("CoUp Game", Engine.ActiveScene);
 
             Push("GAME_FINISH", Finish(ePhe.DEN));
@@ -502,9 +429,7 @@ namespace Syrevia.Tests
             waiting.PutInt("phe", (int)ePhe.DO);
             waiting.PutSFSArray("playerList", Arr(P("an", ePhe.DO), P("binh", ePhe.DEN)));
             Push("GAME_WAITING", waiting);
-            Engine.Run(0.1f);
-            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
-            Assert.DoesNotContain(ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_CO_UP, 1).UserList);
+            Left();
         }
     }
 }

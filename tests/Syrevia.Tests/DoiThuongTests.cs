@@ -14,8 +14,6 @@ namespace Syrevia.Tests
     // The reward exchange "Syrevia DoiThuong", opened from the home screen; the test plays the game server.
     public class DoiThuongTests
     {
-        static ModalPanel Modal { get { return ProfileTests.Modal; } }
-
         // Opens the screen; the server lists two prepaid cards and one other item, their pictures on the web stand-in.
         static King7DoiThuongController Open()
         {
@@ -125,7 +123,7 @@ namespace Syrevia.Tests
 
             Engine.Click(Child(dt.gameObject, "btnBack").GetComponent<Button>());
             Until(() => Engine.ActiveScene == "Syrevia Games");
-            Engine.Click(GameObject.Find("btnDoiThuong").GetComponent<Button>());
+            Engine.Click(Btn("btnDoiThuong"));
             Until(() => Engine.ActiveScene == "Syrevia DoiThuong");
             Engine.Run(0.5f);
             Server.Kick(ServerUser("an"));

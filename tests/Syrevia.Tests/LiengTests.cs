@@ -17,55 +17,20 @@ namespace Syrevia.Tests
     // Liêng: the "Lieng Game" table, reached from the start as a user does; the test plays the game server.
     public class LiengTests
     {
-        static readonly string[] Names = { "an", "binh", "cuong", "dung" };
-        static readonly string[] Displays = { "An Nguyễn", "Bình Trần", "Cường Lê", "Dũng Phạm" };
-
         static GameManager Gm { get { return Table.Find<GameManager>(); } }
 
-        // Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.
-        static SmartFox Open(params string[] others)
-        {
-            Table.Start(Config.SFS_ZONE_LIENG);
-            if (others.Length > 0) Table.Seat(1, others);
-            return Table.Play("an", Config.SFS_ZONE_LIENG, 1);
-        }
+        static SmartFox Open(params string[] others) { return Table.Open(Config.SFS_ZONE_LIENG, others); }
 
         static SFSObject P(string user, int noPlayer, int[] cards = null, ActionType action = ActionType.CHUA_LAM_GI, double cash = 500000, bool isReady = true)
         {
-            int k = Array.IndexOf(Names, user);
-            SFSObject p = SFSObject.NewInstance();
-            p.PutInt("noPlayer", noPlayer);
-            p.PutUtfString("userID", (1001 + k).ToString());
-            p.PutUtfString("userName", user);
-            p.PutUtfString("displayName", Displays[k]);
-            p.PutDouble("userCash", cash);
-            p.PutUtfString("userAvatar", "1");
-            p.PutInt("sex", 1);
-            p.PutInt("vipID", 1);
-            p.PutDouble("star", 2.5);
-            p.PutBool("isReady", isReady);
-            p.PutIntArray("cardInHand", cards ?? new int[0]);
-            p.PutDouble("totalBet", cards == null ? -1 : 2000);
-            p.PutInt("actionType", (int)action);
-            return p;
+            return Put(PlayerObject(user, noPlayer), "userCash", cash, "isReady", isReady, "cardInHand", cards ?? new int[0], "totalBet", cards == null ? -1.0 : 2000, "actionType", (int)action);
         }
 
         static SFSObject State(GameState state, int noPlayer, int totalPlayer, int totalWaiter, params SFSObject[] players)
         {
-            SFSObject s = SFSObject.NewInstance();
-            s.PutDouble("gameCash", 1000);
-            s.PutInt("timeWaiting", 20);
-            s.PutInt("gameState", (int)state);
+            SFSObject s = StateObject((int)state, noPlayer, totalPlayer, totalWaiter, players);
             s.PutUtfStringArray("quickChatList", new[] { "Tố đi" });
-            s.PutUtfString("smsNumber", "8785");
-            s.PutUtfString("smsContent", "NAP an");
-            s.PutInt("noPlayer", noPlayer);
-            s.PutInt("totalPlayer", totalPlayer);
-            s.PutInt("totalWaiter", totalWaiter);
-            s.PutDouble("totalCash", 6000);
-            s.PutDouble("followCash", 2000);
-            s.PutSFSArray("playerInGame", Arr(players));
-            return s;
+            return Put(s, "totalCash", 6000.0, "followCash", 2000.0);
         }
 
         // A table of three ("an" 1, "binh" 2, "cuong" 3) that has just been dealt; "an" holds the cash given.
@@ -100,12 +65,9 @@ namespace Syrevia.Tests
             return s;
         }
 
-        static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
         static bool On(Button b) { return b.gameObject.activeSelf; }
         static string Label(Player p) { return p.imgAction.gameObject.activeSelf ? p.imgAction.GetComponentInChildren<Text>().text : ""; }
         static bool Covered(Card c) { return c.cardBack.localScale.x == 1f && !c._isFlip; }
-        static bool WaitingShown { get { return GameObject.Find("WaitingCanvas").transform.GetChild(0).gameObject.activeSelf; } }
-        static ModalPanel Modal { get { return Table.Find<ModalPanel>(); } }
 
         [Fact]
         public void OpenTable_LoadsTheRoundInPlayAndAfterAReconnectGivesMeMyTurnBack()
@@ -140,10 +102,8 @@ namespace Syrevia.Tests
             Engine.Run(0.6f);
 
             // The connection comes back: the table asks again; now it is my turn and my cards are open.
-            Table.Server.Reconnect(Table.ServerUser("an"));
-            Engine.Run(0.1f);
+            Reconnect();
             Assert.True(WaitingShown);
-            Assert.Single(Table.Sent("GAME_STATE"));
             state.PutInt("curNoPlayer", 2);
             Push("GAME_STATE", state);
             Assert.False(WaitingShown);
@@ -158,8 +118,7 @@ namespace Syrevia.Tests
             SmartFox me = Open();
             Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, 1, 0, 1, P("an", 1, isReady: false)));
             Engine.Run(0.5f);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
-            Assert.False(On(Gm._btnReady));
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady.gameObject);
             Assert.False(Gm.gameInfoTable.activeSelf);
 
             Table.Seat(1, "binh");
@@ -170,15 +129,12 @@ namespace Syrevia.Tests
             Assert.Equal(2, binh.NoPlayer);
             Assert.True(binh.transform.GetChild(0).gameObject.activeSelf);
 
-            SFSObject waiting = SFSObject.NewInstance();
-            waiting.PutInt("noPlayer", 1);
-            waiting.PutSFSArray("noPlayerList", Arr(P("an", 1), P("binh", 2)));
-            Push("GAME_WAITING", waiting);
+            Push("GAME_WAITING", Obj("noPlayer", 1, "noPlayerList", Arr(P("an", 1), P("binh", 2))));
             Assert.Equal("", Gm._txtWaitPlayer.text);
             Assert.True(On(Gm._btnReady));
             Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
 
-            Table.Server.LeaveRoom(Table.ServerUser("binh"), Table.Server.GetRoom(Config.SFS_ZONE_LIENG, 1));
+            Leave("binh");
             Engine.Run(1.1f);
             Assert.Equal("", binh.UserName);
             Assert.False(binh.transform.GetChild(0).gameObject.activeSelf);
@@ -186,38 +142,17 @@ namespace Syrevia.Tests
 
             Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
             Engine.Run(0.5f);
-            Assert.False(On(Gm._btnReady));
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady.gameObject);
         }
 
         [Fact]
         public void Ready_SendsPlayerReadyAndShowsTheAnswerOnTheButtonAndTheSeats()
         {
             Open("binh");
-            Table.Reply("PLAYER_READY", call =>
-            {
-                SFSObject r = SFSObject.NewInstance();
-                r.PutUtfString("userName", call.Sender.Name);
-                r.PutBool("isReady", call.Params.GetBool("isReady"));
-                return r;
-            });
             Push("GAME_STATE", State(GameState.CHO_CHOI, 1, 2, 0, P("an", 1, isReady: false), P("binh", 2)));
             Engine.Run(1.1f);
             Assert.False(Gm.gameInfoTable.activeSelf);
-            Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
-
-            Assert.True(Engine.Click(Gm._btnReady));
-            Assert.True(Table.Sent("PLAYER_READY")[0].Params.GetBool("isReady"));
-            Assert.False(On(Gm._btnReady));
-            Engine.Run(0.1f);
-            Assert.Equal("HỦY SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
-            Assert.True(Gm._players[0].IsReady);
-
-            Engine.Click(Gm._btnReady);
-            Engine.Run(0.1f);
-            Assert.False(Table.Sent("PLAYER_READY")[1].Params.GetBool("isReady"));
-            Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
-            Assert.False(Gm._players[0].IsReady);
+            ToggleReady(Gm._btnReady.gameObject, Gm._players[0]);
         }
 
         [Fact]
@@ -370,27 +305,12 @@ namespace Syrevia.Tests
         [Fact]
         public void Result_OpensEveryHandWithItsNameAndPaysOut()
         {
-            Table.Start(Config.SFS_ZONE_LIENG);
-            Table.Seat(1, "binh", "cuong", "dung");
-            Table.Play("an", Config.SFS_ZONE_LIENG, 1);
+            Open("binh", "cuong", "dung");
             Push("GAME_STATE", State(GameState.DANG_CHOI, 1, 4, 0, P("an", 1, new[] { 5, 17, 40 }), P("binh", 2, new[] { 0, 0, 0 }),
                 P("cuong", 3, new[] { 0, 0, 0 }), P("dung", 4, new[] { 0, 0, 0 })));
             Player[] seats = Gm._players;
 
-            var affect = new SFSArray();
-            foreach (var (no, cards, cash) in new[] { (1, new[] { 5, 17, 40 }, -2000.0), (2, new[] { 6, 11, 53 }, -2000.0), (3, new[] { 17, 21, 25 }, 6000.0), (4, new[] { 41, 42, 46 }, -2000.0) })
-            {
-                SFSObject a = SFSObject.NewInstance();
-                a.PutInt("noPlayer", no);
-                a.PutIntArray("cardInHand", cards);
-                a.PutDouble("userCash", 500000 + cash);
-                a.PutDouble("userCashAffect", cash);
-                a.PutUtfString("userMessageAffect", cash > 0 ? "Thắng" : "Thua");
-                affect.AddSFSObject(a);
-            }
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", affect);
-            Push("GAME_FINISH", finish);
+            Push("GAME_FINISH", Obj("userAffect", Affect((1, -2000, "Thua", new[] { 5, 17, 40 }), (2, -2000, "Thua", new[] { 6, 11, 53 }), (3, 6000, "Thắng", new[] { 17, 21, 25 }), (4, -2000, "Thua", new[] { 41, 42, 46 }))));
             Engine.Run(1f);
 
             // 2+5+10 = 7 điểm; A-2-3 is a liêng; 5-6-7 of one suit; J-J-Q
@@ -416,47 +336,19 @@ namespace Syrevia.Tests
             Push("GAME_STATE", State(GameState.CHO_CHOI, 1, 2, 0, P("an", 1), P("binh", 2)));
             Player[] seats = Gm._players;
 
-            SFSObject change = SFSObject.NewInstance();
-            change.PutInt("noPlayer", 2);
-            change.PutDouble("userCashAffect", 4000);
-            change.PutDouble("userCash", 504000);
-            change.PutUtfString("userMessageAffect", "Quà tặng");
-            Push("PLAYER_CHANGE_CASH", change);
+            CashChange(seats[1], "Quà tặng");
             Engine.Run(1f);
-            Assert.Equal("Quà tặng", seats[1].imgSelfMessage.GetComponentInChildren<Text>().text);
             Assert.Equal(string.Format("{0:N0}", 504000), seats[1].txtCash.text);
 
-            SFSObject exp = SFSObject.NewInstance();
-            exp.PutDouble("expEarn", 50);
-            exp.PutBool("isLevelUp", true);
-            exp.PutDouble("userCashAffect", 10000);
-            exp.PutDouble("userCash", 510000);
-            Push("PLAYER_EARN_EXP", exp);
-            Engine.Run(1f);
-            Assert.Contains("+50 exp", Table.Messages());
-            Engine.Run(1f);
-            Assert.Contains("LEVEL UP", Table.Messages());
-            Engine.Run(2.5f);
+            LevelUp("+50 exp", 50, 10000, 510000);
             Assert.Equal(string.Format("{0:N0}", 510000), seats[0].txtCash.text);
             Assert.Contains("winer", Gm.GetComponent<AudioSource>().Played);
-
-            SFSObject gift = SFSObject.NewInstance();
-            SFSObject info = SFSObject.NewInstance();
-            info.PutFloat("timeRemain", 90f);
-            info.PutDouble("giftCash", 500);
-            gift.PutSFSObject("onlineGiftInfo", info);
-            Push("ONLINE_GIFT_START", gift);
-            Assert.True(Gm.onlineGift.gameObject.activeSelf);
-            Assert.Equal("01:30", Gm.onlineGift.txtTime.text);
+            Gift(Gm.onlineGift);
 
             binh.Send(new PublicMessageRequest("Tố đi", SFSObject.NewInstance()));
             Engine.Run(0.1f);
-            Transform bubble = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Tố đi");
-            Assert.Equal(seats[1].transform.position, bubble.position);
-            SFSObject icon = SFSObject.NewInstance();
-            icon.PutBool("isIcon", true);
-            binh.Send(new PublicMessageRequest("Emo_03", icon));
-            Engine.Run(0.1f);
+            Assert.Equal(seats[1].transform.position, Bubble("Tố đi").position);
+            Emote(binh, "Emo_03");
             Assert.Equal(new[] { "Emo_03" }, Gm._playerChatAnim.transform.GetChild(1).GetComponent<Animator>().Triggers);
             Engine.Run(2f);
             Assert.DoesNotContain("Tố đi", Table.Messages());
@@ -468,24 +360,9 @@ namespace Syrevia.Tests
             Open("binh", "cuong");
             DealThree(new[] { 5, 10, 47 }, 2);
 
-            Engine.Click(Btn("btnBack"));
-            Assert.Equal("Bạn đăng ký rời bàn khi hết ván?", Modal.message.text);
-            Assert.Equal("Đúng vậy", Modal.yesButtonText.text);
-            Engine.Click(Modal.yesButton);
-            Engine.Run(0.1f);
-            Assert.Contains("Đăng ký rời bàn thành công", Table.Messages());
+            RegisterLeave();
             Assert.Equal("Lieng Game", Engine.ActiveScene);
-
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", new SFSArray());
-            Push("GAME_FINISH", finish);
-            SFSObject waiting = SFSObject.NewInstance();
-            waiting.PutInt("noPlayer", 1);
-            waiting.PutSFSArray("noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3)));
-            Push("GAME_WAITING", waiting);
-            Engine.Run(0.1f);
-            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
-            Assert.DoesNotContain(Table.ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_LIENG, 1).UserList);
+            FinishAndLeave("GAME_WAITING", Obj("noPlayer", 1, "noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3))));
         }
 
         [Fact]

@@ -20,8 +20,6 @@ namespace Syrevia.Tests
     // user does; the test plays the game server and the web stand-in holds the friends.
     public class LobbyPopupsTests
     {
-        static ModalPanel Modal { get { return Find<ModalPanel>(); } }
-
         static void Click(Button button)
         {
             Assert.True(Engine.Click(button));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sfs2X;
 using Sfs2X.Entities.Data;
-using Sfs2X.Requests;
 using Syrevia.MauBinh;
 using Syrevia.Utility;
 using UnityEngine;
@@ -17,49 +16,21 @@ namespace Syrevia.Tests
     // Mậu binh: the "MauBinh Game" table, reached from the start as a user does; the test plays the game server.
     public class MauBinhTests
     {
-        static readonly string[] Names = { "an", "binh", "cuong", "dung" };
-        static readonly string[] Displays = { "An Nguyễn", "Bình Trần", "Cường Lê", "Dũng Phạm" };
-
         static GameManager Gm { get { return Table.Find<GameManager>(); } }
 
-        // Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.
-        static SmartFox Open(params string[] others)
-        {
-            Table.Start(Config.SFS_ZONE_MAU_BINH);
-            if (others.Length > 0) Table.Seat(1, others);
-            return Table.Play("an", Config.SFS_ZONE_MAU_BINH, 1);
-        }
+        static SmartFox Open(params string[] others) { return Table.Open(Config.SFS_ZONE_MAU_BINH, others); }
 
         // Card id of value v (2..14, 14 the ace), k-th of its four (k 0..3).
         static int C(int v, int k = 0) { return 4 * v - 3 + k; }
 
         static SFSObject P(string user, bool isReady = true, bool isConfirm = false)
         {
-            int k = Array.IndexOf(Names, user);
-            SFSObject p = SFSObject.NewInstance();
-            p.PutUtfString("userID", (1001 + k).ToString());
-            p.PutUtfString("userName", user);
-            p.PutUtfString("displayName", Displays[k]);
-            p.PutDouble("userCash", 500000);
-            p.PutUtfString("userAvatar", "1");
-            p.PutInt("sex", 1);
-            p.PutInt("vipID", 1);
-            p.PutDouble("star", 2.5);
-            p.PutBool("isReady", isReady);
-            p.PutBool("isConfirm", isConfirm);
-            return p;
+            return Put(PlayerObject(user, 0), "isReady", isReady, "isConfirm", isConfirm);
         }
 
         static SFSObject State(GameState state, params SFSObject[] players)
         {
-            SFSObject s = SFSObject.NewInstance();
-            s.PutDouble("gameCash", 1000);
-            s.PutInt("gameState", (int)state);
-            s.PutUtfStringArray("quickChatList", new[] { "Nhanh lên nào" });
-            s.PutUtfString("smsNumber", "8785");
-            s.PutUtfString("smsContent", "NAP an");
-            s.PutSFSArray("playerInGame", Arr(players));
-            return s;
+            return StateObject((int)state, 0, 0, 0, players);
         }
 
         static SFSObject Cards(string user, int[] cards, string tenMauBinh = null)
@@ -101,9 +72,6 @@ namespace Syrevia.Tests
         static GameObject CardObj(int id) { return Gm._cards[id - 5]; }
         static void Tap(int id) { Engine.Click((Vector2)CardObj(id).transform.position); }
         static bool Selected(int id) { return CardObj(id).GetComponent<Card>().Border.gameObject.activeSelf; }
-        static Button Btn(GameObject g) { return g.GetComponent<Button>(); }
-        static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
-        static ModalPanel Modal { get { return Table.Find<ModalPanel>(); } }
         static string Text(GameObject holder, int i) { return holder.transform.GetChild(i).GetComponent<Text>().text; }
         static string[] Labels() { return Enumerable.Range(0, 4).Select(i => Text(Gm._txtBo3ChiArray, i)).ToArray(); }
         static bool[] Buttons() { return new[] { Gm._btnSoBai, Gm._btnDoiChi, Gm._btnXepBai, Gm._btnXepLai, Gm._btnReady }.Select(b => b.activeSelf).ToArray(); }
@@ -166,9 +134,7 @@ namespace Syrevia.Tests
             Assert.StartsWith("MauBinh_", Table.Find<CaptureScreen>().filename);
 
             // The connection comes back: the table asks again; a new game is being arranged, mine already confirmed.
-            Table.Server.Reconnect(Table.ServerUser("an"));
-            Engine.Run(0.1f);
-            Assert.Single(Table.Sent("GAME_STATE"));
+            Reconnect();
             int[] mine = Enumerable.Range(2, 13).Select(v => C(v, (v + 2) % 4)).ToArray();
             SFSObject state = State(GameState.BAT_DAU, P("an", true, true), P("binh"), P("cuong"), P("dung", false));
             state.PutIntArray("cardInHand", mine);
@@ -196,7 +162,7 @@ namespace Syrevia.Tests
             Push("GAME_STATE", state);
             Player binh = Gm._players[1], cuong = Gm._players[2], dung = Gm._players[3];
 
-            Table.Server.LeaveRoom(Table.ServerUser("cuong"), Table.Server.GetRoom(Config.SFS_ZONE_MAU_BINH, 1));
+            Leave("cuong");
             Table.Seat(1, "dung");
             Scripts.Network.ConnectionManager.Connection = me;
             Engine.Run(1.1f);
@@ -212,17 +178,16 @@ namespace Syrevia.Tests
             Assert.True(Gm._btnReady.activeSelf);
             Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
 
-            Table.Server.LeaveRoom(Table.ServerUser("binh"), Table.Server.GetRoom(Config.SFS_ZONE_MAU_BINH, 1));
+            Leave("binh");
             Engine.Run(1.1f);
             Assert.Equal("", binh.UserName);  // no game running: cleared at once
             Assert.True(binh.transform.GetChild(1).gameObject.activeSelf);
 
             Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
             Engine.Run(0.5f);
-            Assert.False(Gm._btnReady.activeSelf);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady);
 
-            Table.Server.LeaveRoom(Table.ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_MAU_BINH, 1));  // put out myself
+            Leave("an");  // put out myself
             Engine.Run(1f);
             Assert.Equal("MauBinh Game", Engine.ActiveScene);
             Engine.Run(2.5f);
@@ -233,28 +198,9 @@ namespace Syrevia.Tests
         public void Ready_SendsPlayerReadyAndShowsTheAnswerOnTheButtonAndTheSeat()
         {
             Open("binh");
-            Table.Reply("PLAYER_READY", call =>
-            {
-                SFSObject r = Named(call.Sender.Name);
-                r.PutBool("isReady", call.Params.GetBool("isReady"));
-                return r;
-            });
             Push("GAME_STATE", State(GameState.CHO_CHOI, P("an", false), P("binh")));
             Engine.Run(1.1f);
-            Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
-
-            Assert.True(Engine.Click(Btn(Gm._btnReady)));
-            Assert.True(Table.Sent("PLAYER_READY")[0].Params.GetBool("isReady"));
-            Assert.False(Gm._btnReady.activeSelf);
-            Engine.Run(0.1f);
-            Assert.Equal("HỦY SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
-            Assert.Equal(1f, Gm._players[0].imgAvatar.transform.Find("Image").GetComponent<Image>().color.a);
-
-            Engine.Click(Btn(Gm._btnReady));
-            Engine.Run(0.1f);
-            Assert.False(Table.Sent("PLAYER_READY")[1].Params.GetBool("isReady"));
-            Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
-            Assert.False(Gm._players[0].IsReady);
+            ToggleReady(Gm._btnReady, Gm._players[0]);
         }
 
         [Fact]
@@ -493,34 +439,10 @@ namespace Syrevia.Tests
             Assert.Equal("Bạn được tặng 5.000", Modal.message.text);
             Assert.Equal(string.Format("{0:N0}", 505000), Gm._players[0].txtCash.text);
 
-            SFSObject exp = SFSObject.NewInstance();
-            exp.PutDouble("expEarn", 50);
-            exp.PutBool("isLevelUp", false);
-            Push("PLAYER_EARN_EXP", exp);
-            Engine.Run(1f);
-            Assert.Contains("+50 exp", Table.Messages());
+            ExpAndGift(Gm.onlineGift);
+            Assert.Equal(Gm._players[0].transform.position, Say("Chào cả bàn").position);
 
-            SFSObject gift = SFSObject.NewInstance();
-            SFSObject info = SFSObject.NewInstance();
-            info.PutFloat("timeRemain", 90f);
-            info.PutDouble("giftCash", 500);
-            gift.PutSFSObject("onlineGiftInfo", info);
-            Push("ONLINE_GIFT_START", gift);
-            Assert.True(Gm.onlineGift.gameObject.activeSelf);
-            Assert.Equal("01:30", Gm.onlineGift.txtTime.text);
-
-            Engine.Click(Btn("btnChat"));
-            ChatManager chat = Table.Find<ChatManager>();
-            chat._txtChatContent.text = "Chào cả bàn";
-            Engine.Click(chat._btnSubmit);
-            Engine.Run(0.1f);
-            Transform bubble = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Chào cả bàn");
-            Assert.Equal(Gm._players[0].transform.position, bubble.position);
-
-            SFSObject icon = SFSObject.NewInstance();
-            icon.PutBool("isIcon", true);
-            binh.Send(new PublicMessageRequest("Emo_03", icon));
-            Engine.Run(0.1f);
+            Emote(binh, "Emo_03");
             Transform anim = Gm._playerChatAnim.transform.GetChild(1);
             Assert.Equal(Gm._players[1].transform.position, anim.position);
             Assert.Equal(new[] { "Emo_03" }, anim.GetComponent<Animator>().Triggers);
@@ -532,21 +454,9 @@ namespace Syrevia.Tests
             Open("binh", "cuong");
             DealThree(Hand);
 
-            Engine.Click(Btn("btnBack"));
-            Assert.Equal("Bạn đăng ký rời bàn khi hết ván?", Modal.message.text);
-            Assert.Equal("Để nghĩ lại", Modal.noButtonText.text);
-            Engine.Click(Modal.yesButton);
-            Engine.Run(0.1f);
-            Assert.Contains("Đăng ký rời bàn thành công", Table.Messages());
+            RegisterLeave();
             Assert.Equal("MauBinh Game", Engine.ActiveScene);
-
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", new SFSArray());
-            Push("GAME_FINISH", finish);
-            Push("GAME_WAITING", SFSObject.NewInstance());
-            Engine.Run(0.1f);
-            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
-            Assert.DoesNotContain(Table.ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_MAU_BINH, 1).UserList);
+            FinishAndLeave("GAME_WAITING", SFSObject.NewInstance());
         }
     }
 }

@@ -52,24 +52,6 @@ namespace Syrevia.Tests
             Engine.Run(0.5f);
         }
 
-        internal static SFSObject Obj(params object[] pairs)
-        {
-            SFSObject o = SFSObject.NewInstance();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                string key = (string)pairs[i];
-                object v = pairs[i + 1];
-                if (v is string s) o.PutUtfString(key, s);
-                else if (v is int n) o.PutInt(key, n);
-                else if (v is double d) o.PutDouble(key, d);
-                else if (v is bool b) o.PutBool(key, b);
-                else if (v is float f) o.PutFloat(key, f);
-                else if (v is ISFSArray a) o.PutSFSArray(key, a);
-                else o.PutDoubleArray(key, (double[])v);
-            }
-            return o;
-        }
-
         // ---- Tài xỉu mini ----
 
         internal static SFSObject Phien(int id, string result) { return Obj("phienID", id, "thoiGian", "10/12 20:0" + id, "result", result); }

@@ -18,7 +18,6 @@ namespace Syrevia.Tests
     public class ProfileTests
     {
         static King7ThongTinController Tt { get { return Find<King7ThongTinController>(); } }
-        internal static ModalPanel Modal { get { return Find<ModalPanel>(); } }
 
         // The GET_USER_INFO reply for "an" (userName "" for a guest account).
         internal static SFSObject Info(string userName = "an", string mobile = "0901234567", string email = "", int sex = 1, bool hasTradePass = true)
@@ -46,7 +45,7 @@ namespace Syrevia.Tests
             Reply("GET_USER_INFO", call => info);
             if (serve != null) serve();
             LogIn("an");
-            Engine.Click(GameObject.Find(button).GetComponent<Button>());
+            Engine.Click(Btn(button));
             Until(() => Engine.ActiveScene == scene);
             Engine.Run(0.5f);
         }
@@ -418,7 +417,7 @@ namespace Syrevia.Tests
 
             Engine.Click(Child(tt.gameObject, "btnBack").GetComponent<Button>());
             Until(() => Engine.ActiveScene == "Syrevia Games");
-            Engine.Click(GameObject.Find("btnThongTin").GetComponent<Button>());
+            Engine.Click(Btn("btnThongTin"));
             Until(() => Engine.ActiveScene == "Syrevia ThongTin");
             Engine.Run(0.5f);
             Server.Kick(ServerUser("an"));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sfs2X;
 using Sfs2X.Entities.Data;
-using Sfs2X.Requests;
 using Syrevia.Host;
 using Syrevia.SamLoc;
 using Syrevia.Utility;
@@ -22,19 +21,11 @@ namespace Syrevia.Tests
     {
         static GameManager Gm { get { return Table.Find<GameManager>(); } }
 
-        // Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.
-        static SmartFox Open(params string[] others)
-        {
-            Table.Start(Config.SFS_ZONE_SAM_LOC);
-            if (others.Length > 0) Table.Seat(1, others);
-            return Table.Play("an", Config.SFS_ZONE_SAM_LOC, 1);
-        }
+        static SmartFox Open(params string[] others) { return Table.Open(Config.SFS_ZONE_SAM_LOC, others); }
 
         static SFSObject State(GameState state, int noPlayer, int totalPlayer, int totalWaiter, params SFSObject[] players)
         {
-            SFSObject s = TlmnTests.State(0, noPlayer, totalPlayer, totalWaiter, players);
-            s.PutInt("gameState", (int)state);
-            return s;
+            return StateObject((int)state, noPlayer, totalPlayer, totalWaiter, players);
         }
 
         static SFSObject No(int noPlayer)
@@ -62,11 +53,7 @@ namespace Syrevia.Tests
 
         static GameObject CardObj(int id) { return Gm._cards[id - 9]; }
         static void ClickCard(int id) { Engine.Click((Vector2)CardObj(id).transform.position); }
-        static Button Btn(GameObject g) { return g.GetComponent<Button>(); }
-        static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
         static string Affect(BasePlayer p) { return p.imgSelfMessage.GetComponentInChildren<Text>().text; }
-        static ModalPanel Modal { get { return Table.Find<ModalPanel>(); } }
-        static List<int> Sent(string cmd, int i) { return Table.Sent(cmd)[i].Params.GetIntArray("cardThrow").ToList(); }
 
         // The own hand lies at y -3 from x -5, 10 units wide at most 1.4 apart, scale 0.6; a selected card 0.5 higher.
         static void AssertHand(IList<int> sortedIds, params int[] raised)
@@ -125,17 +112,10 @@ namespace Syrevia.Tests
             AssertHand(new[] { 9, 22, 31, 40, 57 });
             AssertOnTable(13, 14);
             Assert.False(Gm._btnDanhBai.activeSelf || Gm._btnSam.activeSelf);
-            Engine.Click(Btn("btnNapTien"));  // the table's own buttons: top-up by the state's SMS, screenshot, settings
-            Assert.Contains("sms:8785?body=NAP an", Application.OpenedUrls);
-            Engine.Click(Btn("btnCamera"));
-            Assert.StartsWith("SamLoc_", Table.Find<CaptureScreen>().filename);
-            Engine.Click(Btn("btnSetting"));
-            Assert.True(GameObject.FindGameObjectWithTag("SettingControl").transform.GetChild(0).gameObject.activeSelf);
+            TableButtons("SamLoc");
 
             // The connection comes back: the table asks again and lays out the same state.
-            Table.Server.Reconnect(Table.ServerUser("an"));
-            Engine.Run(0.1f);
-            Assert.Single(Table.Sent("GAME_STATE"));
+            Reconnect();
             Push("GAME_STATE", state);
             Engine.Run(1f);
             AssertHand(new[] { 9, 22, 31, 40, 57 });
@@ -149,8 +129,7 @@ namespace Syrevia.Tests
             World.AddPlayer("em", "1005", "Em Võ");
             Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, 1, 0, 1, P("an", 1, false)));
             Engine.Run(0.5f);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
-            Assert.False(Gm._btnReady.activeSelf);
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady);
 
             Table.Seat(1, "binh");
             Scripts.Network.ConnectionManager.Connection = me;
@@ -159,10 +138,7 @@ namespace Syrevia.Tests
             Assert.Equal("Bình Trần", binh.DisplayName);
             Assert.Equal(string.Format("{0:N0}", 500000), binh.txtCash.text);
 
-            SFSObject waiting = SFSObject.NewInstance();
-            waiting.PutInt("noPlayer", 1);
-            waiting.PutSFSArray("noPlayerList", Arr(P("an", 1), P("binh", 2)));
-            Push("GAME_WAITING", waiting);
+            Push("GAME_WAITING", Obj("noPlayer", 1, "noPlayerList", Arr(P("an", 1), P("binh", 2))));
             Assert.Equal("", Gm._txtWaitPlayer.text);
             Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
 
@@ -174,7 +150,7 @@ namespace Syrevia.Tests
             Assert.True(em.transform.GetChild(0).gameObject.activeSelf);
 
             foreach (string name in new[] { "binh", "em" })
-                Table.Server.LeaveRoom(Table.ServerUser(name), Table.Server.GetRoom(Config.SFS_ZONE_SAM_LOC, 1));
+                Leave(name);
             Engine.Run(1.1f);
             foreach (Player left in new[] { binh, em })
             {
@@ -186,8 +162,7 @@ namespace Syrevia.Tests
 
             Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
             Engine.Run(0.5f);
-            Assert.False(Gm._btnReady.activeSelf);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady);
         }
 
         [Fact]
@@ -364,18 +339,7 @@ namespace Syrevia.Tests
             DealThree(new[] { 60, 12, 33, 9, 47, 21, 58, 14, 39, 26 });
             Push("GAME_PLAYING", Playing(1, 2f));
             Assert.InRange(Gm._players[0].progressTimer.fillAmount, 0.09f, 0.1f);  // about 0.1 s of 20 gone
-            Assert.Empty(Table.Sent("PLAYER_DANH_BAI"));
-            Engine.Run(2f);
-            Assert.Equal(new List<int> { 9 }, Sent("PLAYER_DANH_BAI", 0));
-
-            Push("PLAYER_DANH_BAI", Thrown(1, new[] { 9 }, 2));
-            Push("PLAYER_DANH_BAI", Thrown(2, new[] { 20 }, 3));
-            Push("PLAYER_DANH_BAI", Thrown(3, new[] { 24 }, 1, 2f));
-            Engine.Run(1.5f);
-            Assert.Empty(Table.Sent("PLAYER_BO_LUOT"));
-            Engine.Run(0.5f);
-            Assert.Single(Table.Sent("PLAYER_BO_LUOT"));
-            Assert.Single(Table.Sent("PLAYER_DANH_BAI"));
+            PlaysLowestThenSkips();
         }
 
         [Fact]
@@ -402,27 +366,8 @@ namespace Syrevia.Tests
             Push("GAME_PLAYING", Playing(1));
             Player[] seats = Gm._players;
 
-            SFSObject chop = No(2);
-            chop.PutDouble("userCashAffect", 4000);
-            chop.PutDouble("userCash", 504000);
-            chop.PutUtfString("userMessageAffect", "Chặt heo");
-            Push("PLAYER_CHANGE_CASH", chop);
-            Assert.Equal("Chặt heo", Affect(seats[1]));
-            Assert.Contains(string.Format("+{0:N0}", 4000), Table.Messages());
-
-            var affect = new SFSArray();
-            foreach (var (no, cash, msg, cards) in new[] { (1, 2000.0, "Nhất", (int[])null), (2, -1000.0, "Thua", new[] { 11, 15 }), (3, -1000.0, "Thua cóng", new[] { 12, 16, 20 }) })
-            {
-                SFSObject a = No(no);
-                a.PutDouble("userCash", 500000 + cash);
-                a.PutDouble("userCashAffect", cash);
-                a.PutUtfString("userMessageAffect", msg);
-                if (cards != null) a.PutIntArray("cardInHand", cards);
-                affect.AddSFSObject(a);
-            }
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", affect);
-            Push("GAME_FINISH", finish);
+            CashChange(seats[1], "Chặt heo");
+            Push("GAME_FINISH", Obj("userAffect", Table.Affect((1, 2000, "Nhất", null), (2, -1000, "Thua", new[] { 11, 15 }), (3, -1000, "Thua cóng", new[] { 12, 16, 20 }))));
             Engine.Run(1f);
 
             Assert.Equal("Nhất", Affect(seats[0]));
@@ -452,10 +397,7 @@ namespace Syrevia.Tests
 
             Assert.Equal(Gm._players[0].transform.position, Table.Say("Chào cả bàn").position);
 
-            SFSObject icon = SFSObject.NewInstance();
-            icon.PutBool("isIcon", true);
-            binh.Send(new PublicMessageRequest("Emo_03", icon));
-            Engine.Run(0.1f);
+            Emote(binh, "Emo_03");
             Transform anim = Gm._playerChatAnim.transform.GetChild(2);
             Assert.Equal(top.imgAvatar.transform.position, anim.position);
             Assert.Equal(new[] { "Emo_03" }, anim.GetComponent<Animator>().Triggers);
@@ -471,13 +413,7 @@ namespace Syrevia.Tests
             Table.RegisterLeave();
             Assert.Equal("SamLoc Game", Engine.ActiveScene);
 
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", new SFSArray());
-            Push("GAME_FINISH", finish);
-            Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
-            Engine.Run(0.1f);
-            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
-            Assert.DoesNotContain(Table.ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_SAM_LOC, 1).UserList);
+            FinishAndLeave("GAME_WAIT_PLAYER", SFSObject.NewInstance());
         }
     }
 }

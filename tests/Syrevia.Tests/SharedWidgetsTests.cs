@@ -40,13 +40,13 @@ namespace Syrevia.Tests
             ChatManager chat = Table.Find<ChatManager>();
             chat.SetQuickChatList(new List<string> { "Nhanh lên nào" });
 
-            Engine.Click(GameObject.Find("btnChat").GetComponent<Button>());
+            Engine.Click(Table.Btn("btnChat"));
             Engine.Click(chat._btnSubmit);
             chat._txtChatContent.text = "Chào cả bàn";
             Engine.Click(chat._btnSubmit);
             Engine.Run(0.5f);
             Assert.False(chat._panelContent.activeSelf);
-            Engine.Click(GameObject.Find("btnChat").GetComponent<Button>());
+            Engine.Click(Table.Btn("btnChat"));
             Engine.Click(chat._panelQuickChatList.transform.GetChild(0).GetComponent<Button>());
             Engine.Click(chat._btnEmo);
             Engine.Click(chat._panelEmoticonList.transform.GetChild(2).GetComponent<Button>());
@@ -143,7 +143,7 @@ namespace Syrevia.Tests
 
             Engine.Click(card.btnKickUser);
             Assert.Empty(Table.Sent("KICK_USER"));
-            Engine.Click(Table.Find<ModalPanel>().yesButton);
+            Engine.Click(Table.Modal.yesButton);
             Assert.Equal("binh", Table.Sent("KICK_USER")[0].Params.GetUtfString("userName"));
 
             Engine.Click(seat.imgAvatar.GetComponent<Button>());
@@ -171,7 +171,7 @@ namespace Syrevia.Tests
             GameObject box = capture.capturePanel.transform.GetChild(0).gameObject;
             GameObject confirm = capture.capturePanel.transform.GetChild(1).gameObject;
 
-            Engine.Click(GameObject.Find("btnCamera").GetComponent<Button>());
+            Engine.Click(Table.Btn("btnCamera"));
             string filename = capture.filename;
             Engine.Run(0.5f);
             Assert.True(capture.capturePanel.activeSelf);

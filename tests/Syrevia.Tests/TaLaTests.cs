@@ -20,13 +20,7 @@ namespace Syrevia.Tests
     {
         static GameManager Gm { get { return Table.Find<GameManager>(); } }
 
-        // Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.
-        static SmartFox Open(params string[] others)
-        {
-            Table.Start(Config.SFS_ZONE_TA_LA);
-            if (others.Length > 0) Table.Seat(1, others);
-            return Table.Play("an", Config.SFS_ZONE_TA_LA, 1);
-        }
+        static SmartFox Open(params string[] others) { return Table.Open(Config.SFS_ZONE_TA_LA, others); }
 
         static SFSObject P(string user, int noPlayer, int[] thrown = null, int[] eaten = null, params int[][] flips)
         {
@@ -86,31 +80,11 @@ namespace Syrevia.Tests
             return s;
         }
 
-        // userAffect: each seat's cash change, with its cards when the game is over.
-        static SFSArray Affect(params (int no, double cash, string msg, int[] cards)[] rows)
-        {
-            var affect = new SFSArray();
-            foreach (var (no, cash, msg, cards) in rows)
-            {
-                SFSObject a = SFSObject.NewInstance();
-                a.PutInt("noPlayer", no);
-                a.PutDouble("userCash", 500000 + cash);
-                a.PutDouble("userCashAffect", cash);
-                a.PutUtfString("userMessageAffect", msg);
-                if (cards != null) a.PutIntArray("cardInHand", cards);
-                affect.AddSFSObject(a);
-            }
-            return affect;
-        }
-
         static GameObject CardObj(int n) { return Gm._cards[n - 1]; }
         static Card CardOf(int n) { return CardObj(n).GetComponent<Card>(); }
         static Vector3 Pos(int n) { return CardObj(n).transform.position; }
         // A click on a card as a user does it: press, hold a few frames, release (MouseClickCard hands it on).
         static void ClickCard(int n) { Engine.Drag(Pos(n), Pos(n), 0.1f); Engine.Run(1f); }
-        static Button Btn(GameObject g) { return g.GetComponent<Button>(); }
-        static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
-        static ModalPanel Modal { get { return Table.Find<ModalPanel>(); } }
         static ISFSObject Last(string cmd) { return Table.Sent(cmd).Last().Params; }
 
         // The own hand lies at y -3 from x -5, 10 units wide at most 1.4 apart, scale 0.6; a selected card 0.5 higher.
@@ -154,16 +128,9 @@ namespace Syrevia.Tests
             Assert.Equal(new Vector3(3.5f, 1.1f), Pos(5));  // binh's laid-down phỏm
             Assert.Equal(seats[1].EatCardBackground[0].transform.position, Pos(13));
 
-            Engine.Click(Btn("btnNapTien"));  // the table's own buttons: top-up by the state's SMS, screenshot, settings
-            Assert.Contains("sms:8785?body=NAP an", Application.OpenedUrls);
-            Engine.Click(Btn("btnCamera"));
-            Assert.StartsWith("TaLa_", Table.Find<CaptureScreen>().filename);
-            Engine.Click(Btn("btnSetting"));
-            Assert.True(GameObject.FindGameObjectWithTag("SettingControl").transform.GetChild(0).gameObject.activeSelf);
+            TableButtons("TaLa");
 
-            Table.Server.Reconnect(Table.ServerUser("an"));
-            Engine.Run(0.1f);
-            Assert.Single(Table.Sent("GAME_STATE"));
+            Reconnect();
             Push("GAME_STATE", state);
             Engine.Run(1f);
             AssertHand(hand);
@@ -176,8 +143,7 @@ namespace Syrevia.Tests
             SmartFox me = Open();
             Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, 1, 0, 1, P("an", 1)));
             Engine.Run(0.5f);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
-            Assert.False(Gm._btnReady.activeSelf);
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady);
 
             Table.Seat(1, "binh");
             Scripts.Network.ConnectionManager.Connection = me;
@@ -187,16 +153,13 @@ namespace Syrevia.Tests
             Assert.Equal(2, binh.NoPlayer);
             Assert.True(binh.transform.GetChild(0).gameObject.activeSelf);
 
-            SFSObject waiting = SFSObject.NewInstance();
-            waiting.PutInt("noPlayer", 2);
-            waiting.PutSFSArray("noPlayerList", Arr(P("binh", 1), P("an", 2)));
-            Push("GAME_WAITING", waiting);
+            Push("GAME_WAITING", Obj("noPlayer", 2, "noPlayerList", Arr(P("binh", 1), P("an", 2))));
             Assert.Equal("", Gm._txtWaitPlayer.text);
             Assert.True(Gm._btnReady.activeSelf);
             Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
             Assert.Equal(1, binh.NoPlayer);
 
-            Table.Server.LeaveRoom(Table.ServerUser("binh"), Table.Server.GetRoom(Config.SFS_ZONE_TA_LA, 1));
+            Leave("binh");
             Engine.Run(1.1f);
             Assert.Equal("", binh.UserName);
             Assert.Equal(-1, binh.NoPlayer);
@@ -204,29 +167,17 @@ namespace Syrevia.Tests
 
             Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
             Engine.Run(0.5f);
-            Assert.False(Gm._btnReady.activeSelf);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady);
         }
 
         [Fact]
         public void Ready_SendsPlayerReadyShowsTheAnswerAndClearsTheLastGamesBoard()
         {
             Open("binh", "cuong");
-            Table.Reply("PLAYER_READY", call =>
-            {
-                SFSObject r = SFSObject.NewInstance();
-                r.PutUtfString("userName", call.Sender.Name);
-                r.PutBool("isReady", call.Params.GetBool("isReady"));
-                return r;
-            });
+            Table.Reply("PLAYER_READY", call => Obj("userName", call.Sender.Name, "isReady", call.Params.GetBool("isReady")));
             DealThree(new[] { 1, 6, 11, 16, 21, 26, 31, 36, 41, 46 }, 1);
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", new SFSArray());
-            Push("GAME_FINISH", finish);
-            SFSObject waiting = SFSObject.NewInstance();
-            waiting.PutInt("noPlayer", 1);
-            waiting.PutSFSArray("noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3)));
-            Push("GAME_WAITING", waiting);
+            Push("GAME_FINISH", Obj("userAffect", new SFSArray()));
+            Push("GAME_WAITING", Obj("noPlayer", 1, "noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3))));
             Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
             Assert.True(CardObj(1).activeSelf && Gm._stilt.activeSelf);
 
@@ -243,10 +194,7 @@ namespace Syrevia.Tests
             Engine.Run(0.1f);
             Assert.False(Table.Sent("PLAYER_READY")[1].Params.GetBool("isReady"));
             Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
-            SFSObject other = SFSObject.NewInstance();
-            other.PutUtfString("userName", "binh");
-            other.PutBool("isReady", true);
-            Push("PLAYER_READY", other);
+            Push("PLAYER_READY", Obj("userName", "binh", "isReady", true));
             Assert.True(Gm._players[1].IsReady);
             Assert.False(Gm._players[0].IsReady);
         }
@@ -519,19 +467,10 @@ namespace Syrevia.Tests
             DealThree(hand, 1);
             Player[] seats = Gm._players;
 
-            SFSObject cash = SFSObject.NewInstance();
-            cash.PutInt("noPlayer", 2);
-            cash.PutDouble("userCashAffect", 4000);
-            cash.PutDouble("userCash", 504000);
-            cash.PutUtfString("userMessageAffect", "Gửi bài");
-            Push("PLAYER_CHANGE_CASH", cash);
-            Assert.Equal("Gửi bài", seats[1].imgSelfMessage.GetComponentInChildren<Text>().text);
-            Assert.Contains(string.Format("+{0:N0}", 4000), Table.Messages());
+            CashChange(seats[1], "Gửi bài");
             Assert.Equal(504000, seats[1].UserCash);
 
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", Affect((1, 2000, "Nhất", null), (2, -1000, "Móm", new[] { 11, 15, 19 }), (3, -1000, "Về ba", new[] { 12, 40 })));
-            Push("GAME_FINISH", finish);
+            Push("GAME_FINISH", Obj("userAffect", Affect((1, 2000, "Nhất", null), (2, -1000, "Móm", new[] { 11, 15, 19 }), (3, -1000, "Về ba", new[] { 12, 40 }))));
             Engine.Run(1f);
 
             Assert.Equal("Nhất", seats[0].imgSelfMessage.GetComponentInChildren<Text>().text);
@@ -543,22 +482,7 @@ namespace Syrevia.Tests
             Assert.False(Gm._btnDanhBai.activeSelf || Gm._btnXepBai.activeSelf);
             ClickCard(7);
             AssertHand(hand);  // the own cards no longer react
-
-            SFSObject exp = SFSObject.NewInstance();
-            exp.PutDouble("expEarn", 50);
-            exp.PutBool("isLevelUp", false);
-            Push("PLAYER_EARN_EXP", exp);
-            Engine.Run(1f);
-            Assert.Contains("+50 exp", Table.Messages());
-
-            SFSObject gift = SFSObject.NewInstance();
-            SFSObject info = SFSObject.NewInstance();
-            info.PutFloat("timeRemain", 90f);
-            info.PutDouble("giftCash", 500);
-            gift.PutSFSObject("onlineGiftInfo", info);
-            Push("ONLINE_GIFT_START", gift);
-            Assert.True(Gm.onlineGift.gameObject.activeSelf);
-            Assert.Equal("01:30", Gm.onlineGift.txtTime.text);
+            ExpAndGift(Gm.onlineGift);
         }
 
         [Fact]
@@ -577,8 +501,7 @@ namespace Syrevia.Tests
             }
             Engine.Run(0.1f);
 
-            Transform bubble = GameObject.FindGameObjectWithTag("MessageManager").transform.Cast<Transform>().Single(t => t.GetComponent<Text>().text == "Chào cả bàn");
-            Assert.Equal(top.transform.position, bubble.position);
+            Assert.Equal(top.transform.position, Bubble("Chào cả bàn").position);
             Transform anim = Gm._playerChatAnim.transform.GetChild(2);
             Assert.Equal(top.transform.position, anim.position);
             Assert.Equal(new[] { "Emo_03" }, anim.GetComponent<Animator>().Triggers);
@@ -612,21 +535,9 @@ namespace Syrevia.Tests
             Open("binh", "cuong");
             DealThree(new[] { 1, 7, 16, 20, 24, 30, 41, 49, 50, 51 }, 2);
 
-            Engine.Click(Btn("btnBack"));
-            Assert.Equal("Bạn đăng ký rời bàn khi hết ván?", Modal.message.text);
-            Assert.Equal("Đúng vậy", Modal.yesButtonText.text);
-            Engine.Click(Modal.yesButton);
-            Engine.Run(0.1f);
-            Assert.Contains("Đăng ký rời bàn thành công", Table.Messages());
+            RegisterLeave();
             Assert.Equal("TaLa Game", Engine.ActiveScene);
-
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", new SFSArray());
-            Push("GAME_FINISH", finish);
-            Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
-            Engine.Run(0.1f);
-            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
-            Assert.DoesNotContain(Table.ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_TA_LA, 1).UserList);
+            FinishAndLeave("GAME_WAIT_PLAYER", SFSObject.NewInstance());
         }
     }
 }

@@ -106,6 +106,41 @@ namespace Syrevia.Tests
             return ConnectionManager.Connection;
         }
 
+        /// <summary>Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.</summary>
+        public static SmartFox Open(string zone, params string[] others)
+        {
+            Start(zone);
+            if (others.Length > 0) Seat(1, others);
+            return Play("an", zone, 1);
+        }
+
+        /// <summary>The connection comes back: the table asks for its state again.</summary>
+        public static void Reconnect()
+        {
+            Server.Reconnect(ServerUser("an"));
+            Engine.Run(0.1f);
+            Assert.Single(Sent("GAME_STATE"));
+        }
+
+        /// <summary>The user leaves table 1 (for "an": the server takes him out).</summary>
+        public static void Leave(string user) { Server.LeaveRoom(ServerUser(user), Server.GetRoom(Zone, 1)); }
+
+        /// <summary>The frames run on: "an" is back at the table list and out of table 1.</summary>
+        public static void Left()
+        {
+            Engine.Run(0.1f);
+            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
+            Assert.DoesNotContain(ServerUser("an"), Server.GetRoom(Zone, 1).UserList);
+        }
+
+        /// <summary>The game ends with no pay-out and the table goes on by the command given: the registered leave is done.</summary>
+        public static void FinishAndLeave(string next, ISFSObject pars)
+        {
+            Push("GAME_FINISH", Obj("userAffect", new SFSArray()));
+            Push(next, pars);
+            Left();
+        }
+
         /// <summary>Runs frames until the condition holds (HTTP replies arrive in the background).</summary>
         public static void Until(Func<bool> condition, float maxSeconds = 10f)
         {
@@ -197,6 +232,48 @@ namespace Syrevia.Tests
             return s;
         }
 
+        /// <summary>userAffect: each seat's cash change, with its cards when the game is over.</summary>
+        public static SFSArray Affect(params (int no, double cash, string msg, int[] cards)[] rows)
+        {
+            var affect = new SFSArray();
+            foreach (var (no, cash, msg, cards) in rows)
+            {
+                SFSObject a = SFSObject.NewInstance();
+                a.PutInt("noPlayer", no);
+                a.PutDouble("userCash", 500000 + cash);
+                a.PutDouble("userCashAffect", cash);
+                a.PutUtfString("userMessageAffect", msg);
+                if (cards != null) a.PutIntArray("cardInHand", cards);
+                affect.AddSFSObject(a);
+            }
+            return affect;
+        }
+
+        /// <summary>Puts key, value pairs (int, double, float, bool, string, int[], ISFSObject, ISFSArray, double[]) into the object.</summary>
+        public static SFSObject Put(SFSObject o, params object[] kv)
+        {
+            for (int i = 0; i < kv.Length; i += 2)
+            {
+                string key = (string)kv[i];
+                switch (kv[i + 1])
+                {
+                    case int v: o.PutInt(key, v); break;
+                    case double v: o.PutDouble(key, v); break;
+                    case float v: o.PutFloat(key, v); break;
+                    case bool v: o.PutBool(key, v); break;
+                    case string v: o.PutUtfString(key, v); break;
+                    case int[] v: o.PutIntArray(key, v); break;
+                    case ISFSObject v: o.PutSFSObject(key, v); break;
+                    case ISFSArray v: o.PutSFSArray(key, v); break;
+                    default: o.PutDoubleArray(key, (double[])kv[i + 1]); break;
+                }
+            }
+            return o;
+        }
+
+        /// <summary>An SFSObject from key, value pairs.</summary>
+        public static SFSObject Obj(params object[] kv) { return Put(SFSObject.NewInstance(), kv); }
+
         public static SFSArray Arr(params ISFSObject[] items)
         {
             var a = new SFSArray();
@@ -215,6 +292,32 @@ namespace Syrevia.Tests
 
         public static GameObject Child(GameObject parent, string path) { return parent.transform.Find(path).gameObject; }
 
+        public static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
+
+        public static Button Btn(GameObject g) { return g.GetComponent<Button>(); }
+
+        public static ModalPanel Modal { get { return Find<ModalPanel>(); } }
+
+        public static bool WaitingShown { get { return GameObject.Find("WaitingCanvas").transform.GetChild(0).gameObject.activeSelf; } }
+
+        /// <summary>The table's own buttons: top-up by the state's SMS, a screenshot named after the game, the settings.</summary>
+        public static void TableButtons(string game)
+        {
+            Engine.Click(Btn("btnNapTien"));
+            Assert.Contains("sms:8785?body=NAP an", Application.OpenedUrls);
+            Engine.Click(Btn("btnCamera"));
+            Assert.Matches("^" + game + @"_\d{14}\.png$", Find<CaptureScreen>().filename);
+            Engine.Click(Btn("btnSetting"));
+            Assert.True(GameObject.FindGameObjectWithTag("SettingControl").transform.GetChild(0).gameObject.activeSelf);
+        }
+
+        /// <summary>The table waits for more players: it says so and shows no ready button.</summary>
+        public static void Waiting(Text txtWaitPlayer, GameObject btnReady)
+        {
+            Assert.StartsWith("Chờ thêm người để chơi", txtWaitPlayer.text);
+            Assert.False(btnReady.activeSelf);
+        }
+
         /// <summary>The text shown under the MessageManager (a chat bubble, a running message).</summary>
         public static Transform Bubble(string text)
         {
@@ -224,12 +327,19 @@ namespace Syrevia.Tests
         /// <summary>Says a text in the table's chat; returns its bubble.</summary>
         public static Transform Say(string text)
         {
-            Engine.Click(GameObject.Find("btnChat").GetComponent<Button>());
+            Engine.Click(Btn("btnChat"));
             ChatManager chat = Find<ChatManager>();
             chat._txtChatContent.text = text;
             Engine.Click(chat._btnSubmit);
             Engine.Run(0.1f);
             return Bubble(text);
+        }
+
+        /// <summary>Another player sends an emoticon to the table.</summary>
+        public static void Emote(SmartFox sender, string name)
+        {
+            sender.Send(new PublicMessageRequest(name, Obj("isIcon", true)));
+            Engine.Run(0.1f);
         }
 
         /// <summary>Sẵn sàng, then its undoing: the button sends PLAYER_READY, the server's echo shows on it and the own avatar.</summary>
@@ -251,6 +361,7 @@ namespace Syrevia.Tests
                 Assert.False(btnReady.activeSelf);
                 Assert.Equal(ready, Sent("PLAYER_READY").Last().Params.GetBool("isReady"));
                 Engine.Run(0.1f);
+                Assert.Equal(ready, self.IsReady);
             }
             Assert.Equal("SẴN SÀNG", btnReady.GetComponentInChildren<Text>().text);
             Assert.Equal(0.5f, avatar.color.a);
@@ -260,7 +371,7 @@ namespace Syrevia.Tests
         public static void RegisterLeave()
         {
             ModalPanel modal = Find<ModalPanel>();
-            Engine.Click(GameObject.Find("btnBack").GetComponent<Button>());
+            Engine.Click(Btn("btnBack"));
             Assert.Equal("Bạn đăng ký rời bàn khi hết ván?", modal.message.text);
             Assert.Equal("Đúng vậy", modal.yesButtonText.text);
             Assert.Equal("Để nghĩ lại", modal.noButtonText.text);
@@ -272,22 +383,38 @@ namespace Syrevia.Tests
         /// <summary>The exp earned rises as "+50 exp"; the online gift shows its time and cash.</summary>
         public static void ExpAndGift(OnlineGift onlineGift)
         {
-            SFSObject exp = SFSObject.NewInstance();
-            exp.PutDouble("expEarn", 50);
-            exp.PutBool("isLevelUp", false);
-            Push("PLAYER_EARN_EXP", exp);
+            Push("PLAYER_EARN_EXP", Obj("expEarn", 50.0, "isLevelUp", false));
             Engine.Run(1f);
             Assert.Contains("+50 exp", Messages());
+            Gift(onlineGift);
+        }
 
-            SFSObject gift = SFSObject.NewInstance();
-            SFSObject info = SFSObject.NewInstance();
-            info.PutFloat("timeRemain", 90f);
-            info.PutDouble("giftCash", 500);
-            gift.PutSFSObject("onlineGiftInfo", info);
-            Push("ONLINE_GIFT_START", gift);
+        /// <summary>The online gift shows its time and cash.</summary>
+        public static void Gift(OnlineGift onlineGift)
+        {
+            Push("ONLINE_GIFT_START", Obj("onlineGiftInfo", Obj("timeRemain", 90f, "giftCash", 500.0)));
             Assert.True(onlineGift.gameObject.activeSelf);
             Assert.Equal("01:30", onlineGift.txtTime.text);
             Assert.Equal("500", onlineGift.txtCash.text);
+        }
+
+        /// <summary>Exp with a level up: the exp earned rises, then "LEVEL UP"; the frames run on until its cash is paid.</summary>
+        public static void LevelUp(string earned, double expEarn, double cashAffect, double cash)
+        {
+            Push("PLAYER_EARN_EXP", Obj("expEarn", expEarn, "isLevelUp", true, "userCashAffect", cashAffect, "userCash", cash));
+            Engine.Run(1f);
+            Assert.Contains(earned, Messages());
+            Engine.Run(1f);
+            Assert.Contains("LEVEL UP", Messages());
+            Engine.Run(2.5f);
+        }
+
+        /// <summary>PLAYER_CHANGE_CASH: seat 2 gains 4,000 with the message, shown on that seat; "+4,000" rises.</summary>
+        public static void CashChange(BasePlayer seat, string message)
+        {
+            Push("PLAYER_CHANGE_CASH", Obj("noPlayer", 2, "userCashAffect", 4000.0, "userCash", 504000.0, "userMessageAffect", message));
+            Assert.Equal(message, seat.imgSelfMessage.GetComponentInChildren<Text>().text);
+            Assert.Contains(string.Format("+{0:N0}", 4000), Messages());
         }
 
         /// <summary>The running messages shown under the MessageManager.</summary>

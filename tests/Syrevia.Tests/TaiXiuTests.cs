@@ -19,11 +19,8 @@ namespace Syrevia.Tests
     public class TaiXiuTests
     {
         static GameManager Gm { get { return Find<GameManager>(); } }
-        static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
         static Transform Bat(int child) { return Gm.batTaiXiu.transform.GetChild(child); }
         static Transform History { get { return Gm.panelHistoryDetail.transform; } }
-        static bool WaitingShown { get { return GameObject.Find("WaitingCanvas").transform.GetChild(0).gameObject.activeSelf; } }
-        static ModalPanel Modal { get { return Find<ModalPanel>(); } }
 
         // Logs "an" in, joins table 1 through the screens and gets the state of a round.
         static SmartFox Open(GameState state, params SFSObject[] history)
@@ -243,7 +240,7 @@ namespace Syrevia.Tests
         public void PutOutOfTheRoom_GoesBackAfterThreeSecondsAndToLoginWhenTheUserIsRefused()
         {
             Open(GameState.DAT_CUOC);
-            Server.LeaveRoom(ServerUser("an"), Server.GetRoom(Config.SFS_ZONE_TAI_XIU, 1));
+            Leave("an");
             Engine.Run(2.5f);
             Assert.Empty(Sent("GET_USER_INFO"));
             Engine.Run(1f);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sfs2X;
 using Sfs2X.Entities.Data;
-using Sfs2X.Requests;
 using Syrevia.Host;
 using Syrevia.TLMN;
 using Syrevia.Utility;
@@ -21,13 +20,7 @@ namespace Syrevia.Tests
         static GameManager Gm { get { return Table.Find<GameManager>(); } }
 
 
-        // Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.
-        static SmartFox Open(params string[] others)
-        {
-            Table.Start();
-            if (others.Length > 0) Table.Seat(1, others);
-            return Table.Play("an", Config.SFS_ZONE_TLMN, 1);
-        }
+        static SmartFox Open(params string[] others) { return Table.Open(Config.SFS_ZONE_TLMN, others); }
 
         internal static SFSObject P(string user, int noPlayer, bool isReady = true, bool boLuot = false)
         {
@@ -86,11 +79,8 @@ namespace Syrevia.Tests
         static GameObject CardObj(int id) { return Gm._cards[id - 9]; }
         static Card CardOf(int id) { return CardObj(id).GetComponent<Card>(); }
         static void ClickCard(int id) { Engine.Click((Vector2)CardObj(id).transform.position); }
-        static Button Btn(GameObject g) { return g.GetComponent<Button>(); }
-        static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
         static float Alpha(BasePlayer p) { return p.imgAvatar.transform.Find("Image").GetComponent<Image>().color.a; }
-        static ModalPanel Modal { get { return Table.Find<ModalPanel>(); } }
-        static List<int> Sent(string cmd, int i) { return Table.Sent(cmd)[i].Params.GetIntArray("cardThrow").ToList(); }
+        internal static List<int> Sent(string cmd, int i) { return Table.Sent(cmd)[i].Params.GetIntArray("cardThrow").ToList(); }
 
         // The own hand lies at y -2.8 from x -5, 10 units wide at most 1.4 apart, scale 0.6; a selected card 0.5 higher.
         static void AssertHand(IList<int> sortedIds, params int[] raised)
@@ -147,17 +137,10 @@ namespace Syrevia.Tests
             AssertHand(new[] { 9, 22, 31, 40, 57 });
             AssertOnTable(13, 14);
             Assert.False(Gm._btnDanhBai.activeSelf);
-            Engine.Click(Btn("btnNapTien"));  // the table's own buttons: top-up by the state's SMS, screenshot, settings
-            Assert.Contains("sms:8785?body=NAP an", Application.OpenedUrls);
-            Engine.Click(Btn("btnCamera"));
-            Assert.StartsWith("TLMN_", Table.Find<CaptureScreen>().filename);
-            Engine.Click(Btn("btnSetting"));
-            Assert.True(GameObject.FindGameObjectWithTag("SettingControl").transform.GetChild(0).gameObject.activeSelf);
+            TableButtons("TLMN");
 
             // The connection comes back: the table asks again and gets the same state; then dung skips as well.
-            Table.Server.Reconnect(Table.ServerUser("an"));
-            Engine.Run(0.1f);
-            Assert.Single(Table.Sent("GAME_STATE"));
+            Reconnect();
             Push("GAME_STATE", state);
             Push("PLAYER_BO_LUOT", Skipped(4, 1));
             Engine.Run(1f);
@@ -174,8 +157,7 @@ namespace Syrevia.Tests
             SmartFox me = Open();
             Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, 1, 0, 1, P("an", 1, false)));
             Engine.Run(0.5f);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
-            Assert.False(Gm._btnReady.activeSelf);
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady);
 
             Table.Seat(1, "binh");
             Scripts.Network.ConnectionManager.Connection = me;
@@ -185,15 +167,12 @@ namespace Syrevia.Tests
             Assert.True(binh.transform.GetChild(0).gameObject.activeSelf);
             Assert.Equal(string.Format("{0:N0}", 500000), binh.txtCash.text);
 
-            SFSObject waiting = SFSObject.NewInstance();
-            waiting.PutInt("noPlayer", 1);
-            waiting.PutSFSArray("noPlayerList", Arr(P("an", 1), P("binh", 2)));
-            Push("GAME_WAITING", waiting);
+            Push("GAME_WAITING", Obj("noPlayer", 1, "noPlayerList", Arr(P("an", 1), P("binh", 2))));
             Assert.Equal("", Gm._txtWaitPlayer.text);
             Assert.True(Gm._btnReady.activeSelf);
             Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
 
-            Table.Server.LeaveRoom(Table.ServerUser("binh"), Table.Server.GetRoom(Config.SFS_ZONE_TLMN, 1));
+            Leave("binh");
             Engine.Run(1.1f);
             Assert.Equal("", binh.UserName);
             Assert.False(binh.transform.GetChild(0).gameObject.activeSelf);
@@ -201,8 +180,7 @@ namespace Syrevia.Tests
 
             Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
             Engine.Run(0.5f);
-            Assert.False(Gm._btnReady.activeSelf);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady);
         }
 
         [Fact]
@@ -336,6 +314,12 @@ namespace Syrevia.Tests
             int[] hand = { 60, 12, 33, 9, 47, 21, 58, 14, 39, 26, 51, 30, 44 };
             DealThree(hand, 1, 3f);
             Assert.InRange(Gm._players[0].progressTimer.fillAmount, 0.08f, 0.1f);  // about 1.2 s of 20 gone
+            PlaysLowestThenSkips();
+        }
+
+        // My turn timer runs out on a new round: my lowest card, 9, is played; answering a round, I skip.
+        internal static void PlaysLowestThenSkips()
+        {
             Assert.Empty(Table.Sent("PLAYER_DANH_BAI"));
             Engine.Run(2f);
             Assert.Equal(new List<int> { 9 }, Sent("PLAYER_DANH_BAI", 0));
@@ -358,29 +342,8 @@ namespace Syrevia.Tests
             DealThree(hand, 1);
             Player[] seats = Gm._players;
 
-            SFSObject chop = SFSObject.NewInstance();
-            chop.PutInt("noPlayer", 2);
-            chop.PutDouble("userCashAffect", 4000);
-            chop.PutDouble("userCash", 504000);
-            chop.PutUtfString("userMessageAffect", "Chặt heo");
-            Push("PLAYER_CHANGE_CASH", chop);
-            Assert.Equal("Chặt heo", seats[1].imgSelfMessage.GetComponentInChildren<Text>().text);
-            Assert.Contains(string.Format("+{0:N0}", 4000), Table.Messages());
-
-            var affect = new SFSArray();
-            foreach (var (no, cash, msg, cards) in new[] { (1, 2000.0, "Nhất", (int[])null), (2, -1000.0, "Về nhì", new[] { 11, 15 }), (3, -1000.0, "Về ba", new[] { 12, 16, 20 }) })
-            {
-                SFSObject a = SFSObject.NewInstance();
-                a.PutInt("noPlayer", no);
-                a.PutDouble("userCash", 500000 + cash);
-                a.PutDouble("userCashAffect", cash);
-                a.PutUtfString("userMessageAffect", msg);
-                if (cards != null) a.PutIntArray("cardInHand", cards);
-                affect.AddSFSObject(a);
-            }
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", affect);
-            Push("GAME_FINISH", finish);
+            CashChange(seats[1], "Chặt heo");
+            Push("GAME_FINISH", Obj("userAffect", Affect((1, 2000, "Nhất", null), (2, -1000, "Về nhì", new[] { 11, 15 }), (3, -1000, "Về ba", new[] { 12, 16, 20 }))));
             Engine.Run(1f);
 
             Assert.Equal("Nhất", seats[0].imgSelfMessage.GetComponentInChildren<Text>().text);
@@ -410,10 +373,7 @@ namespace Syrevia.Tests
 
             Assert.Equal(Gm._players[0].transform.position, Table.Say("Chào cả bàn").position);
 
-            SFSObject icon = SFSObject.NewInstance();
-            icon.PutBool("isIcon", true);
-            binh.Send(new PublicMessageRequest("Emo_03", icon));
-            Engine.Run(0.1f);
+            Emote(binh, "Emo_03");
             Transform anim = Gm._playerChatAnim.transform.GetChild(2);
             Assert.Equal(top.transform.position, anim.position);
             Assert.Equal(new[] { "Emo_03" }, anim.GetComponent<Animator>().Triggers);
@@ -430,16 +390,7 @@ namespace Syrevia.Tests
             Table.RegisterLeave();
             Assert.Equal("TLMN Game", Engine.ActiveScene);
 
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", new SFSArray());
-            Push("GAME_FINISH", finish);
-            SFSObject waiting = SFSObject.NewInstance();
-            waiting.PutInt("noPlayer", 1);
-            waiting.PutSFSArray("noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3)));
-            Push("GAME_WAITING", waiting);
-            Engine.Run(0.1f);
-            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
-            Assert.DoesNotContain(Table.ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_TLMN, 1).UserList);
+            FinishAndLeave("GAME_WAITING", Obj("noPlayer", 1, "noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3))));
         }
 
         [Fact]

@@ -20,13 +20,7 @@ namespace Syrevia.Tests
     {
         static GameManager Gm { get { return Table.Find<GameManager>(); } }
 
-        // Seats the other users at the table first, then logs "an" in and joins the table through the screens.
-        static SmartFox Open(params string[] others)
-        {
-            Table.Start(Config.SFS_ZONE_XI_TO);
-            if (others.Length > 0) Table.Seat(1, others);
-            return Table.Play("an", Config.SFS_ZONE_XI_TO, 1);
-        }
+        static SmartFox Open(params string[] others) { return Table.Open(Config.SFS_ZONE_XI_TO, others); }
 
         static SFSObject P(string user, int noPlayer, int[] cards = null, ActionType action = ActionType.CHUA_LAM_GI, bool isReady = true)
         {
@@ -40,11 +34,7 @@ namespace Syrevia.Tests
         // The table's state: stake 1,000, pot and the amount to call as given; 20 s a turn.
         static SFSObject State(GameState state, int noPlayer, double totalCash, double followCash, params SFSObject[] players)
         {
-            SFSObject s = TlmnTests.State(0, noPlayer, players.Length, 0, players);
-            s.PutInt("gameState", (int)state);
-            s.PutDouble("totalCash", totalCash);
-            s.PutDouble("followCash", followCash);
-            return s;
+            return Put(StateObject((int)state, noPlayer, players.Length, 0, players), "totalCash", totalCash, "followCash", followCash);
         }
 
         // Playing: "an" 1 with two cards shown, the others 2.. face down; the turn and the time left as given.
@@ -100,14 +90,12 @@ namespace Syrevia.Tests
             return s;
         }
 
-        static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
         static bool On(Button b) { return b.gameObject.activeSelf; }
         static string Shown(params Button[] buttons) { return string.Join(",", buttons.Where(On).Select(b => b.name)); }
         static string MyButtons { get { return Shown(Gm._btnNhuongTo, Gm._btnTheo, Gm._btnTo, Gm._btnUpBo); } }
         static string Label(Player p) { return p.imgAction.gameObject.activeSelf ? p.imgAction.GetComponentInChildren<Text>().text : ""; }
         static string Face(Card c) { return c.gameObject.activeSelf ? c.GetComponent<Image>().sprite.name : "-"; }
         static Card SelectCard(int k) { return Gm._selectCardPanel.transform.GetChild(0).GetChild(k).GetChild(0).GetComponent<Card>(); }
-        static bool WaitingShown { get { return GameObject.Find("WaitingCanvas").transform.GetChild(0).gameObject.activeSelf; } }
 
         [Fact]
         public void OpenTable_LoadsTheOpenCardChoiceAndAfterAReconnectGivesMeMyTurn()
@@ -137,10 +125,8 @@ namespace Syrevia.Tests
             Assert.False(Gm._selectCardPanel.activeSelf);
 
             // The connection comes back: the table asks again; now it is my turn to bet first.
-            Table.Server.Reconnect(Table.ServerUser("an"));
-            Engine.Run(0.1f);
+            Reconnect();
             Assert.True(WaitingShown);
-            Assert.Single(Table.Sent("GAME_STATE"));
             Playing(1, 3000, 0, "binh", "cuong");
             Assert.False(WaitingShown);
             Assert.Equal("btnNhuongTo,btnTo,btnUpBo", MyButtons);
@@ -155,8 +141,7 @@ namespace Syrevia.Tests
             SmartFox me = Open();
             Push("GAME_STATE", State(GameState.CHO_THEM_NGUOI, 1, 0, 0, P("an", 1, isReady: false)));
             Engine.Run(0.5f);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
-            Assert.False(On(Gm._btnReady));
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady.gameObject);
 
             Table.Seat(1, "binh", "cuong");
             Scripts.Network.ConnectionManager.Connection = me;
@@ -165,9 +150,7 @@ namespace Syrevia.Tests
             Assert.Equal(new[] { "Bình Trần", "Cường Lê" }, new[] { seats[1].DisplayName, seats[2].DisplayName });
             Assert.Equal(new[] { 2, 3 }, new[] { seats[1].NoPlayer, seats[2].NoPlayer });
 
-            SFSObject waiting = SFSObject.NewInstance();
-            waiting.PutInt("noPlayer", 1);
-            waiting.PutSFSArray("noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3)));
+            SFSObject waiting = Obj("noPlayer", 1, "noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3)));
             Push("GAME_WAITING", waiting);
             Assert.Equal("", Gm._txtWaitPlayer.text);
             Assert.Equal("SẴN SÀNG", Gm._btnReady.GetComponentInChildren<Text>().text);
@@ -175,23 +158,22 @@ namespace Syrevia.Tests
 
             // In play the seat of a player who leaves stays until the game ends; outside a game it is cleared.
             Playing(1, 3000, 0, "binh", "cuong");
-            Table.Server.LeaveRoom(Table.ServerUser("cuong"), Table.Server.GetRoom(Config.SFS_ZONE_XI_TO, 1));
+            Leave("cuong");
             Engine.Run(0.1f);
             Assert.Equal("cuong", seats[2].UserName);
             Push("GAME_WAITING", waiting);
-            Table.Server.LeaveRoom(Table.ServerUser("binh"), Table.Server.GetRoom(Config.SFS_ZONE_XI_TO, 1));
+            Leave("binh");
             Engine.Run(1.1f);
             Assert.Equal("", seats[1].UserName);
             Assert.False(seats[1].transform.GetChild(0).gameObject.activeSelf);
 
             Push("GAME_WAIT_PLAYER", SFSObject.NewInstance());
             Engine.Run(0.5f);
-            Assert.False(On(Gm._btnReady));
+            Waiting(Gm._txtWaitPlayer, Gm._btnReady.gameObject);
             Assert.Equal("", seats[2].UserName);
-            Assert.StartsWith("Chờ thêm người để chơi", Gm._txtWaitPlayer.text);
 
             // Put out of the table by the server: the table list comes back after 3 s.
-            Table.Server.LeaveRoom(Table.ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_XI_TO, 1));
+            Leave("an");
             Engine.Run(2.5f);
             Assert.Equal("XiTo Game", Engine.ActiveScene);
             Table.Until(() => Engine.ActiveScene == "Syrevia Lobby");
@@ -209,12 +191,7 @@ namespace Syrevia.Tests
             Assert.False(Gm._roomGirl.transform.GetChild(0).gameObject.activeSelf);
             Table.ToggleReady(Gm._btnReady.gameObject, Gm._players[0]);
 
-            Engine.Click(Btn("btnNapTien"));  // the table's own buttons: top-up by the state's SMS, screenshot, settings
-            Assert.Contains("sms:8785?body=NAP an", Application.OpenedUrls);
-            Engine.Click(Btn("btnCamera"));
-            Assert.Matches(@"^XiTo_\d{14}\.png$", Table.Find<CaptureScreen>().filename);
-            Engine.Click(Btn("btnSetting"));
-            Assert.True(GameObject.FindGameObjectWithTag("SettingControl").transform.GetChild(0).gameObject.activeSelf);
+            TableButtons("XiTo");
         }
 
         [Fact]
@@ -363,27 +340,12 @@ namespace Syrevia.Tests
         [Fact]
         public void Result_OpensTheHandsWithTheirNamesAndPaysOut()
         {
-            Table.Start(Config.SFS_ZONE_XI_TO);
-            Table.Seat(1, "binh", "cuong", "dung");
-            Table.Play("an", Config.SFS_ZONE_XI_TO, 1);
+            Open("binh", "cuong", "dung");
             Playing(2, 8000, 0, "binh", "cuong", "dung");
             Player[] seats = Gm._players;
 
-            var affect = new SFSArray();
-            foreach (var (no, cards, cash) in new[] { (1, new[] { 29, 30, 33, 34, 53 }, -2000.0), (2, new[] { 25, 30, 35, 40, 41 }, -2000.0),
-                (3, new[] { 29, 33, 37, 41, 45 }, 6000.0), (4, new[] { 49, 50, 51, 53, 54 }, -2000.0) })
-            {
-                SFSObject a = SFSObject.NewInstance();
-                a.PutInt("noPlayer", no);
-                a.PutIntArray("cardInHand", cards);
-                a.PutDouble("userCash", 500000 + cash);
-                a.PutDouble("userCashAffect", cash);
-                a.PutUtfString("userMessageAffect", cash > 0 ? "Thắng" : "Thua");
-                affect.AddSFSObject(a);
-            }
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", affect);
-            Push("GAME_FINISH", finish);
+            Push("GAME_FINISH", Obj("userAffect", Affect((1, -2000, "Thua", new[] { 29, 30, 33, 34, 53 }), (2, -2000, "Thua", new[] { 25, 30, 35, 40, 41 }),
+                (3, 6000, "Thắng", new[] { 29, 33, 37, 41, 45 }), (4, -2000, "Thua", new[] { 49, 50, 51, 53, 54 }))));
             Engine.Run(1f);
 
             // 8-8-9-9-A; 7 to J of mixed suits; 8 to Q of one suit; K-K-K-A-A
@@ -407,14 +369,8 @@ namespace Syrevia.Tests
             Push("GAME_STATE", State(GameState.CHO_CHOI, 1, 0, 0, P("an", 1), P("binh", 2)));
             Player[] seats = Gm._players;
 
-            SFSObject change = SFSObject.NewInstance();
-            change.PutInt("noPlayer", 2);
-            change.PutDouble("userCashAffect", 4000);
-            change.PutDouble("userCash", 504000);
-            change.PutUtfString("userMessageAffect", "Quà tặng");
-            Push("PLAYER_CHANGE_CASH", change);
+            CashChange(seats[1], "Quà tặng");
             Engine.Run(1f);
-            Assert.Equal("Quà tặng", seats[1].imgSelfMessage.GetComponentInChildren<Text>().text);
             Assert.Equal(string.Format("{0:N0}", 504000), seats[1].txtCash.text);
             Table.ExpAndGift(Gm.onlineGift);
 
@@ -422,10 +378,7 @@ namespace Syrevia.Tests
             Engine.Run(0.1f);
             Assert.Equal(seats[1].transform.position, Bubble("Tố đi").position);
             Assert.Equal(seats[0].transform.position, Say("Theo đi").position);
-            SFSObject icon = SFSObject.NewInstance();
-            icon.PutBool("isIcon", true);
-            binh.Send(new PublicMessageRequest("Emo_03", icon));
-            Engine.Run(0.1f);
+            Emote(binh, "Emo_03");
             Assert.Equal(new[] { "Emo_03" }, Gm._playerChatAnim.transform.GetChild(1).GetComponent<Animator>().Triggers);
         }
 
@@ -437,16 +390,7 @@ namespace Syrevia.Tests
             Table.RegisterLeave();
             Assert.Equal("XiTo Game", Engine.ActiveScene);
 
-            SFSObject finish = SFSObject.NewInstance();
-            finish.PutSFSArray("userAffect", new SFSArray());
-            Push("GAME_FINISH", finish);
-            SFSObject waiting = SFSObject.NewInstance();
-            waiting.PutInt("noPlayer", 1);
-            waiting.PutSFSArray("noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3)));
-            Push("GAME_WAITING", waiting);
-            Engine.Run(0.1f);
-            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
-            Assert.DoesNotContain(Table.ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_XI_TO, 1).UserList);
+            FinishAndLeave("GAME_WAITING", Obj("noPlayer", 1, "noPlayerList", Arr(P("an", 1), P("binh", 2), P("cuong", 3))));
         }
     }
 }

@@ -20,7 +20,6 @@ namespace Syrevia.Tests
         static readonly double[] Levels = { 1000, 5000, 10000, 50000 };
 
         static GameManager Gm { get { return Table.Find<GameManager>(); } }
-        static ModalPanel Modal { get { return Table.Find<ModalPanel>(); } }
 
         // The message the modal shows, which it then closes; null when it shows none.
         static string Said()
@@ -31,25 +30,14 @@ namespace Syrevia.Tests
             return modal.message.text;
         }
 
-        static Button Btn(string name) { return GameObject.Find(name).GetComponent<Button>(); }
         static int Id(string user) { return ServerUser(user).PlayerId; }
 
-        // Seats the other users at table 1 first, then logs "an" in and joins the table through the screens.
-        static SmartFox Open(params string[] others)
-        {
-            Table.Start(Config.SFS_ZONE_XOC_DIA);
-            if (others.Length > 0) Table.Seat(1, others);
-            return Table.Play("an", Config.SFS_ZONE_XOC_DIA, 1);
-        }
+        static SmartFox Open(params string[] others) { return Table.Open(Config.SFS_ZONE_XOC_DIA, others); }
 
         // A seat as TLMN's state lists it, with the player's id, cash and bets this round.
         static SFSObject P(string user, double cash = 500000, params double[] bets)
         {
-            SFSObject p = TlmnTests.P(user, 0);
-            p.PutInt("playerID", Id(user));
-            p.PutDouble("userCash", cash);
-            p.PutDoubleArray("betList", bets);
-            return p;
+            return Put(TlmnTests.P(user, 0), "playerID", Id(user), "userCash", cash, "betList", bets);
         }
 
         static void State(GameState state, int lamCai, params SFSObject[] players)
@@ -67,11 +55,7 @@ namespace Syrevia.Tests
         // The reply to each bet request: the player's cash left and bets this round.
         static SFSObject Bets(string user, double cash, params double[] bets)
         {
-            SFSObject r = SFSObject.NewInstance();
-            r.PutInt("playerID", Id(user));
-            r.PutDouble("userCash", cash);
-            r.PutDoubleArray("betList", bets);
-            return r;
+            return Obj("playerID", Id(user), "userCash", cash, "betList", bets);
         }
 
         static SFSObject LamCai(int id)
@@ -105,9 +89,7 @@ namespace Syrevia.Tests
             Assert.Equal(new[] { false, true, false, false }, seats.Select(p => p.imgLamCai.gameObject.activeSelf));
 
             // The connection comes back: the table asks again and shows the round that now waits, without a banker.
-            Table.Server.Reconnect(ServerUser("an"));
-            Engine.Run(0.1f);
-            Assert.Single(Table.Sent("GAME_STATE"));
+            Reconnect();
             State(GameState.CHUA_CHOI, 0, P("an"), P("binh", 800000));
             Assert.Equal(GameState.CHUA_CHOI, Gm._gameState);
             Assert.Empty(MyBets);
@@ -131,13 +113,13 @@ namespace Syrevia.Tests
             Assert.True(seats[2].transform.GetChild(0).gameObject.activeSelf);
 
             Push("PLAYER_LAM_CAI", LamCai(Id("binh")));
-            Table.Server.LeaveRoom(ServerUser("binh"), Table.Server.GetRoom(Config.SFS_ZONE_XOC_DIA, 1));
+            Leave("binh");
             Engine.Run(1.1f);
             Assert.Equal("", seats[1].UserName);
             Assert.False(seats[1].imgLamCai.gameObject.activeSelf);
             Assert.True(seats[1].transform.GetChild(1).gameObject.activeSelf);
 
-            Table.Server.LeaveRoom(ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_XOC_DIA, 1));
+            Leave("an");
             Engine.Run(2.5f);
             Assert.Equal("XocDia Game", Engine.ActiveScene);
             Engine.Run(0.6f);
@@ -366,16 +348,11 @@ namespace Syrevia.Tests
             binh.Send(new PublicMessageRequest("Mở bát đi", SFSObject.NewInstance()));
             Engine.Run(0.1f);
             Assert.Equal(Gm._players[1].transform.position, Bubble("Mở bát đi").position);
-            SFSObject icon = SFSObject.NewInstance();
-            icon.PutBool("isIcon", true);
-            binh.Send(new PublicMessageRequest("Emo_03", icon));
-            Engine.Run(0.1f);
+            Emote(binh, "Emo_03");
             Assert.Equal(new[] { "Emo_03" }, Gm._playerChatAnim.transform.GetChild(1).GetComponent<Animator>().Triggers);
 
             Engine.Click(Btn("btnBack"));
-            Engine.Run(0.1f);
-            Assert.Equal("Syrevia Lobby", Engine.ActiveScene);
-            Assert.DoesNotContain(ServerUser("an"), Table.Server.GetRoom(Config.SFS_ZONE_XOC_DIA, 1).UserList);
+            Left();
         }
     }
 }
