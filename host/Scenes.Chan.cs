@@ -99,9 +99,9 @@ namespace Syrevia.Host
                 gm._btnXuongTuDong = Btn(chooseResult, "btnXuongTuDong", xuong.XuongTuDong_OnClick, false).gameObject;
             });
             chooseResult.SetActive(false);
-            Btn(canvas, "btnChat", buttons.Chat_OnClick);
+            Btn(canvas, "btnChat", Object.FindObjectOfType<ChatManager>().Show);
             Btn(canvas, "btnCamera", buttons.Camera_OnClick);
-            Btn(canvas, "btnSetting", buttons.Setting_OnClick);
+            Btn(canvas, "btnSetting", Object.FindObjectOfType<SettingDialog>().Show);
         }
     }
 }

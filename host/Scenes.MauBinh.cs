@@ -59,7 +59,7 @@ namespace Syrevia.Host
                 gm._btnDoiChi = Btn(canvas, "btnDoiChi", () => gm.DoiChi(), false).gameObject;
                 gm._btnXepBai = Btn(canvas, "btnXepBai", () => gm.XepBai(), false).gameObject;
             });
-            TableButtons(canvas, buttons.Back_OnClick, buttons.Chat_OnClick, buttons.Camera_OnClick, buttons.Setting_OnClick, buttons.NapTien_OnClick);
+            TableButtons(canvas, buttons.Back_OnClick, buttons.Camera_OnClick);
         }
 
         static GameObject Texts(GameObject parent, string name, int count)

@@ -67,7 +67,7 @@ namespace Syrevia.Host
                 Card card = Obj<Card>(Obj(box, "Card" + (k + 1)), "Card");
                 card.gameObject.AddComponent<Button>().onClick.AddListener(() => gameManager.SelectCard(index));
             }
-            TableButtons(canvas, buttons.Back_OnClick, buttons.Chat_OnClick, buttons.Camera_OnClick, buttons.Setting_OnClick, buttons.NapTien_OnClick);
+            TableButtons(canvas, buttons.Back_OnClick, buttons.Camera_OnClick);
         }
     }
 }

@@ -248,6 +248,12 @@ namespace Syrevia.Host
             Btn(canvas, "btnNapTien", napTien);
         }
 
+        // The same row for a table whose ButtonManager has no chat, settings or top-up handler: those call the widgets.
+        static void TableButtons(GameObject canvas, UnityAction back, UnityAction camera)
+        {
+            TableButtons(canvas, back, UnityEngine.Object.FindObjectOfType<ChatManager>().Show, camera, UnityEngine.Object.FindObjectOfType<SettingDialog>().Show, QuickSMS.Show);
+        }
+
         // The bet picker a game scene holds in its betPanel.
         public static BetManager BetPanel(GameObject parent)
         {

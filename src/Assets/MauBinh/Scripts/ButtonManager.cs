@@ -20,20 +20,6 @@ namespace Syrevia.MauBinh
             captureDialog.Show();
         }
 
-        public void NapTien_OnClick() {
-            QuickSMS.Show();
-        }
-
-        public void Chat_OnClick() {
-            GameObject.FindGameObjectWithTag("ChatManager").GetComponent<ChatManager>().Show();
-        }
-
-        public void Setting_OnClick() {
-            SettingDialog settingDialog = GameObject.FindGameObjectWithTag("SettingControl").GetComponent<SettingDialog>();
-            settingDialog.Show();
-            settingDialog.transform.GetChild(0).gameObject.SetActive(true);
-        }
-
         public void Ready_OnClick() {
             GameManager manager = Manager;
             manager._btnReady.SetActive(false);

@@ -21,25 +21,6 @@ namespace Syrevia.XiTo
             captureDialog.Show();
         }
 
-        public void NapTien_OnClick()
-        {
-            QuickSMS.Show();
-        }
-
-        public void Chat_OnClick()
-        {
-            ChatManager chatManager = GameObject.FindGameObjectWithTag("ChatManager").GetComponent<ChatManager>();
-            chatManager.Show();
-        }
-
-        public void Setting_OnClick()
-        {
-            SettingDialog settingDialog = GameObject.FindGameObjectWithTag("SettingControl").GetComponent<SettingDialog>();
-            settingDialog.Show();
-            GameObject panel = settingDialog.transform.GetChild(0).gameObject;
-            panel.SetActive(true);
-        }
-
         public void Ready_OnClick()
         {
             GameManager gameManager = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();

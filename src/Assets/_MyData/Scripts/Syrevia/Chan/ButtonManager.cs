@@ -46,19 +46,6 @@ namespace Syrevia.Chan
             captureDialog.Show();
         }
 
-        public void Chat_OnClick()
-        {
-            ChatManager chatManager = GameObject.FindGameObjectWithTag("ChatManager").GetComponent<ChatManager>();
-            chatManager.Show();
-        }
-
-        public void Setting_OnClick()
-        {
-            SettingDialog settingDialog = GameObject.FindGameObjectWithTag("SettingControl").GetComponent<SettingDialog>();
-            settingDialog.Show();
-            settingDialog.transform.GetChild(0).gameObject.SetActive(true);
-        }
-
         // Bàn nuôi gà: phải góp gà mới được sẵn sàng
         public void Ready_OnClick()
         {
