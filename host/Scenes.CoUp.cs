@@ -61,7 +61,7 @@ namespace Syrevia.Host
             t.Ready = Btn(t.Canvas, "btnReady", buttons.Ready_OnClick, false).gameObject;
             t.XinHoa = Btn(t.Canvas, "btnXinHoa", buttons.XinHoa_OnClick, false);
             t.XinThua = Btn(t.Canvas, "btnXinThua", buttons.XinThua_OnClick, false);
-            Btn(t.Canvas, "btnBack", buttons.Back_OnClick);
+            TableButtons(t.Canvas, buttons.Back_OnClick, Object.FindObjectOfType<CaptureScreen>().Show);
             return t;
         }
     }

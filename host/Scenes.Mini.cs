@@ -53,6 +53,10 @@ namespace Syrevia.Host
             Btn(panel, "btnXiu", () => mini.ActiveBetButton("XIU"));
             Btn(panel, "btnRank", mini.GetRank_OnClick);
             Btn(panel, "btnClose", mini.Hide);
+            // The round the strip instantiates: its button opens the round's detail.
+            TaiXiuMiniHistory row = Resources.Load<TaiXiuMiniHistory>("Prefaps/TaiXiuMini/btnHistory");
+            row.GetComponent<Button>().onClick.RemoveAllListeners();
+            row.GetComponent<Button>().onClick.AddListener(row.ViewDetail_OnClick);
             return mini;
         }
 

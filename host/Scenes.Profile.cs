@@ -1,6 +1,7 @@
 // The start's part of Unity: the profile scene "Syrevia ThongTin" (root King7ThongTinController) and the reward
 // exchange "Syrevia DoiThuong" (root King7DoiThuongController), with the home screen's buttons that open them.
 // The profile shows and hides its tab panels and forms by scale, as its code does: (1,1,1) shown, (0,1,0) hidden.
+using Scripts.Network;
 using Syrevia.Game;
 using UnityEngine;
 using UnityEngine.Events;
@@ -16,8 +17,8 @@ namespace Syrevia.Host
         // The home screen's buttons to the two scenes.
         static void ProfileButtons()
         {
-            Btn(null, "btnThongTin", () => AutoFade.LoadLevel("Syrevia ThongTin"));
-            Btn(null, "btnDoiThuong", () => AutoFade.LoadLevel("Syrevia DoiThuong"));
+            Btn(null, "btnThongTin", () => { ConnectionManager.Connection.RemoveAllEventListeners(); AutoFade.LoadLevel("Syrevia ThongTin"); });
+            Btn(null, "btnDoiThuong", () => { ConnectionManager.Connection.RemoveAllEventListeners(); AutoFade.LoadLevel("Syrevia DoiThuong"); });
         }
 
         public static void ThongTin()

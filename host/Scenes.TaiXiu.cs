@@ -35,6 +35,11 @@ namespace Syrevia.Host
             Btn(canvas, "btnTai", () => gm.ActiveBetButton("TAI"));
             Btn(canvas, "btnXiu", () => gm.ActiveBetButton("XIU"));
             Btn(canvas, "btnBack", gm.PlayerLeaveRoom);
+
+            // The history row the room instantiates: its button opens its round's detail.
+            TaiXiuHistory row = Resources.Load<TaiXiuHistory>("Prefaps/TaiXiu/btnHistory");
+            row.GetComponent<Button>().onClick.RemoveAllListeners();
+            row.GetComponent<Button>().onClick.AddListener(row.ViewDetail_OnClick);
         }
     }
 }

@@ -31,6 +31,7 @@ namespace Syrevia.Host
                     SFSObject vars = SFSObject.NewInstance();
                     vars.PutUtfString("roomname", "Bàn " + i);
                     vars.PutDouble("cash", 1000 * i);
+                    vars.PutDouble("roomMinCash", 10000 * i);
                     vars.PutUtfString("currencyCode", i == 3 ? "KMS" : "KMK");
                     vars.PutUtfString("password", i == 2 ? "123" : "");
                     vars.PutBool("DemLa", i != 3);

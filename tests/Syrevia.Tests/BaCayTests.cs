@@ -94,6 +94,9 @@ namespace Syrevia.Tests
             Assert.False(Shown(Seats[2].btnKeCua));
             Engine.Click(Btn("btnTaiXiuMini"));  // the Tài xỉu mini opens over the table
             Assert.Single(Table.Sent("TAIXIU_ACTIVED"));
+            Push("TAIXIU_GAME_STATE", MiniGamesTests.State(TaiXiuMini.GameState.DAT_CUOC, "KMK"));
+            Engine.Click(Btn("btnTai"));  // a bet at a table keeps the table's minimum aside
+            Assert.Equal(new[] { 1000.0, 5000, 10000, 50000 }, Gm.taiXiuMini.betPanel._baseValue);
 
             // The connection comes back: the table asks again; now binh picks the cut card, then I do.
             Reconnect();

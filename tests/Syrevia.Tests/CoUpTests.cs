@@ -255,6 +255,16 @@ namespace Syrevia.Tests
             Assert.Equal(Seat(1).transform.position, Bubble("Chào An").position);
             Emote(binh, "Emo_05");
             Assert.Equal(new[] { "Emo_05" }, Part("PlayerChatAnim").transform.GetChild(1).GetComponent<Animator>().Triggers);
+
+            Engine.Click(Btn("btnChat"));  // the table's buttons: a quick-chat phrase the table loaded, the screenshot, the settings
+            Engine.Click(Find<ChatManager>()._panelQuickChatList.transform.GetChild(0).GetComponent<Button>());
+            Engine.Run(0.1f);
+            Assert.Equal(Seat(0).transform.position, Bubble("Đi nhanh lên").position);
+            Engine.Click(Btn("btnCamera"));
+            Engine.Run(0.2f);
+            Assert.True(Find<CaptureScreen>().capturePanel.activeSelf);
+            Engine.Click(Btn("btnSetting"));
+            Assert.True(GameObject.FindGameObjectWithTag("SettingControl").transform.GetChild(0).gameObject.activeSelf);
         }
 
         // ---- Cờ úp's own ----

@@ -43,7 +43,8 @@ namespace Syrevia.Tests
             Assert.Equal("cg_alertbox_btn1", dt.btnTheCao.image.sprite.name);
 
             Engine.Click(dt.btnVatPham);
-            Until(() => dt.isLoadedVatPham);
+            Until(() => !WaitingShown);  // the spinner stays until the tiles have loaded
+            Assert.True(dt.isLoadedVatPham);
             Assert.Equal("OTHER", Sent("GET_AWARD_ITEMS")[1].Params.GetUtfString("awardType"));
             Assert.True(dt.panelTabVatPham.activeSelf);
             Assert.False(dt.panelTabTheCao.activeSelf);

@@ -192,6 +192,7 @@ namespace Syrevia.Tests
             Engine.Run(0.6f);
             Assert.False(Covered(mine[0]));
             Assert.Equal(1f, mine[0].cardFront.localScale.x);
+            Assert.Equal(new[] { "2den", "bichbe", "bichto" }, Enumerable.Range(0, 3).Select(i => mine[0].cardFront.GetChild(i).GetComponent<Image>().sprite.name));  // 2♠
             Assert.True(On(Gm._btnLat3La));
 
             Engine.Press(mine[1].transform.position);  // drag the back half a card off the face: the card stays open

@@ -304,7 +304,7 @@ namespace Syrevia.Tests
         {
             OpenMini("KMK", Phien(1, "123"), Phien(2, "456"));
             TaiXiuMiniHistory round = Mini.panelHistoryDetail.transform.GetChild(1).GetComponent<TaiXiuMiniHistory>();
-            round.ViewDetail_OnClick();
+            Engine.Click(Table.Btn(round.gameObject));
             Assert.Equal(2, Sent("TAIXIU_HISTORY_DETAIL").Single().Params.GetInt("phienID"));
             Push("TAIXIU_HISTORY_DETAIL", Obj("phienID", 9, "xiuBetList", Arr(), "taiBetList", Arr()));  // another round's: not this one
             HistoryDetailManager d = Mini.historyDetailManager;
@@ -313,7 +313,7 @@ namespace Syrevia.Tests
             Engine.Run(0.5f);
 
             RoundDetailShownClosedAndReopened(d.goContentPanel, new[] { d.txtPhien, d.txtThoiGian, d.txtScore }, new[] { d.imgDice1, d.imgDice2, d.imgDice3 },
-                new[] { d.goXiuContent, d.goXiuSummary, d.goTaiContent, d.goTaiSummary }, round.ViewDetail_OnClick);
+                new[] { d.goXiuContent, d.goXiuSummary, d.goTaiContent, d.goTaiSummary }, () => Engine.Click(Table.Btn(round.gameObject)));
             Assert.Single(Sent("TAIXIU_HISTORY_DETAIL"));
         }
 

@@ -50,6 +50,7 @@ namespace Syrevia.Tests
             Engine.Click(chat._panelQuickChatList.transform.GetChild(0).GetComponent<Button>());
             Engine.Click(chat._btnEmo);
             Engine.Click(chat._panelEmoticonList.transform.GetChild(2).GetComponent<Button>());
+            Assert.Equal("3_000.png", chat._panelEmoticonList.transform.GetChild(2).GetComponent<Button>().image.sprite.name);
 
             other.ProcessEvents();
             Assert.Equal(new[] { "Chào cả bàn|False", "Nhanh lên nào|False", "Emo_03|True" }, heard);

@@ -209,6 +209,7 @@ namespace Syrevia.Tests
             AssertHand(hand);
             Assert.Equal(42, Gm._cards.Count(c => !c.activeSelf));
             Assert.True(CardOf(46)._inUser);
+            Assert.Equal(new[] { "qdo", "robe", "quanqdo" }, new[] { CardOf(46).So.sprite.name, CardOf(46).HoaNhoDuoi.sprite.name, CardOf(46).Anh.sprite.name });  // Q♦
             Assert.Equal(new[] { "An Nguyễn", "Bình Trần", "Cường Lê" }, Gm._players.Take(3).Select(p => p.DisplayName));
             Assert.Equal("23", Gm._txtCardRemain.text);
             Assert.True(Gm._stilt.activeSelf && Gm._txtCardRemain.gameObject.activeSelf);

@@ -191,7 +191,7 @@ namespace Syrevia.Tests
         {
             Open(GameState.DAT_CUOC, Phien(1, "123"), Phien(2, "456"));
             TaiXiuHistory round = History.GetChild(1).GetComponent<TaiXiuHistory>();
-            round.ViewDetail_OnClick();
+            Engine.Click(Btn(round.gameObject));
             Engine.Run(0.1f);
             Assert.True(WaitingShown);
             var sent = Sent("GET_HISTORY_DETAIL").Single();
@@ -204,10 +204,10 @@ namespace Syrevia.Tests
             Engine.Run(0.5f);
 
             RoundDetailShownClosedAndReopened(d.goContentPanel, new[] { d.txtPhien, d.txtThoiGian, d.txtScore }, new[] { d.imgDice1, d.imgDice2, d.imgDice3 },
-                new[] { d.goXiuContent, d.goXiuSummary, d.goTaiContent, d.goTaiSummary }, round.ViewDetail_OnClick);
+                new[] { d.goXiuContent, d.goXiuSummary, d.goTaiContent, d.goTaiSummary }, () => Engine.Click(Btn(round.gameObject)));
             Assert.Single(Sent("GET_HISTORY_DETAIL"));
 
-            History.GetChild(0).GetComponent<TaiXiuHistory>().ViewDetail_OnClick();
+            Engine.Click(Btn(History.GetChild(0).gameObject));
             Server.Send("GET_HISTORY_DETAIL", Obj("status", false, "message", "Không tìm thấy phiên"), ServerUser("an"));
             Engine.Run(0.1f);
             Assert.Contains("Không tìm thấy phiên", Messages());
