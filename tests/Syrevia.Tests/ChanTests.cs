@@ -52,7 +52,9 @@ namespace Syrevia.Tests
             Assert.Single(Sent("PLAYER_ENTER_ROOM"));
             for (int round = 0; round < 2; round++)
             {
-                Push("GAME_STATE", Playing(PLAYER_STATE.GET, 0));
+                SFSObject state = Playing(PLAYER_STATE.GET, 0);
+                if (round == 1) Put((SFSObject)state.GetSFSArray("playerInGame").GetSFSObject(1), "cardRight", new[] { 8, 12 });  // binh drew 12 meanwhile
+                Push("GAME_STATE", state);
                 Engine.Run(1.5f);
                 Assert.Equal("Cược: $1K", Gm._txtGameCash.text);
                 Assert.Equal("Bàn: 1 [nuôi gà, gợi ý ]", Gm._txtTableInf.text);
@@ -60,9 +62,11 @@ namespace Syrevia.Tests
                 Assert.Equal(new[] { "An Nguyễn", "Bình Trần", "", "Cường Lê" }, Gm.ListPlayers.Select(p => p.DisplayName));
                 Assert.All(Hand, c => Assert.Equal(Gm.ListPlayers[0].transform.position, Pos(c)));
                 Assert.Equal(new Vector3(2.8f, 1.7f - 0.68f), Pos(41));  // binh's eaten pair, his open card beside
+                if (round == 1) Assert.Equal(new Vector3(5.2f - 0.65f, 1.7f), Pos(12));  // one step beside his open card
                 Assert.True(Shown(Gm._btnAnBai, Gm._btnBocBai, Gm._txtCardRemain.gameObject));
                 Assert.Equal("23", Gm._txtCardRemain.text);
                 Assert.Equal(3, Find<XuongU_Manager>()._panelListItem.transform.childCount);
+                Assert.Equal(1, Find<ChatManager>()._panelQuickChatList.transform.childCount);
                 if (round == 0) Server.Reconnect(ServerUser("an"));
                 Engine.Run(0.1f);
             }

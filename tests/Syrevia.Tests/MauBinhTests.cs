@@ -150,6 +150,10 @@ namespace Syrevia.Tests
             Assert.Equal(new[] { false, false, false, true, false }, Buttons());
             Assert.Equal(new[] { false, true, true, false }, seats.Select(p => p.cardBack.activeSelf));
             Assert.Equal("29", Gm._txtTimesRemain.text);
+            Server.Reconnect(ServerUser("an"));  // and once more: the timer counts down once, 2 s in 2 s
+            Push("GAME_STATE", state);
+            Engine.Run(2f);
+            Assert.Equal("28", Gm._txtTimesRemain.text);
         }
 
         [Fact]

@@ -114,12 +114,18 @@ namespace Syrevia.Tests
             Assert.False(Gm._btnDanhBai.activeSelf || Gm._btnSam.activeSelf);
             TableButtons("SamLoc");
 
-            // The connection comes back: the table asks again and lays out the same state.
+            // The connection comes back: the table asks again; meanwhile 57 was played and I lead a new round.
             Reconnect();
+            state.PutIntArray("cardInHand", new[] { 40, 9, 22, 31 });
+            state.PutSFSArray("cardThrowList", new SFSArray());
+            state.PutInt("curNoPlayer", 2);
             Push("GAME_STATE", state);
             Engine.Run(1f);
-            AssertHand(new[] { 9, 22, 31, 40, 57 });
-            AssertOnTable(13, 14);
+            AssertHand(new[] { 9, 22, 31, 40 });
+            Assert.False(CardObj(57).activeSelf || CardObj(13).activeSelf);
+            ClickCard(9);
+            Engine.Click(Btn(Gm._btnDanhBai));
+            Assert.Equal(new List<int> { 9 }, Sent("PLAYER_DANH_BAI", 0));
         }
 
         [Fact]

@@ -139,14 +139,19 @@ namespace Syrevia.Tests
             Assert.False(Gm._btnDanhBai.activeSelf);
             TableButtons("TLMN");
 
-            // The connection comes back: the table asks again and gets the same state; then dung skips as well.
+            // The connection comes back: the table asks again; meanwhile 57 went and a pair of jacks lies there; then dung skips as well.
             Reconnect();
+            var jacks = new SFSArray();
+            jacks.AddIntArray(new[] { 41, 42 });
+            state.PutSFSArray("cardThrowList", jacks);
+            state.PutIntArray("cardInHand", new[] { 40, 9, 22, 31 });
             Push("GAME_STATE", state);
             Push("PLAYER_BO_LUOT", Skipped(4, 1));
             Engine.Run(1f);
 
-            AssertHand(new[] { 9, 22, 31, 40, 57 });
-            AssertOnTable(13, 14);  // two of four skipped: the round goes on, binh still to answer
+            AssertHand(new[] { 9, 22, 31, 40 });
+            Assert.False(CardObj(57).activeSelf || CardObj(13).activeSelf);
+            AssertOnTable(41, 42);  // two of four skipped: the round goes on, binh still to answer
             Assert.True(seats[2].imgBoLuot.gameObject.activeSelf);
             Assert.True(seats[1].imgBoLuot.gameObject.activeSelf);
         }

@@ -1844,6 +1844,7 @@ namespace Syrevia.Chan
 				}
 			}
 
+			_xepLaiPlayer = true; // tải lại bàn: xếp lại chỗ ngồi và bài dưới chiếu
 			XepDanhSachPlayer(pars.GetSFSArray(Constants.PARS_LIST_PLAYER));
 			if (_gameState == GameState.WAITING)
 			{

@@ -56,6 +56,7 @@ namespace Syrevia.MauBinh
         private bool isLoadGameDone;
 
         private Coroutine eventProcess;
+        private Coroutine timeCountDown;
         private List<QueueEvent> eventList;
         private static Dictionary<String, int> mp;
 
@@ -342,7 +343,8 @@ namespace Syrevia.MauBinh
 
             if (_gameState == GameState.BAT_DAU) {
                 _timeRemain = pars.GetFloat("timeRemain");
-                StartCoroutine(TimeCountDown());
+                if (timeCountDown != null) StopCoroutine(timeCountDown);
+                timeCountDown = StartCoroutine(TimeCountDown());
                 if (_players[0].IsReady) {
                     _khungLaBai.SetActive(true);
                     _cardInHand = pars.GetIntArray("cardInHand").ToList();
@@ -589,7 +591,7 @@ namespace Syrevia.MauBinh
             _btnSoBai.SetActive(true);
             _btnDoiChi.SetActive(true);
             _btnXepBai.SetActive(true);
-            StartCoroutine(TimeCountDown());
+            timeCountDown = StartCoroutine(TimeCountDown());
 
             HienTen3Chi();
             AutoSort();

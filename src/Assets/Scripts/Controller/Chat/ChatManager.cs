@@ -74,6 +74,10 @@ namespace Syrevia
     public void SetQuickChatList(List<string> list)
     {
         _quickChatList = new List<string>(list);
+        foreach (Transform oldItem in _panelQuickChatList.transform)
+        {
+            Destroy(oldItem.gameObject); // tải lại bàn: bỏ danh sách cũ
+        }
         LoadQuickChatList();
     }
 

@@ -460,6 +460,9 @@ namespace Syrevia.SamLoc
 				}
 			}
 
+			this._isBoardClear = false;
+			this.ClearBoard();
+			this._cardThrowList.Clear();
 			// Game status
 			if (this._gameState == GameState.DANG_CHOI)
 			{

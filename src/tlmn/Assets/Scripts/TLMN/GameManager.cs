@@ -396,6 +396,9 @@ namespace Syrevia.TLMN
                 }
             }
 
+            _isBoardClear = false;
+            ClearBoard();
+            _cardThrowList.Clear();
             if (_gameState == GameState.DANG_CHOI)
             {
                 _timeRemain = pars.GetFloat("timeRemain");
