@@ -150,10 +150,6 @@ namespace Syrevia.Tests
             Assert.Equal(new[] { false, false, false, true, false }, Buttons());
             Assert.Equal(new[] { false, true, true, false }, seats.Select(p => p.cardBack.activeSelf));
             Assert.Equal("29", Gm._txtTimesRemain.text);
-            Server.Reconnect(ServerUser("an"));  // and once more: the timer counts down once, 2 s in 2 s
-            Push("GAME_STATE", state);
-            Engine.Run(2f);
-            Assert.Equal("28", Gm._txtTimesRemain.text);
         }
 
         [Fact]
@@ -222,6 +218,14 @@ namespace Syrevia.Tests
             Assert.Equal(new[] { "", "", "", "Binh lủng" }, Labels());  // thú in row 2 beats the sám cô in row 3
             Assert.Equal("59", Gm._txtTimesRemain.text);
             Assert.Contains("chia_bai", Gm.GetComponent<AudioSource>().Played);
+
+            Reconnect();  // a reload while arranging: the timer still counts down once, 2 s in 2 s
+            SFSObject state = State(GameState.BAT_DAU, P("an"), P("binh"), P("cuong", false));
+            state.PutIntArray("cardInHand", Hand);
+            state.PutFloat("timeRemain", 50f);
+            Push("GAME_STATE", state);
+            Engine.Run(2f);
+            Assert.Equal("48", Gm._txtTimesRemain.text);
         }
 
         [Fact]
