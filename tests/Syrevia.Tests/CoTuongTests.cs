@@ -32,7 +32,7 @@ namespace Syrevia.Tests
 
             // "an" plays black: the server's (c, h) is (8 - c, 9 - h) here. Black to move.
             SFSObject state = State(GameState.DANG_CHOI, ePhe.DEN, ePhe.DEN,
-                new[] { Q(ePhe.DO, eQuanCo.TUONG, 0, 4, 0), Q(ePhe.DEN, eQuanCo.TUONG, 0, 4, 9), Q(ePhe.DEN, eQuanCo.TOT, 2, 4, 6), Q(ePhe.DO, eQuanCo.XE, 1, 8, 0) },
+                new[] { Q(ePhe.DO, eQuanCo.TUONG, 0, 4, 0), Q(ePhe.DEN, eQuanCo.TUONG, 0, 4, 9), Q(ePhe.DEN, eQuanCo.TOT, 2, 4, 6), Q(ePhe.DO, eQuanCo.XE, 1, 8, 0), Q(ePhe.DEN, eQuanCo.SY, 0, 3, 7) },
                 Q(ePhe.DO, eQuanCo.PHAO, 0, 0, 0));
             Push("GAME_STATE", state);
             Engine.Run(1f);
@@ -47,11 +47,12 @@ namespace Syrevia.Tests
             Assert.Equal(new[] { "do_phao" }, Captured(seats[0]));
             Assert.True(seats[0].turnActive.activeSelf && !seats[1].turnActive.activeSelf);
             Assert.True(Gm._xinHoaButtonHolder.activeSelf && Gm._xinThuaButtonHolder.activeSelf);
+            Assert.Equal(new[] { "4_1" }, Hints(BanCo.PheDen.qSy[0], Gm._boardCanMove));  // the advisor keeps to the palace
 
             Reconnect();
             Push("GAME_STATE", state);
             Assert.Equal(new[] { "do_phao" }, Captured(seats[0]));
-            Assert.Equal(4, BanCo.ViTri.Cast<Syrevia.CoTuong.OCo>().Count(o => o.TenQuanCo != eQuanCo.KHONG_CO));
+            Assert.Equal(5, BanCo.ViTri.Cast<Syrevia.CoTuong.OCo>().Count(o => o.TenQuanCo != eQuanCo.KHONG_CO));
         }
 
         [Fact]

@@ -218,6 +218,7 @@ namespace Syrevia.Tests
             Assert.Contains(string.Format("+{0:N0}", 1000), Messages());
             Assert.Contains(string.Format("{0:N0}", -1000), Messages());
             Assert.False(Part("btnXinHoa").activeSelf || Part("btnXinThua").activeSelf);
+            Assert.Empty(Hints(BanCo.PheDo.qCo[4], Part("BoardFrame/BoardCanMove")));  // the game is over: my pieces stay
             Engine.Run(1f);
             Assert.Equal(string.Format("{0:N0}", 501000), Seat(0).txtCash.text);
             Push("GAME_FINISH", Finish(ePhe.DEN));
@@ -351,8 +352,8 @@ namespace Syrevia.Tests
             }));
             GameObject hints = Gm._boardCanMove;
             Assert.Equal(new[] { "3_1" }, Hints(BanCo.PheDo.qTuong, hints));  // 4_0 would face the black general
-            Assert.Equal(new[] { "4_1" }, Hints(BanCo.PheDo.qCo[0], hints));  // the palace only
-            Assert.Equal(new[] { "0_2" }, Hints(BanCo.PheDo.qCo[2], hints));  // 4_2's eye is blocked, no river crossing
+            Assert.Equal(new[] { "4_1", "4_3", "6_1", "6_3" }, Hints(BanCo.PheDo.qCo[0], hints));  // turned: out of the palace too
+            Assert.Equal(new[] { "0_2", "0_6", "4_6" }, Hints(BanCo.PheDo.qCo[2], hints));  // 4_2's eye is blocked; turned: across the river too
             Assert.Equal(new[] { "0_2", "1_0", "1_1", "1_3", "1_4", "1_5", "1_8", "2_2", "3_2", "4_2" }, Hints(BanCo.PheDo.qCo[6], hints));
             Assert.Equal(new[] { "5_1" }, Hints(BanCo.PheDo.qCo[8], hints));  // its leg at 7_1 blocks 6_2 and 8_2
             Assert.Equal(new[] { "7_2" }, Hints(BanCo.PheDo.qCo[11], hints));

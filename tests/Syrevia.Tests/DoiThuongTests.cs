@@ -83,7 +83,7 @@ namespace Syrevia.Tests
         }
 
         [Fact]
-        public void Invitation_ARefusalChangesNothing_AClosedTableIsRefused_ThenTheSameZoneJoinsTheTable()
+        public void Invitation_ARefusalChangesNothing_AClosedTableIsRefusedBackInTheDefaultZone_ThenAnOpenOneIsJoined()
         {
             Open();
             Zone = Config.SFS_ZONE_TLMN;
@@ -99,15 +99,15 @@ namespace Syrevia.Tests
             Until(() => Sent("USER_JOIN_ROOM").Count == 1);
             Engine.Run(0.5f);
             Assert.Equal("Bàn không tồn tại", Modal.message.text);
-            Assert.Equal(Config.SFS_ZONE_TLMN, ConnectionManager.Connection.CurrentZone);
-            Assert.Same(Server.GetUser(Config.SFS_ZONE_TLMN, "an"), Sent("GET_USER_INFO")[1].Sender);
+            Assert.Equal(Config.SFS_DEFAULT_ZONE, ConnectionManager.Connection.CurrentZone);  // back in the default zone
+            Assert.False(WaitingShown);
+            Assert.Equal(Config.SFS_ZONE_TLMN, Sent("USER_JOIN_ROOM")[0].Params.GetUtfString("zonename"));
 
-            ProfileTests.Invited(Config.SFS_ZONE_TLMN, 1);
+            ProfileTests.Invited(Config.SFS_DEFAULT_ZONE, 1);
             Engine.Click(Modal.yesButton);
             Until(() => Engine.ActiveScene == "TLMN Game");
             Engine.Frame();
             Assert.Equal(1, ConnectionManager.Connection.LastJoinedRoom.Id);
-            Assert.Equal(2, Sent("GET_USER_INFO").Count);
         }
 
         [Fact]

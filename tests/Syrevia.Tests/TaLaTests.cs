@@ -216,6 +216,9 @@ namespace Syrevia.Tests
             Assert.True(Gm._btnDanhBai.activeSelf && Gm._btnXepBai.activeSelf);
             Assert.False(Gm._btnBocBai.activeSelf || Gm._btnAnBai.activeSelf || Gm._btnHaBai.activeSelf || Gm._btnGuiBai.activeSelf);
             Assert.Contains("chia_bai", Gm.GetComponent<AudioSource>().Played);
+
+            DealThree(new[] { 1, 2, 3, 16, 20, 24, 49, 50, 51, 30 }, 1);  // a deal that is already ù
+            Assert.False(Gm._btnReady.activeSelf);
         }
 
         [Fact]
@@ -464,7 +467,8 @@ namespace Syrevia.Tests
         {
             Open("binh", "cuong");
             int[] hand = { 1, 7, 16, 20, 24, 30, 41, 49, 50, 51 };
-            DealThree(hand, 1);
+            DealThree(hand, 3);
+            Push("PLAYER_THROW_CARD", Move(3, 28, 1, PlayerState.THEM_BAI));  // my turn to draw or eat 7♠
             Player[] seats = Gm._players;
 
             CashChange(seats[1], "Gửi bài");
@@ -479,7 +483,7 @@ namespace Syrevia.Tests
             Assert.Contains("winer", Gm.GetComponent<AudioSource>().Played);
             Assert.Equal(new[] { new Vector3(7.5f, 2f), new Vector3(7.5f, 0.8f), new Vector3(7.5f, -0.4f) }, new[] { Pos(11), Pos(15), Pos(19) });  // binh's down his seat
             Assert.Equal(new[] { new Vector3(-3f, 4f), new Vector3(-2.2f, 4f) }, new[] { Pos(12), Pos(40) });  // cuong's across the top
-            Assert.False(Gm._btnDanhBai.activeSelf || Gm._btnXepBai.activeSelf);
+            Assert.False(Gm._btnDanhBai.activeSelf || Gm._btnXepBai.activeSelf || Gm._btnAnBai.activeSelf);
             ClickCard(7);
             AssertHand(hand);  // the own cards no longer react
             ExpAndGift(Gm.onlineGift);

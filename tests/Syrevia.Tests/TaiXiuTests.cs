@@ -116,9 +116,9 @@ namespace Syrevia.Tests
         public void Bet_OffersWhatIsLeftBesideTheOtherSideOnlyWhileBetting()
         {
             Table.Start(Config.SFS_ZONE_TAI_XIU);
-            Table.Play("an", Config.SFS_ZONE_TAI_XIU, 1);
-            Server.SetUserVariables(ServerUser("an"), Obj("UserCash", 12000.0));
-            Push("GAME_STATE", State(GameState.CHO_CHOI, "KMK"));
+            Table.Play("an", Config.SFS_ZONE_TAI_XIU, 3);  // a KMS room: the KMS balance is offered
+            Server.SetUserVariables(ServerUser("an"), Obj("UserCash_S", 12000.0));
+            Push("GAME_STATE", State(GameState.CHO_CHOI, "KMS"));
             Engine.Run(1f);
             BetManager bet = Gm.betPanel;
             Engine.Click(Btn("btnTai"));
@@ -132,7 +132,7 @@ namespace Syrevia.Tests
             Engine.Click(bet.btnSubmit);
             var sent = Sent("PLAYER_DAT_CUOC").Single();
             Assert.Equal(new[] { (int)CuocType.TAI, 1 }, new[] { sent.Params.GetInt("kieuCuoc"), sent.Params.GetInt("mucCuoc") });
-            Assert.Equal(1, sent.Room.Id);
+            Assert.Equal(3, sent.Room.Id);
 
             int me = ServerUser("an").PlayerId;
             Push("PLAYER_DAT_CUOC", Bet(me, CuocType.TAI, 5000, 45000, 30000));

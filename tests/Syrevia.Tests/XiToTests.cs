@@ -265,6 +265,12 @@ namespace Syrevia.Tests
             Assert.Equal("", MyButtons);
             Engine.Run(0.5f);
             Assert.False(Gm.betPanel.panelContent.activeSelf);
+
+            DealThree(new[] { 30, 46 }, 1f);  // next game the timer shows my card, then binh bets first
+            Engine.Run(1.5f);
+            add.PutInt("curNoPlayer", 2);
+            Push("GAME_ADD_CARD", add);
+            Assert.Single(Table.Sent("PLAYER_UP_BO"));
         }
 
         static SFSObject No(int noPlayer, int cardNumber)

@@ -304,9 +304,11 @@ namespace Syrevia.Tests
         [Fact]
         public void Result_OpensThePlateAndPaysOut_ThenTheNextRoundShakesAndClearsTheBets()
         {
-            Open("binh");
-            State(GameState.DANG_CHOI, Id("binh"), P("an", 490000, 10000), P("binh", 800000));
-            Push("GAME_FINISH", Finish("1101", ("an", 510000, 10000), ("binh", 790000, -10000)));
+            Open("binh", "cuong");
+            State(GameState.DANG_CHOI, Id("binh"), P("an", 490000, 10000), P("binh", 800000), P("cuong"));
+            SFSObject finish = Finish("1101", ("cuong", 490000, -10000), ("an", 510000, 10000), ("binh", 790000, -10000));
+            Leave("cuong");  // left during the round: his row is skipped
+            Push("GAME_FINISH", finish);
             Engine.Run(1f);
             Assert.Equal(GameState.CHUA_CHOI, Gm._gameState);
             Assert.Equal(new[] { "DongXuSap", "DongXuSap", "DongXuNgua", "DongXuSap" }, Gm._imgKetQua.Select(c => c.sprite.name));

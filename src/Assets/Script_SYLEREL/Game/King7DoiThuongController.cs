@@ -84,6 +84,7 @@ namespace Syrevia.Game
 
         private void OnResponse(BaseEvent evt)
         {
+            Waiting.Stop();
             string cmd = (string)evt.Params["cmd"];
 
             SFSObject pars = (SFSObject)evt.Params["params"];
@@ -354,7 +355,6 @@ namespace Syrevia.Game
             modalPanel.ClosePanel();
             invitationRoomPassword = string.Empty;
             invitationRoomID = -1;
-            invitationZone = string.Empty;
             invitationGameName = string.Empty;
         }
 

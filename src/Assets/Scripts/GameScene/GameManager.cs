@@ -940,6 +940,7 @@ namespace Syrevia.CoUp
 			}
 
 			_gameState = GameState.KET_THUC;
+			BanCo.curPhe = ePhe.KHONG_CO;
 		}
 
 		private void OnlineGiftStart(SFSObject pars)

@@ -407,7 +407,7 @@ namespace Syrevia.TaiXiu
             isLoadGameDone = false;
             StopAllCoroutines();
             
-            PlayerCash = sfs.MySelf.GetVariable("UserCash").GetDoubleValue();
+            PlayerCash = sfs.MySelf.GetVariable(currencyCode == "KMK" ? "UserCash" : "UserCash_S").GetDoubleValue();
             textRunner.Text2Display = sfs.LastJoinedRoom.ContainsVariable("message") ? 
                 sfs.LastJoinedRoom.GetVariable("message").GetStringValue() : string.Empty;
 

@@ -1261,6 +1261,7 @@ namespace Syrevia.XiTo
                 }
                 if (_timeRemain == 0)
                 {
+                    _timeRemain = -1;
                     SelectCard(1);
                     break;
                 }

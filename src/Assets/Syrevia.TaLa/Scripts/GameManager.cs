@@ -1239,10 +1239,10 @@ namespace Syrevia.TaLa
 			_doUuTien = _players [0]._listCardSort.Count;
 			_caIndex = 0;
 
+			_btnReady.SetActive (false);
 			if (CheckU ())
 				return;
 			
-			_btnReady.SetActive (false);
 			if (_noPlayer == _curNoPlayer)
 			{
 				_btnDanhBai.SetActive (true);
@@ -1317,6 +1317,7 @@ namespace Syrevia.TaLa
 
 			_btnDanhBai.SetActive (false);
 			_btnBocBai.SetActive (false);
+			_btnAnBai.SetActive (false);
 
 			_btnHaBai.SetActive (false);
 			_btnGuiBai.SetActive (false);

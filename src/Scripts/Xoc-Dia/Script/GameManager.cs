@@ -247,6 +247,10 @@ namespace Syrevia.XocDia
             {
                 ISFSObject affect = userAffect.GetSFSObject(i);
                 Player player = GetPlayer(affect.GetInt("playerID"));
+                if (player == null)
+                {
+                    continue;
+                }
                 double cashAffect = affect.GetDouble("userCashAffect");
                 player.UserCash = affect.GetDouble("userCash");
                 player.ShowCashAffect(cashAffect);
@@ -261,6 +265,10 @@ namespace Syrevia.XocDia
         void PlayerDatCuoc(SFSObject pars)
         {
             Player player = GetPlayer(pars.GetInt("playerID"));
+            if (player == null)
+            {
+                return;
+            }
             player.UserCash = pars.GetDouble("userCash");
             SetBetList(player, pars.GetDoubleArray("betList"));
             Commons.SoundPlay(Audios.AUDIO_DAT_TIEN, mainAudioSource);

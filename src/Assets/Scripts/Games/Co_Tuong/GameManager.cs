@@ -786,6 +786,7 @@ namespace Syrevia.CoTuong
             }
 
             _gameState = GameState.KET_THUC;
+            BanCo.curPhe = ePhe.KHONG_CO;
         }
 
         void OnlineGiftStart(SFSObject pars)

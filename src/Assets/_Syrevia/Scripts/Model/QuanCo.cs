@@ -124,6 +124,12 @@ namespace Syrevia.CoUp
             get { return _phe == (BanCo.playPhe == ePhe.DEN ? ePhe.DEN : ePhe.DO); }
         }
 
+        // Quân Cờ úp đã lật: sĩ, tượng không bị giữ trong cung hay bên sông của mình
+        protected bool DaLatCoUp
+        {
+            get { return !_isUp && Scripts.Network.ConnectionManager.Connection.CurrentZone == Utility.Config.SFS_ZONE_CO_UP; }
+        }
+
         // Cung của phe: cột 3..5, ba hàng cuối phía phe mình
         protected bool TrongCung(int cot, int hang)
         {

@@ -7,7 +7,7 @@ namespace Syrevia.CoUp
     {
         public override bool IsCanMove(int cot, int hang)
         {
-            return Math.Abs(cot - Cot) == 1 && Math.Abs(hang - Hang) == 1 && TrongCung(cot, hang) && DuocDen(cot, hang);
+            return Math.Abs(cot - Cot) == 1 && Math.Abs(hang - Hang) == 1 && (TrongCung(cot, hang) || DaLatCoUp) && DuocDen(cot, hang);
         }
     }
 }

@@ -7,7 +7,7 @@ namespace Syrevia.CoUp
     {
         public override bool IsCanMove(int cot, int hang)
         {
-            if (Math.Abs(cot - Cot) != 2 || Math.Abs(hang - Hang) != 2 || (BenDuoi ? hang > 4 : hang < 5))
+            if (Math.Abs(cot - Cot) != 2 || Math.Abs(hang - Hang) != 2 || (BenDuoi ? hang > 4 : hang < 5) && !DaLatCoUp)
             {
                 return false;
             }
