@@ -84,7 +84,6 @@ namespace Syrevia.Game
 
         private void OnResponse(BaseEvent evt)
         {
-            Waiting.Stop();
             string cmd = (string)evt.Params["cmd"];
 
             SFSObject pars = (SFSObject)evt.Params["params"];
@@ -155,6 +154,7 @@ namespace Syrevia.Game
             {
                 userMobile = pars.GetUtfString("mobile");
                 userEmail = pars.GetUtfString("email");
+                Waiting.Stop();
             }            
         }
 
