@@ -213,12 +213,13 @@ namespace Syrevia.Tests
         internal static void Result(string zone)
         {
             StartAs(zone, ePhe.DO, ePhe.DO);
+            Assert.NotEmpty(Hints(BanCo.PheDo.qCo[4], Part("BoardFrame/BoardCanMove")));  // chosen as the game ends
             Push("GAME_FINISH", Finish(ePhe.DO, (ePhe.DO, 1000), (ePhe.DEN, -1000)));
             Assert.Contains("THẮNG", Messages());
             Assert.Contains(string.Format("+{0:N0}", 1000), Messages());
             Assert.Contains(string.Format("{0:N0}", -1000), Messages());
             Assert.False(Part("btnXinHoa").activeSelf || Part("btnXinThua").activeSelf);
-            Assert.Empty(Hints(BanCo.PheDo.qCo[4], Part("BoardFrame/BoardCanMove")));  // the game is over: my pieces stay
+            Assert.Empty(Hints(BanCo.PheDo.qCo[4], Part("BoardFrame/BoardCanMove")));  // the game is over: its squares go, my pieces stay
             Engine.Run(1f);
             Assert.Equal(string.Format("{0:N0}", 501000), Seat(0).txtCash.text);
             Push("GAME_FINISH", Finish(ePhe.DEN));

@@ -941,6 +941,7 @@ namespace Syrevia.CoUp
 
 			_gameState = GameState.KET_THUC;
 			BanCo.curPhe = ePhe.KHONG_CO;
+			BanCo.ResetCanMove();
 		}
 
 		private void OnlineGiftStart(SFSObject pars)

@@ -787,6 +787,7 @@ namespace Syrevia.CoTuong
 
             _gameState = GameState.KET_THUC;
             BanCo.curPhe = ePhe.KHONG_CO;
+            BanCo.ResetCanMove();
         }
 
         void OnlineGiftStart(SFSObject pars)
