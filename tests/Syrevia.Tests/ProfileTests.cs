@@ -337,7 +337,7 @@ namespace Syrevia.Tests
         }
 
         // An invitation to a table: the same keys come in the INVITATION event and the FRIEND_REQUEST_INVITE_GAME push.
-        internal static SFSObject Invite(int roomId, string gameServerId = null)
+        internal static SFSObject Invite(int roomId, string gameServerId = null, string host = Config.SFS_DEFAULT_HOST)
         {
             SFSObject p = SFSObject.NewInstance();
             p.PutUtfString("msg", "Bình Trần mời bạn chơi Tiến lên miền nam tại phòng " + roomId);
@@ -347,7 +347,7 @@ namespace Syrevia.Tests
             p.PutUtfString("password", "");
             if (gameServerId == null) return p;
             p.PutUtfString("game_server_id", gameServerId);
-            p.PutUtfString("host", Config.SFS_DEFAULT_HOST);
+            p.PutUtfString("host", host);
             p.PutInt("port", Config.SFS_DEFAULT_TCP_PORT);
             return p;
         }
@@ -371,7 +371,7 @@ namespace Syrevia.Tests
             Assert.Equal(Config.SFS_DEFAULT_ZONE, ConnectionManager.Connection.CurrentZone);
             Assert.Equal("Syrevia ThongTin", Engine.ActiveScene);
 
-            Push("FRIEND_REQUEST_INVITE_GAME", Invite(1, "game-2"));
+            Push("FRIEND_REQUEST_INVITE_GAME", Invite(1, "game-2", "g02.gameportal.example"));  // a host the client does not know: its own
             Engine.Click(Modal.yesButton);
             Until(() => Engine.ActiveScene == "TLMN Game");
             Engine.Frame();

@@ -1298,6 +1298,8 @@ namespace Syrevia.Game
 
         public void JoinOtherZone(string otherZone, string host, int port, string gameServerId)
         {
+            // Only a game server the client knows: its default host or the one the server gave this user
+            bool knownHost = host == Config.SFS_DEFAULT_HOST || (sfs.MySelf.ContainsVariable(Vars.USER_CURRENT_GAME_HOST) && sfs.MySelf.GetVariable(Vars.USER_CURRENT_GAME_HOST).GetStringValue() == host);
             sfs.RemoveAllEventListeners();
             sfs.Disconnect();
             sfs = new SmartFox();
@@ -1310,8 +1312,8 @@ namespace Syrevia.Game
             sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);            
             sfs.AddEventListener(SFSEvent.INVITATION, OnInvitation);
             ConfigData cfg = new ConfigData();
-            cfg.Host = host;
-            cfg.Port = port;
+            cfg.Host = knownHost ? host : Config.SFS_DEFAULT_HOST;
+            cfg.Port = knownHost ? port : Config.SFS_DEFAULT_TCP_PORT;
             cfg.Zone = otherZone;
             GameUserData.setGameServerId(gameServerId);
             sfs.Connect(cfg);
