@@ -98,12 +98,14 @@ namespace Syrevia.Tests
             Engine.Click(invite.btnUser);
             Assert.Equal(0, Table.Sent("GET_INVITE_LIST")[2].Params.GetSFSArray("invitedList").Count);
 
+            Table.Server.SetUserVariables(Table.ServerUser("an"), Table.Obj("DisplayName", "An \"Bé\""));
             Engine.Click(invite.btnFriend);
             Engine.Frame();
             Transform friend = invite._panelFriendList.transform.Find("dung");
             Engine.Click(friend.GetComponent<Button>());
             Table.Until(() => World.Web.Messages.Count == 1);
             Assert.Contains("\"toUsers\":[\"1004\"]", World.Web.Messages[0]);
+            Assert.StartsWith("An \"Bé\" mời bạn", System.Text.Json.JsonDocument.Parse(World.Web.Messages[0]).RootElement.GetProperty("content").GetProperty("msg").GetString());
             Assert.False(friend.GetChild(2).gameObject.activeSelf);
         }
 

@@ -6,7 +6,7 @@ using System;
 public class UserFriends : MonoBehaviour {
 	private static Dictionary<string , UserEntity> user_friends;
 
-	public static string SOCIAL_URL = Syrevia.Utility.Config.SFS_DEFAULT_HOST == "g01.gameportal.example" ? "http://social.gameportal.example/" : "http://social-dev.gameportal.example/";
+	public static string SOCIAL_URL = Syrevia.Utility.Config.SFS_DEFAULT_HOST == "g01.gameportal.example" ? "https://social.gameportal.example/" : "https://social-dev.gameportal.example/";
 	public static int USERFRIEND_ACTION_DELETE = -1;
 	public static int USERFRIEND_ACTION_REJECT = 0;
 	public static int USERFRIEND_ACTION_ACCEPT = 1;
@@ -76,8 +76,8 @@ public class UserFriends : MonoBehaviour {
 	{
 		Debug.Log("FriendsAction");
 		string jsonString =
-			"{ \"userId\":\"" + userId +
-				"\", \"partnerUserId\":\"" + friendId +
+			"{ \"userId\":\"" + Escape(userId) +
+				"\", \"partnerUserId\":\"" + Escape(friendId) +
 				"\", \"action\":" + action +
 				" }";
 		
@@ -127,10 +127,10 @@ public class UserFriends : MonoBehaviour {
 		Debug.Log("AddFriends");
 		
 		string jsonString = 
-			"{\"from\": {\"userId\":\"" + userId +
-				"\", \"username\": \"" + username + "\"}, " +
-				"\"to\": [{\"userId\":\"" + friendId +
-				"\", \"username\": \"" + friendUserName + "\"}]}";
+			"{\"from\": {\"userId\":\"" + Escape(userId) +
+				"\", \"username\": \"" + Escape(username) + "\"}, " +
+				"\"to\": [{\"userId\":\"" + Escape(friendId) +
+				"\", \"username\": \"" + Escape(friendUserName) + "\"}]}";
 		
 		var encoding = new System.Text.UTF8Encoding();
 		
@@ -177,9 +177,9 @@ public class UserFriends : MonoBehaviour {
 	public static IEnumerator ChangeState(int state, string serverId)
 	{
 		string jsonString = "{" +
-				"\"userId\":\"" + GameUserData.getUserID() + "\", " +
+				"\"userId\":\"" + Escape(GameUserData.getUserID()) + "\", " +
 					"\"state\": " + state + ", " + 
-					"\"serverId\":\"" + serverId +
+					"\"serverId\":\"" + Escape(serverId) +
 				"\"}";
 		var encoding = new System.Text.UTF8Encoding();
 		
@@ -373,14 +373,14 @@ public class UserFriends : MonoBehaviour {
 		string password = sfs.LastJoinedRoom.GetVariable("password").Value.ToString();
 		
 		string jsonString = 
-			"{\"kind\": \"GameJoinInvite\", \"fromUser\":\"" + GameUserData.getUserID() +
-				"\", \"toUsers\":[\"" + friendUserId + "\"], " +
-				"\"content\":{\"msg\":\"" + msg + "\", \"game_server_id\":\"" + GameUserData.getGameServerId() + 
-				"\", \"host\":\"" + currentHost + "\" , \"port\":" + currentPort +
-				", \"zone_name\":\"" + sfs.CurrentZone + 
-				"\", \"game_name\":\"" + gameName + 
+			"{\"kind\": \"GameJoinInvite\", \"fromUser\":\"" + Escape(GameUserData.getUserID()) +
+				"\", \"toUsers\":[\"" + Escape(friendUserId) + "\"], " +
+				"\"content\":{\"msg\":\"" + Escape(msg) + "\", \"game_server_id\":\"" + Escape(GameUserData.getGameServerId()) + 
+				"\", \"host\":\"" + Escape(currentHost) + "\" , \"port\":" + currentPort +
+				", \"zone_name\":\"" + Escape(sfs.CurrentZone) + 
+				"\", \"game_name\":\"" + Escape(gameName) + 
 				"\", \"room_id\":" + roomId + 
-				", \"password\":\"" + password + "\"}}";
+				", \"password\":\"" + Escape(password) + "\"}}";
 		var encoding = new System.Text.UTF8Encoding();
 
 		Dictionary<string, string> postHeader = new Dictionary<string, string>();
@@ -395,6 +395,19 @@ public class UserFriends : MonoBehaviour {
 	public static void CleanFriendList()
 	{
 		USER_FRIENDS.Clear();
+	}
+
+	// The text as the inside of a JSON string: quotes, backslashes and control characters escaped.
+	static string Escape(string text)
+	{
+		var sb = new System.Text.StringBuilder();
+		foreach (char c in text ?? string.Empty)
+		{
+			if (c == '"' || c == '\\') sb.Append('\\').Append(c);
+			else if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4"));
+			else sb.Append(c);
+		}
+		return sb.ToString();
 	}
 	
 	public void CallBackUpdateFriendRequest()
