@@ -45,6 +45,7 @@ namespace Syrevia.Tests
             Assert.Equal(Config.SFS_DEFAULT_ZONE, sfs.CurrentZone);
             Assert.Equal("1001", GameUserData.getUserID());
             Assert.Equal("token-1001", GameUserData.getUserToken());
+            Assert.False(PlayerPrefs.HasKey("Password"));  // kept in memory only
             Table.Until(() => World.Web.State("1001") == UserFriends.USER_STATE_ONLINE && UserFriends.USER_FRIENDS.Count == 1);
             Assert.Equal(UserFriends.RELATION_TYPE_FRIEND, UserFriends.IsFriend("1002"));
         }

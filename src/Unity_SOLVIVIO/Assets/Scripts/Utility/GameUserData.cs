@@ -3,7 +3,8 @@ using UnityEngine;
 public static class GameUserData
 {
 	private const string USER_NAME = "UserName";
-	private const string PASSWORD = "Password";
+	// The password stays in memory for this session's re-logins; it is never written to PlayerPrefs.
+	private static string _password = string.Empty;
 	private const string LOGIN_TYPE = "LoginType";
 	private const string SOCIAL_ID = "SocialID";
 	private const string SOCIAL_NAME = "SocialName";
@@ -32,12 +33,12 @@ public static class GameUserData
 
 	public static string getPassword()
 	{
-		return PlayerPrefs.GetString(PASSWORD, string.Empty);
+		return _password;
 	}
 
 	public static void setPassword(string password)
 	{
-		PlayerPrefs.SetString(PASSWORD, password);
+		_password = password;
 	}
 
 	public static string getLoginType()
