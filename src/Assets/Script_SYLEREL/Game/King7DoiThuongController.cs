@@ -396,7 +396,7 @@ namespace Syrevia.Game
                 parameters.PutUtfString("type", GameUserData.getLoginType());
                 if (GameUserData.getLoginType() != "login")
                 {
-                    parameters.PutUtfString("socialID", GameUserData.getLoginType());
+                    parameters.PutUtfString("socialID", GameUserData.getSocialID());
                     parameters.PutUtfString("displayName", GameUserData.getSocialName());
                 }
                 parameters.PutUtfString("pass", md5Password);

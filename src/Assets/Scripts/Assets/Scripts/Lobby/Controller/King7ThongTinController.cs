@@ -1340,7 +1340,7 @@ namespace Syrevia.Game
                 loginObj.PutUtfString ("type", GameUserData.getLoginType());
                 if (GameUserData.getLoginType() != "login")
                 {
-                    loginObj.PutUtfString("socialID",GameUserData.getLoginType ());
+                    loginObj.PutUtfString("socialID",GameUserData.getSocialID ());
                     loginObj.PutUtfString("displayName",GameUserData.getSocialName());
                 }
                 loginObj.PutUtfString("pass", Password);
