@@ -90,10 +90,11 @@ public class UserFriends : MonoBehaviour {
 		WWW request = new WWW(SOCIAL_URL + "change-rel-state",
 		                      encoding.GetBytes(jsonString), postHeader);
 		yield return request;
-		ChangeUserRelation(friendId, action);
+		bool ok = string.IsNullOrEmpty(request.error);
+		if (ok) ChangeUserRelation(friendId, action);
 		if (callBack != null)
 		{
-			callBack(true);
+			callBack(ok);
 		}
 	}
 
@@ -161,7 +162,7 @@ public class UserFriends : MonoBehaviour {
 		userEntity.displayName = displayName;
 		userEntity.star = star;
 		userEntity.avatar = avatar;
-		userEntity.state = UserFriends.USER_STATE_ONLINE;
+		userEntity.state = state;
 		userEntity.type = RELATION_TYPE_ACCEPT_AWAIT;
 		USER_FRIENDS[friendId] = userEntity;
 	}

@@ -124,6 +124,12 @@ namespace Syrevia.Utility
 				case "Syrevia_CoUp":
 					game_name = "Cờ úp";
 					break;
+				case "Syrevia_Poker":
+					game_name = "Poker";
+					break;
+				case "Syrevia_TaiXiu":
+					game_name = "Tài xỉu";
+					break;
 			}
 			return game_name;
 		}
@@ -138,9 +144,11 @@ namespace Syrevia.Utility
 			
 			if (url.ToLower().StartsWith("http"))
 			{
-				WWW www = new WWW(url);
-				yield return www;
-				imgAvatar.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0,0));
+				using (WWW www = new WWW(url))
+				{
+					yield return www;
+					imgAvatar.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0,0));
+				}
 			}
 			else if (url.ToLower().Contains("avatar"))
 			{
