@@ -41,6 +41,11 @@ namespace Syrevia.Game
 			sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
         }
 
+        void OnDestroy()
+        {
+			if (sfs != null) sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
+        }
+
  
 	   
 		private void ResponseReceived(BaseEvent evt)

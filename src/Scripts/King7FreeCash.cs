@@ -69,12 +69,21 @@ namespace Syrevia
             }
         }
 
+        void OnDestroy()
+        {
+            if (sfs != null) sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, (EventListenerDelegate)ResponseReceived);
+        }
+
         void ResponseReceived(BaseEvent evt)
         {
             Waiting.Stop();
             string cmd = (string)evt.Params["cmd"];
             SFSObject pars = (SFSObject)evt.Params["params"];
-            if (!pars.GetBool("status")) return;
+            if (!pars.GetBool("status"))
+            {
+                if (cmd == "RECEIVE_GIFT_CODE") ModalPanel.Instance().Show(pars.GetUtfString("message"));
+                return;
+            }
             switch (cmd)
             {
                 case "GET_CONFIG":
@@ -633,13 +642,15 @@ namespace Syrevia
 
         IEnumerator LoadFbAvatar(int index, string url)
         {
-            WWW www = new WWW(url);
-            yield return www;
-
-            if (facebookFriendsList.Count > index && facebookFriendsListObj[index] != null)
+            using (WWW www = new WWW(url))
             {
-                FBFriendEntity gEntity = facebookFriendsListObj[index].GetComponent<FBFriendEntity>();
-                gEntity.avatar.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                yield return www;
+
+                if (facebookFriendsList.Count > index && facebookFriendsListObj[index] != null)
+                {
+                    FBFriendEntity gEntity = facebookFriendsListObj[index].GetComponent<FBFriendEntity>();
+                    gEntity.avatar.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                }
             }
         }
         #endregion
@@ -662,7 +673,7 @@ namespace Syrevia
                     isScaleUp = true;
                 }
             }
-            Commons.MoveObjectToLocalPos(g, g.transform.localPosition, Vector3.one, .5f, true);
+            yield return Commons.MoveObjectToLocalPos(g, g.transform.localPosition, Vector3.one, .5f, true);
         }
         #endregion
     }

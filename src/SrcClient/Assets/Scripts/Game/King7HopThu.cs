@@ -114,6 +114,11 @@ namespace Syrevia.Game
                 return;
             sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
         }
+
+        void OnDestroy()
+        {
+            if (sfs != null) sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
+        }
         /// <summary>
         /// nhận kết quả từ các request
         /// </summary>

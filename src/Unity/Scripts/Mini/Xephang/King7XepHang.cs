@@ -106,6 +106,11 @@ namespace Syrevia.Game
             }
         }
 
+        void OnDestroy()
+        {
+            if (sfs != null) sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnResponse);
+        }
+
         void OnResponse(BaseEvent evt)
         {
             Waiting.Stop();
