@@ -299,16 +299,17 @@ namespace Syrevia.Game
                 }
 
                 newItem.transform.localScale = new Vector3(1, 1, 0);
-                if (index < countItem - 1)
-                    StartCoroutine(LoadAwardItem(index + 1, type));
-                else
-                {
-                    if(type == 1)
-                        isLoadedTheCao = true;
-                    if (type == 2)
-                        isLoadedVatPham = true;
-                    Waiting.Stop();
-                }
+            }
+            imageURLWWW.Dispose();
+            if (index < countItem - 1)
+                StartCoroutine(LoadAwardItem(index + 1, type));
+            else
+            {
+                if(type == 1)
+                    isLoadedTheCao = true;
+                if (type == 2)
+                    isLoadedVatPham = true;
+                Waiting.Stop();
             }
             yield return null;
         }

@@ -10,7 +10,7 @@ public class CachingLoadAssetBundle : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-        BundleURL = "https://drive.google.com/uc?export=download&id=FILE_ID_PLACEHOLDER";
+        if (string.IsNullOrEmpty(BundleURL)) BundleURL = "https://drive.google.com/uc?export=download&id=FILE_ID_PLACEHOLDER";
         StartCoroutine(DownloadAndCache());
 	}
 

@@ -508,7 +508,7 @@ namespace Syrevia.Game
             UserName.text = txtCreateUserName.text;
 
             btnChangeInfo.gameObject.SetActive(true);
-            btnTradeCash.gameObject.SetActive(true);
+            btnTradeCash.gameObject.SetActive(GameUserData.IsAppReviewFinished());
             btnChangePass.gameObject.SetActive(true);
             btnTradePass.gameObject.SetActive(true);
             btnCreateUser.gameObject.SetActive(false);
