@@ -371,7 +371,7 @@ namespace Syrevia.Tests
             Assert.Equal(Config.SFS_DEFAULT_ZONE, ConnectionManager.Connection.CurrentZone);
             Assert.Equal("Syrevia ThongTin", Engine.ActiveScene);
 
-            Push("FRIEND_REQUEST_INVITE_GAME", Invite(1, "game-2", "g02.gameportal.example"));  // a host the client does not know: its own
+            Push("FRIEND_REQUEST_INVITE_GAME", Invite(1, "game-2", "g02.gameportal.example"));  // a host the client does not know: it logs in at its own
             Engine.Click(Modal.yesButton);
             Until(() => Engine.ActiveScene == "TLMN Game");
             Engine.Frame();
