@@ -217,6 +217,11 @@ namespace Syrevia.Tests
             Engine.Run(0.6f);
             Assert.All(mine, c => Assert.False(Covered(c)));
             Assert.False(On(Gm._btnLat3La));
+
+            // The round is over; the next one, loaded again on a resume, deals me the same cards: they come covered.
+            Push("GAME_STATE", State(GameState.CHO_CHOI, 1, 3, 0, P("an", 1), P("binh", 2), P("cuong", 3)));
+            Push("GAME_STATE", Put(State(GameState.DANG_CHOI, 1, 3, 0, P("an", 1, new[] { 5, 10, 47 })), "curNoPlayer", 1, "timeRemain", 10f));
+            Assert.All(mine, c => Assert.True(Covered(c)));
         }
 
         [Fact]

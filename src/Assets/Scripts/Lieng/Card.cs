@@ -31,6 +31,7 @@ namespace Syrevia.Lieng
                 if (value < 0)
                 {
                     this.gameObject.SetActive(false);
+                    _cardNumber = value;
                 }
                 else
                 {
