@@ -195,6 +195,19 @@ namespace Syrevia.Tests
         }
 
         [Fact]
+        public void OthersJoinAndLeave_OneWhoLeftDuringAGameComesBackToHisOwnSeat()
+        {
+            Open("binh", "cuong");
+            Push("GAME_STATE", State(GameState.BAT_DAU, P("an"), P("binh", false), P("cuong")));
+            Leave("binh");  // not playing: his seat is cleared at once
+            Leave("cuong");
+            Engine.Run(0.5f);
+            Server.JoinRoom(ServerUser("cuong"), Server.GetRoom(Zone, 1));
+            Engine.Run(0.5f);
+            Assert.Equal(new[] { "an", "", "cuong", "" }, Gm._players.Select(p => p.UserName));
+        }
+
+        [Fact]
         public void Ready_SendsPlayerReadyAndShowsTheAnswerOnTheButtonAndTheSeat()
         {
             Open("binh");

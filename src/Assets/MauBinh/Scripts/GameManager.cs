@@ -180,7 +180,7 @@ namespace Syrevia.MauBinh
                     _players[i].isLeave = false;
                     break;
                 }
-                if (!_players[i].IsActive()) {
+                if (!_players[i].IsActive() && GetPlayerIndex(user.Name) < 0) {
                     _players[i].SetActive(true);
                     _players[i].SetPlayerInfo(user, false);
                     _players[i].SetPlayerExtraInfo(false);

@@ -253,7 +253,7 @@ namespace Syrevia.BaCay
 			for (int i = 1; i < this._players.Length; i++) {
 				if (this._players [i].UserName == user.Name) {
 					break;
-				} else if (!this._players [i].IsActive ()) {
+				} else if (!this._players [i].IsActive () && GetPlayerIndex (user.Name) < 0) {
 					this._players [i].SetActive (true);
 					// Tìm vị trí chỗ ngồi mới
 					var newNoPlayer = _totalPlayer + 1;

@@ -245,7 +245,7 @@ namespace Syrevia.Lieng
                     break;
                 }
                 // nếu tìm thấy vị trí trống
-                if (!(_players[i].IsActive()))
+                if (!(_players[i].IsActive()) && GetPlayerIndex(enterUser.Name) < 0)
                 {
                     _players[i].SetActive(true);
                     int curNoPlayer = _totalPlayer + 1;

@@ -266,7 +266,7 @@ namespace Syrevia.XiTo
                 {
                     break;
                 }
-                else if (!_players[i].IsActive())
+                else if (!_players[i].IsActive() && GetPlayerIndex(user.Name) < 0)
                 {
                     _players[i].SetActive(true);
                     int playerNoPlayer = _totalPlayer + 1;

@@ -250,7 +250,7 @@ namespace Syrevia.TaLa
 				if (_players[i].UserName == user.Name)
 					break;
 
-				if (_players[i].IsActive() == false)
+				if (_players[i].IsActive() == false && GetPlayerIndex (user.Name) < 0)
 				{
 					_players[i].SetActive(true);
 

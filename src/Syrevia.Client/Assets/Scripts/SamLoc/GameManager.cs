@@ -268,7 +268,7 @@ namespace Syrevia.SamLoc
 					break;
 				}
 				// Vi tri trong
-				if (!this._players[i].IsActive())
+				if (!this._players[i].IsActive() && this.GetPlayerIndex(user.Name) < 0)
 				{
 					this._players[i].SetActive(true);
 					// Tinh toan noPlayer

@@ -245,7 +245,7 @@ namespace Syrevia.TLMN
                 {
                     break;
                 }
-                else if (!_players[i].IsActive())
+                else if (!_players[i].IsActive() && GetPlayerIndex(user.Name) < 0)
                 {
                     _players[i].SetActive(true);
                     int noPlayer = _totalPlayer + 1;
