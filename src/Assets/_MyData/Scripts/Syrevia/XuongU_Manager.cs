@@ -74,6 +74,7 @@ namespace Syrevia
 
                 if (item.id == 0)// mặc định là xuông thường
                 {
+                    item.count = 1;
                     cuocDaChon.Add(item);
                     interfaceItem.GetComponentInChildren<Text>().color = new Color(165f / 255f, 41f / 255f, 244f / 255f);
                 }
@@ -131,6 +132,7 @@ namespace Syrevia
             if (item.id == 0) // xuông thường khi nhấn nút Add
             {
                 ClearSelected();
+                HienThiCuoc();
                 return;
             }
             for (int i = 0; i < cuocDaChon.Count; i++)
@@ -149,6 +151,7 @@ namespace Syrevia
                         if (cuocDaChon.Count == 0)
                         {
                             //default là xuông thường
+                            _panelListItem.transform.FindChild(string.Format("Cuoc_{0}", _listId[0])).GetComponentInChildren<Text>().color = new Color(165f / 255f, 41f / 255f, 244f / 255f);
                             cuocDaChon.Add(new CuocXuongItem()
                             {
                                 id = _listId[0],
@@ -220,6 +223,7 @@ namespace Syrevia
 
             if (cuocDaChon.Count == 0)//nếu xoá hết thì xuông thường là mặc định
             {
+                _panelListItem.transform.FindChild(string.Format("Cuoc_{0}", _listId[0])).GetComponentInChildren<Text>().color = new Color(165f / 255f, 41f / 255f, 244f / 255f);
                 cuocDaChon.Add(new CuocXuongItem()
                 {
                     id = _listId[0],
