@@ -476,7 +476,7 @@ namespace Syrevia.Chan
 			bool isIcon = data.GetBool("isIcon");
 
 			int playerIndex = GetPlayerIndex(sender.Name, false);
-			if (playerIndex < 0)
+			if (playerIndex < 0 || ListPlayers[playerIndex].UserName != sender.Name)
 			{
 				Vector3 pos = new Vector3(0, 4);
 				StartCoroutine(Commons.ShowMessage(message, pos, 3f));
@@ -656,6 +656,11 @@ namespace Syrevia.Chan
 						--_numberOfPlayer;
 						break;
 					}
+				}
+				if (removeIdx == -1)
+				{
+					_finishing = false;
+					yield break;
 				}
 
 				for (int i = 0; i < 4; i++)

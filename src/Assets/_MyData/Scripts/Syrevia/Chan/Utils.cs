@@ -41,7 +41,7 @@ namespace Syrevia.Chan
         /// <returns></returns>
         public static IEnumerator Rotate(GameObject gObject, float angles, float timeMove)
         {
-            int step = Convert.ToInt32(timeMove / Time.deltaTime);
+            int step = Math.Max(1, Convert.ToInt32(timeMove / Time.deltaTime));
             float stepAngle = step > 0 ? angles / step : angles;
             while (step > 0)
             {
