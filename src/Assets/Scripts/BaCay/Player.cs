@@ -50,6 +50,7 @@ namespace Syrevia.BaCay
 				if (value < 0.0)
 				{
 					this.TotalBet.SetActive(false);
+					this._totalBet = value;
 					return;
 				}
 				this.TotalBet.SetActive(true);

@@ -55,6 +55,7 @@ namespace Syrevia.XiTo
                 if (value < 0)
                 {
                     TotalBet.SetActive(false); // ẩn
+                    _totalBet = value;
                     return;
                 }
                 TotalBet.SetActive(true);
@@ -160,19 +161,22 @@ namespace Syrevia.XiTo
         }
 
         #region Show Player dong action
+        int _actionShown; // lần hiển thị mới nhất: chỉ lần đó được ẩn hành động
 
         IEnumerator _showAction(string msg)
         {
             if (msg.Length == 0)
                 yield break;
 
+            int shown = ++_actionShown;
             imgAction.gameObject.SetActive(true);
             var txt = imgAction.GetComponentInChildren<Text>();
             txt.text = msg;
             txt.color = new Color32(255, 255, 255, 255);
             imgAction.GetComponentInChildren<Outline>().effectColor = new Color32(178, 71, 0, 255);
             yield return new WaitForSeconds(2);
-            imgAction.gameObject.SetActive(false);
+            if (shown == _actionShown)
+                imgAction.gameObject.SetActive(false);
         }
         #endregion
 

@@ -32,6 +32,7 @@ namespace Syrevia.Lieng
                 if (value < 0)
                 {
                     TotalBet.SetActive(false);
+                    _totalBet = value;
                     return;
                 } 
                 
