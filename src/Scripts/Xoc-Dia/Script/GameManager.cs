@@ -106,6 +106,11 @@ namespace Syrevia.XocDia
         {
             string msg = (string)evt.Params["message"];
             int playerIndex = Array.FindIndex(_players, p => p.UserName == ((User)evt.Params["sender"]).Name);
+            if (playerIndex < 0)
+            {
+                StartCoroutine(Commons.ShowMessage(msg, new Vector3(0, 4), 3));
+                return;
+            }
             if (((SFSObject)evt.Params["data"]).GetBool("isIcon"))
             {
                 _playerChatAnim.transform.GetChild(playerIndex).GetComponent<Animator>().SetTrigger(msg);

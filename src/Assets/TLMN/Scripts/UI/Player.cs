@@ -52,7 +52,7 @@ namespace Syrevia.TLMN
             else
             {
                 IsConfirm = false;
-                _boLuot = false;
+                BoLuot = false;
             }
             
             ClearGameInfo();
