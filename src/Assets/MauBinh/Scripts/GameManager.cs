@@ -56,6 +56,7 @@ namespace Syrevia.MauBinh
         private bool isLoadGameDone;
 
         private Coroutine eventProcess;
+        private Coroutine waitPlayerProcess;
         private Coroutine timeCountDown;
         private List<QueueEvent> eventList;
         private static Dictionary<String, int> mp;
@@ -520,7 +521,8 @@ namespace Syrevia.MauBinh
             _btnReady.SetActive(false);
             _players[0].ClearGameInfo();
             ClearBoard();
-            StartCoroutine(WaitPlayer());
+            if (waitPlayerProcess != null) StopCoroutine(waitPlayerProcess);
+            waitPlayerProcess = StartCoroutine(WaitPlayer());
         }
 
         private void GameWaiting(SFSObject pars) {

@@ -97,6 +97,7 @@ namespace Syrevia.BaCay
 		private string currencyCode;
 		private bool isLoadGameDone;
 		private Coroutine eventProcess;
+		private Coroutine waitPlayerProcess;
 		List<QueueEvent> eventList;
 
 		void Awake()
@@ -789,7 +790,8 @@ namespace Syrevia.BaCay
 			this._players [0].ClearGameInfo ();
 			this.ClearBoard ();
 
-			StartCoroutine (WaitPlayer ());
+			if (waitPlayerProcess != null) StopCoroutine (waitPlayerProcess);
+			waitPlayerProcess = StartCoroutine (WaitPlayer ());
 		}
 
 		private void GameWaiting (SFSObject pars)

@@ -52,6 +52,7 @@ namespace Syrevia.Lieng
         string currencyCode;
         private bool isLoadGameDone;
         private Coroutine eventProcess; // check if process event finished
+        private Coroutine waitPlayerProcess;
         public OnlineGift onlineGift;
         private List<QueueEvent> eventList;
 
@@ -655,7 +656,8 @@ namespace Syrevia.Lieng
             _btnReady.gameObject.SetActive(false);
             _players[0].ClearGameInfo();
             ClearBoard();
-            StartCoroutine(WaitPlayer());
+            if (waitPlayerProcess != null) StopCoroutine(waitPlayerProcess);
+            waitPlayerProcess = StartCoroutine(WaitPlayer());
         }
         private void GameWaiting(SFSObject pars)
         {

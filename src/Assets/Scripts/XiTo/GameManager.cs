@@ -56,6 +56,7 @@ namespace Syrevia.XiTo
         string currencyCode;
         bool isLoadGameDone;
         Coroutine eventProcess;
+        Coroutine waitPlayerProcess;
         List<QueueEvent> eventList;
         public GameObject _selectCardPanel;
         Coroutine _selectCardCoroutine;
@@ -824,7 +825,8 @@ namespace Syrevia.XiTo
             _btnReady.gameObject.SetActive(false);
             _players[0].ClearGameInfo();
             ClearBoard();
-            StartCoroutine(WaitPlayer());
+            if (waitPlayerProcess != null) StopCoroutine(waitPlayerProcess);
+            waitPlayerProcess = StartCoroutine(WaitPlayer());
         }
 
         void GameWaiting(SFSObject pars)

@@ -65,6 +65,7 @@ namespace Syrevia.TaLa
 		private string currencyCode;
 		private bool isLoadGameDone;
 		private Coroutine eventProcess;
+		private Coroutine waitPlayerProcess;
 		private List<QueueEvent> eventList;
 
 		private void Awake()
@@ -1125,7 +1126,8 @@ namespace Syrevia.TaLa
 			}
 			_btnReady.SetActive (false);
 			ClearBoard ();
-			StartCoroutine (WaitPlayer ());
+			if (waitPlayerProcess != null) StopCoroutine (waitPlayerProcess);
+			waitPlayerProcess = StartCoroutine (WaitPlayer ());
 		}
 
 		/// <summary>

@@ -54,6 +54,7 @@ namespace Syrevia.SamLoc
 		// Event queue
 		private bool isLoadGameDone;
 		private Coroutine eventProcess;
+		private Coroutine waitPlayerProcess;
 		private List<QueueEvent> eventList;
 
 		void Awake()
@@ -1016,7 +1017,8 @@ namespace Syrevia.SamLoc
 			}
 			this._btnReady.SetActive(false);
 			this.ClearBoard();
-			StartCoroutine(WaitPlayer());
+			if (waitPlayerProcess != null) StopCoroutine(waitPlayerProcess);
+			waitPlayerProcess = StartCoroutine(WaitPlayer());
 		}
 
 		void GameWaiting(SFSObject pars)

@@ -49,6 +49,7 @@ namespace Syrevia.TLMN
         private string currencyCode;
         private bool isLoadGameDone;
         private Coroutine eventProcess;
+        private Coroutine waitPlayerProcess;
         private List<QueueEvent> eventList;
 
         private void Awake()
@@ -1055,7 +1056,8 @@ namespace Syrevia.TLMN
             _btnReady.SetActive(false);
             //
             ClearBoard();
-            StartCoroutine(WaitPlayer());
+            if (waitPlayerProcess != null) StopCoroutine(waitPlayerProcess);
+            waitPlayerProcess = StartCoroutine(WaitPlayer());
         }
 
         void GameWaiting(SFSObject pars)
