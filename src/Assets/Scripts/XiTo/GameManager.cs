@@ -349,7 +349,7 @@ namespace Syrevia.XiTo
                     break;
 
                 case "GAME_ADD_CARD":
-                    StartCoroutine(GameAddCard(pars));
+                    yield return StartCoroutine(GameAddCard(pars));
                     break;
 
                 case "GAME_FINISH":
