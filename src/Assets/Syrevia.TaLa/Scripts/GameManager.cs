@@ -1338,7 +1338,7 @@ namespace Syrevia.TaLa
 		private IEnumerator UserFullWin (List<List<int>> phomList, List<CardSend> sendList)
 		{
 			if (_noPlayer != _curNoPlayer)
-				yield return null;
+				yield break;
 
 			yield return new WaitForSeconds (2f);
 
@@ -2635,7 +2635,7 @@ namespace Syrevia.TaLa
 			for (int i = 0; i < _totalPlayer; ++i)
 			{
 				int playerIndex = GetPlayerIndex (i);
-				flipsList.Add(_players[playerIndex].CardFlip);
+				flipsList.Add(_players[playerIndex].CardFlip.Select(flip => new List<int>(flip)).ToList());
 			}
 
 			#region gui 1 la
@@ -2741,7 +2741,7 @@ namespace Syrevia.TaLa
 			flipsList.Clear ();
 			for (int i = 0; i < _totalPlayer; ++i)
 			{
-				flipsList.Add(_players[i].CardFlip);
+				flipsList.Add(_players[i].CardFlip.Select(flip => new List<int>(flip)).ToList());
 			}
 			for (int i = 0; i < _totalPlayer; ++i)
 			{
@@ -2759,7 +2759,7 @@ namespace Syrevia.TaLa
 						{
 							flipsList[i][j].Add (noSend [k]);
 							CardSend cardsend = new CardSend(noSend[k], _players[i].NoPlayer, j);
-							oneLaList.Add (cardsend);
+							twoLaList.Add (cardsend);
 							noSend.RemoveAt(k);
 							k -= 1;
 						}
@@ -2788,9 +2788,9 @@ namespace Syrevia.TaLa
 							flipsList[i][j].Sort();
 							
 							CardSend cardsend = new CardSend(twolaList[k][0], _players[i].NoPlayer, j);
-							oneLaList.Add (cardsend);
+							twoLaList.Add (cardsend);
 							cardsend = new CardSend(twolaList[k][1], _players[i].NoPlayer, j);
-							oneLaList.Add (cardsend);
+							twoLaList.Add (cardsend);
 							
 							
 							noSend.Remove (twolaList[k][0] );
@@ -2822,7 +2822,7 @@ namespace Syrevia.TaLa
 							flipsList[i][j].Sort();
 							
 							CardSend cardsend = new CardSend(noSend[k], _players[i].NoPlayer, j);
-							oneLaList.Add (cardsend);
+							twoLaList.Add (cardsend);
 							
 							noSend.RemoveAt (k);
 							k -= 1;
