@@ -56,6 +56,7 @@ namespace Syrevia.MauBinh
         private bool isLoadGameDone;
 
         private Coroutine eventProcess;
+        private Coroutine waitPlayerProcess;
         private Coroutine timeCountDown;
         private List<QueueEvent> eventList;
         private static Dictionary<String, int> mp;
@@ -180,7 +181,7 @@ namespace Syrevia.MauBinh
                     _players[i].isLeave = false;
                     break;
                 }
-                if (!_players[i].IsActive()) {
+                if (!_players[i].IsActive() && GetPlayerIndex(user.Name) < 0) {
                     _players[i].SetActive(true);
                     _players[i].SetPlayerInfo(user, false);
                     _players[i].SetPlayerExtraInfo(false);
@@ -520,7 +521,8 @@ namespace Syrevia.MauBinh
             _btnReady.SetActive(false);
             _players[0].ClearGameInfo();
             ClearBoard();
-            StartCoroutine(WaitPlayer());
+            if (waitPlayerProcess != null) StopCoroutine(waitPlayerProcess);
+            waitPlayerProcess = StartCoroutine(WaitPlayer());
         }
 
         private void GameWaiting(SFSObject pars) {

@@ -97,6 +97,7 @@ namespace Syrevia.BaCay
 		private string currencyCode;
 		private bool isLoadGameDone;
 		private Coroutine eventProcess;
+		private Coroutine waitPlayerProcess;
 		List<QueueEvent> eventList;
 
 		void Awake()
@@ -253,7 +254,7 @@ namespace Syrevia.BaCay
 			for (int i = 1; i < this._players.Length; i++) {
 				if (this._players [i].UserName == user.Name) {
 					break;
-				} else if (!this._players [i].IsActive ()) {
+				} else if (!this._players [i].IsActive () && GetPlayerIndex (user.Name) < 0) {
 					this._players [i].SetActive (true);
 					// Tìm vị trí chỗ ngồi mới
 					var newNoPlayer = _totalPlayer + 1;
@@ -789,7 +790,8 @@ namespace Syrevia.BaCay
 			this._players [0].ClearGameInfo ();
 			this.ClearBoard ();
 
-			StartCoroutine (WaitPlayer ());
+			if (waitPlayerProcess != null) StopCoroutine (waitPlayerProcess);
+			waitPlayerProcess = StartCoroutine (WaitPlayer ());
 		}
 
 		private void GameWaiting (SFSObject pars)

@@ -52,6 +52,7 @@ namespace Syrevia.Lieng
         string currencyCode;
         private bool isLoadGameDone;
         private Coroutine eventProcess; // check if process event finished
+        private Coroutine waitPlayerProcess;
         public OnlineGift onlineGift;
         private List<QueueEvent> eventList;
 
@@ -245,7 +246,7 @@ namespace Syrevia.Lieng
                     break;
                 }
                 // nếu tìm thấy vị trí trống
-                if (!(_players[i].IsActive()))
+                if (!(_players[i].IsActive()) && GetPlayerIndex(enterUser.Name) < 0)
                 {
                     _players[i].SetActive(true);
                     int curNoPlayer = _totalPlayer + 1;
@@ -655,7 +656,8 @@ namespace Syrevia.Lieng
             _btnReady.gameObject.SetActive(false);
             _players[0].ClearGameInfo();
             ClearBoard();
-            StartCoroutine(WaitPlayer());
+            if (waitPlayerProcess != null) StopCoroutine(waitPlayerProcess);
+            waitPlayerProcess = StartCoroutine(WaitPlayer());
         }
         private void GameWaiting(SFSObject pars)
         {

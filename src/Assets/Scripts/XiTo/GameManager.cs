@@ -56,6 +56,7 @@ namespace Syrevia.XiTo
         string currencyCode;
         bool isLoadGameDone;
         Coroutine eventProcess;
+        Coroutine waitPlayerProcess;
         List<QueueEvent> eventList;
         public GameObject _selectCardPanel;
         Coroutine _selectCardCoroutine;
@@ -266,7 +267,7 @@ namespace Syrevia.XiTo
                 {
                     break;
                 }
-                else if (!_players[i].IsActive())
+                else if (!_players[i].IsActive() && GetPlayerIndex(user.Name) < 0)
                 {
                     _players[i].SetActive(true);
                     int playerNoPlayer = _totalPlayer + 1;
@@ -348,7 +349,7 @@ namespace Syrevia.XiTo
                     break;
 
                 case "GAME_ADD_CARD":
-                    StartCoroutine(GameAddCard(pars));
+                    yield return StartCoroutine(GameAddCard(pars));
                     break;
 
                 case "GAME_FINISH":
@@ -824,7 +825,8 @@ namespace Syrevia.XiTo
             _btnReady.gameObject.SetActive(false);
             _players[0].ClearGameInfo();
             ClearBoard();
-            StartCoroutine(WaitPlayer());
+            if (waitPlayerProcess != null) StopCoroutine(waitPlayerProcess);
+            waitPlayerProcess = StartCoroutine(WaitPlayer());
         }
 
         void GameWaiting(SFSObject pars)

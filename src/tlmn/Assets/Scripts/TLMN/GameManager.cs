@@ -49,6 +49,7 @@ namespace Syrevia.TLMN
         private string currencyCode;
         private bool isLoadGameDone;
         private Coroutine eventProcess;
+        private Coroutine waitPlayerProcess;
         private List<QueueEvent> eventList;
 
         private void Awake()
@@ -245,7 +246,7 @@ namespace Syrevia.TLMN
                 {
                     break;
                 }
-                else if (!_players[i].IsActive())
+                else if (!_players[i].IsActive() && GetPlayerIndex(user.Name) < 0)
                 {
                     _players[i].SetActive(true);
                     int noPlayer = _totalPlayer + 1;
@@ -1055,7 +1056,8 @@ namespace Syrevia.TLMN
             _btnReady.SetActive(false);
             //
             ClearBoard();
-            StartCoroutine(WaitPlayer());
+            if (waitPlayerProcess != null) StopCoroutine(waitPlayerProcess);
+            waitPlayerProcess = StartCoroutine(WaitPlayer());
         }
 
         void GameWaiting(SFSObject pars)
