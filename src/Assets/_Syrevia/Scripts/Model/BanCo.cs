@@ -55,6 +55,7 @@ namespace Syrevia.CoUp
                 {
                     ViTri[cot, hang] = new OCo();
                     _canMove[cot, hang] = Tao(boardCanMove, cot + "_" + hang, cot, hang, false);
+                    _canMove[cot, hang].AddComponent<Image>();
                     int c = cot, h = hang;
                     _canMove[cot, hang].AddComponent<Button>().onClick.AddListener(() => DiQuan(c, h));
                 }
