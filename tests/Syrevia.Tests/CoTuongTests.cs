@@ -53,6 +53,8 @@ namespace Syrevia.Tests
             Push("GAME_STATE", state);
             Assert.Equal(new[] { "do_phao" }, Captured(seats[0]));
             Assert.Equal(5, BanCo.ViTri.Cast<Syrevia.CoTuong.OCo>().Count(o => o.TenQuanCo != eQuanCo.KHONG_CO));
+            Assert.Equal(0.8f, Refit(Gm, Gm._board, 648f, 480f), 3);  // a frame lower than the 540 x 600 board
+            Assert.Equal(0.5f, Refit(Gm, Gm._board, 432f, 300f), 3);  // too narrow and, more so, too low
         }
 
         [Fact]

@@ -127,6 +127,15 @@ namespace Syrevia.Tests
             return boardCanMove.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).OrderBy(n => n).ToList();
         }
 
+        // The board fitted again in a frame of another size: its scale.
+        internal static float Refit(MonoBehaviour gm, GameObject board, float w, float h)
+        {
+            ((RectTransform)board.transform.parent).sizeDelta = new Vector2(w, h);
+            gm.StartCoroutine("ScaleBoard");
+            Engine.Frame();
+            return board.transform.localScale.y;
+        }
+
         // ---- jobs both chess tables do alike, reached through the objects of the table's scene ----
 
         internal static GameObject Part(string path) { return Child(GameObject.Find("Canvas"), path); }
@@ -307,6 +316,7 @@ namespace Syrevia.Tests
             Assert.Equal(new[] { "co_up", "den_tot" }, Captured(seats[1]));
             Assert.Equal(turned, BanCo.ViTri[4, 5].QuanCo);
             Assert.Equal(4, BanCo.ViTri.Cast<OCo>().Count(o => o.QuanCo != null));
+            Assert.Equal(0.8f, Refit(Gm, Gm._board, 648f, 480f), 3);  // a frame lower than the 540 x 600 board
         }
 
         [Fact]
@@ -344,6 +354,7 @@ namespace Syrevia.Tests
             Assert.False(Engine.Click(Child(Gm._boardCanMove, "8_3").GetComponent<Button>()));  // my own soldier stands there
             Assert.Empty(Sent("PLAYER_MOVE"));
 
+            Assert.NotNull(Child(Gm._boardCanMove, "8_2").GetComponent<Image>());  // drawn, so a tap lands on it
             Assert.True(Engine.Click(Child(Gm._boardCanMove, "8_2").GetComponent<Button>()));
             ISFSObject move = Sent("PLAYER_MOVE").Single().Params;
             Assert.Equal(new[] { (int)eQuanCo.XE, 4, 0, 7 }, new[] { move.GetInt("quanCo"), move.GetInt("thuTu"), move.GetInt("toCot"), move.GetInt("toHang") });

@@ -88,7 +88,7 @@ namespace Syrevia.CoUp
 			modalPanel.isCanvasOverlay = true;
 
 			InviteManager inviteManager = GameObject.FindGameObjectWithTag("InviteManager").GetComponent<InviteManager>();
-			inviteManager.GameName = Utility.Config.SFS_ZONE_CO_TUONG;
+			inviteManager.GameName = Utility.Config.SFS_ZONE_CO_UP;
 
 			GetUserInfoInGame userInfoInGame = GameObject.FindGameObjectWithTag("UserInfoInGame").GetComponent<GetUserInfoInGame>();
 			userInfoInGame.GameName = Utility.Config.SFS_ZONE_CO_UP;
@@ -800,12 +800,14 @@ namespace Syrevia.CoUp
 				BanCo.playPhe = (ePhe)pars.GetInt("phe");
 
 				ISFSArray playerList = pars.GetSFSArray("playerList");
+				bool[] seated = new bool[_players.Length];
 				for (int i = 0; i < playerList.Count; i++)
 				{
 					ISFSObject player = playerList.GetSFSObject(i);
 
 					ePhe phe = (ePhe)player.GetInt("phe");
 					int pindex = SetPlayerIndex(phe);
+					seated[pindex] = true;
 
 					_players[pindex].SetActive(true);
 					_players[pindex].SetPlayerInfo(player.GetUtfString("userID"), player.GetUtfString("userName"), player.GetUtfString("displayName"), player.GetDouble("userCash"), player.GetUtfString("userAvatar"), player.GetInt("sex"), player.GetInt("vipID"), player.GetDouble("star"), false);
@@ -814,9 +816,10 @@ namespace Syrevia.CoUp
 				}
 
 
-				for (int i = playerList.Count; i < _players.Length; i++)
+				for (int i = 0; i < _players.Length; i++)
 				{
-					_players[i].Leave();
+					if (!seated[i])
+						_players[i].Leave();
 				}
 
 				if (BanCo.playPhe != ePhe.KHONG_CO)
@@ -1184,9 +1187,9 @@ namespace Syrevia.CoUp
 			float wscale = pW / w;
 			float scale = 1f;
 
-			if (w > pW)
+			if (w > pW || h > pH)
 			{
-				scale = wscale;
+				scale = Mathf.Min(wscale, hscale);
 			}
 			else
 			{

@@ -660,19 +660,22 @@ namespace Syrevia.CoTuong
 
                 BanCo.playPhe = (ePhe)pars.GetInt("phe");
                 ISFSArray playerList = pars.GetSFSArray("playerList");
+                bool[] seated = new bool[_players.Length];
                 for (int i = 0; i < playerList.Count; i++)
                 {
                     ISFSObject ptPlayer = playerList.GetSFSObject(i);
                     ePhe ptPhe = (ePhe)ptPlayer.GetInt("phe");
                     int playerIndex = SetPlayerIndex(ptPhe);
+                    seated[playerIndex] = true;
 
                     _players[playerIndex].SetActive(true);
                     _players[playerIndex].SetPlayerInfo(ptPlayer.GetUtfString("userID"), ptPlayer.GetUtfString("userName"), ptPlayer.GetUtfString("displayName"), ptPlayer.GetDouble("userCash"), ptPlayer.GetUtfString("userAvatar"), ptPlayer.GetInt("sex"), ptPlayer.GetInt("vipID"), ptPlayer.GetDouble("star"), false);
                     _players[playerIndex].SetPlayerExtraInfo(ptPhe, _timeWaiting);
                 }
-                for (int i = playerList.Count; i < _players.Length; i++)
+                for (int i = 0; i < _players.Length; i++)
                 {
-                    _players[i].Leave();
+                    if (!seated[i])
+                        _players[i].Leave();
                 }
 
                 if (BanCo.playPhe != ePhe.KHONG_CO)
@@ -967,9 +970,9 @@ namespace Syrevia.CoTuong
             float hscale = pH / h;
             float wscale = pW / w;
             float scale = 1; ;
-            if (w > pW)
+            if (w > pW || h > pH)
             {
-                scale = wscale;
+                scale = Mathf.Min(wscale, hscale);
             }
             else if (w <= pW && h <= pH)
             {
