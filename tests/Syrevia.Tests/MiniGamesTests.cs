@@ -400,6 +400,12 @@ namespace Syrevia.Tests
             Assert.DoesNotContain("An Nguyễn trúng hũ " + N(50000), Messages());
             Engine.Run(2.5f);
             Assert.Equal(0f, Jp.AwardPanel.transform.localScale.x);
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Syrevia Games");  // home again: one jackpot hears the award
+            Engine.Run(0.5f);
+            Push("JACK_POT_AWARD", Winner("dung", "Dũng Phạm", 1300000));
+            Engine.Run(1f);
+            Assert.Single(Messages(), m => m == "Dũng Phạm trúng hũ " + N(1300000));
         }
 
         // ---- Lucky wheel ----

@@ -37,6 +37,14 @@ namespace Syrevia.Tests
             return Obj("playerID", playerID, "kieuCuoc", (int)side, "betCash", cash, "taiTotalCash", tai, "xiuTotalCash", xiu, "taiTotalUser", 5, "xiuTotalUser", 3);
         }
 
+        // The connection's listeners of an event whose objects are destroyed.
+        static int DeadListeners(string type)
+        {
+            var all = (System.Collections.Generic.Dictionary<string, Sfs2X.Core.EventListenerDelegate>)typeof(SmartFox)
+                .GetField("listeners", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Scripts.Network.ConnectionManager.Connection);
+            return all[type].GetInvocationList().Count(d => d.Target is Object o && o == null);
+        }
+
         [Fact]
         public void OpenRoom_LoadsTotalsHistoryPhaseAndCountdownAndReloadsAfterAReconnect()
         {
@@ -72,6 +80,7 @@ namespace Syrevia.Tests
             Push("GAME_STATE", State(GameState.KET_THUC, "KMK", Phien(1, "123"), Phien(2, "456"), Phien(3, "662")));
             Engine.Run(1f);
             Assert.Equal(new[] { 1, 2, 3 }, History.Cast<Transform>().Select(t => t.GetComponent<TaiXiuHistory>().phienID));
+            Assert.Equal(0, DeadListeners(Sfs2X.Core.SFSEvent.EXTENSION_RESPONSE));  // the rows of the first load hear no more
             DiceShown(Gm.batTaiXiu, Gm.txtTimer, "662", "14", new Color32(225, 21, 13, 255));
         }
 

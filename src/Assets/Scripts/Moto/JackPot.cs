@@ -62,6 +62,14 @@ namespace Syrevia
             sfs.Send(new ExtensionRequest("JACK_POT_INFO", p));
         }
 
+        void OnDestroy()
+        {
+            if (sfs != null)
+            {
+                sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
+            }
+        }
+
         private void ResponseReceived(BaseEvent evt)
         {
             string cmd = (string)evt.Params["cmd"];

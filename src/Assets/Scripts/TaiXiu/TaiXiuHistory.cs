@@ -32,6 +32,12 @@ namespace Syrevia.TaiXiu
             sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
         }
 
+        void OnDestroy() {
+            if (sfs != null) {
+                sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
+            }
+        }
+
         void ResponseReceived(BaseEvent evt) {
             string cmd = (string)evt.Params["cmd"];
             var pars = (SFSObject)evt.Params["params"];
