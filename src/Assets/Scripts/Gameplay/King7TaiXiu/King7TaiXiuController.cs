@@ -113,6 +113,12 @@ namespace Syrevia.Game
                         btnGameState.GetComponentInChildren<Text>().text = this.defaultGameState == 0 ? "Bắt đầu" : "Tạm dừng";
                     }else if(action == "UpdateConfig" || action == "UpdateState")
                     {
+                        if (action == "UpdateConfig")
+                        {
+                            this.defaultCashBetList = inputCashList.text.Trim();
+                            this.defaultBetTime = int.Parse(inputBetTime.text.Trim());
+                            this.defaultResultTime = int.Parse(inputResultTime.text.Trim());
+                        }
                         modalPanel.Show("Cập nhật thành công");
                     }else if(action == "JarDelivery")
                     {
