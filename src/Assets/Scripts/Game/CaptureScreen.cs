@@ -26,6 +26,8 @@ namespace Syrevia
 
         int actionType;
 
+        Texture2D snapTexture;
+
         public void Save_OnClick()
         {
             string path = this.SaveFile();
@@ -175,6 +177,10 @@ namespace Syrevia
 
             var sprite = Sprite.Create(snap, new Rect(0, 0, snap.width, snap.height), new Vector2(0.5f, 0.5f));
 
+            if (snapTexture != null)
+                Destroy(snapTexture);
+            snapTexture = snap;
+
             this.imgScreen.sprite =sprite;
 
             yield return new WaitForSeconds(0.1f);
@@ -239,6 +245,12 @@ namespace Syrevia
                 string path = this.SaveFile();
 				this.StartCoroutine(Commons.ShowMessage("Lưu ảnh tại " + path, pos, 2));
             }
+            else
+            {
+                this.StartCoroutine(Commons.ShowMessage("Gửi báo lỗi không thành công", pos, 2));
+            }
+
+            www.Dispose();
         }
 
         void InitCallback()

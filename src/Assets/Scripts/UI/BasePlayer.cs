@@ -30,6 +30,8 @@ namespace Syrevia
         private bool _isReady;
         private bool _isActive;
         private Coroutine avatarCoroutine;
+        private Coroutine _affectCoroutine;
+        private Texture2D _avatarTexture;
 
 
         public string DisplayName
@@ -78,11 +80,15 @@ namespace Syrevia
             }
             if (url.ToLower().StartsWith("http"))
             {
-                WWW www = new WWW(url);
-                yield return www;
-                if (url.Equals(_userAvatar))
+                using (WWW www = new WWW(url))
                 {
-                    imgAvatar.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                    yield return www;
+                    if (url.Equals(_userAvatar))
+                    {
+                        if (_avatarTexture != null) { Destroy(_avatarTexture); }
+                        _avatarTexture = www.texture;
+                        imgAvatar.sprite = Sprite.Create(_avatarTexture, new Rect(0, 0, _avatarTexture.width, _avatarTexture.height), new Vector2(0, 0));
+                    }
                 }
             }
             else if (url.ToLower().Contains("avatar"))
@@ -331,7 +337,8 @@ namespace Syrevia
 
         public void ShowAffect(string message, PlayerAffectType paType = PlayerAffectType.NOTHING)
         {           
-            StartCoroutine(_ShowAffect(paType, message));
+            if (_affectCoroutine != null) { StopCoroutine(_affectCoroutine); }
+            _affectCoroutine = StartCoroutine(_ShowAffect(paType, message));
         }
         public void ShowCashAffect(double cashAffect)
         {

@@ -21,6 +21,8 @@ namespace Syrevia
         private bool _isReady;
         private bool _isActive;
         private Coroutine avatarCoroutine;
+        private Coroutine _affectCoroutine;
+        private Texture2D _avatarTexture;
 
 
         public string DisplayName
@@ -44,12 +46,16 @@ namespace Syrevia
             }
             if (url.ToLower().StartsWith("http"))
             {
-                WWW www = new WWW(url);
-                yield return www;
-                Debug.Log(_userAvatar);
-                if (url.Equals(_userAvatar))
+                using (WWW www = new WWW(url))
                 {
-                    imgAvatar.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                    yield return www;
+                    Debug.Log(_userAvatar);
+                    if (url.Equals(_userAvatar))
+                    {
+                        if (_avatarTexture != null) { Destroy(_avatarTexture); }
+                        _avatarTexture = www.texture;
+                        imgAvatar.sprite = Sprite.Create(_avatarTexture, new Rect(0, 0, _avatarTexture.width, _avatarTexture.height), new Vector2(0, 0));
+                    }
                 }
             }
             else if (url.ToLower().Contains("avatar"))
@@ -195,7 +201,8 @@ namespace Syrevia
         }
         public void ShowAffect(string message, PlayerAffectType paType = PlayerAffectType.NOTHING)
         {
-            StartCoroutine(_ShowAffect(paType, message));
+            if (_affectCoroutine != null) { StopCoroutine(_affectCoroutine); }
+            _affectCoroutine = StartCoroutine(_ShowAffect(paType, message));
         }
         IEnumerator _ShowAffect(PlayerAffectType paType, string message)
         {

@@ -28,6 +28,7 @@ namespace Syrevia.ChatPopup
 
         private SmartFox sfs;
         private string selectedRoomId;
+        private Coroutine hideCoroutine;
 
     
 
@@ -307,6 +308,7 @@ namespace Syrevia.ChatPopup
             sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
             sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
 
+            if (hideCoroutine != null) StopCoroutine(hideCoroutine);
             chatPopupPanel.transform.localScale = Vector3.zero;
             this.gameObject.transform.localScale = Vector3.one;
             StartCoroutine(Commons.MoveObjectToLocalPos(chatPopupPanel.gameObject, chatPopupPanel.transform.localPosition, Vector3.one, 0.3f));
@@ -318,7 +320,7 @@ namespace Syrevia.ChatPopup
 
         public void Hide()
         {
-            StartCoroutine(hide());
+            hideCoroutine = StartCoroutine(hide());
         }
 
         private IEnumerator hide()
