@@ -55,7 +55,8 @@ namespace Syrevia.CoUp
                 {
                     ViTri[cot, hang] = new OCo();
                     _canMove[cot, hang] = Tao(boardCanMove, cot + "_" + hang, cot, hang, false);
-                    _canMove[cot, hang].AddComponent<Image>();
+                    // Ô đi được: hình xanh mờ, hiện trên quân đứng ở ô đó và nhận cú bấm của người chơi
+                    _canMove[cot, hang].AddComponent<Image>().color = new Color(0f, 1f, 0f, 0.4f);
                     int c = cot, h = hang;
                     _canMove[cot, hang].AddComponent<Button>().onClick.AddListener(() => DiQuan(c, h));
                 }
