@@ -649,7 +649,8 @@ namespace Syrevia
                 if (facebookFriendsList.Count > index && facebookFriendsListObj[index] != null)
                 {
                     FBFriendEntity gEntity = facebookFriendsListObj[index].GetComponent<FBFriendEntity>();
-                    gEntity.avatar.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                    Texture2D texture = www.texture;
+                    gEntity.avatar.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
                 }
             }
         }

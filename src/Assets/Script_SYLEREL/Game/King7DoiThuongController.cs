@@ -278,10 +278,11 @@ namespace Syrevia.Game
             AwardItem item = type == 1 ? lstCards[index] : lstItems[index];
             int countItem = type == 1 ? lstCards.Count : lstItems.Count; 
             yield return imageURLWWW;
-            if (imageURLWWW.texture != null)
+            Texture2D texture = imageURLWWW.texture;
+            if (texture != null)
             {
                 Sprite sprite = new Sprite();
-                sprite = Sprite.Create(imageURLWWW.texture, new Rect(0, 0, imageURLWWW.texture.width, imageURLWWW.texture.height), Vector2.zero);
+                sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
                 GameObject newItem = GameObject.Instantiate(awardEntity);
                 AwardEntity gtItem = newItem.GetComponent<AwardEntity>();
                 gtItem.txtPrice.text = Commons.GetFriendlyNumber(item.price);

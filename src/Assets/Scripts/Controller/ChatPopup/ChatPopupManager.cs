@@ -241,7 +241,8 @@ namespace Syrevia.ChatPopup
             WWW www = new WWW(url);
             yield return www;
 
-            sms.avatar.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0f, 0f));
+            Texture2D texture = www.texture;
+            sms.avatar.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0f, 0f));
         }
 
         private void ReceiveMessage(SFSObject pars)

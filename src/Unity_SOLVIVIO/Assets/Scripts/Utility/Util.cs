@@ -147,7 +147,8 @@ namespace Syrevia.Utility
 				using (WWW www = new WWW(url))
 				{
 					yield return www;
-					imgAvatar.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0,0));
+					Texture2D texture = www.texture;
+					imgAvatar.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0,0));
 				}
 			}
 			else if (url.ToLower().Contains("avatar"))
