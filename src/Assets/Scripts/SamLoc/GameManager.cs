@@ -13,7 +13,6 @@ using Sfs2X.Requests;
 using Scripts.Network;
 using Syrevia.Utility;
 using Syrevia.TLMN;
-using UnityEngine.Events;
 
 namespace Syrevia.SamLoc
 {
@@ -990,7 +989,7 @@ namespace Syrevia.SamLoc
 					{
 						message = "Bạn hủy đăng ký rời bàn?";
 					}
-					this.modalPanel.Show(message, string.Empty, false, "Đúng vậy", "Để nghĩ lại", new UnityAction(RegLeaveOk_OnClick), new UnityAction(RegLeaveCancel_OnClick));
+					this.modalPanel.Show(message, string.Empty, false, "Đúng vậy", "Để nghĩ lại", RegLeaveOk_OnClick, RegLeaveCancel_OnClick);
 					return;
 				}
 			}
