@@ -85,17 +85,17 @@ namespace Syrevia.CoUp
             //- đầu thẳng hai tướng ở giữa có ít nhất 1 quân cờ
             if (BanCo.PheDo.qTuong.Cot == BanCo.PheDen.qTuong.Cot && this.Cot == BanCo.PheDo.qTuong.Cot)
             {
-                bool _flag = false;
+                bool coQuanChan = false;
                 if (cot != this.Cot)
                 {
-                    int _heSo = BanCo.PheDo.qTuong.Hang;
-                    int _heSo2 = BanCo.PheDen.qTuong.Hang;
-                    if (_heSo > _heSo2)
+                    int hangMin = BanCo.PheDo.qTuong.Hang;
+                    int hangMax = BanCo.PheDen.qTuong.Hang;
+                    if (hangMin > hangMax)
                     {
-                        _heSo = _heSo2;
-                        _heSo2 = BanCo.PheDo.qTuong.Hang;
+                        hangMin = hangMax;
+                        hangMax = BanCo.PheDo.qTuong.Hang;
                     }
-                    for (int row = _heSo + 1; row < _heSo2; row++)
+                    for (int row = hangMin + 1; row < hangMax; row++)
                     {
                         if (row == this.Hang)
                         {
@@ -103,11 +103,11 @@ namespace Syrevia.CoUp
                         }
                         if (BanCo.ViTri[this.Cot, row].TenQuanCo != eKieuCo.ko_Co)
                         {
-                            _flag = true;
+                            coQuanChan = true;
                             break;
                         }
                     }
-                    if (!_flag)
+                    if (!coQuanChan)
                     {
                         return false;
                     }
