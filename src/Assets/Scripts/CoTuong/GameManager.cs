@@ -315,8 +315,8 @@ namespace Syrevia.CoTuong
         void LoadCurrentGame(SFSObject pars)
         {
             isLoadGameDone = false;
-            bool isTurnPlay = ((UserVariable)sfs.LastJoinedRoom.GetVariable("Nhanh")).GetBoolValue();
-            if (isTurnPlay)
+            bool isNhanh = ((UserVariable)sfs.LastJoinedRoom.GetVariable("Nhanh")).GetBoolValue();
+            if (isNhanh)
             {
                 _txtTableName.text = string.Format("Cờ tướng - B{0} - Nhanh - cược {1:N0}", sfs.LastJoinedRoom.Id, pars.GetDouble("gameCash"));
             }
@@ -471,38 +471,38 @@ namespace Syrevia.CoTuong
                 ptHang = 9 - ptHang;
                 ptCot = 8 - ptCot;
             }
-            cPhe pOutRef;
+            cPhe ph;
             if (ptPhe == ePhe.DO)
             {
-                pOutRef = BanCo.PheDo;
+                ph = BanCo.PheDo;
             }
             else
             {
-                pOutRef = BanCo.PheDen;
+                ph = BanCo.PheDen;
             }
             QuanCo qc = null;
             switch (ptCo)
             {
                 case eQuanCo.TUONG:
-                    qc = pOutRef.qTuong;
+                    qc = ph.qTuong;
                     break;
                 case eQuanCo.SY:
-                    qc = pOutRef.qSy[ptThuTu];
+                    qc = ph.qSy[ptThuTu];
                     break;
                 case eQuanCo.TINH:
-                    qc = pOutRef.qTinh[ptThuTu];
+                    qc = ph.qTinh[ptThuTu];
                     break;
                 case eQuanCo.XE:
-                    qc = pOutRef.qXe[ptThuTu];
+                    qc = ph.qXe[ptThuTu];
                     break;
                 case eQuanCo.PHAO:
-                    qc = pOutRef.qPhao[ptThuTu];
+                    qc = ph.qPhao[ptThuTu];
                     break;
                 case eQuanCo.MA:
-                    qc = pOutRef.qMa[ptThuTu];
+                    qc = ph.qMa[ptThuTu];
                     break;
                 case eQuanCo.TOT:
-                    qc = pOutRef.qTot[ptThuTu];
+                    qc = ph.qTot[ptThuTu];
                     break;
             }
             if (qc != null)
@@ -518,7 +518,7 @@ namespace Syrevia.CoTuong
                 BanCo.SetLastMove(fromCot, fromHang, ptCot, ptHang);
             }
 
-            pOutRef.qTuong.IsEatThreaten = false;
+            ph.qTuong.IsEatThreaten = false;
             if (pars.ContainsKey("chieuTuong"))
             {
                 StartCoroutine(Commons.TextPopUp("CHIẾU TƯỚNG", Commons.CenterPosOfRectTransform(_board.GetComponent<RectTransform>()), new Vector3(1.5f, 1.5f), 1, true, true, 1));
