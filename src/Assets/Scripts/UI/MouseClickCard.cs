@@ -6,7 +6,7 @@ public class MouseClickCard : MonoBehaviour
     
     private GameObject leftClickedObject = null;
 
-    private GameObject rightClickedObject = null;
+    private GameObject draggedObject = null;
 
     private GetFrontmostRaycastHitResult frontmostRaycastHit;
     public struct GetFrontmostRaycastHitResult
@@ -33,8 +33,8 @@ public class MouseClickCard : MonoBehaviour
             frontmostRaycastHit = GetFrontmostRaycastHit();
             if (!frontmostRaycastHit.nothingClicked)
             {
-                rightClickedObject = frontmostRaycastHit.rayCastHit2D.collider.gameObject;
-                rightClickedObject.SendMessage("MouseDrag", frontmostRaycastHit, SendMessageOptions.DontRequireReceiver);
+                draggedObject = frontmostRaycastHit.rayCastHit2D.collider.gameObject;
+                draggedObject.SendMessage("MouseDrag", frontmostRaycastHit, SendMessageOptions.DontRequireReceiver);
             }
            
         }
@@ -43,8 +43,8 @@ public class MouseClickCard : MonoBehaviour
             frontmostRaycastHit = GetFrontmostRaycastHit();
             if (!frontmostRaycastHit.nothingClicked)
             {
-                rightClickedObject = frontmostRaycastHit.rayCastHit2D.collider.gameObject;
-                rightClickedObject.SendMessage("MouseUp", frontmostRaycastHit, SendMessageOptions.DontRequireReceiver);
+                draggedObject = frontmostRaycastHit.rayCastHit2D.collider.gameObject;
+                draggedObject.SendMessage("MouseUp", frontmostRaycastHit, SendMessageOptions.DontRequireReceiver);
             }   
         }
     }
