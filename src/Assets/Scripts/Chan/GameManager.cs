@@ -1131,9 +1131,9 @@ namespace Syrevia.Chan
 			{
 				timeDelay = 1.5f;
 
-				int tmp = _currentPlayerClient - lastWinner;
+				int seatOffset = _currentPlayerClient - lastWinner;
 				float distanceY = -1.3f;
-				if (tmp == -1 || tmp == -2 || tmp == 3)
+				if (seatOffset == -1 || seatOffset == -2 || seatOffset == 3)
 				{
 					foreach (var item in listCardNull[0])
 					{
@@ -1169,7 +1169,7 @@ namespace Syrevia.Chan
 						}
 					}
 				}
-				else if (tmp != 0)
+				else if (seatOffset != 0)
 				{
 					foreach (var item in listCardNull[0])
 					{
@@ -2007,13 +2007,13 @@ namespace Syrevia.Chan
 				_btnDanhBai.SetActive(false);
 			}
 
-			int curentTurningCard = turningCard;
+			int previousTurningCard = turningCard;
 			turningCard = pars.GetInt(Constants.PARS_TURNING_CARD);
 
 			Commons.SoundPlay(this, Audios.AUDIO_DANH_BAI, mainAudioSource);
 			ListPlayers[_currentPlayerClient].CardRight = new List<int>(pars.GetIntArray(Constants.PARS_CARD_RIGHT));
 			XepBaiDuoiChieu();
-            if (ListPlayers[_currentPlayerClient].CardLeft.Count > 0 && ListCards[curentTurningCard].GetComponent<Card>().CardValue == ListCards[turningCard].GetComponent<Card>().CardValue)
+            if (ListPlayers[_currentPlayerClient].CardLeft.Count > 0 && ListCards[previousTurningCard].GetComponent<Card>().CardValue == ListCards[turningCard].GetComponent<Card>().CardValue)
 			{
 				if (UnityEngine.Random.Range(0, 10) % 2 == 1)
 				{
