@@ -2409,7 +2409,7 @@ namespace Syrevia.Chan
 		{
 			float timeDelay = 2f;
 			yield return new WaitForSeconds(timeDelay);
-			StartCoroutine(Commons.ShowMessage(pars.GetUtfString("message"), new Vector3(0, 0), 4f));
+			StartCoroutine(Commons.ShowMessage(pars.GetUtfString(Constants.PARS_MESSAGE), new Vector3(0, 0), 4f));
 			timeDelay = 4f;
 			yield return new WaitForSeconds(timeDelay);
 		}
