@@ -150,14 +150,14 @@ namespace Syrevia
 
         void GetUserList()
         {
-            var oplObj = new SFSArray();
+            var invitedArr = new SFSArray();
             for (int i = 0; i < _userInvitedList.Count; i++)
             {
-                oplObj.AddUtfString(_userInvitedList[i]);
+                invitedArr.AddUtfString(_userInvitedList[i]);
             }
 
             ISFSObject pars = SFSObject.NewInstance();
-            pars.PutSFSArray("invitedList", oplObj);
+            pars.PutSFSArray("invitedList", invitedArr);
 
             var connection = ConnectionManager.Connection;
             connection.Send(new ExtensionRequest("GET_INVITE_LIST", pars, connection.LastJoinedRoom));
@@ -165,8 +165,7 @@ namespace Syrevia
 
         private void LoadUserList(SFSObject pars)
         {
-            int test = _panelUserList.transform.childCount - 1;
-            for (int i = test; i >= 0; i--)
+            for (int i = _panelUserList.transform.childCount - 1; i >= 0; i--)
             {
                 Destroy(_panelUserList.transform.GetChild(i).gameObject);
             }
@@ -211,8 +210,7 @@ namespace Syrevia
         void GetFriendList()
         {
             //clear all
-            int test = _panelFriendList.transform.childCount - 1;
-            for (int i = test; i >= 0; i--)
+            for (int i = _panelFriendList.transform.childCount - 1; i >= 0; i--)
             {
                 Destroy(_panelFriendList.transform.GetChild(i).gameObject);
             }
