@@ -285,17 +285,17 @@ namespace Syrevia
             pars.PutUtfString("userName", userInfo.GetUtfString("userName"));
 
             string _gameName = Util.GetGameName(sfs.CurrentZone);
-            string currencyCode = ((UserVariable)sfs.LastJoinedRoom.GetVariable("currencyCode")).GetStringValue();
+            string currencyCode = sfs.LastJoinedRoom.GetVariable("currencyCode").GetStringValue();
             string currency = (currencyCode == "KMK") ? "Krao" : "Siling";
             string _gameHost = (sfs.MySelf.ContainsVariable("UserGameHost")) ? sfs.MySelf.GetVariable("UserGameHost").GetStringValue() : Config.SFS_DEFAULT_HOST;
             int _gamePort = (sfs.MySelf.ContainsVariable("UserGamePort")) ? sfs.MySelf.GetVariable("UserGamePort").GetIntValue() : Config.SFS_DEFAULT_TCP_PORT;
 
             ISFSObject paramObj = SFSObject.NewInstance();
-            paramObj.PutUtfString("msg", string.Format("{0} mời bạn chơi {3} tại phòng {2}: \"{1}\", cược {4} {5}", sfs.MySelf.GetVariable("DisplayName").GetStringValue(), (sfs.LastJoinedRoom.GetVariable("roomname") as UserVariable).Value, sfs.LastJoinedRoom.Id, _gameName, (sfs.LastJoinedRoom.GetVariable("cash") as UserVariable).Value, currency));
+            paramObj.PutUtfString("msg", string.Format("{0} mời bạn chơi {3} tại phòng {2}: \"{1}\", cược {4} {5}", sfs.MySelf.GetVariable("DisplayName").GetStringValue(), sfs.LastJoinedRoom.GetVariable("roomname").Value, sfs.LastJoinedRoom.Id, _gameName, sfs.LastJoinedRoom.GetVariable("cash").Value, currency));
             paramObj.PutUtfString("host", _gameHost);
             paramObj.PutInt("port", _gamePort);
             paramObj.PutInt("roomID", sfs.LastJoinedRoom.Id);
-            paramObj.PutUtfString("password", ((UserVariable)sfs.LastJoinedRoom.GetVariable("password")).Value.ToString());
+            paramObj.PutUtfString("password", sfs.LastJoinedRoom.GetVariable("password").Value.ToString());
             paramObj.PutUtfString("gameName", _gameName);
             pars.PutSFSObject("inviteParam", paramObj);
             sfs.Send(new ExtensionRequest("SEND_INVITE_REQUEST", pars, sfs.LastJoinedRoom));

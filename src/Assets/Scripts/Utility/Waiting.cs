@@ -12,9 +12,9 @@ namespace Syrevia
 			get{
 				if (m_Instance == null)
 				{
-					Canvas waitingCanvasPrefab = (Canvas)Instantiate(Resources.Load<Canvas>("Prefaps/GameEffect/WaitingCanvas"));
-					waitingCanvasPrefab.name = "WaitingCanvas";
-					m_Instance = waitingCanvasPrefab.transform.GetChild(0).GetChild(0).GetComponent<Waiting>();
+					Canvas waitingCanvas = Instantiate(Resources.Load<Canvas>("Prefaps/GameEffect/WaitingCanvas"));
+					waitingCanvas.name = "WaitingCanvas";
+					m_Instance = waitingCanvas.transform.GetChild(0).GetChild(0).GetComponent<Waiting>();
 					sprite = m_Instance.gameObject.GetComponent<Image>();
 				}
 				return m_Instance;
