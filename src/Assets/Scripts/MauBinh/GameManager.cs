@@ -1094,23 +1094,23 @@ namespace Syrevia.MauBinh
             }
 
             //Kiểm tra Cù lũ
-            List<int> indexCuLu = TimCuLuIndex(valueList);
-            if (indexCuLu != null) {
+            List<int> indexBo = TimCuLuIndex(valueList);
+            if (indexBo != null) {
                 chi.pairType = PairType.CU_LU;
-                List<int> cu_lu_list = new List<int>();
+                List<int> cuLuList = new List<int>();
                 for (int i = 0; i < 5; i++)
-                    cu_lu_list.Add(cardSortedList[indexCuLu[i]]);
-                chi.cardList = cu_lu_list;
+                    cuLuList.Add(cardSortedList[indexBo[i]]);
+                chi.cardList = cuLuList;
                 return chi;
             }
 
             //Kiểm tra Thùng
             if (chatBich.Count > 4) {
                 chi.pairType = PairType.THUNG;
-                List<int> thung_BICH_list = new List<int>();
+                List<int> thungBichList = new List<int>();
                 for (int i = chatBich.Count - 1; i >= chatBich.Count - 5; i--)
-                    thung_BICH_list.Add(chatBich[i]);
-                chi.cardList = thung_BICH_list;
+                    thungBichList.Add(chatBich[i]);
+                chi.cardList = thungBichList;
                 return chi;
             }
             if (chatLa.Count > 4) {
@@ -1139,43 +1139,43 @@ namespace Syrevia.MauBinh
             }
 
             //Kiểm tra Sảnh
-            indexCuLu = TimSanhIndex(valueList);
-            if (indexCuLu != null) {
+            indexBo = TimSanhIndex(valueList);
+            if (indexBo != null) {
                 chi.pairType = PairType.SANH;
                 List<int> sanhList = new List<int>();
                 for (int i = 0; i < 5; i++)
-                    sanhList.Add(cardSortedList[indexCuLu[i]]);
+                    sanhList.Add(cardSortedList[indexBo[i]]);
                 chi.cardList = sanhList;
                 return chi;
             }
 
             //Kiểm tra Sám cô
-            indexCuLu = TimSamCoIndex(valueList);
-            if (indexCuLu != null) {
+            indexBo = TimSamCoIndex(valueList);
+            if (indexBo != null) {
                 chi.pairType = PairType.SAM_CO;
-                List<int> insubsps = new List<int>();
+                List<int> samCoList = new List<int>();
                 for (int i = 0; i < 3; i++)
-                    insubsps.Add(cardSortedList[indexCuLu[i]]);
-                chi.cardList = insubsps;
+                    samCoList.Add(cardSortedList[indexBo[i]]);
+                chi.cardList = samCoList;
                 return chi;
             }
             //Kiểm tra Thú
-            indexCuLu = TimThuIndex(valueList);
-            if (indexCuLu != null) {
+            indexBo = TimThuIndex(valueList);
+            if (indexBo != null) {
                 chi.pairType = PairType.THU;
-                List<int> insubsps = new List<int>();
+                List<int> thuList = new List<int>();
                 for (int i = 0; i < 4; i++)
-                    insubsps.Add(cardSortedList[indexCuLu[i]]);
-                chi.cardList = insubsps;
+                    thuList.Add(cardSortedList[indexBo[i]]);
+                chi.cardList = thuList;
                 return chi;
             }
             //Kiểm tra Đôi
-            indexCuLu = TimDoiIndex(valueList);
-            if (indexCuLu != null) {
+            indexBo = TimDoiIndex(valueList);
+            if (indexBo != null) {
                 chi.pairType = PairType.DOI;
                 List<int> doiList = new List<int>();
                 for (int i = 0; i < 2; i++)
-                    doiList.Add(cardSortedList[indexCuLu[i]]);
+                    doiList.Add(cardSortedList[indexBo[i]]);
                 chi.cardList = doiList;
                 return chi;
             }
@@ -1191,25 +1191,25 @@ namespace Syrevia.MauBinh
             Chi chi = new Chi();
             List<int> cardSortedList = new List<int>(cardList);
             List<int> valueList = GetListValue(cardSortedList);     //Danh sách chứa giá trị cardNumber của các lá bài, là tham số chính để xét độ lớn của bộ bài
-            List<int> indexCuLu;
+            List<int> indexBo;
             //Kiểm tra Sám cô
-            indexCuLu = TimSamCoIndex(valueList);
-            if (indexCuLu != null) {
+            indexBo = TimSamCoIndex(valueList);
+            if (indexBo != null) {
                 chi.pairType = PairType.SAM_CO;
-                List<int> subsps = new List<int>();
+                List<int> samCoList = new List<int>();
                 for (int i = 0; i < 3; i++)
-                    subsps.Add(cardSortedList[indexCuLu[i]]);
-                chi.cardList = subsps;
+                    samCoList.Add(cardSortedList[indexBo[i]]);
+                chi.cardList = samCoList;
                 return chi;
             }
             //Kiểm tra Đôi
-            indexCuLu = TimDoiIndex(valueList);
-            if (indexCuLu != null) {
+            indexBo = TimDoiIndex(valueList);
+            if (indexBo != null) {
                 chi.pairType = PairType.DOI;
-                List<int> subsps = new List<int>();
+                List<int> doiList = new List<int>();
                 for (int i = 0; i < 2; i++)
-                    subsps.Add(cardSortedList[indexCuLu[i]]);
-                chi.cardList = subsps;
+                    doiList.Add(cardSortedList[indexBo[i]]);
+                chi.cardList = doiList;
                 return chi;
             }
 
@@ -1226,24 +1226,24 @@ namespace Syrevia.MauBinh
             for (int index = listDongChat.Count - 1; index >= 4; index--) {
                 //Kiểm tra Thùng phá sảnh
                 if (listDongChat[index] == listDongChat[index - 4] + 16) {
-                    List<int> listBichTPS = new List<int>();
-                    listBichTPS.Add(listDongChat[index]);
-                    listBichTPS.Add(listDongChat[index - 1]);
-                    listBichTPS.Add(listDongChat[index - 2]);
-                    listBichTPS.Add(listDongChat[index - 3]);
-                    listBichTPS.Add(listDongChat[index - 4]);
-                    return listBichTPS;
+                    List<int> thungPhaSanhList = new List<int>();
+                    thungPhaSanhList.Add(listDongChat[index]);
+                    thungPhaSanhList.Add(listDongChat[index - 1]);
+                    thungPhaSanhList.Add(listDongChat[index - 2]);
+                    thungPhaSanhList.Add(listDongChat[index - 3]);
+                    thungPhaSanhList.Add(listDongChat[index - 4]);
+                    return thungPhaSanhList;
                 }
             }
             //Kiểm tra Thùng phá sảnh Ace to
             if (listDongChat[0] < 9 && listDongChat[0] + 12 == listDongChat[3] && listDongChat[listDongChat.Count - 1] > 52) {
-                List<int> listBich = new List<int>();
-                listBich.Add(listDongChat[3]);
-                listBich.Add(listDongChat[2]);
-                listBich.Add(listDongChat[1]);
-                listBich.Add(listDongChat[0]);
-                listBich.Add(listDongChat[listDongChat.Count - 1]);
-                return listBich;
+                List<int> thungPhaSanhList = new List<int>();
+                thungPhaSanhList.Add(listDongChat[3]);
+                thungPhaSanhList.Add(listDongChat[2]);
+                thungPhaSanhList.Add(listDongChat[1]);
+                thungPhaSanhList.Add(listDongChat[0]);
+                thungPhaSanhList.Add(listDongChat[listDongChat.Count - 1]);
+                return thungPhaSanhList;
             }
             return null;
         }
@@ -1420,8 +1420,8 @@ namespace Syrevia.MauBinh
                 valueList[0] == valueList[1] && valueList[2] == valueList[4]) {
                 return PairType.CU_LU;
             }
-            int phetype = cardSortedList[0] % 4;
-            if(cardSortedList[1] % 4 == phetype && cardSortedList[2] % 4 == phetype && cardSortedList[3] % 4 == phetype && cardSortedList[4] % 4 == phetype) {
+            int chat = cardSortedList[0] % 4;
+            if(cardSortedList[1] % 4 == chat && cardSortedList[2] % 4 == chat && cardSortedList[3] % 4 == chat && cardSortedList[4] % 4 == chat) {
                 return PairType.THUNG;
             }
             tmp = valueList[4] - 13;
