@@ -457,12 +457,12 @@ namespace Syrevia.BaCay
 			ISFSArray playerInGame = pars.GetSFSArray ("playerInGame");
 			for (int i = 0; i < playerInGame.Count; i++) {
 				var playerInfo = playerInGame.GetSFSObject (i);
-				var curNoPlayerCur = playerInfo.GetInt ("noPlayer");
-				var curNoPlayer = SetPlayerIndex (curNoPlayerCur, this._totalPlayer + this._totalWaiter);
+				var noPlayer = playerInfo.GetInt ("noPlayer");
+				var index = SetPlayerIndex (noPlayer, this._totalPlayer + this._totalWaiter);
 
-				this._players [curNoPlayer].SetActive (true);
+				this._players [index].SetActive (true);
 
-				this._players [curNoPlayer].SetPlayerInfo (
+				this._players [index].SetPlayerInfo (
 					playerInfo.GetUtfString ("userID"),
 					playerInfo.GetUtfString ("userName"),
 					playerInfo.GetUtfString ("displayName"),
@@ -474,8 +474,8 @@ namespace Syrevia.BaCay
 					playerInfo.GetBool ("isReady")
 				);
 
-				this._players [curNoPlayer].SetPlayerExtraInfo (
-					curNoPlayerCur,
+				this._players [index].SetPlayerExtraInfo (
+					noPlayer,
 					playerInfo.GetBool ("isChuong"),
 					playerInfo.GetBool ("isVaoGa"),
 					playerInfo.GetDouble("totalBet"),
@@ -596,13 +596,13 @@ namespace Syrevia.BaCay
 			double newTotalBet = pars.GetDouble ("totalBet");
 			double cashChange = newTotalBet - this._players [index].totalBet;
 
-			int noPlayerChuong = GetPlayerIndex (this._noPlayerChuong);
+			int indexChuong = GetPlayerIndex (this._noPlayerChuong);
 			if (cashChange > 0) {
 				this.CashFly (this._players [index].txtCash.gameObject, this._players [index].TotalBet.transform.GetChild (1).gameObject, Math.Abs(cashChange));
-				this.CashFly (this._players [noPlayerChuong].txtCash.gameObject, this._players [index].TotalBet.transform.GetChild (1).gameObject, Math.Abs(cashChange));
+				this.CashFly (this._players [indexChuong].txtCash.gameObject, this._players [index].TotalBet.transform.GetChild (1).gameObject, Math.Abs(cashChange));
 			} else {
 				this.CashFly (this._players [index].TotalBet.transform.GetChild (1).gameObject, this._players [index].txtCash.gameObject, Math.Abs(cashChange));
-				this.CashFly (this._players [index].TotalBet.transform.GetChild (1).gameObject, this._players [noPlayerChuong].txtCash.gameObject, Math.Abs(cashChange));
+				this.CashFly (this._players [index].TotalBet.transform.GetChild (1).gameObject, this._players [indexChuong].txtCash.gameObject, Math.Abs(cashChange));
 			}
 
 			this._players [index].UserCash = pars.GetDouble ("userCash");
@@ -648,15 +648,15 @@ namespace Syrevia.BaCay
 			
 		private void PlayerCuocBienRequest(SFSObject pars)
 		{
-			int noToPlayer = pars.GetInt ("noFromPlayer");
+			int noFromPlayer = pars.GetInt ("noFromPlayer");
 			int betRate = pars.GetInt ("betRate");
 
-			int indexToPlayer = GetPlayerIndex (noToPlayer);
+			int indexFromPlayer = GetPlayerIndex (noFromPlayer);
 
-			GameObject starObj = (GameObject)Instantiate (Resources.Load ("Prefaps/BaCay/CuocBienItem"));
-			starObj.transform.SetParent (_cuocBienHolder.transform);
-			starObj.transform.localScale = Vector3.one;
-			starObj.GetComponent<CuocBienItem>().Load(this._players[indexToPlayer].DisplayName, noToPlayer, betRate, GameCash * betRate);
+			GameObject cuocBienItem = (GameObject)Instantiate (Resources.Load ("Prefaps/BaCay/CuocBienItem"));
+			cuocBienItem.transform.SetParent (_cuocBienHolder.transform);
+			cuocBienItem.transform.localScale = Vector3.one;
+			cuocBienItem.GetComponent<CuocBienItem>().Load(this._players[indexFromPlayer].DisplayName, noFromPlayer, betRate, GameCash * betRate);
 			_cuocBienHolder.Show ();
 		}
 
@@ -851,7 +851,7 @@ namespace Syrevia.BaCay
 			this._totalPlayer = pars.GetInt ("totalPlayer");
 			this._totalWaiter = 0;
 			this._noPlayerChuong = pars.GetInt ("noPlayerChuong");
-			int noCuData = SetPlayerIndex (this._noPlayerChuong, this._totalPlayer);
+			int indexChuong = SetPlayerIndex (this._noPlayerChuong, this._totalPlayer);
 
 			ISFSArray noPlayerArr = pars.GetSFSArray ("noPlayerList");
 			int indexBet = 0;
@@ -878,7 +878,7 @@ namespace Syrevia.BaCay
 
 				if (noPlayer != _noPlayerChuong) {
 					CashFly (this._players [index].txtCash.gameObject, this._players [index].TotalBet, noPlayerObj.GetDouble ("totalBet"));
-					CashFly (this._players [noCuData].txtCash.gameObject, this._players [index].TotalBet, noPlayerObj.GetDouble ("totalBet"));
+					CashFly (this._players [indexChuong].txtCash.gameObject, this._players [index].TotalBet, noPlayerObj.GetDouble ("totalBet"));
 				}
 
 				if (_noPlayer != _noPlayerChuong && noPlayer != _noPlayerChuong && noPlayer != _noPlayer) {

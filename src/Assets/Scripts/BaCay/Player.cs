@@ -56,10 +56,10 @@ namespace Syrevia.BaCay
 				this.TotalBet.SetActive(true);
 				base.StartCoroutine(Commons.CurrencyChange(this._txtTotalBet, this._totalBet, value, 1f, true));
 				this._totalBet = value;
-				GameManager component = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
-				double num = component.GameCash;
-				double num2 = this._totalBet / num;
-				this._imgTotalBet.sprite = Commons.GetCoinSprite(num2);
+				GameManager gameManager = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
+				double gameCash = gameManager.GameCash;
+				double coinRatio = this._totalBet / gameCash;
+				this._imgTotalBet.sprite = Commons.GetCoinSprite(coinRatio);
 			}
 		}
 
