@@ -150,10 +150,10 @@ namespace Syrevia.Lieng
 
         private void _loadCard()
         {
-            var i1 = cardNumber % 4;
+            var chatIndex = cardNumber % 4;
             string sChat = string.Empty;
             string mau = string.Empty;
-            switch (i1)
+            switch (chatIndex)
             {
                 case 0:
                     sChat = "ro";
@@ -173,14 +173,14 @@ namespace Syrevia.Lieng
                     break;
             }
 
-            int i2 = (int) Math.Ceiling(cardNumber/4.0);
-            if (i2 > 13)
+            int giaTri = (int) Math.Ceiling(cardNumber/4.0);
+            if (giaTri > 13)
             {
-                i2 = i2 - 13;
+                giaTri = giaTri - 13;
             }
 
             string sSo = string.Empty;
-            switch (i2)
+            switch (giaTri)
             {
                 case 1:
                     sSo = string.Format("at{0}", mau);
@@ -194,7 +194,7 @@ namespace Syrevia.Lieng
                 case 8:
                 case 9:
                 case 10:
-                    sSo = string.Format("{0}{1}", i2, mau);
+                    sSo = string.Format("{0}{1}", giaTri, mau);
                     break;
                 case 11:
                     sSo = string.Format("j{0}", mau);
@@ -215,7 +215,7 @@ namespace Syrevia.Lieng
 
             var to = cardFront.GetChild(2).GetComponent<Image>();
             var quan = cardFront.GetChild(3).GetComponent<Image>();
-            if (i2 < 11)
+            if (giaTri < 11)
             {
                 to.sprite = objSprites.FirstOrDefault(p => p.name.Equals(sChat + "to"));
                 quan.sprite = Resources.Load<Sprite>(string.Format("Sprites/Background/1pixel"));
@@ -233,11 +233,11 @@ namespace Syrevia.Lieng
 
             if (Input.GetMouseButtonDown(0))
             {
-                var v2 = cardBack.GetComponent<RectTransform>();
+                var backRect = cardBack.GetComponent<RectTransform>();
                 var pos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                Vector3[] v = new Vector3[4];
-                v2.GetWorldCorners(v);
-                if (pos.x >= v[0].x && pos.x < v[2].x && pos.y >= v[0].y && pos.y < v[2].y)
+                Vector3[] corners = new Vector3[4];
+                backRect.GetWorldCorners(corners);
+                if (pos.x >= corners[0].x && pos.x < corners[2].x && pos.y >= corners[0].y && pos.y < corners[2].y)
                 {
                     MouseDown();
                 }

@@ -262,13 +262,13 @@ namespace Syrevia.Lieng
         }
         private void OnUserExitRoom(BaseEvent evt)
         {
-            User enterUser = (User)evt.Params["user"];
-            if (enterUser != sfs.MySelf)
+            User user = (User)evt.Params["user"];
+            if (user != sfs.MySelf)
             {
                 /* người chơi khác thoát phòng */
                 for (int i = 0; i < 4; i++)
                 {
-                    if (_players[i].UserName == enterUser.Name)
+                    if (_players[i].UserName == user.Name)
                     {
                         // Người chơi này đã vào bàn từ trước. Nếu ván bài đang ở trạng thái đang chơi hoặc kết thúc,
                         // => không cho người chơi thoát khi lượt chơi chưa đến vị trí đã đăng ký chơi của người chơi.

@@ -231,11 +231,11 @@ namespace Syrevia.Lieng
             int tong = 0;
             for (int i = 0; i < cardList.Count; i++)
             {
-                if (Math.Ceiling((double)(cardList[i] / (float)4)) < 10)
+                if (Math.Ceiling(cardList[i] / 4f) < 10)
                 {
-                    tong += (int)Math.Ceiling((double)(cardList[i] / (float)4));
+                    tong += (int)Math.Ceiling(cardList[i] / 4f);
                 }
-                else if (Math.Ceiling((double)(cardList[i] / (float)4)) > 13)
+                else if (Math.Ceiling(cardList[i] / 4f) > 13)
                 {
                     tong += 1;
                 }
@@ -273,7 +273,7 @@ namespace Syrevia.Lieng
             List<int> listSoCuaBai = new List<int>();
             for (int i = 0; i < cardList.Count; i++)
             {
-                int newSoCuaBai = (int)Math.Ceiling((double)(cardList[i] / (float)4));
+                int newSoCuaBai = (int)Math.Ceiling(cardList[i] / 4f);
                 listSoCuaBai.Add(newSoCuaBai);
             }
             return listSoCuaBai;
