@@ -10,7 +10,7 @@ namespace Syrevia.XocDia
     {
 
         /// <summary>
-        ///chat  v
+        ///chat
         /// </summary>
         public void Chat_OnClick()
         {
@@ -20,7 +20,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// trở lại sảnh v
+        /// trở lại sảnh
         /// </summary>
         public void Back_OnClick()
         {
@@ -30,7 +30,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// chụp ảnh màn hình v
+        /// chụp ảnh màn hình
         /// </summary>
         public void Camera_OnClick()
         {
@@ -60,7 +60,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Mức cược 1 v
+        /// Mức cược 1
         /// </summary>
         public void Cuoc1_OnClick()
         {
@@ -78,7 +78,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Mức cược 2 v
+        /// Mức cược 2
         /// </summary>
         public void Cuoc2_OnClick()
         {
@@ -96,7 +96,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Mức cược 3 v
+        /// Mức cược 3
         /// </summary>
         public void Cuoc3_OnClick()
         {
@@ -114,7 +114,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Mức cược 4 v
+        /// Mức cược 4
         /// </summary>
         public void Cuoc4_OnClick()
         {
@@ -132,7 +132,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Cược max v
+        /// Cược max
         /// </summary>
         public void CuocMax_OnClick()
         {
@@ -157,7 +157,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Đặt cược chẵn v
+        /// Đặt cược chẵn
         /// </summary>
         public void CuocChan_OnClick()
         {
@@ -207,7 +207,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Đặt cược lẻ v
+        /// Đặt cược lẻ
         /// </summary>
         public void CuocLe_OnClick()
         {
@@ -259,7 +259,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Đặt cược chẵn 4 đỏ v
+        /// Đặt cược chẵn 4 đỏ
         /// </summary>
         public void Cuoc4Sap_OnClick()
         {
@@ -309,7 +309,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Đặt cược 3 đỏ 1 trắng v
+        /// Đặt cược 3 đỏ 1 trắng
         /// </summary>
         public void Cuoc3Sap1Ngua_OnClick()
         {
@@ -359,7 +359,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Đặt cược 1 đỏ 3 trắng v
+        /// Đặt cược 1 đỏ 3 trắng
         /// </summary>
         public void Cuoc1Sap3Ngua_OnClick()
         {
@@ -409,7 +409,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Đặt cược 4 trắng v
+        /// Đặt cược 4 trắng
         /// </summary>
         public void Cuoc4Ngua_OnClick()
         {
@@ -460,7 +460,7 @@ namespace Syrevia.XocDia
 
 
         /// <summary>
-        /// Hủy mức cược v
+        /// Hủy mức cược
         /// </summary>
         public void HuyCuoc_OnClick()
         {
@@ -477,7 +477,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Đặt lại mức cược v
+        /// Đặt lại mức cược
         /// </summary>
         public void DatLai_OnClick()
         {
@@ -495,7 +495,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Đặt gấp đôi v
+        /// Đặt gấp đôi
         /// </summary>
         public void DatGapDoi_OnClick()
         {
@@ -533,7 +533,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Làm cái v
+        /// Làm cái
         /// </summary>
         public void LamCai_OnClick()
         {
@@ -570,7 +570,7 @@ namespace Syrevia.XocDia
         }
 
         /// <summary>
-        /// Hủy làm cái v
+        /// Hủy làm cái
         /// </summary>
         public void HuyLamCai_OnClick()
         {

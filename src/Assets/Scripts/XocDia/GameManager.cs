@@ -14,7 +14,7 @@ using UnityEngine.UI;
 
 namespace Syrevia.XocDia
 {
-    // Bàn Xóc đĩa (theo GameManager của Tài xỉu): giữ trạng thái ván, các mức cược, cược của từng ghế và nhà cái
+    // Bàn Xóc đĩa: giữ trạng thái ván, các mức cược, cược của từng ghế và nhà cái
     // mà ButtonManager đọc, theo các lệnh server trả về.
     public class GameManager : MonoBehaviour
     {
