@@ -453,11 +453,11 @@ namespace Syrevia.TaiXiuMini
                     int dice3 = taiXiuHistory.ketQua[2];
 
                     batTaiXiu.transform.GetChild(0).gameObject.SetActive(true);
-                    batTaiXiu.transform.GetChild(0).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice1) as Sprite;
+                    batTaiXiu.transform.GetChild(0).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice1);
                     batTaiXiu.transform.GetChild(1).gameObject.SetActive(true);
-                    batTaiXiu.transform.GetChild(1).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice2) as Sprite;
+                    batTaiXiu.transform.GetChild(1).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice2);
                     batTaiXiu.transform.GetChild(2).gameObject.SetActive(true);
-                    batTaiXiu.transform.GetChild(2).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice3) as Sprite;
+                    batTaiXiu.transform.GetChild(2).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice3);
                     GameObject bat = batTaiXiu.transform.GetChild(3).gameObject;
                     bat.gameObject.SetActive(false);
 
@@ -732,13 +732,13 @@ namespace Syrevia.TaiXiuMini
             yield return StartCoroutine(Commons.MoveObjectToLocalPos(bat, orgPos, Vector3.one, 0.3f));
 
             batTaiXiu.transform.GetChild(0).gameObject.SetActive(true); //dice 1
-            batTaiXiu.transform.GetChild(0).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice1) as Sprite;
+            batTaiXiu.transform.GetChild(0).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice1);
 
             batTaiXiu.transform.GetChild(1).gameObject.SetActive(true); //dice 2
-            batTaiXiu.transform.GetChild(1).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice2) as Sprite;
+            batTaiXiu.transform.GetChild(1).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice2);
 
             batTaiXiu.transform.GetChild(2).gameObject.SetActive(true); //dice 3
-            batTaiXiu.transform.GetChild(2).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice3) as Sprite;
+            batTaiXiu.transform.GetChild(2).GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/TaiXiu/dice" + dice3);
 
             newPos = new Vector3(orgPos.x, orgPos.y + 100f, orgPos.z);
 
