@@ -417,8 +417,7 @@ namespace Syrevia.TaiXiu
             TaiTotalCash = pars.GetDouble("taiTotalCash");
             XiuTotalUser = pars.GetInt("xiuTotalUser");
             TaiTotalUser = pars.GetInt("taiTotalUser");
-            int temp = pars.GetInt("gameStop");
-            eGameStop gaStop = (eGameStop)temp;
+            eGameStop gameStop = (eGameStop)pars.GetInt("gameStop");
             ISFSArray historyList = pars.GetSFSArray("historyList");
             for (int i = panelHistoryDetail.transform.childCount - 1; i >= 0; i--)
                 Destroy(panelHistoryDetail.transform.GetChild(i).gameObject);
@@ -478,7 +477,7 @@ namespace Syrevia.TaiXiu
                 StartCoroutine(PhapPhongEffect(imgTaiXiu.gameObject, true));
                 StartCoroutine(PhapPhongEffect(txtTimer.gameObject, true));
             }
-            if (gaStop == eGameStop.STOPED)
+            if (gameStop == eGameStop.STOPED)
             {
                 GameStop();
             }
