@@ -266,11 +266,11 @@ namespace Syrevia.Game
                 modalPanel.Show("Tiền cược không được trống");
                 return;
             }
-            int outputID;
+            int parsedNumber;
             string[] ToTalBetList = strList.Split(',');
             for (int i = 0; i < ToTalBetList.Length; i++)
             {
-                if (!int.TryParse(ToTalBetList[i], out outputID))
+                if (!int.TryParse(ToTalBetList[i], out parsedNumber))
                 {
                     modalPanel.Show("Tiền cược không đúng định dạng");
                     return;
@@ -281,7 +281,7 @@ namespace Syrevia.Game
                 modalPanel.Show("Thời gian cược không được trống");
                 return;
             }
-            else if (!int.TryParse(inputBetTime.text, out outputID))
+            else if (!int.TryParse(inputBetTime.text, out parsedNumber))
             {
                 modalPanel.Show("Thời gian cược không đúng định dạng");
                 return;
@@ -291,7 +291,7 @@ namespace Syrevia.Game
                 modalPanel.Show("Thời gian hiện kết quả không được trống");
                 return;
             }
-            else if (!int.TryParse(inputResultTime.text, out outputID))
+            else if (!int.TryParse(inputResultTime.text, out parsedNumber))
             {
                 modalPanel.Show("Thời gian hiện kết quả không đúng định dạng");
                 return;
