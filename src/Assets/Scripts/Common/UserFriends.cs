@@ -201,7 +201,7 @@ public class UserFriends : MonoBehaviour {
 
     void GetOneSignalId()
     {
-        OneSignal.GetIdsAvailable(new OneSignal.IdsAvailable(IdsAvailable));
+        OneSignal.GetIdsAvailable(IdsAvailable);
     }
 
     void IdsAvailable(string userID, string pushToken)

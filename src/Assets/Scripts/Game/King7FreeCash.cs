@@ -53,7 +53,7 @@ namespace Syrevia
             if (!Scripts.Network.ConnectionManager.IsInitialized) return;
             sfs = Scripts.Network.ConnectionManager.Connection;
 
-            sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, (EventListenerDelegate)ResponseReceived);
+            sfs.AddEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
 
             GetConfig();
             GetGiftList();
@@ -71,7 +71,7 @@ namespace Syrevia
 
         void OnDestroy()
         {
-            if (sfs != null) sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, (EventListenerDelegate)ResponseReceived);
+            if (sfs != null) sfs.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, ResponseReceived);
         }
 
         void ResponseReceived(BaseEvent evt)

@@ -190,7 +190,7 @@ namespace Syrevia.Game
 
 		public void Close_OnClick()
 		{
-			RectTransform rectTransform = (RectTransform) PanelHolder.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<RectTransform>();
+			RectTransform rectTransform = PanelHolder.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<RectTransform>();
 			Vector2 localMousePosition = isCanvasOverlay ? Input.mousePosition : Camera.main.ScreenToWorldPoint(Input.mousePosition);
 			Vector3[] worldCorners = new Vector3[4];
 			rectTransform.GetWorldCorners(worldCorners);

@@ -330,7 +330,7 @@ namespace Syrevia.Game
             ISFSObject objOut = new SFSObject();
             objOut.PutUtfString("token", GameUserData.getUserToken());
 
-            sfs.Send(new ExtensionRequest("GET_USER_INFO", objOut, (Room)sfs.LastJoinedRoom));
+            sfs.Send(new ExtensionRequest("GET_USER_INFO", objOut, sfs.LastJoinedRoom));
 
         }
 
@@ -626,7 +626,7 @@ namespace Syrevia.Game
             objOut.PutUtfString("email", txtEmail.text);
             objOut.PutInt("sex", toggleMale.isOn ? 1 : (toggleFemale.isOn ? 2 : 0));
             
-            sfs.Send(new ExtensionRequest("UPDATE_USER_INFO", objOut, (Room)sfs.LastJoinedRoom));
+            sfs.Send(new ExtensionRequest("UPDATE_USER_INFO", objOut, sfs.LastJoinedRoom));
 
         }
 
@@ -694,7 +694,7 @@ namespace Syrevia.Game
             objOut.PutUtfString("tradeReason", txtTradeReason.text);
             objOut.PutUtfString("tradePass", Util.CalculateMD5Hash(txtTradePass.text));
 
-            sfs.Send(new ExtensionRequest("TRADE_CASH", objOut, (Room)sfs.LastJoinedRoom));
+            sfs.Send(new ExtensionRequest("TRADE_CASH", objOut, sfs.LastJoinedRoom));
         }
 
         public void btnTradeCancel_OnClick()
@@ -744,11 +744,11 @@ namespace Syrevia.Game
             objOut.PutUtfString("newPassConfirm", Util.CalculateMD5Hash(txtNewPassConfirm.text));
 
             if (passType == 1) 
-                sfs.Send(new ExtensionRequest("CHANGE_PASS", objOut, (Room)sfs.LastJoinedRoom));
+                sfs.Send(new ExtensionRequest("CHANGE_PASS", objOut, sfs.LastJoinedRoom));
             else if(passType == 2)
-                sfs.Send(new ExtensionRequest("CREATE_TRADE_PASS", objOut, (Room)sfs.LastJoinedRoom));
+                sfs.Send(new ExtensionRequest("CREATE_TRADE_PASS", objOut, sfs.LastJoinedRoom));
             else if (passType == 3)
-                sfs.Send(new ExtensionRequest("CHANGE_TRADE_PASS", objOut, (Room)sfs.LastJoinedRoom));
+                sfs.Send(new ExtensionRequest("CHANGE_TRADE_PASS", objOut, sfs.LastJoinedRoom));
 
         }
 
@@ -790,7 +790,7 @@ namespace Syrevia.Game
             objOut.PutUtfString("newPass", Util.CalculateMD5Hash(txtCreatePass.text));
             objOut.PutUtfString("newPassConfirm", Util.CalculateMD5Hash(txtCreatePassConfirm.text));
 
-            sfs.Send(new ExtensionRequest("CREATE_USER", objOut, (Room)sfs.LastJoinedRoom));
+            sfs.Send(new ExtensionRequest("CREATE_USER", objOut, sfs.LastJoinedRoom));
         }
 
         public void btnCreateCancel_OnClick()
@@ -895,7 +895,7 @@ namespace Syrevia.Game
             ISFSObject objOut = new SFSObject();
             objOut.PutInt("transType", transType);
 
-            sfs.Send(new ExtensionRequest("GET_GIAO_DICH", objOut, (Room)sfs.LastJoinedRoom));
+            sfs.Send(new ExtensionRequest("GET_GIAO_DICH", objOut, sfs.LastJoinedRoom));
         }
 
         public void btnNapThe_OnClick()
@@ -1181,7 +1181,7 @@ namespace Syrevia.Game
             ISFSObject objOut = new SFSObject();
             objOut.PutUtfString("userID", sfs.MySelf.GetVariable("UserID").GetStringValue());
 
-            sfs.Send(new ExtensionRequest("GET_USER_GAMES_RECORD", objOut, (Room)sfs.LastJoinedRoom));
+            sfs.Send(new ExtensionRequest("GET_USER_GAMES_RECORD", objOut, sfs.LastJoinedRoom));
         }
 
         private IEnumerator BindUserGamesRecord(ISFSObject pars)

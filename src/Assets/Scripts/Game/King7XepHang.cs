@@ -179,7 +179,7 @@ namespace Syrevia.Game
 
             foreach (XepHangGameTypeItem gItem in lstGameTypes)
             {
-                GameObject currentLetterObj = GameObject.Instantiate(btnGameTypeEntity) as GameObject;
+                GameObject currentLetterObj = GameObject.Instantiate(btnGameTypeEntity);
                 Button currentLetter = currentLetterObj.GetComponent<Button>();
                 currentLetter.GetComponentInChildren<Text>().text = gItem.name;
                 UnityEngine.Color tmp = currentLetter.GetComponentInChildren<Image>().color;
@@ -237,7 +237,7 @@ namespace Syrevia.Game
 
             foreach (XepHangGameTypeItem g in lstRank)
             {
-                GameObject currentLetterObj = GameObject.Instantiate(btnRankEntity) as GameObject;
+                GameObject currentLetterObj = GameObject.Instantiate(btnRankEntity);
                 Button currentLetter = currentLetterObj.GetComponent<Button>();
                 currentLetter.GetComponentInChildren<Text>().text = g.name;
 
@@ -276,7 +276,7 @@ namespace Syrevia.Game
 
             foreach (XepHangGameTypeItem g in lstRank)
             {
-                GameObject currentLetterObj = GameObject.Instantiate(btnRankEntity) as GameObject;
+                GameObject currentLetterObj = GameObject.Instantiate(btnRankEntity);
                 Button currentLetter = currentLetterObj.GetComponent<Button>();
                 currentLetter.GetComponentInChildren<Text>().text = g.name;
 
@@ -330,7 +330,7 @@ namespace Syrevia.Game
 
                 lstLeaderboardItem.Add(gameItem);
 
-                GameObject currentItemObj = GameObject.Instantiate(leaderboardItem) as GameObject;
+                GameObject currentItemObj = GameObject.Instantiate(leaderboardItem);
                 UserLeaderBoardGameEntity item = currentItemObj.GetComponent<UserLeaderBoardGameEntity>();
 
                 item.txtSTT.text = gameItem.stt.ToString();
@@ -369,7 +369,7 @@ namespace Syrevia.Game
 
                 lstUsers.Add(user);
 
-                GameObject currentLetterObj = GameObject.Instantiate(userEntity) as GameObject;
+                GameObject currentLetterObj = GameObject.Instantiate(userEntity);
                 UserLeaderBoardEntity item = currentLetterObj.GetComponent<UserLeaderBoardEntity>();
 
                 if (user.stt == 1)
