@@ -142,10 +142,10 @@ namespace Syrevia.Game
 			entity.btnAccept.onClick = item.btnAccept;
 			entity.btnRemove.onClick = item.btnRemove;
 
-			entity.btnAccept.gameObject.SetActive(type == 2);
+			entity.btnAccept.gameObject.SetActive(type == UserFriends.RELATION_TYPE_ACCEPT_AWAIT);
 
 			//if type = friend hoac await => chi co nut huy kb
-			if (type == 0 || type == 1)
+			if (type == UserFriends.RELATION_TYPE_FRIEND || type == UserFriends.RELATION_TYPE_REQUEST_AWAIT)
 			{
 				entity.btnRemove.GetComponentInChildren<Text>().text = "Bỏ kết bạn";
 			}
@@ -157,11 +157,11 @@ namespace Syrevia.Game
 
         public void btnAccept_Click(int type, string userId)
 		{
-			if (type == 2)
+			if (type == UserFriends.RELATION_TYPE_ACCEPT_AWAIT)
             {
-				StartCoroutine(UserFriends.FriendsAction(GameUserData.getUserID(), userId, UserFriends.USERFRIEND_ACTION_ACCEPT, (callBack) =>
+				StartCoroutine(UserFriends.FriendsAction(GameUserData.getUserID(), userId, UserFriends.USERFRIEND_ACTION_ACCEPT, (success) =>
 				{
-					if(callBack)
+					if(success)
 					{
 						BtnTab_OnClick(type);
 					}
@@ -174,11 +174,11 @@ namespace Syrevia.Game
 		}
         public void btnRemove_Click(int type, string userId)
         {
-			int actionType = type == 0 ? UserFriends.USERFRIEND_ACTION_DELETE : UserFriends.USERFRIEND_ACTION_REJECT;
+			int actionType = type == UserFriends.RELATION_TYPE_FRIEND ? UserFriends.USERFRIEND_ACTION_DELETE : UserFriends.USERFRIEND_ACTION_REJECT;
 
-			StartCoroutine(UserFriends.FriendsAction(GameUserData.getUserID(), userId, actionType, (callBack) =>
+			StartCoroutine(UserFriends.FriendsAction(GameUserData.getUserID(), userId, actionType, (success) =>
 			{
-				if (callBack)
+				if (success)
 				{
 					BtnTab_OnClick(type);
 
@@ -217,11 +217,11 @@ namespace Syrevia.Game
 			transform.SetAsLastSibling();
 			StartCoroutine(Commons.MoveObjectToPos(_panelContent, _panelContent.transform.position, Vector3.one, 0.3f, true));
 			if (UserFriends.GetFriendsByRelationType(UserFriends.RELATION_TYPE_ACCEPT_AWAIT).Count > 0) {
-                BtnTab_OnClick(2);
+                BtnTab_OnClick(UserFriends.RELATION_TYPE_ACCEPT_AWAIT);
             }
             else
             {
-                BtnTab_OnClick(0);
+                BtnTab_OnClick(UserFriends.RELATION_TYPE_FRIEND);
             }
 		}
 
