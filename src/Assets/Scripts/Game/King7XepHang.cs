@@ -179,19 +179,19 @@ namespace Syrevia.Game
 
             foreach (XepHangGameTypeItem gItem in lstGameTypes)
             {
-                GameObject currentLetterObj = GameObject.Instantiate(btnGameTypeEntity);
-                Button currentLetter = currentLetterObj.GetComponent<Button>();
-                currentLetter.GetComponentInChildren<Text>().text = gItem.name;
-                UnityEngine.Color tmp = currentLetter.GetComponentInChildren<Image>().color;
+                GameObject buttonObj = GameObject.Instantiate(btnGameTypeEntity);
+                Button button = buttonObj.GetComponent<Button>();
+                button.GetComponentInChildren<Text>().text = gItem.name;
+                UnityEngine.Color tmp = button.GetComponentInChildren<Image>().color;
                 tmp.a = 0;
-                currentLetter.GetComponentsInChildren<Image>()[1].color = tmp;
+                button.GetComponentsInChildren<Image>()[1].color = tmp;
 
-                currentLetter.onClick = gItem.loadLeaderBoard;
+                button.onClick = gItem.loadLeaderBoard;
 
-                currentLetterObj.transform.SetParent(transformBtnGameType);
-                currentLetterObj.transform.localScale = new Vector3(1f, 1f, 0f);
+                buttonObj.transform.SetParent(transformBtnGameType);
+                buttonObj.transform.localScale = new Vector3(1f, 1f, 0f);
 
-                lstButtonGameTypes.Add(currentLetter);
+                lstButtonGameTypes.Add(button);
             }
 
         }
@@ -237,16 +237,16 @@ namespace Syrevia.Game
 
             foreach (XepHangGameTypeItem g in lstRank)
             {
-                GameObject currentLetterObj = GameObject.Instantiate(btnRankEntity);
-                Button currentLetter = currentLetterObj.GetComponent<Button>();
-                currentLetter.GetComponentInChildren<Text>().text = g.name;
+                GameObject buttonObj = GameObject.Instantiate(btnRankEntity);
+                Button button = buttonObj.GetComponent<Button>();
+                button.GetComponentInChildren<Text>().text = g.name;
 
-                currentLetter.onClick = g.loadLeaderBoard;
+                button.onClick = g.loadLeaderBoard;
 
-                currentLetterObj.transform.SetParent(transformRank);
-                currentLetterObj.transform.localScale = new Vector3(1f, 1f, 0f);
+                buttonObj.transform.SetParent(transformRank);
+                buttonObj.transform.localScale = new Vector3(1f, 1f, 0f);
 
-                lstRankType.Add(currentLetterObj);
+                lstRankType.Add(buttonObj);
             }
         }
 
@@ -276,16 +276,16 @@ namespace Syrevia.Game
 
             foreach (XepHangGameTypeItem g in lstRank)
             {
-                GameObject currentLetterObj = GameObject.Instantiate(btnRankEntity);
-                Button currentLetter = currentLetterObj.GetComponent<Button>();
-                currentLetter.GetComponentInChildren<Text>().text = g.name;
+                GameObject buttonObj = GameObject.Instantiate(btnRankEntity);
+                Button button = buttonObj.GetComponent<Button>();
+                button.GetComponentInChildren<Text>().text = g.name;
 
-                currentLetter.onClick = g.loadLeaderBoard;
+                button.onClick = g.loadLeaderBoard;
 
-                currentLetterObj.transform.SetParent(transformRank);
-                currentLetterObj.transform.localScale = new Vector3(1f, 1f, 0f);
+                buttonObj.transform.SetParent(transformRank);
+                buttonObj.transform.localScale = new Vector3(1f, 1f, 0f);
 
-                lstRankType.Add(currentLetterObj);
+                lstRankType.Add(buttonObj);
             }
         }
 
@@ -369,8 +369,8 @@ namespace Syrevia.Game
 
                 lstUsers.Add(user);
 
-                GameObject currentLetterObj = GameObject.Instantiate(userEntity);
-                UserLeaderBoardEntity item = currentLetterObj.GetComponent<UserLeaderBoardEntity>();
+                GameObject currentItemObj = GameObject.Instantiate(userEntity);
+                UserLeaderBoardEntity item = currentItemObj.GetComponent<UserLeaderBoardEntity>();
 
                 if (user.stt == 1)
                 {
@@ -440,8 +440,8 @@ namespace Syrevia.Game
                     item.starHolder.SetActive(false);
                 }
 
-                currentLetterObj.transform.SetParent(transformUserList);
-                currentLetterObj.transform.localScale = new Vector3(1f, 1f, 0f);
+                currentItemObj.transform.SetParent(transformUserList);
+                currentItemObj.transform.localScale = new Vector3(1f, 1f, 0f);
             }
         }
 
