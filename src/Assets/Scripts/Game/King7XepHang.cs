@@ -296,19 +296,19 @@ namespace Syrevia.Game
 
         private void LoadLeaderboardStar()
         {
-            Color tIndex0 = new Color(1, 1, 1, 0f);
-            Color tIndex1 = new Color(1, 1, 1, 1f);
-            lstRankType[1].GetComponentInChildren<Image>().color = tIndex1;
-            lstRankType[0].GetComponentInChildren<Image>().color = tIndex0;
+            Color unselectedColor = new Color(1, 1, 1, 0f);
+            Color selectedColor = new Color(1, 1, 1, 1f);
+            lstRankType[1].GetComponentInChildren<Image>().color = selectedColor;
+            lstRankType[0].GetComponentInChildren<Image>().color = unselectedColor;
             GetLeaderBoard("topstar");
         }
 
         private void LoadLeaderboardVip()
         {
-            Color tIndex0 = new Color(1, 1, 1, 0f);
-            Color tIndex1 = new Color(1, 1, 1, 1f);
-            lstRankType[1].GetComponentInChildren<Image>().color = tIndex0;
-            lstRankType[0].GetComponentInChildren<Image>().color = tIndex1;
+            Color unselectedColor = new Color(1, 1, 1, 0f);
+            Color selectedColor = new Color(1, 1, 1, 1f);
+            lstRankType[1].GetComponentInChildren<Image>().color = unselectedColor;
+            lstRankType[0].GetComponentInChildren<Image>().color = selectedColor;
             GetLeaderBoard("topvip");
         }
 
@@ -453,16 +453,16 @@ namespace Syrevia.Game
         public void ChangeTab_Click(int index, string zoneName)
         {
             currentZoneName = zoneName;
-            Color tIndex0 = new Color(1, 1, 1, 0f);
-            Color tIndex1 = new Color(1, 1, 1, 1f);
+            Color unselectedColor = new Color(1, 1, 1, 0f);
+            Color selectedColor = new Color(1, 1, 1, 1f);
 
-            btnDaiGia.GetComponentsInChildren<Image>()[1].color = index == 1 ? tIndex1 : tIndex0;
-            btnThanTai.GetComponentsInChildren<Image>()[1].color = index == 2 ? tIndex1 : tIndex0;
-            btnDanhVong.GetComponentsInChildren<Image>()[1].color = index == 3 ? tIndex1 : tIndex0;
+            btnDaiGia.GetComponentsInChildren<Image>()[1].color = index == 1 ? selectedColor : unselectedColor;
+            btnThanTai.GetComponentsInChildren<Image>()[1].color = index == 2 ? selectedColor : unselectedColor;
+            btnDanhVong.GetComponentsInChildren<Image>()[1].color = index == 3 ? selectedColor : unselectedColor;
 
             for (int i = 0; i < lstButtonGameTypes.Count; i++)
             {
-                lstButtonGameTypes[i].GetComponentsInChildren<Image>()[1].color = index == (i + 4) ? tIndex1 : tIndex0;
+                lstButtonGameTypes[i].GetComponentsInChildren<Image>()[1].color = index == (i + 4) ? selectedColor : unselectedColor;
             }
 
             if (index == 1)
@@ -502,58 +502,58 @@ namespace Syrevia.Game
             {
                 case "day":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex1;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[2].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[3].GetComponentInChildren<Image>().color = tIndex0;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = selectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[2].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[3].GetComponentInChildren<Image>().color = unselectedColor;
                     break;
                 }
                 case "week":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex1;
-                    lstRankType[2].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[3].GetComponentInChildren<Image>().color = tIndex0;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = selectedColor;
+                    lstRankType[2].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[3].GetComponentInChildren<Image>().color = unselectedColor;
                     break;
                 }
                 case "month":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[2].GetComponentInChildren<Image>().color = tIndex1;
-                    lstRankType[3].GetComponentInChildren<Image>().color = tIndex0;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[2].GetComponentInChildren<Image>().color = selectedColor;
+                    lstRankType[3].GetComponentInChildren<Image>().color = unselectedColor;
                     break;
                 }
                 case "syrevia":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[2].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[3].GetComponentInChildren<Image>().color = tIndex1;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[2].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[3].GetComponentInChildren<Image>().color = selectedColor;
                     break;
                 }
                 case "topvip":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex1;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex0;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = selectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = unselectedColor;
                     break;
                 }
                 case "topstar":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex1;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = selectedColor;
                     break;
                 }
             }
