@@ -250,21 +250,21 @@ namespace Syrevia
                 GameObject g = (GameObject)Instantiate(Resources.Load("Prefaps/GiftCode/BtnGiftCode"));
                 g.name = sfsItem.GetUtfString("giftCode");
 
-                GiftEntity pu = g.GetComponent<GiftEntity>();
-                pu.txtTitle.text = sfsItem.GetUtfString("title");
-                pu.txtExpiredDate.text = "Hết hạn: " + sfsItem.GetUtfString("expiredDate");
+                GiftEntity gift = g.GetComponent<GiftEntity>();
+                gift.txtTitle.text = sfsItem.GetUtfString("title");
+                gift.txtExpiredDate.text = "Hết hạn: " + sfsItem.GetUtfString("expiredDate");
 
                 string currencyCode = sfsItem.GetUtfString("currencyCode");
 
                 if ("KMK".Equals(currencyCode))
                 {
-                    pu.imgCoin.sprite = Resources.Load<Sprite>("Sprites/Coins/Krao");
+                    gift.imgCoin.sprite = Resources.Load<Sprite>("Sprites/Coins/Krao");
                 }
                 else if ("KMS".Equals(currencyCode))
                 {
-                    pu.imgCoin.sprite = Resources.Load<Sprite>("Sprites/Coins/Silling");
+                    gift.imgCoin.sprite = Resources.Load<Sprite>("Sprites/Coins/Silling");
                 }
-                pu.txtCash.text = Commons.GetFriendlyNumber(sfsItem.GetDouble("cash"));
+                gift.txtCash.text = Commons.GetFriendlyNumber(sfsItem.GetDouble("cash"));
 
                 Button _button = g.GetComponent<Button>();
                 _button.onClick.AddListener(delegate ()

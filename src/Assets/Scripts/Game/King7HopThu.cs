@@ -229,9 +229,9 @@ namespace Syrevia.Game
         public void BindEmails(ISFSObject pms)
         {
             this.lstInbox.Clear();
-            foreach (Transform gg in RecInboxContent.transform)
+            foreach (Transform child in RecInboxContent.transform)
             {
-                Destroy(gg.gameObject);
+                Destroy(child.gameObject);
             }
             string[] lst_title = pms.GetUtfStringArray("arrTitle");
             string[] lst_content = pms.GetUtfStringArray("arrContent");
@@ -376,9 +376,9 @@ namespace Syrevia.Game
         public void BindThongBao(ISFSObject pms)
         {
             this.lstThongBao.Clear();
-            foreach (Transform gg in RecThongBaoContent.transform)
+            foreach (Transform child in RecThongBaoContent.transform)
             {
-                Destroy(gg.gameObject);
+                Destroy(child.gameObject);
             }
             string[] lstNewTitle = pms.GetUtfStringArray("arrNewsTitle");
             string[] lstNewDes = pms.GetUtfStringArray("arrNewsDes");

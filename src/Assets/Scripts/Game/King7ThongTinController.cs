@@ -862,11 +862,11 @@ namespace Syrevia.Game
 
         public void ClosePanelAvatar()
         {
-            RectTransform tempRect = panelAvatar.transform.GetChild(0).GetComponent<RectTransform>();
-            Vector2 temp = Input.mousePosition;
-            Vector3[] v = new Vector3[4];
-            tempRect.GetWorldCorners(v);
-            if (temp.x < v[0].x || temp.x > v[2].x || temp.y < v[0].y || temp.y > v[2].y)
+            RectTransform panelRect = panelAvatar.transform.GetChild(0).GetComponent<RectTransform>();
+            Vector2 mousePosition = Input.mousePosition;
+            Vector3[] corners = new Vector3[4];
+            panelRect.GetWorldCorners(corners);
+            if (mousePosition.x < corners[0].x || mousePosition.x > corners[2].x || mousePosition.y < corners[0].y || mousePosition.y > corners[2].y)
                 StartCoroutine(AvatarHide());
         }
 
@@ -1335,7 +1335,7 @@ namespace Syrevia.Game
             if (invitationZone != string.Empty && (bool)evt.Params["success"])
             {
                 ConnectionManager.Connection = sfs;
-                string Password = Util.CalculateMD5Hash(GameUserData.getPassword());                  
+                string md5Password = Util.CalculateMD5Hash(GameUserData.getPassword());                  
                 SFSObject loginObj = SFSObject.NewInstance();
                 loginObj.PutUtfString ("type", GameUserData.getLoginType());
                 if (GameUserData.getLoginType() != "login")
@@ -1343,7 +1343,7 @@ namespace Syrevia.Game
                     loginObj.PutUtfString("socialID",GameUserData.getSocialID ());
                     loginObj.PutUtfString("displayName",GameUserData.getSocialName());
                 }
-                loginObj.PutUtfString("pass", Password);
+                loginObj.PutUtfString("pass", md5Password);
                 string zone = invitationZone == string.Empty ? Config.SFS_DEFAULT_ZONE : invitationZone;
                 sfs.Send(new LoginRequest(GameUserData.getUserName(), GameUserData.getPassword(), zone, loginObj));//login moi
             }
