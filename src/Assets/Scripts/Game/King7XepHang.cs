@@ -179,19 +179,19 @@ namespace Syrevia.Game
 
             foreach (XepHangGameTypeItem gItem in lstGameTypes)
             {
-                GameObject currentLetterObj = GameObject.Instantiate(btnGameTypeEntity) as GameObject;
-                Button currentLetter = currentLetterObj.GetComponent<Button>();
-                currentLetter.GetComponentInChildren<Text>().text = gItem.name;
-                UnityEngine.Color tmp = currentLetter.GetComponentInChildren<Image>().color;
+                GameObject buttonObj = GameObject.Instantiate(btnGameTypeEntity);
+                Button button = buttonObj.GetComponent<Button>();
+                button.GetComponentInChildren<Text>().text = gItem.name;
+                UnityEngine.Color tmp = button.GetComponentInChildren<Image>().color;
                 tmp.a = 0;
-                currentLetter.GetComponentsInChildren<Image>()[1].color = tmp;
+                button.GetComponentsInChildren<Image>()[1].color = tmp;
 
-                currentLetter.onClick = gItem.loadLeaderBoard;
+                button.onClick = gItem.loadLeaderBoard;
 
-                currentLetterObj.transform.SetParent(transformBtnGameType);
-                currentLetterObj.transform.localScale = new Vector3(1f, 1f, 0f);
+                buttonObj.transform.SetParent(transformBtnGameType);
+                buttonObj.transform.localScale = new Vector3(1f, 1f, 0f);
 
-                lstButtonGameTypes.Add(currentLetter);
+                lstButtonGameTypes.Add(button);
             }
 
         }
@@ -237,16 +237,16 @@ namespace Syrevia.Game
 
             foreach (XepHangGameTypeItem g in lstRank)
             {
-                GameObject currentLetterObj = GameObject.Instantiate(btnRankEntity) as GameObject;
-                Button currentLetter = currentLetterObj.GetComponent<Button>();
-                currentLetter.GetComponentInChildren<Text>().text = g.name;
+                GameObject buttonObj = GameObject.Instantiate(btnRankEntity);
+                Button button = buttonObj.GetComponent<Button>();
+                button.GetComponentInChildren<Text>().text = g.name;
 
-                currentLetter.onClick = g.loadLeaderBoard;
+                button.onClick = g.loadLeaderBoard;
 
-                currentLetterObj.transform.SetParent(transformRank);
-                currentLetterObj.transform.localScale = new Vector3(1f, 1f, 0f);
+                buttonObj.transform.SetParent(transformRank);
+                buttonObj.transform.localScale = new Vector3(1f, 1f, 0f);
 
-                lstRankType.Add(currentLetterObj);
+                lstRankType.Add(buttonObj);
             }
         }
 
@@ -276,16 +276,16 @@ namespace Syrevia.Game
 
             foreach (XepHangGameTypeItem g in lstRank)
             {
-                GameObject currentLetterObj = GameObject.Instantiate(btnRankEntity) as GameObject;
-                Button currentLetter = currentLetterObj.GetComponent<Button>();
-                currentLetter.GetComponentInChildren<Text>().text = g.name;
+                GameObject buttonObj = GameObject.Instantiate(btnRankEntity);
+                Button button = buttonObj.GetComponent<Button>();
+                button.GetComponentInChildren<Text>().text = g.name;
 
-                currentLetter.onClick = g.loadLeaderBoard;
+                button.onClick = g.loadLeaderBoard;
 
-                currentLetterObj.transform.SetParent(transformRank);
-                currentLetterObj.transform.localScale = new Vector3(1f, 1f, 0f);
+                buttonObj.transform.SetParent(transformRank);
+                buttonObj.transform.localScale = new Vector3(1f, 1f, 0f);
 
-                lstRankType.Add(currentLetterObj);
+                lstRankType.Add(buttonObj);
             }
         }
 
@@ -296,19 +296,19 @@ namespace Syrevia.Game
 
         private void LoadLeaderboardStar()
         {
-            Color tIndex0 = new Color(1, 1, 1, 0f);
-            Color tIndex1 = new Color(1, 1, 1, 1f);
-            lstRankType[1].GetComponentInChildren<Image>().color = tIndex1;
-            lstRankType[0].GetComponentInChildren<Image>().color = tIndex0;
+            Color unselectedColor = new Color(1, 1, 1, 0f);
+            Color selectedColor = new Color(1, 1, 1, 1f);
+            lstRankType[1].GetComponentInChildren<Image>().color = selectedColor;
+            lstRankType[0].GetComponentInChildren<Image>().color = unselectedColor;
             GetLeaderBoard("topstar");
         }
 
         private void LoadLeaderboardVip()
         {
-            Color tIndex0 = new Color(1, 1, 1, 0f);
-            Color tIndex1 = new Color(1, 1, 1, 1f);
-            lstRankType[1].GetComponentInChildren<Image>().color = tIndex0;
-            lstRankType[0].GetComponentInChildren<Image>().color = tIndex1;
+            Color unselectedColor = new Color(1, 1, 1, 0f);
+            Color selectedColor = new Color(1, 1, 1, 1f);
+            lstRankType[1].GetComponentInChildren<Image>().color = unselectedColor;
+            lstRankType[0].GetComponentInChildren<Image>().color = selectedColor;
             GetLeaderBoard("topvip");
         }
 
@@ -330,7 +330,7 @@ namespace Syrevia.Game
 
                 lstLeaderboardItem.Add(gameItem);
 
-                GameObject currentItemObj = GameObject.Instantiate(leaderboardItem) as GameObject;
+                GameObject currentItemObj = GameObject.Instantiate(leaderboardItem);
                 UserLeaderBoardGameEntity item = currentItemObj.GetComponent<UserLeaderBoardGameEntity>();
 
                 item.txtSTT.text = gameItem.stt.ToString();
@@ -369,8 +369,8 @@ namespace Syrevia.Game
 
                 lstUsers.Add(user);
 
-                GameObject currentLetterObj = GameObject.Instantiate(userEntity) as GameObject;
-                UserLeaderBoardEntity item = currentLetterObj.GetComponent<UserLeaderBoardEntity>();
+                GameObject currentItemObj = GameObject.Instantiate(userEntity);
+                UserLeaderBoardEntity item = currentItemObj.GetComponent<UserLeaderBoardEntity>();
 
                 if (user.stt == 1)
                 {
@@ -440,8 +440,8 @@ namespace Syrevia.Game
                     item.starHolder.SetActive(false);
                 }
 
-                currentLetterObj.transform.SetParent(transformUserList);
-                currentLetterObj.transform.localScale = new Vector3(1f, 1f, 0f);
+                currentItemObj.transform.SetParent(transformUserList);
+                currentItemObj.transform.localScale = new Vector3(1f, 1f, 0f);
             }
         }
 
@@ -453,16 +453,16 @@ namespace Syrevia.Game
         public void ChangeTab_Click(int index, string zoneName)
         {
             currentZoneName = zoneName;
-            Color tIndex0 = new Color(1, 1, 1, 0f);
-            Color tIndex1 = new Color(1, 1, 1, 1f);
+            Color unselectedColor = new Color(1, 1, 1, 0f);
+            Color selectedColor = new Color(1, 1, 1, 1f);
 
-            btnDaiGia.GetComponentsInChildren<Image>()[1].color = index == 1 ? tIndex1 : tIndex0;
-            btnThanTai.GetComponentsInChildren<Image>()[1].color = index == 2 ? tIndex1 : tIndex0;
-            btnDanhVong.GetComponentsInChildren<Image>()[1].color = index == 3 ? tIndex1 : tIndex0;
+            btnDaiGia.GetComponentsInChildren<Image>()[1].color = index == 1 ? selectedColor : unselectedColor;
+            btnThanTai.GetComponentsInChildren<Image>()[1].color = index == 2 ? selectedColor : unselectedColor;
+            btnDanhVong.GetComponentsInChildren<Image>()[1].color = index == 3 ? selectedColor : unselectedColor;
 
             for (int i = 0; i < lstButtonGameTypes.Count; i++)
             {
-                lstButtonGameTypes[i].GetComponentsInChildren<Image>()[1].color = index == (i + 4) ? tIndex1 : tIndex0;
+                lstButtonGameTypes[i].GetComponentsInChildren<Image>()[1].color = index == (i + 4) ? selectedColor : unselectedColor;
             }
 
             if (index == 1)
@@ -502,58 +502,58 @@ namespace Syrevia.Game
             {
                 case "day":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex1;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[2].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[3].GetComponentInChildren<Image>().color = tIndex0;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = selectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[2].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[3].GetComponentInChildren<Image>().color = unselectedColor;
                     break;
                 }
                 case "week":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex1;
-                    lstRankType[2].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[3].GetComponentInChildren<Image>().color = tIndex0;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = selectedColor;
+                    lstRankType[2].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[3].GetComponentInChildren<Image>().color = unselectedColor;
                     break;
                 }
                 case "month":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[2].GetComponentInChildren<Image>().color = tIndex1;
-                    lstRankType[3].GetComponentInChildren<Image>().color = tIndex0;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[2].GetComponentInChildren<Image>().color = selectedColor;
+                    lstRankType[3].GetComponentInChildren<Image>().color = unselectedColor;
                     break;
                 }
                 case "syrevia":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[2].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[3].GetComponentInChildren<Image>().color = tIndex1;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[2].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[3].GetComponentInChildren<Image>().color = selectedColor;
                     break;
                 }
                 case "topvip":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex1;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex0;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = selectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = unselectedColor;
                     break;
                 }
                 case "topstar":
                 {
-                    Color tIndex0 = new Color(1, 1, 1, 0f);
-                    Color tIndex1 = new Color(1, 1, 1, 1f);
-                    lstRankType[0].GetComponentInChildren<Image>().color = tIndex0;
-                    lstRankType[1].GetComponentInChildren<Image>().color = tIndex1;
+                    Color unselectedColor = new Color(1, 1, 1, 0f);
+                    Color selectedColor = new Color(1, 1, 1, 1f);
+                    lstRankType[0].GetComponentInChildren<Image>().color = unselectedColor;
+                    lstRankType[1].GetComponentInChildren<Image>().color = selectedColor;
                     break;
                 }
             }
