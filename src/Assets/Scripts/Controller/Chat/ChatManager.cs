@@ -142,27 +142,27 @@ namespace Syrevia
             btnObj.GetComponent<Button>().onClick = ciList[i].IconButtonClick;
             if (i < 5)
             {
-                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>(string.Format("Sprites/Emoticon/atlasSprites_1_5")).FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
+                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>("Sprites/Emoticon/atlasSprites_1_5").FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
             }
             else if (i < 10)
             {
-                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>(string.Format("Sprites/Emoticon/atlasSprites_6_10")).FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
+                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>("Sprites/Emoticon/atlasSprites_6_10").FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
             }
             else if (i < 15)
             {
-                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>(string.Format("Sprites/Emoticon/atlasSprites_11_15")).FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
+                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>("Sprites/Emoticon/atlasSprites_11_15").FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
             }
             else if (i < 20)
             {
-                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>(string.Format("Sprites/Emoticon/atlasSprites_16_20")).FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
+                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>("Sprites/Emoticon/atlasSprites_16_20").FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
             }
             else if (i < 25)
             {
-                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>(string.Format("Sprites/Emoticon/atlasSprites_21_25")).FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
+                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>("Sprites/Emoticon/atlasSprites_21_25").FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
             }
             else if (i < 30)
             {
-                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>(string.Format("Sprites/Emoticon/atlasSprites_26_30")).FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
+                btnObj.GetComponent<Button>().image.sprite = Resources.LoadAll<Sprite>("Sprites/Emoticon/atlasSprites_26_30").FirstOrDefault(p => p.name.Equals((i + 1) + "_000.png"));
             }
 
             btnObj.transform.SetParent(_panelEmoticonList.transform);
